@@ -1,0 +1,7 @@
+namespace LorleRen.MiriRex.StdLib.EventTypes
+{
+    class DeleteRecord
+    {
+        public DeleteRecord() { }	
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+
+using System.Text;
+using System.IO;
+
+namespace LorleRen.MiriRex.Sync.Types
+{
+    class RawInteger: IType
+    {
+        private const int INT_LENGTH = 4;
+
+        private static Byte[] data = new Byte[4];
+
+        private Int32 value;
+
+        public static string GetSQLTypeName(int length, int fracDigits)
+        {
+            throw new Exception("The method or operation is not implemented.");
+        }
+
+        public static Int32 StaticDeSerializer(Stream stream)
+        {
+            if (stream.Read(data, 0, INT_LENGTH) > 0)
+            {
+                return BitConverter.ToInt32(data, 0);
+            }
+            else
+            {
+                throw new ProtocolException("RawIntger deserialization error");
+            }
+        }
+
+        public static void Serialize(Stream stream, Object value)
+        {
+            Byte[] lengthByte = BitConverter.GetBytes(Convert.ToInt32(value));
+            stream.Write(lengthByte, 0, INT_LENGTH);
+        }
+
+
+        public RawInteger(Stream stream)
+        {
+            this.DeSerialize(stream);
+        }
+
+        public Int32 ToInt
+        {
+            get
+            {
+                return value;
+            }
+        }
+
+        public bool IsNull { get { return false; } }
+
+        public void Serialize(Stream stream)
+        {
+            RawInteger.Serialize(stream, (Object)(value));
+        }
+
+        public void DeSerialize(Stream stream)
+        {
+            Byte[] lengthByte = new Byte[INT_LENGTH];
+            stream.Read(lengthByte, 0, INT_LENGTH);
+            value = BitConverter.ToInt32(lengthByte, 0);
+        }
+
+
+        public void SetValue(object value)
+        {
+            
+        }
+
+        public String AsSQLValue
+        {
+            get { throw new Exception("The method or operation is not implemented."); }
+        }
+    }
+}

@@ -1,0 +1,93 @@
+using System.IO;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using LorleRen.MiriRex.Core;
+using LorleRen.MiriRex.MvInterface;
+using LorleRen.MiriRex.MvInterface.Database;
+using LorleRen.MiriRex.Sync;
+using LorleRen.MiriRex.Sync.UI;
+using LorleRen.MiriRex.StdLib.Functions;
+
+namespace LorleRen.MiriRex.SyncConfig
+{
+	public static class Library
+	{
+    public static IGlobalState GlobalState;
+    private static Status status;
+    public static ProgressForm pf;
+    public static SyncClient syncClient;
+
+    public static Status Status
+    {
+      get
+      {
+        if (status == null)
+        {
+          status = new Status(LoginSettings.CoreDir);
+        }
+        return status;
+      }
+    }
+
+    public static void StatusLoad()
+    {
+      status = new Status(LoginSettings.CoreDir);
+    }
+
+    public static void StartSyncClient(object param)
+    {
+      if ((int)Status.CheckPoint == (int)CheckPoints.Invalid)
+        Status.CheckPoint = CheckPoints.Setup;
+
+      syncClient = new SyncClient(Status, status.password, "");
+      if (param != null)
+      {
+        syncClient.SetRemoteCall(param);
+      }
+      pf = new ProgressForm(syncClient);
+      if (pf.Result != DialogResult.Cancel)/* Initialize form returned cancel-> ignore this. */
+      {
+        pf.ShowDialog();
+      }
+
+    }
+
+    public static void StartSyncClientPass(string pass)
+    {
+      if ((int)Status.CheckPoint == (int)CheckPoints.Invalid)
+        Status.CheckPoint = CheckPoints.Setup;
+
+      syncClient = new SyncClient(Status, status.password, "-p:" + pass);
+      pf = new ProgressForm(syncClient);
+      pf.ShowDialog();
+      Program.globalState["sync.pass"] = Status.password;
+    }
+
+    #region Init
+
+    public static bool OnLoad()
+    {
+      return true;
+    }
+
+    public static void Init(MvInterface.IGlobalState global)
+    {
+      GlobalState = global;
+      // Load login
+      string lastLogin = LoginSettings.CoreDir + @"\LastLogin.txt";
+      StreamReader login = new StreamReader(lastLogin);
+      login.Close();
+      lastLogin = Status.statusDir + "\\" + Status.DatabaseName + "\\.cfg";
+      if (File.Exists(lastLogin))
+      {
+        login = new StreamReader(lastLogin);
+        Status.server_address = login.ReadLine();
+        Status.server_port = ushort.Parse(login.ReadLine());
+        Status.clientId = login.ReadLine();
+        login.Close();
+        Status.CheckPoint = CheckPoints.None;
+      }
+    }
+    #endregion
+	}
+}

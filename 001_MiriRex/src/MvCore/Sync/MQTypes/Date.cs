@@ -1,0 +1,164 @@
+using System;
+using System.Text;
+using System.IO;
+using System.Data;
+
+namespace LorleRen.MiriRex.Sync.Types {
+	internal class Date : IType {
+        private static byte[] buffer = new byte[8];
+        private DateTime value;
+
+        public static DateTime StaticDeSerializer(Stream stream)
+        {
+            switch ((byte)stream.ReadByte())
+            {
+                case 1: //not null
+                    stream.Read(buffer, 0, 8);
+
+                    long value = BitConverter.ToInt64(buffer, 0);
+                    string valuestring = value.ToString();
+                    int dTempValue = Convert.ToInt32(valuestring.Substring(valuestring.Length - 9));
+
+                    int fYear = 0;
+                    int fMonth = 0;
+                    int fDay = 0;
+                    int fHour = 0;
+                    int fMinute = 0;
+                    int fSecond = 0;
+                    int fMsecond = 0;
+
+                    if (valuestring.Length > 9)
+                    {
+                        // more than 9 digit
+                        int dDiasporaTemp = Convert.ToInt32(valuestring.Substring(0, valuestring.Length - 9));
+                        fDay = dDiasporaTemp % 100;
+                        dDiasporaTemp = dDiasporaTemp / 100;
+                        fMonth = dDiasporaTemp % 100;
+                        dDiasporaTemp = dDiasporaTemp / 100;
+                        fYear = dDiasporaTemp;
+                    }
+
+                    fMsecond = dTempValue % 1000;
+                    dTempValue = dTempValue / 1000;
+                    fSecond = dTempValue % 100;
+                    dTempValue = dTempValue / 100;
+                    fMinute = dTempValue % 100;
+                    dTempValue = dTempValue / 100;
+                    fHour = dTempValue;
+
+                    return new DateTime(fYear, fMonth, fDay, fHour, fMinute, fSecond, fMsecond, DateTimeKind.Utc).ToLocalTime();
+                case 255: //null
+                    return new DateTime(4501, 1, 1);
+                default:
+                    throw new ProtocolException("Not a valid number value.");
+            }
+        }
+        public static string GetSQLTypeName(int length, int fracDigits) {
+			return "datetime";
+		}
+		public Date() {
+			value = new DateTime(4501, 1, 1);
+		}
+
+		public Date(Stream stream) {
+			DeSerialize(stream);
+		}
+        public DateTime AsDateTime
+        {
+            get { return value; }
+            set { this.value = value; }
+        }
+		public bool IsNull {
+			get {
+                return value.Equals(new DateTime(4501, 1, 1));
+			}
+		}
+		public void Serialize(Stream stream) {
+			if (IsNull) {
+				stream.Write(new byte[] { 255 }, 0, 1); //null
+			} else {
+				stream.Write(new byte[] { 1 }, 0, 1); //not null
+
+				DateTime tTemp = value.ToUniversalTime();
+				long x = 0;
+				x += tTemp.Year; x *= 100;
+				x += tTemp.Month; x *= 100;
+				x += tTemp.Day; x *= 100;
+
+				x += tTemp.Hour; x *= 100;
+				x += tTemp.Minute; x *= 100;
+				x += tTemp.Second; x *= 1000;
+				x += tTemp.Millisecond;
+				byte[] buf = BitConverter.GetBytes(x);
+				stream.Write(buf, 0, 8);
+            }
+		}
+		public void DeSerialize(Stream stream) {
+			switch ((byte)stream.ReadByte()) {
+				case 1: //not null
+					byte[] buf = new byte[8];
+					stream.Read(buf, 0, 8);
+
+					long value = BitConverter.ToInt64(buf, 0);
+					string valuestring = value.ToString();
+					int dTempValue = Convert.ToInt32(valuestring.Substring(valuestring.Length - 9));
+
+					int fYear=0;
+					int fMonth=0;
+					int fDay=0;
+					int fHour=0;
+					int fMinute=0;
+					int fSecond=0;
+					int fMsecond=0;
+
+					if (valuestring.Length > 9) {
+						// more than 9 digit
+						int dDiasporaTemp = Convert.ToInt32(valuestring.Substring(0, valuestring.Length - 9));
+						fDay = dDiasporaTemp % 100;
+						dDiasporaTemp = dDiasporaTemp / 100;
+						fMonth = dDiasporaTemp % 100;
+						dDiasporaTemp = dDiasporaTemp / 100;
+						fYear = dDiasporaTemp;
+					}
+
+					fMsecond = dTempValue % 1000;
+					dTempValue = dTempValue / 1000;
+					fSecond = dTempValue % 100;
+					dTempValue = dTempValue / 100;
+					fMinute = dTempValue % 100;
+					dTempValue = dTempValue / 100;
+					fHour = dTempValue;
+
+					this.value = new DateTime(fYear, fMonth, fDay, fHour, fMinute, fSecond, fMsecond, DateTimeKind.Utc).ToLocalTime();
+					break;
+				case 255: //null
+					this.value = new DateTime(4501, 1, 1);
+					break;
+				default:
+					throw new ProtocolException("Not a valid number value.");
+			}
+		}
+		
+		public void SetValue(object value) {
+			if (value == null || value == DBNull.Value) {
+				this.value = new DateTime(4501, 1, 1);
+			} else {
+				this.value = (DateTime)value;
+			}
+		}
+		public string AsSQLValue {
+			get {
+				if (!IsNull) {
+					return "'" + value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+				} else {
+					return "NULL";
+				}
+			}
+		}
+        public void Serialize(Stream stream, object value)
+        {
+        }
+
+
+    }
+}

@@ -1,0 +1,6 @@
+namespace LorleRen.MiriRex.StdLib.EventTypes
+{
+  class OnStart
+  {
+  }
+}

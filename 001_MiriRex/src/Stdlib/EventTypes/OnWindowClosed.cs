@@ -1,0 +1,9 @@
+using LorleRen.MiriRex.MvInterface;
+
+
+namespace LorleRen.MiriRex.StdLib.EventTypes
+{
+  class OnWindowClosed
+  {
+  }
+}

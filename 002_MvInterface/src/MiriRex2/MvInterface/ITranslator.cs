@@ -1,0 +1,7 @@
+namespace LorleRen.MiriRex.MvInterface
+{
+    public interface ITranslator
+    {
+        string Translate(string key, string defaultValue, params string[] parameters);
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace LorleRen.MiriRex.Addins
+{
+    public class MvButton : Button
+    {
+        public MvButton()
+        {
+        }
+    }
+}

@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Windows.Forms;
+using System.IO;
+
+using LorleRen.MiriRex.MvInterface;
+using LorleRen.MiriRex.DSI.Utils;
+
+namespace LorleRen.MiriRex.Addins
+{
+    public class PhotoAddin : IAction
+    {
+        private string RegistryKey = "photo_result";
+        private string FileKey = "photo_file"; 
+        private string FileName;
+        public string savedFileWithPath;
+        public static string NoCameraErrorMessage = "Unfortunately this device"+
+        " has no camera or it isn’t supported.";
+        #region IAction Members
+
+        public void Run(Dictionary<string, object> inputParams)
+        {
+            Microsoft.WindowsMobile.Forms.CameraCaptureDialog cameraCaptureDialog1 = null;
+            try
+            {
+                cameraCaptureDialog1 = new Microsoft.WindowsMobile.Forms.CameraCaptureDialog();
+            } 
+            catch (NotSupportedException)
+            {
+                ShowNoCameraErrorMessage();                
+                GS.RegistryHandler.Set(RegistryKey, 1);
+                return;
+            }
+
+            savedFileWithPath = null;
+
+            if (inputParams.ContainsKey("path"))
+            {
+                cameraCaptureDialog1.InitialDirectory = inputParams["path"].ToString();
+            }
+			else
+            {
+                cameraCaptureDialog1.InitialDirectory = GS.RegistryHandler.Get("appdir") + @"\files\" + GS.RegistryHandler.Get("projectname");
+            }
+
+            if (!Directory.Exists(cameraCaptureDialog1.InitialDirectory))
+            {
+                Directory.CreateDirectory(cameraCaptureDialog1.InitialDirectory);
+            }
+
+            if (inputParams.ContainsKey("filename"))
+            {
+                FileName = inputParams["filename"].ToString();
+                cameraCaptureDialog1.DefaultFileName = inputParams["filename"].ToString();
+            }else
+                cameraCaptureDialog1.DefaultFileName = "photo_" + DateTime.Now.ToString("yyyyMMdd_hhmm") 
+				+ "_" + GS.RegistryHandler.Get("clientid") 
+				+ "_" + GS.RegistryHandler.Get("userid") + ".jpg";
+
+            cameraCaptureDialog1.Mode = Microsoft.WindowsMobile.Forms.CameraCaptureMode.Still;
+
+
+
+            if (inputParams.ContainsKey("height"))
+            {
+                try
+                {
+                    cameraCaptureDialog1.Resolution = new System.Drawing.Size(cameraCaptureDialog1.Resolution.Width, Convert.ToInt32(inputParams["height"].ToString()));
+                }
+                catch (Exception)
+                {
+                    GS.Logger.Add(String.Format("Addin name: photoAddin. Can't convert height parameter to int"), LogLevel.Exception);
+                    cameraCaptureDialog1.Resolution = new System.Drawing.Size(cameraCaptureDialog1.Resolution.Width, 480);
+                }
+            }else
+                cameraCaptureDialog1.Resolution = new System.Drawing.Size(cameraCaptureDialog1.Resolution.Width, 480);
+
+
+
+            if (inputParams.ContainsKey("width"))
+            {
+                try
+                {
+                    cameraCaptureDialog1.Resolution = new System.Drawing.Size(Convert.ToInt32(inputParams["width"].ToString()), cameraCaptureDialog1.Resolution.Height);
+                }
+                catch (Exception)
+                {
+                    GS.Logger.Add(String.Format("Addin name: photoAddin. Can't convert width parameter to int"), LogLevel.Exception);
+                    cameraCaptureDialog1.Resolution = new System.Drawing.Size(640, cameraCaptureDialog1.Resolution.Height);
+                }
+            }else
+                cameraCaptureDialog1.Resolution = new System.Drawing.Size(640, cameraCaptureDialog1.Resolution.Height);
+
+           
+            if (inputParams.ContainsKey("no_camera_error_message"))
+            {
+                NoCameraErrorMessage = inputParams["no_camera_error_message"].ToString();
+            }
+            
+
+            if (inputParams.ContainsKey("quality"))
+            {
+                string quality = inputParams["quality"].ToString().ToLower();
+
+                switch (quality)
+                {
+                    case "low":
+                        cameraCaptureDialog1.StillQuality = Microsoft.WindowsMobile.Forms.CameraCaptureStillQuality.Low;
+                        break;
+                    case "medium":
+                    case "normal":
+                        cameraCaptureDialog1.StillQuality = Microsoft.WindowsMobile.Forms.CameraCaptureStillQuality.Normal;
+                        break;
+                    case "high":
+                        cameraCaptureDialog1.StillQuality = Microsoft.WindowsMobile.Forms.CameraCaptureStillQuality.High;
+                        break;
+                    default:
+                        cameraCaptureDialog1.StillQuality = Microsoft.WindowsMobile.Forms.CameraCaptureStillQuality.Default;
+                        break;
+                }
+            }
+          
+            if (inputParams.ContainsKey("return_key"))
+            {
+                RegistryKey = inputParams["return_key"].ToString();
+            }
+            if (inputParams.ContainsKey("file_key"))
+            {
+                FileKey = inputParams["file_key"].ToString();
+            }
+            
+
+            
+            DialogResult r = DialogResult.Cancel;
+            try
+            {
+                r = cameraCaptureDialog1.ShowDialog();                
+            } catch (NotSupportedException)
+            {
+                ShowNoCameraErrorMessage();
+                GS.RegistryHandler.Set(RegistryKey, 1);
+                r = DialogResult.Cancel;
+            } catch (ArgumentException)
+            {
+                ShowNoCameraErrorMessage();
+                GS.RegistryHandler.Set(RegistryKey, 1);
+                r = DialogResult.Cancel;
+            } catch (InvalidOperationException alex) {
+                GS.Logger.Add("Filename:_"+cameraCaptureDialog1.DefaultFileName+"_", LogLevel.CriticalError);
+                GS.Logger.Add("InitialDirectory:_" + cameraCaptureDialog1.InitialDirectory + "_", LogLevel.CriticalError);
+                GS.Logger.Add("SystemState.CameraPresent:"+Microsoft.WindowsMobile.Status.SystemState.CameraPresent.ToString(), LogLevel.CriticalError);
+                ShowErrorMessage(alex);
+                GS.RegistryHandler.Set(RegistryKey, 1);
+                r = DialogResult.Cancel;
+            }
+            
+            switch(r) {
+                case DialogResult.Cancel:
+                    GS.RegistryHandler.Set(FileKey, "''");
+                    GS.RegistryHandler.Set(RegistryKey, 3);
+                    break;
+
+                case DialogResult.OK:
+                    String myphotodir = GS.RegistryHandler.Get("appdir") + @"\files\" + GS.RegistryHandler.Get("projectname");
+                    
+                    String newfilename = myphotodir + "\\" + cameraCaptureDialog1.DefaultFileName;
+                    if (!File.Exists(newfilename))
+                    {
+                        File.Copy(cameraCaptureDialog1.FileName, newfilename, true);
+                        File.Delete(cameraCaptureDialog1.FileName);
+                    }
+
+                    // Set the registry in the application variable
+                    GS.RegistryHandler.Set(FileKey, cameraCaptureDialog1.DefaultFileName);
+                    GS.RegistryHandler.Set(RegistryKey, 0);
+                    
+                    break;
+            }
+
+            
+
+        }
+        private static void ShowNoCameraErrorMessage()
+        {
+            MessageBox.Show(GS.Translator.Translate("Addins.PhotoAddin.Errors.ThereIsNoCamera ", "There is no camera", null).ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+            GS.Logger.Add("Unsupported device for photo addin", LogLevel.CriticalError);
+        }
+        private static void ShowErrorMessage(Exception exc)
+        {
+            MessageBox.Show(GS.Translator.Translate("Addins.PhotoAddin.Errors.InvalidOperation ", "Invalid operation", null).ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+            GS.Logger.Add(exc.InnerException, LogLevel.CriticalError);
+            GS.Logger.Add(exc.StackTrace, LogLevel.CriticalError);
+        }
+        #endregion
+    }
+}

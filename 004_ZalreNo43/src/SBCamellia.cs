@@ -1,0 +1,12 @@
+using SBStrUtils;
+using SBUtils;
+
+namespace SBCamellia
+{
+	public struct TSBCamelliaExpandedKey
+	{
+		public uint[][] K;
+		public uint[][] KE;
+		public uint[][] KW;
+	}
+}

@@ -1,0 +1,32 @@
+using System;
+using SBMD;
+using SBUtilsCore;
+
+namespace SBHMAC
+{
+    public struct TMACSHA1Context
+    {
+        public byte[] NKey;
+        public byte[] iKey;
+        public byte[] oKey;
+        public uint Size;
+        public byte[] Buffer;
+        public uint BufSize;
+
+        public uint A;
+        public uint B;
+        public uint C;
+        public uint D;
+        public uint E;
+
+
+        public void Initialize()
+        {
+            NKey = new byte[64];
+            iKey = new byte[64];
+            oKey = new byte[84];
+            Buffer = new byte[64];
+        }
+
+    }
+}

@@ -1,0 +1,5 @@
+using System.Windows.Forms;
+using SBUtils;
+
+namespace SBDES
+{}

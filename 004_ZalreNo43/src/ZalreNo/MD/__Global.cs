@@ -1,0 +1,13 @@
+// __Global.cs
+
+namespace SBMD
+{
+  using System.Runtime.InteropServices;
+  using SBUtils;
+
+  [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+  public partial class __Global 
+  {
+    static internal readonly byte[][] Padding;
+  }
+}
