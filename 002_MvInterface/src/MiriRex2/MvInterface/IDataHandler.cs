@@ -10,7 +10,22 @@ namespace LorleRen.MiriRex.MvInterface
         Smaller,
         Equals,
         Bigger,
-        Contains
+        Contains,
+        NotEquals,
+        LessThen = Smaller,
+        Less = Smaller,
+        le = Smaller,
+        Equal = Equals,
+        Eq = Equals,
+        eq = Equals,
+        GreaterThan = Bigger,
+        Greater = Bigger,
+        More = Bigger,
+        ge = Bigger,
+        like = Contains,
+        NotEqual = NotEquals,
+        Neq = NotEquals,
+        ne = NotEquals
     }
 
     /// <summary>

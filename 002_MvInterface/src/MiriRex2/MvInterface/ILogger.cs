@@ -5,9 +5,17 @@ namespace LorleRen.MiriRex.MvInterface
     public enum LogLevel
     {
         TRACE = 0,
+        DEBUG = TRACE,
+        Debug = TRACE,
         INFO = 1,
+        Info = INFO,
         WARNING = 2,
-        ERROR = 4
+        Medium = 3,
+        ERROR = 4,
+        Error = ERROR,
+        NOK = ERROR,
+        Exception = 5,
+        CriticalError = 6
     }
 
     public interface ILogger

@@ -1,0 +1,9 @@
+namespace LorleRen.MiriRex.MvInterface
+{
+    /// <summary>
+    /// What an event runs: a Function or a PopUp.
+    /// </summary>
+    public interface IEventHandler
+    {
+    }
+}
