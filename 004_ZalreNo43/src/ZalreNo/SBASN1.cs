@@ -559,6 +559,14 @@ namespace SBASN1
                 Result[0] = (byte)0x81;
                 Result[1] = (byte)Size;
             }
+            else if (Size >= 65536)
+            {
+                int n = (Size >= 0x1000000) ? 4 : 3;
+                Result = new byte[n + 1];
+                Result[0] = (byte)(0x80 + n);
+                for (int i = 1; i <= n; i++)
+                    Result[i] = (byte)(Size >> ((n - i) * 8));
+            }
             else
             {
                 Result = new byte[3];
@@ -789,7 +797,7 @@ namespace SBASN1
         {
             byte[] Result;
             int i;
-            ushort l = 0;
+            uint l = 0;
             int Count;
             if (Strings != null)
                 Count = Strings.Length;
@@ -798,7 +806,7 @@ namespace SBASN1
             for (i = 0; i < Count; i++)
             {
                 if (Strings[i] != null)
-                    l = (ushort)(l + Strings[i].Length);
+                    l = (uint)(l + Strings[i].Length);
             }
             byte[] Size;
             Size = WriteSize(l);

@@ -1120,7 +1120,7 @@ namespace SBRSA
                                         if (TagDecodedKey.Count == 1 && TagDecodedKey.GetField(0).CheckType(48, true))
                                         {
                                             Tag = (TElASN1ConstrainedTag)TagDecodedKey.GetField(0);
-                                            if (Tag.Count == 2 && Tag.GetField(0).CheckType(2, false) && Tag.GetField(0).CheckType(2, false))
+                                            if (Tag.Count == 2 && Tag.GetField(0).CheckType(2, false) && Tag.GetField(1).CheckType(2, false))
                                             {
                                                 ModulusSize = ((TElASN1SimpleTag)Tag.GetField(0)).FContent.Length;
                                                 ExponentSize = ((TElASN1SimpleTag)Tag.GetField(1)).FContent.Length;
@@ -1186,6 +1186,7 @@ namespace SBRSA
                 Seq1 = new TElASN1ConstrainedTag();
                 try
                 {
+                    Seq1.TagId = 48;
                     Tag = (TElASN1SimpleTag)Seq1.GetField(Seq1.AddField(false));
                     Tag.TagId = 2;
                     Tag.Content = FormatIntegerValue(PublicModulus);
@@ -1345,7 +1346,7 @@ namespace SBRSA
 				InBuffer, InStartIndex, InSize,
 				Decoded, 0, ref DecodedSize);
 			i = 0;
-			while (DecodedSize > 0 && Decoded[i] == 0)
+			while (DecodedSize > PublicModulusSize - 1 && Decoded[i] == 0)
 			{
 				i++;
 				DecodedSize--;
@@ -1468,7 +1469,7 @@ namespace SBRSA
 			{
 				return result;
 			}
-			result = SignPSS(HashValue, 0, HashValueSize, HashAlgorithm, SaltSize, KeyBlob, 0, KeyBlobSize, ref Signature, 0, ref SignatureSize);
+			result = SignPSS(HashValue, HashValueStart, HashValueSize, HashAlgorithm, SaltSize, KeyBlob, 0, KeyBlobSize, ref Signature, SignatureStart, ref SignatureSize);
 			return result;
 		}
 
@@ -1552,7 +1553,7 @@ namespace SBRSA
 			MPrime = new byte[8 + HashSize + SaltSize];
 			SBUtils.__Global.Move(MaskedDB, EMessageSize - HashSize - SaltSize - 1, SaltBuf, 0, SaltSize);
 			SBUtils.__Global.FillChar(MPrime, 8, 0, 0);
-			SBUtils.__Global.Move(HashValue, 0, MPrime, 8, HashSize);
+			SBUtils.__Global.Move(HashValue, HashValueStart, MPrime, 8, HashSize);
 			if (SaltSize > 0)
 			{
 				SBUtils.__Global.Move(SaltBuf, 0, MPrime, 8 + HashSize, SaltSize);
@@ -1943,6 +1944,7 @@ namespace SBRSA
 			return result;
 		}
 
+		internal static byte[] dx = new byte[] { 0 };
 		internal static byte[] EMPTY_MSG_SHA1 = new byte[]{218, 57, 163, 238, 94, 107, 75, 13, 50, 85, 191, 239, 149, 96, 24, 144, 175, 216, 7, 9};
 		internal static byte[] EMPTY_MSG_SHA256 = new byte[]{227, 176, 196, 66, 152, 252, 28, 20, 154, 251, 244, 200, 153, 111, 185, 36, 39, 174, 65, 228, 100, 155, 147, 76, 164, 149, 153, 27, 120, 82, 184, 85};
 		internal static byte[] EMPTY_MSG_SHA384 = new byte[] {56, 176, 96, 167, 81, 172, 150, 56, 76, 217, 50, 126, 177, 177, 227, 106, 33, 253, 183, 17, 20, 190, 7, 67, 76, 12, 199, 191, 99, 246, 225, 218, 39, 78, 222, 191, 231, 111, 101, 251, 213, 26, 210, 241, 72, 152, 185, 91};
@@ -2236,7 +2238,7 @@ namespace SBRSA
 
             tmpBuf = new byte[8 + SaltLen + HashValueLen];
             SBUtils.__Global.FillChar(tmpBuf, 8, 0, 0);
-            SBUtils.__Global.Move(HashValue, 0, tmpBuf, 8, HashValueLen);
+            SBUtils.__Global.Move(HashValue, HashValueStart, tmpBuf, 8, HashValueLen);
             if (SaltLen > 0)
             {
                 SBUtils.__Global.Move(salt, 0, tmpBuf, 8 + HashValueLen, SaltLen);

@@ -204,7 +204,10 @@ namespace SBRDN {
 		
 		public int IndexOf(byte[] OID) {
 			int Result;
-			Result = FTypes.IndexOf(OID);
+			Result = -1;
+			for (int i = FTypes.Count - 1; i >= 0; i--)
+				if (SBUtils.__Global.CompareMem(FTypes[i] as byte[], OID))
+					Result = i;
 			return Result;
 		}
 		
