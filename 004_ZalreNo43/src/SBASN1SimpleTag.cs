@@ -6,10 +6,8 @@ namespace SBASN1Tree
     /// \cond
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public class TElASN1SimpleTag : TElASN1CustomTag
+    public partial class TElASN1SimpleTag : TElASN1CustomTag
     {
-        protected internal byte[] FContent;
-
         public TElASN1SimpleTag() { FContent = SBUtils.__Global.EmptyBuffer; }
 
         /// <summary>
@@ -55,11 +53,6 @@ namespace SBASN1Tree
             Size = ContentLen + HeaderSize;
             return true;
         }
-
-        /// <summary>
-        /// The tag content (for INTEGER: big-endian bytes; for BIT STRING: the unused-bits byte first).
-        /// </summary>
-        public byte[] Content { get { return FContent; } set { FContent = value; } }
     }
     /// \endcond
 }

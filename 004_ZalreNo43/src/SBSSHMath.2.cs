@@ -48,6 +48,7 @@ namespace SBSSHMath
             LCreateExp(Mont);
             SBMath.__Global.LCreate(ref X);
             SBMath.__Global.LCreate(ref One);
+            Ctx.bn = new SBMath.TLInt[2];
             SBMath.__Global.LCreate(ref Ctx.bn[0]);
             SBMath.__Global.LCreate(ref Ctx.bn[1]);
             try
