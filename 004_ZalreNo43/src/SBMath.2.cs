@@ -4,10 +4,11 @@ using SBUtils.Unit;
 using SBConstants;
 namespace SBMath
 {
-	public struct TRC4Random
+	public struct TRC4RandomContext
 	{
 		public byte[] S;
 		public int I, J;
+		public bool RandomInit;
 		
 		public void Initialize()
 		{

@@ -24,6 +24,7 @@ namespace SBHashFunction
 		private TMD5Context FCtxMD5;
 		private TSHA1Context FCtxSHA1;
 		private TSHA256Context FCtxSHA256;
+		private TSHA512Context FCtxSHA512;
 		private byte[] FDigest;
 
 		// private
@@ -40,7 +41,7 @@ namespace SBHashFunction
 					SBSHA.__Global.InitializeSHA1(ref FCtxSHA1);
 					break;
 				case SB_CERT_ALGORITHM_ID_SHA224 :
-					SBSHA2.__Global.InitializeSHA256(ref FCtxSHA256);
+					SBSHA2.__Global.InitializeSHA224(ref FCtxSHA256);
 					break;
 				case SB_CERT_ALGORITHM_ID_SHA256 :
 					SBSHA2.__Global.InitializeSHA256(ref FCtxSHA256);
@@ -168,7 +169,7 @@ namespace SBHashFunction
 		// public class method
 		public static bool IsAlgorithmSupported(int Algorithm)
 		{
-			bool result = (GetDigestSizeBits(Algorithm) > 0);
+			bool result = (SBUtils.__Global.GetDigestSizeBits(Algorithm) > 0);
 			return result;
 		}
 

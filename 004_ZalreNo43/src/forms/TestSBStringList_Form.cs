@@ -226,7 +226,7 @@ namespace SBStringList
 		}
 		public int Add(byte[] Value)
 		{
-			Add(__Global.StringOfBytes(Value));
+			Add(SBUtils.__Global.StringOfBytes(Value));
 			int result = 0;
 			return result;
 		}
