@@ -6,8 +6,10 @@ namespace SBASN1Tree
     /// \cond
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public partial class TElASN1SimpleTag : TElASN1CustomTag
+    public class TElASN1SimpleTag : TElASN1CustomTag
     {
+        protected internal byte[] FContent;
+
         public TElASN1SimpleTag() { FContent = SBUtils.__Global.EmptyBuffer; }
 
         /// <summary>
@@ -53,6 +55,11 @@ namespace SBASN1Tree
             Size = ContentLen + HeaderSize;
             return true;
         }
+
+        /// <summary>
+        /// The tag content (INTEGER: big-endian bytes; BIT STRING: the unused-bits byte first).
+        /// </summary>
+        public byte[] Content { get { return FContent; } set { FContent = value; } }
     }
     /// \endcond
 }

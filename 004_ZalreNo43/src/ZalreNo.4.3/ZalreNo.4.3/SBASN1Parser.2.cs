@@ -1,8 +1,27 @@
 using System;
+using System.Runtime.InteropServices;
 using SBUtils;
 
 namespace SBASN1
 {
+	public delegate void TSBASN1ReadEvent(object Sender, byte[] Buffer, ref int Size);
+
+	public delegate void TSBASN1TagEvent(object Sender, short TagType, bool TagConstrained, byte[] Tag, int TagSize, int Size, byte[] Data, int BitRest, ref bool Valid);
+
+	public delegate void TSBASN1TagHeaderEvent(object Sender, byte TagID, int TagLen, int HeaderLen, bool UndefLen);
+
+	public delegate void asn1tWriteFunc(byte[] Stream, byte[] Data, int Size, int Offset);
+
+	public delegate void asn1tCallBackFunc(byte[] Stream);
+
+	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+	public class EASN1ReadError : EASN1Error
+	{
+		public EASN1ReadError(string message) : base(message)
+		{
+		}
+	}
+
 	public partial class TElASN1Parser
 	{
 		/// <summary>
