@@ -169,7 +169,8 @@ namespace SBUtils
 
 		public static char[] ByteArrayToCharArray(byte[] B)
 		{
-			return StringOfBytes(B).ToCharArray();
+			// byte per char; not through StringOfBytes, whose string conversion calls back here
+			return B == null ? new char[0] : Array.ConvertAll(B, b => (char)b);
 		}
 
 		public static byte[] GetByteArrayFromByte(byte Value)
