@@ -114,6 +114,26 @@ namespace ZalreNo.Tests
                 Assert.Equal("hello oaep", Encoding.ASCII.GetString(pt, 0, size));
         }
 
+        [Theory]
+        [InlineData(28929, "")]
+        [InlineData(28929, "lbl")]
+        [InlineData(28930, "lbl")]
+        [InlineData(28931, "lbl")]
+        [InlineData(28930, "")]
+        [InlineData(28935, "")]
+        [InlineData(28935, "lbl")]
+        [InlineData(28933, "lbl")]
+        public void OaepRoundTripsForEachHashAndLabelOffset(int hashAlg, string label)
+        {
+            byte[] msg = Encoding.ASCII.GetBytes("short"), ct = new byte[128], pt = new byte[128];
+            byte[] l = Encoding.ASCII.GetBytes(label), shifted = new byte[] { 1, 2, 3 }.Concat(l).ToArray();
+            int size = ct.Length;
+            Assert.True(SBRSA.__Global.EncryptOAEP(msg, 0, msg.Length, P[0], 0, P[0].Length, P[1], 0, P[1].Length, shifted, 3, l.Length, hashAlg, ct, 0, ref size));
+            int psize = pt.Length;
+            Assert.True(SBRSA.__Global.DecryptOAEP(ct, 0, size, P[0], 0, P[0].Length, P[2], 0, P[2].Length, l, 0, l.Length, hashAlg, pt, 0, ref psize));
+            Assert.Equal(msg, pt.Take(psize).ToArray());
+        }
+
         [Fact]
         public void PssVerifiesOpenSslSignatureAndItsOwn()
         {

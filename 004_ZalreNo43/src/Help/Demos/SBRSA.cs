@@ -1964,7 +1964,7 @@ namespace SBRSA
 				case 28929:
 					if (Count > 0)
 					{
-						TempDigest160 = SBSHA.__Global.HashSHA1(Buffer, (uint)Count);
+						TempDigest160 = SBSHA.__Global.HashSHA1(SBUtils.__Global.CloneBuffer(Buffer, StartIndex, Count), (uint)Count);
 						h = SBUtils.__Global.StructureToByteArray(TempDigest160);
 					}
 					else
@@ -1973,11 +1973,11 @@ namespace SBRSA
 					}
 					break;
 				case 28930:
-					TempDigest128 = SBMD.__Global.HashMD5(Buffer, (uint)Count);
+					TempDigest128 = SBMD.__Global.HashMD5(SBUtils.__Global.CloneBuffer(Buffer, StartIndex, Count), (uint)Count);
 					h = SBUtils.__Global.StructureToByteArray(TempDigest128);
 					break;
 				case 28931:
-					TempDigest128 = SBMD.__Global.HashMD2(Buffer, (uint)Count);
+					TempDigest128 = SBMD.__Global.HashMD2(SBUtils.__Global.CloneBuffer(Buffer, StartIndex, Count), (uint)Count);
 					h = SBUtils.__Global.StructureToByteArray(TempDigest128);
 					break;
 				case 28935:
@@ -1985,6 +1985,10 @@ namespace SBRSA
 					{
 						TempDigest224 = SBSHA2.__Global.HashSHA224(Buffer, StartIndex, (uint)Count);
 						h = SBUtils.__Global.StructureToByteArray(TempDigest224);
+					}
+					else
+					{
+						h = SBUtils.__Global.StructureToByteArray(SBSHA2.__Global.HashSHA224(SBUtils.__Global.EmptyBuffer, 0, 0));
 					}
 					break;
 				case 28932:
