@@ -1496,17 +1496,17 @@ namespace SBMath
             R = Res;
             R.Digits[0] = 0;
             R.Length = 1;
-            var Count = A.Length;
+            var Count = N.Length;
             for (I = 1; I <= Count; I++)
             {
-                T.Digits[0] = A.Digits[I - 1];
+                T.Digits[0] = (I <= A.Length ? A.Digits[I - 1] : 0);
                 T.Length = 1;
                 LMultSh(T, B.Digits[0], ref U);
                 T.Digits[0] = R.Digits[0];
                 LAdd(U, T, ref V);
                 LMultSh(V, N0, ref T);
                 NN = T.Digits[0];
-                LMultSh(B, A.Digits[I - 1], ref T);
+                LMultSh(B, (I <= A.Length ? A.Digits[I - 1] : 0), ref T);
                 LMultSh(N, (UInt32)(NN), ref U);
                 LAdd(R, T, ref V);
                 LAdd(V, U, ref T);
@@ -1534,14 +1534,14 @@ namespace SBMath
             R = Res;
             R.Digits[0] = 0;
             R.Length = 1;
-            var Count = A.Length;
+            var Count = N.Length;
             for (I = 1; I <= Count; I++)
             {
-                LMultShSh(A.Digits[I - 1], B.Digits[0], ref Tmp2);
+                LMultShSh((I <= A.Length ? A.Digits[I - 1] : 0), B.Digits[0], ref Tmp2);
                 LAddSh(Tmp2, R.Digits[0], ref Tmp3);
                 LMultSh(Tmp3, N0, ref Tmp1);
                 LMultSh(N, Tmp1.Digits[0], ref Tmp2);
-                LMultSh(B, A.Digits[I - 1], ref Tmp1);
+                LMultSh(B, (I <= A.Length ? A.Digits[I - 1] : 0), ref Tmp1);
                 LAdd(R, Tmp1, ref Tmp3);
                 LAdd(Tmp3, Tmp2, ref Tmp1);
                 LShiftRight(ref Tmp1, 1);
