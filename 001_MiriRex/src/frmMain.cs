@@ -4,13 +4,9 @@ using System.Windows.Forms;
 using System.Data.SqlClient;
 using Microsoft.Win32;
 using LorleRen.MiriRex.Core.Config;
-using LorleRen.MiriRex.Core.Config.Function.Implementation;
 using LorleRen.MiriRex.MvInterface;
 using LorleRen.MiriRex.StdLib.UI;
-using LorleRen.MiriRex.StdLib.UI.Forms.DialogResults;
-using LorleRen.MiriRex.StdLib.Dialogs;
-using LorleRen.TAR;
-using LorleRen.MiriRex.Core.Config.Translator;
+using static LorleRen.MiriRex.Core.Config.Translator;
 
 namespace LorleRen.MiriRex.Core {
     public static class LoginSettings {

@@ -11,7 +11,7 @@ namespace LorleRen.MiriRex.Core.Config {
     internal class StartWindow : MvWindow {
 
         // StartWindow
-        internal StartWindow(Context context, Environment environment) : base(context, environment) 
+        internal StartWindow(Context context, MvInterface.Environment environment) : base(context, environment) 
         {
         }
 
@@ -44,7 +44,9 @@ namespace LorleRen.MiriRex.Core.Config {
             }
 
             fList = FunctionReader.GetFunctionList(doc.DocumentElement["functions"], ((Global) globalState).Actions );
-            evList = EventReader.GetEventlist(doc.DocumentElement["events"], fList);
+            evList = new EventList();
+            if (doc.DocumentElement["events"] != null)
+                PanelReader.ReadEvents(doc.DocumentElement["events"], fList, null, ref evList);
 
             SetRegValues(doc.DocumentElement["registry"], globalState);
             

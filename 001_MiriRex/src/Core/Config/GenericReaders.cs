@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using LorleRen.MiriRex.MvInterface;
-using LorleRen.MiriRex.StdLib.UI.MvControls;
 
 namespace LorleRen.MiriRex.Core.Config
 {
@@ -44,7 +43,7 @@ namespace LorleRen.MiriRex.Core.Config
                         }
                     }
                     if (value == null)
-                            value=p.Attributes["value"].Value;
+                            value = p.Attributes["value"] != null ? p.Attributes["value"].Value : string.Empty;
                 }
                 else
                 {

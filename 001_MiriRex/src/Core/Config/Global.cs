@@ -6,8 +6,6 @@ using LorleRen.MiriRex.StdLib.UI;
 using System.Windows.Forms;
 using System.Drawing;
 using LorleRen.MiriRex.MvInterface.Database;
-using LorleRen.MiriRex.StdLib.Enums;
-using LorleRen.MiriRex.StdLib.UI.MvControls;
 using System.Runtime.InteropServices;
 
 // Available version strings:
@@ -123,17 +121,17 @@ namespace LorleRen.MiriRex.Core.Config
                 bool isAsText = false;
                 bool isAsInt32 = false;
 
-                if (key.Length > 4 && key.IndexOf("_db") == key.Length - 3)
+                if (key.Length > 4 && key.LastIndexOf("_db") == key.Length - 3)
                 {
                     key = key.Remove(key.Length - 3, 3);
                     isdb = true;
                 }
-                if (key.Length > 6 && key.IndexOf("_text")==key.Length-5)
+                if (key.Length > 6 && key.LastIndexOf("_text")==key.Length-5)
                 {
                     key = key.Remove(key.Length - 5, 5);
                     isAsText = true;
                 }
-                if (key.Length > 7 && key.IndexOf("_asint") == key.Length - 6)
+                if (key.Length > 7 && key.LastIndexOf("_asint") == key.Length - 6)
                 {
                     key = key.Remove(key.Length - 6, 6);
                     isAsInt32 = true;

@@ -114,7 +114,7 @@ namespace LorleRen.MiriRex.Core.Config
 												}
 												else
 												{
-													GS.Logger.Add("The dataType is null", LogLevel.WARNING);
+													Program.Log.Add("The dataType is null", LogLevel.WARNING);
 												}
 											}
 											break;

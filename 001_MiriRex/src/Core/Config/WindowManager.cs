@@ -3,7 +3,6 @@ using LorleRen.MiriRex.MvInterface;
 using LorleRen.MiriRex.StdLib.UI;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using LorleRen.MiriRex.StdLib.UI.MvControls;
 
 namespace LorleRen.MiriRex.Core.Config
 {

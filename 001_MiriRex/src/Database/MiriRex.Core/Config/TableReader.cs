@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using LorleRen.MiriRex.MvInterface;
 using System.IO;
-using LorleRen.MiriRex.Core.Data;
+using LorleRen.MiriRex.MvInterface.Database;
 
 namespace LorleRen.MiriRex.Core.Config
 {

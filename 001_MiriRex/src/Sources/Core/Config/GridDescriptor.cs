@@ -1,6 +1,5 @@
 using LorleRen.MiriRex.MvInterface.Database;
 using LorleRen.MiriRex.MvInterface;
-using LorleRen.MiriRex.MvInterface.Editor;
 using System.Drawing;
 
 namespace LorleRen.MiriRex.Core.Config

@@ -1,0 +1,60 @@
+// Stand-in for System.Data.SqlServerCe.SqlCeDataReader: reads the rows of a SQLite result.
+using Mono.Data.Sqlite;
+
+namespace System.Data.SqlServerCe
+{
+    public class SqlCeDataReader : IDisposable
+    {
+        private readonly SqliteDataReader reader;
+
+        internal SqlCeDataReader(SqliteDataReader reader)
+        {
+            this.reader = reader;
+        }
+
+        public bool Read()
+        {
+            return reader.Read();
+        }
+
+        public int FieldCount
+        {
+            get { return reader.FieldCount; }
+        }
+
+        public object this[int ordinal]
+        {
+            get { return reader[ordinal]; }
+        }
+
+        public object this[string name]
+        {
+            get { return reader[name]; }
+        }
+
+        public string GetName(int ordinal)
+        {
+            return reader.GetName(ordinal);
+        }
+
+        public bool IsDBNull(int ordinal)
+        {
+            return reader.IsDBNull(ordinal);
+        }
+
+        public long GetBytes(int ordinal, long dataIndex, byte[] buffer, int bufferIndex, int length)
+        {
+            return reader.GetBytes(ordinal, dataIndex, buffer, bufferIndex, length);
+        }
+
+        public void Close()
+        {
+            reader.Close();
+        }
+
+        public void Dispose()
+        {
+            reader.Dispose();
+        }
+    }
+}
