@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using System.Windows.Forms.DataGrid;
 using LorleRen.MiriRex.StdLib.UI;
 using LorleRen.MiriRex.MvInterface;
 using System.Drawing;

@@ -1,8 +1,7 @@
 using System;
 using LorleRen.MiriRex.MvInterface;
-using LorleRen.MiriRex.MvInterface.GS;
+using static LorleRen.MiriRex.MvInterface.GS;
 using System.Windows.Forms;
-using System.Windows.Forms.DataGrid;
 using System.Drawing;
 using LorleRen.MiriRex.StdLib.DataTypes.Combo;
 using LorleRen.MiriRex.Core;
@@ -102,7 +101,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
                 {
                     value1 = value;
 
-                    if (value == null)
+                    if (value == null || value is DBNull)
                     {
                         this.value = null;
                     }
@@ -366,7 +365,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
         {
             get
             {
-                return value.ToString();
+                return value == null ? "NULL" : value.ToString();
             }
         }
 

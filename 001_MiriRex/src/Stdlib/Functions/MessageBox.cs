@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LorleRen.MiriRex.Core;
 using LorleRen.MiriRex.MvInterface;
-using LorleRen.MiriRex.StdLib.Editors;
 using System.Windows.Forms;
 
 namespace LorleRen.MiriRex.StdLib.Functions

@@ -5,7 +5,6 @@ using LorleRen.MiriRex.Core.Config;
 using System.Drawing;
 using LorleRen.MiriRex.MvInterface;
 using LorleRen.MiriRex.Core;
-using MvTranslator = LorleRen.MiriRex.MvInterface.GS.Translator;
 
 namespace LorleRen.MiriRex.StdLib.UI {
     class StdMenu : MvWindow {
@@ -26,7 +25,7 @@ namespace LorleRen.MiriRex.StdLib.UI {
             : base(menuDef.Context, menuDef.Environment) {
             AutoScroll = true;
             this.menuDef = menuDef;
-            Name = MvTranslator.Translate("menu." + menuDef.Name + ".Caption", menuDef.Caption, null).ToString();
+            Name = GS.Translator.Translate("menu." + menuDef.Name + ".Caption", menuDef.Caption, null).ToString();
             this.locations = new List<List<StdMenuItem>>();
             foreach (MenuItemDescriptor mi in this.menuDef.MenuItems) {
                 StdMenuItem newItem = new StdMenuItem(mi, this.menuDef.Name);

@@ -56,7 +56,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
             {
                 try
                 {
-                    return Convert.ToInt32(base.Value);
+                    return base.Value == null ? null : (object)Convert.ToInt32(base.Value);
                 }
                 catch
                 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using LorleRen.MiriRex.MvInterface;
-using LorleRen.MiriRex.Core.Program;
 using LorleRen.MiriRex.StdLib.UI;
 using LorleRen.MiriRex.Core.Config;
 
@@ -15,10 +14,10 @@ namespace LorleRen.MiriRex.StdLib.Functions
         public void Run(Dictionary<string, object> parameters)
         {
             string menuName = (parameters["menu_name"] as string).ToLower();
-            if (GS.Menus.ContainsKey(menuName))
+            if (Core.Program.globalState.Menus.ContainsKey(menuName))
             {
 
-                StdMenu menu = new StdMenu(GS.Menus[menuName]);
+                StdMenu menu = new StdMenu(Core.Program.globalState.Menus[menuName]);
                 GS.WindowManager.ShowWindow(menu);
             }
             else

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LorleRen.MiriRex.Core.Config;
 using LorleRen.MiriRex.MvInterface;
 using LorleRen.MiriRex.StdLib.CellTypes;
-using LorleRen.MiriRex.Sync;
 
 namespace LorleRen.MiriRex.StdLib.DataTypes
 {
@@ -56,10 +55,10 @@ namespace LorleRen.MiriRex.StdLib.DataTypes
             {
                 if (value == null || (value as DateCell).Value == null)
                     return "NULL";
-                else if (value is DateTime)
-                    return "'" + ((DateTime)(value as DateCell).Value).ToString("yyyy-MM-dd") + "'";
+                else if (value is System.DateTime)
+                    return "'" + ((System.DateTime)(value as DateCell).Value).ToString("yyyy-MM-dd") + "'";
                 else
-                    return "'" + ((DateTime)(value as DateCell).Value).ToString("yyyy-MM-dd") + "'";
+                    return "'" + ((System.DateTime)(value as DateCell).Value).ToString("yyyy-MM-dd") + "'";
             }
 
 

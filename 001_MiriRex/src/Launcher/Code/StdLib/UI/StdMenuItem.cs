@@ -2,12 +2,9 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using LorleRen.MiriRex.Core;
-using LorleRen.MiriRex.Core.Config.ParsingArtifacts;
 using LorleRen.MiriRex.Core.Config;
 using LorleRen.MiriRex.MvInterface;
 using LorleRen.MiriRex.StdLib.EventTypes;
-using LorleRen.MiriRex.SyncConfig.Functions;
-using LorleRen.MiriRex.UI;
 
 namespace LorleRen.MiriRex.StdLib.UI
 {

@@ -251,7 +251,7 @@ namespace MathAddin
         private string CalculateLFormat(string Input)
         {
             Stack<double> stack = new Stack<double>();
-            string work = Input;
+            string work = Input + " ";
             double d1, d2;
 
             string temp = "";

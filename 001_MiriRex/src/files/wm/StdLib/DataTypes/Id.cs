@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using LorleRen.MiriRex.StdLib.CellTypes;
 
-using global::LorleRen.MiriRex.Core.Program;
 
 
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using LorleRen.MiriRex.MvInterface;
-using LorleRen.MiriRex.Core.Program;
 using LorleRen.MiriRex.StdLib.UI;
 using LorleRen.MiriRex.Core.Config;
 

@@ -547,7 +547,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 		{
 			get
 			{
-                return base.Value.ToString();
+                return base.Value == null ? "NULL" : base.Value.ToString();
 			}
 		}
 		public override bool IsOperatorSupported(ConditionOperator op)

@@ -866,7 +866,7 @@ namespace LorleRen.MiriRex.StdLib
                     selectedRows.Add(CurrentCell.RowNumber,null);
                 }
             }
-            foreach (int rowid in selectedRows.Keys)
+            foreach (int rowid in System.Linq.Enumerable.Reverse(selectedRows.Keys))
             {
                 tempRow = visibleDataTable.Rows[rowid];
 
@@ -875,7 +875,7 @@ namespace LorleRen.MiriRex.StdLib
                     if (field!= null && field.Key)
                     {
                         GS.DatabaseManager[Program.globalState.dbName].ExecuteNonQuery(string.Format("DELETE FROM [{0}] WHERE [{1}] = {2}",
-                            tableDescriptor.Name, field.Name, (tempRow[field.Name] as IDataHandler).SqlString));
+                            tableDescriptor.DbTable, field.Name, (tempRow[field.Name] as IDataHandler).SqlString));
                         break;
                     }
                 }
