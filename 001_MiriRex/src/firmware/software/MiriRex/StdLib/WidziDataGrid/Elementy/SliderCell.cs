@@ -470,7 +470,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
                 object o;
                 try
                 {
-                    o = GoodFormat( Convert.ToDouble(base.Value ).ToString() );
+                    o = base.Value == null ? null : GoodFormat( Convert.ToDouble(base.Value ).ToString() );
                 }
                 catch
                 {
