@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlServerCe;
+using System.Windows.Forms;
+using LorleRen.MiriRex.Core;
+using LorleRen.MiriRex.MvInterface;
+using Xunit;
+
+namespace MiriRex.Tests
+{
+    // The jobs of issue 2, as a user runs them: the sample's start shows its main menu, whose items
+    // show a message box, run SQL into the database file and run a function by name.
+    public class CoreJobsTests
+    {
+        public CoreJobsTests()
+        {
+            Sample.Start();
+        }
+
+        static long CountItemsInFile()
+        {
+            using (SqlCeConnection connection = new SqlCeConnection("Data Source=" + Sample.DatabaseFile))
+            {
+                connection.Open();
+                return Convert.ToInt64(new SqlCeCommand("SELECT count(*) FROM items", connection).ExecuteScalar());
+            }
+        }
+
+        [Fact]
+        public void Start_ShowsTheMainMenuOfTheSample()
+        {
+            MvWindow window = null;
+            Form menu = Sample.InMainMenu(() => window = GS.WindowManager.ActualWindow);
+
+            Assert.Equal("InventorIX", menu.Text);
+            Assert.Equal("StdMenu", window.GetType().Name);
+            Assert.Equal(3, window.Controls.Count);
+            Assert.Equal(Sample.CoreDir, Program.globalState["appdir"]);
+        }
+
+        [Fact]
+        public void MenuItem_ShowsTheMessageBox()
+        {
+            string caption = null;
+            Program.globalState["Dialog.Result"] = null;
+            Sample.InMainMenu(() =>
+            {
+                Sample.WhenShown(box => { caption = box.Text; box.DialogResult = DialogResult.OK; });
+                GS.Executor.HandleEvent("about.std.on_select");
+            });
+
+            Assert.Equal("About", caption);
+            Assert.Equal("OK", Program.globalState["Dialog.Result"]);
+        }
+
+        [Fact]
+        public void MenuItem_RunsItsSqlIntoTheDatabaseFile()
+        {
+            long before = CountItemsInFile();
+            Sample.InMainMenu(() => GS.Executor.HandleEvent("add_item.std.on_select"));
+
+            Assert.Equal(before + 1, CountItemsInFile());
+        }
+
+        [Fact]
+        public void MenuItem_RunsTheNamedFunction()
+        {
+            string caption = null;
+            Program.globalState["items.count"] = null;
+            Sample.InMainMenu(() =>
+            {
+                Sample.WhenShown(box => { caption = box.Text; box.DialogResult = DialogResult.OK; });
+                GS.Executor.HandleEvent("count_items.std.on_select");
+            });
+
+            Assert.Equal("Items", caption);
+            Assert.Equal(CountItemsInFile().ToString(), Program.globalState["items.count"]);
+        }
+
+        [Fact]
+        public void FailingAction_StopsItsFunctionOnly()
+        {
+            // a message_box without its message: the function stops there, the program goes on
+            Function function = new Function();
+            function.Name = "broken";
+            function.Actions.Add(Action("std.message_box", "buttons", "ok"));
+            function.Actions.Add(Action("std.execute_sql", "sql", "INSERT INTO items (id, name) VALUES (1000, 'x')"));
+            long before = CountItemsInFile();
+
+            GS.Executor.RunFunction(function);
+
+            Assert.Equal(before, CountItemsInFile());
+        }
+
+        static ActionDescriptor Action(string type, string name, string value)
+        {
+            ActionDescriptor action = new ActionDescriptor();
+            action.Name = type;
+            action.AddParameter(name, value);
+            return action;
+        }
+    }
+}
