@@ -290,8 +290,9 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
                 
                 foreach (Object obj in (FieldType as MiriRex.StdLib.DataTypes.Combo.DataType).pairs.Keys)
                 {
-                    (editor1 as ComboBox).Items.Add(new ComboItem(Convert.ToInt32(obj),
+                    int index = (editor1 as ComboBox).Items.Add(new ComboItem(Convert.ToInt32(obj),
                     ((FieldType as MiriRex.StdLib.DataTypes.Combo.DataType).pairs[obj])));
+                    if (Convert.ToInt32(obj) == value) (editor1 as ComboBox).SelectedIndex = index;
 
 
                 }

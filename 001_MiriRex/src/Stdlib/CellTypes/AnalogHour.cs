@@ -141,7 +141,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 		{
 			if (ClockFace == null)
 			{
-				if (File.Exists(LoginSettings.CoreDir + @"\DefaultSkins\clockface.png")) ClockFace = new Bitmap(LoginSettings.CoreDir + @"\DefaultSkins\clockface.png");
+				if (File.Exists(LoginSettings.CoreDir + @"\DefaultSkins\clockface.png")) ClockFace = new Bitmap(File.OpenRead(LoginSettings.CoreDir + @"\DefaultSkins\clockface.png"));
 				else
 				{
 					MessageBox.Show("Clockface.png doesn't exists!");
@@ -152,11 +152,11 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 				}
 			}
 			g = this.CreateGraphics();
+			RedrawHour();
 			ResizeHour(rect);
 			hour = hour;
 			min = min;
 			sec = sec;
-			RedrawHour();
 			waspainted = false;
 
 			if (coordcache_cos == null)
@@ -358,6 +358,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 		protected override void OnResize(EventArgs e)
 		{
 			waspainted = false;
+			g = this.CreateGraphics();
 			base.OnResize(e);
 		}
 		protected override void OnPaint(PaintEventArgs e)

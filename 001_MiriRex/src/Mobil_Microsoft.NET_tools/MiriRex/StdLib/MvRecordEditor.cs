@@ -84,6 +84,7 @@ namespace LorleRen.MiriRex.StdLib
             pages.Dock = DockStyle.Fill;
             pages.Height = this.ClientRectangle.Height;
             this.Controls.Add(pages);
+            pages.BringToFront();
 
             Dictionary<string, Control> panelpages = new Dictionary<string, Control>();
             foreach (TablePage tablePage in this.tableDescriptor.Pages)
