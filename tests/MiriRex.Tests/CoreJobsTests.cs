@@ -34,7 +34,7 @@ namespace MiriRex.Tests
 
             Assert.Equal("InventorIX", menu.Text);
             Assert.Equal("StdMenu", window.GetType().Name);
-            Assert.Equal(3, window.Controls.Count);
+            Assert.Equal(Program.globalState.Menus["main"].MenuItems.Count, window.Controls.Count);
             Assert.Equal(Sample.CoreDir, Program.globalState["appdir"]);
         }
 
