@@ -112,7 +112,7 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
                     }
                 }
 
-                cb.SelectedIndex = Library.Status.scenario;
+                cb.SelectedIndex = scenarioIds.IndexOf(Library.Status.scenario);
                 cb.Enabled = true;
 
                 if (cb.Items.Count <= 1)

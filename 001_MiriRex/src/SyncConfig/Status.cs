@@ -155,6 +155,8 @@ namespace LorleRen.MiriRex.SyncConfig
         public Status(string dirName)
         {
             userName = LoginSettings.UserName;
+            password = LoginSettings.Password;
+            databaseName = Program.globalState.dbName;
             databaseDir = dirName + "\\" + LoginSettings.ConfigName + "\\Database";
             this.server_port = 1331;
             this.errorMessage = null;

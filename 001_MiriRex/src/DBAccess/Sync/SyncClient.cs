@@ -162,7 +162,7 @@ namespace LorleRen.MiriRex.Sync
             {
                 connection.ExecuteScript(dbCreationFileName);
             }
-            catch (SqlScriptException)
+            catch (ScriptException)
             {
                 throw new Exception("Can't create new database in sync!");
             }
@@ -170,7 +170,7 @@ namespace LorleRen.MiriRex.Sync
             {
                 connection.ExecuteScript(dbInitFileName);
             }
-            catch (SqlScriptException)
+            catch (ScriptException)
             {
                 throw new Exception("Can't fill initial sync data into new database!");
             }
@@ -308,7 +308,7 @@ namespace LorleRen.MiriRex.Sync
                                 StartSync();
                             if (!end)
                             {
-                                if (syncTypes[status.syncType].Stage == SyncType.Stages.DOWNLOAD)
+                                if (syncTypes[status.syncType].Stage == SyncType.Stages.UPLOAD)
                                 {
                                     if (syncTypes[status.syncType].Type == SyncType.Types.INCREMENTAL || syncTypes[status.syncType].Type == SyncType.Types.SYNCVERSION_CHANGE)//INCREMENTAL || SYNCVERSION_CHANGE
                                     { //Send incremental modifications
@@ -525,7 +525,7 @@ namespace LorleRen.MiriRex.Sync
                                         if (clientReader.Read())
                                         {
                                             Program.globalState["userid"] = clientReader["id"];
-                                            Program.globalState["nameoftheuser"] = prevSyncReader["name"] == null ? Program.globalState["nameoftheuser"] : prevSyncReader["name"];
+                                            Program.globalState["nameoftheuser"] = clientReader["name"] == null ? Program.globalState["nameoftheuser"] : clientReader["name"];
                                             Program.globalState["clientid"] = clientReader["id"].ToString();
                                         }
                                     }
@@ -677,12 +677,12 @@ namespace LorleRen.MiriRex.Sync
             try
             {
                 if (status.ssl)
-                    currentStream = new MvNetworkStream(new SSLStream(status.server_address, status.server_port));
+                    currentStream = new LoggedStream(new SSLStream(status.server_address, status.server_port), null);
                 else
                 {
                     client = new System.Net.Sockets.TcpClient();
                     client.Connect(status.server_address, (int)status.server_port);
-                    currentStream = new MvNetworkStream(client.GetStream());
+                    currentStream = new LoggedStream(client.GetStream(), null);
                 }
             }
             catch (System.Net.Sockets.SocketException ex)
@@ -970,7 +970,7 @@ namespace LorleRen.MiriRex.Sync
                         {
                             Dictionary<byte, object> values = new Dictionary<byte, object>();
                             IDataReader deletedRows = db1.ExecuteReader(String.Format("select t.{1} from [tmpCopy{0}] t left outer join [{0}] u on u.{1} = t.{1} where u.{1} is null", currentTable.Name, currentTable.KeyFieldNames.Keys[0]));
-                            string tempStrQuery = String.Format("DELETE FROM [tmpCopy{0}] WHERE [{1}] = ", currentTable.Name, currentTable.keyFields.Keys[0]);
+                            string tempStrQuery = String.Format("DELETE FROM [tmpCopy{0}] WHERE [{1}] = ", currentTable.Name, currentTable.KeyFieldNames.Keys[0]);
                             try
                             {
                                 while (deletedRows.Read())
@@ -1073,7 +1073,7 @@ namespace LorleRen.MiriRex.Sync
                                                         {
                                                             values.Add(f, val);
                                                             bitMask += (ulong)1 << f;
-                                                            updateCmdStr += String.Format(", [{0}] = {1}", currentTable.FieldNames[f], val);
+                                                            updateCmdStr += String.Format(", [{0}] = '{1}'", currentTable.FieldNames[f], val.ToString().Replace("'", "''"));
                                                         }
                                                     }
                                                 }
@@ -1233,6 +1233,7 @@ namespace LorleRen.MiriRex.Sync
             RawInteger.Serialize(loggedStream, tempStream.Length);
             tempStream.Position = 0;
             tempStream.WriteTo(loggedStream);
+            tempStream.SetLength(0);
         }
 
         #region Receive from server

@@ -65,6 +65,16 @@ namespace LorleRen.MiriRex.SyncConfig
 		/// <summary>
 		/// Results of remote function calls are being received from the server.
 		/// </summary>
-		RemoteCallGetResult	= 111
+		RemoteCallGetResult	= 111,
+
+		/// <summary>
+		/// Changes are being applied in the master database (last check point number).
+		/// </summary>
+		ApplyChangesInMaster	= 145,
+
+		/// <summary>
+		/// The check point is not known.
+		/// </summary>
+		Invalid			= -1
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using LorleRen.MiriRex.Mobius.Protocols;
 
 [assembly: CLSCompliant(true)]
 
@@ -91,7 +90,7 @@ namespace LorleRen.MiriRex.Sync
                     bufferLength = this.stream.Read(buffer, 0, buffer.Length);
                     bufferPtr = 0;
                 }
-                ch = buffer[bufferPtr++];
+                ch = bufferLength > 0 ? buffer[bufferPtr++] : -1;
             }
             catch (IOException e)
             {

@@ -9,7 +9,7 @@ namespace LorleRen.MiriRex.Sync.Types
     {
         private const int INT_LENGTH = 4;
 
-        private static Byte[] data = new Byte[4];
+        private static byte[] data = new byte[4];
 
         private Int32 value;
 
@@ -32,7 +32,7 @@ namespace LorleRen.MiriRex.Sync.Types
 
         public static void Serialize(Stream stream, Object value)
         {
-            Byte[] lengthByte = BitConverter.GetBytes(Convert.ToInt32(value));
+            byte[] lengthByte = BitConverter.GetBytes(Convert.ToInt32(value));
             stream.Write(lengthByte, 0, INT_LENGTH);
         }
 
@@ -59,7 +59,7 @@ namespace LorleRen.MiriRex.Sync.Types
 
         public void DeSerialize(Stream stream)
         {
-            Byte[] lengthByte = new Byte[INT_LENGTH];
+            byte[] lengthByte = new byte[INT_LENGTH];
             stream.Read(lengthByte, 0, INT_LENGTH);
             value = BitConverter.ToInt32(lengthByte, 0);
         }
@@ -70,7 +70,7 @@ namespace LorleRen.MiriRex.Sync.Types
             
         }
 
-        public String AsSQLValue
+        public string AsSQLValue
         {
             get { throw new Exception("The method or operation is not implemented."); }
         }

@@ -8,11 +8,8 @@ using LorleRen.MiriRex.Core;
 using LorleRen.MiriRex.Core.Config;
 using LorleRen.MiriRex.MvInterface;
 using LorleRen.MiriRex.MvInterface.Database;
-using LorleRen.MiriRex.Station;
 using LorleRen.MiriRex.Sync;
 using LorleRen.MiriRex.Sync.Types;
-using LorleRen.MiriRex.UI;
-using LorleRen.MiriRex.Sync.Security;
 using System.Threading;
 
 namespace LorleRen.MiriRex.SyncConfig.Functions
