@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+
+namespace LorleRen.MiriRex.Sync.Types
+{
+    /// <summary>
+    /// Binary value of limited length: Int16 length (-1 = null) followed by the bytes.
+    /// </summary>
+    class VarBinary : LongByteArray
+    {
+        public static new string GetSQLTypeName(int length, int fracDigits)
+        {
+            if (length <= 0 || length > 8000)
+                return "image";
+            return "varbinary(" + length + ")";
+        }
+
+        public VarBinary()
+        {
+        }
+
+        protected override void WriteLength(Stream stream, int length)
+        {
+            stream.Write(BitConverter.GetBytes((short)length), 0, 2);
+        }
+
+        protected override int ReadLength(Stream stream)
+        {
+            byte[] buffer = new byte[2];
+            stream.Read(buffer, 0, 2);
+            return BitConverter.ToInt16(buffer, 0);
+        }
+    }
+}
