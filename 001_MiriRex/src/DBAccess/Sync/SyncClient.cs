@@ -122,6 +122,7 @@ namespace LorleRen.MiriRex.Sync
 
             this.errorFile = status.statusDir + "\\sync-errors.txt";
             SqlDatabase = GS.DatabaseManager;
+            FileData.TempDirectory = status.databaseDir;
         }
 
         public void SetRemoteCall(object remoteCall)
@@ -999,7 +1000,7 @@ namespace LorleRen.MiriRex.Sync
                                 if (lastRowVersions.Read())
                                 {
                                     object upload = lastRowVersions["upload"];
-                                    if (upload == null)
+                                    if (upload == null || upload == DBNull.Value)
                                         upload = new byte[8];
                                     
                                     string tmpCmdStr = "[inserted]";

@@ -1,0 +1,6 @@
+CREATE TABLE [SyncTables] ([Id] int PRIMARY KEY NOT NULL, [Name] nvarchar(100), [TableOrder] int, [rowversion] rowversion, [inserted] bit NULL DEFAULT (1))
+CREATE TABLE [tmpCopySyncTables] ([Id] int PRIMARY KEY NOT NULL, [Name] nvarchar(100), [TableOrder] int)
+CREATE TABLE [SyncFields] ([Id] int PRIMARY KEY NOT NULL, [TableId] int, [Name] nvarchar(100), [sqlType] int, [length] int, [fracdigits] int, [KeyOrder] int, [BitMaskPower] int, [isindexed] bit, [rowversion] rowversion, [inserted] bit NULL DEFAULT (1))
+CREATE TABLE [tmpCopySyncFields] ([Id] int PRIMARY KEY NOT NULL, [TableId] int, [Name] nvarchar(100), [sqlType] int, [length] int, [fracdigits] int, [KeyOrder] int, [BitMaskPower] int, [isindexed] bit)
+CREATE TABLE [lastrowversions] ([tableid] int PRIMARY KEY NOT NULL, [upload] binary(8))
+CREATE TABLE [TMP_SYSTEM_REMOTECALLS] ([id] int, [result] int, [comment] nvarchar(255), [timestamp] datetime)
