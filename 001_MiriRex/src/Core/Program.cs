@@ -90,6 +90,7 @@ namespace LorleRen.MiriRex.Core
                 globalState.Skin = LoginSettings.Skin;
             if (!databaseExists)
                 CreateDatabase();
+            SyncConfig.Library.Init(globalState);
             return true;
         }
 

@@ -79,6 +79,7 @@ namespace LorleRen.MiriRex.SyncConfig
                 this.checkPoint = value;
                 this.errorMessage = null;
                 this.errorDetails = null;
+                this.error = null;
 
 
                 /* If we are starting from zero point, we treat the sync as a new one */
@@ -292,7 +293,7 @@ namespace LorleRen.MiriRex.SyncConfig
                 this.errorMessage = errorMessage;
             }
 
-            if (File.Exists(databaseDir + "\\" + databaseName + "_" + userName + "." + dbFileExt))
+            if (File.Exists(databaseDir + "\\" + databaseName + "." + dbFileExt))
                 syncType = ((int) GetINVID.SyncUpDown);
             else
                 syncType = (int) GetINVID.SyncDownAll;

@@ -73,10 +73,12 @@ namespace LorleRen.MiriRex.SyncConfig
     public static void Init(MvInterface.IGlobalState global)
     {
       GlobalState = global;
+      if (global["localcode"] == null)
+        global["localcode"] = LoginSettings.Language.Code;
       // Load login
       string lastLogin = LoginSettings.CoreDir + @"\LastLogin.txt";
-      StreamReader login = new StreamReader(lastLogin);
-      login.Close();
+      StreamReader login = File.Exists(lastLogin) ? new StreamReader(lastLogin) : null;
+      if (login != null) login.Close();
       lastLogin = Status.statusDir + "\\" + Status.DatabaseName + "\\.cfg";
       if (File.Exists(lastLogin))
       {
