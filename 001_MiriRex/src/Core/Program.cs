@@ -34,7 +34,8 @@ namespace LorleRen.MiriRex.Core
         {
             if (!LoadConfiguration(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)))
                 return;
-            Start();
+            if (CheckLicense())
+                Start();
             Exit();
         }
 
@@ -74,6 +75,7 @@ namespace LorleRen.MiriRex.Core
             LoginSettings.ConfigDir = coreDir + @"\" + LoginSettings.ConfigName + @"\Config";
             LoginSettings.SkinDir = coreDir + @"\" + LoginSettings.ConfigName + @"\Skins";
             LoginSettings.DataBaseDir = coreDir + @"\" + LoginSettings.ConfigName + @"\Database";
+            LoginSettings.ConfigCoreDir = coreDir + @"\" + LoginSettings.ConfigName + @"\";
             translator = new Translator(LoginSettings.Language);
 
             LoadScreen loadScreen = new LoadScreen(null, null);
@@ -91,6 +93,26 @@ namespace LorleRen.MiriRex.Core
             if (!databaseExists)
                 CreateDatabase();
             return true;
+        }
+
+        /// <summary>
+        /// The licence check, once configuration, database and translator are up. While the application is
+        /// blocked its start event does not run: only the sync module is offered, its settings and then a sync
+        /// (none while the sync is blocked too), and the program ends. True when the application may start.
+        /// </summary>
+        internal static bool CheckLicense()
+        {
+            SetGlobalSate(globalState);
+            License.Validation.Validate();
+            if (!License.Validation.IsMiriRexBlocked)
+                return true;
+            loadForm.Close();
+            if (!License.Validation.IsMobiSyncBlocked)
+            {
+                new SyncConfig.Functions.SetupForm().ShowDialog();
+                SyncConfig.Library.StartSyncClient(null);
+            }
+            return false;
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System;
 
 using LorleRen.MiriRex.MvInterface;
 using LorleRen.MiriRex.MvInterface.Database;
-using LorleRen.MiriRex.Core.Program;
 using System.Windows.Forms;
 using System.IO;
 using System.Data.SqlServerCe;
