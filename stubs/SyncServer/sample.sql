@@ -31,3 +31,16 @@ INSERT INTO [SyncFields] ([Id], [TableId], [Name], [sqlType], [length], [fracdig
 INSERT INTO [SyncFields] ([Id], [TableId], [Name], [sqlType], [length], [fracdigits], [KeyOrder], [BitMaskPower], [isindexed]) VALUES (36, 6, 'required', -7, 1, 0, 0, 5, 0)
 INSERT INTO [SyncClients] ([id], [login], [password], [license], [name]) VALUES (1, 'demo', 'demo', NULL, 'Demo user')
 INSERT INTO [SyncScenarios] ([id], [caption], [remotecall]) VALUES (1, 'Everything', NULL)
+-- The sample configuration's table (InventorIX, Database\inventorix.sql) with its rows, the key ranges its grid
+-- inserts take (sync.select_next_key), a remote call on it, and the sync login of that configuration (user p).
+INSERT INTO [SyncTables] ([Id], [Name], [TableOrder]) VALUES (10, 'items', 10)
+INSERT INTO [SyncFields] ([Id], [TableId], [Name], [sqlType], [length], [fracdigits], [KeyOrder], [BitMaskPower], [isindexed]) VALUES (40, 10, 'id', 4, 4, 0, 1, 0, 0)
+INSERT INTO [SyncFields] ([Id], [TableId], [Name], [sqlType], [length], [fracdigits], [KeyOrder], [BitMaskPower], [isindexed]) VALUES (41, 10, 'name', 5002, 100, 0, 0, 1, 0)
+INSERT INTO [SyncFields] ([Id], [TableId], [Name], [sqlType], [length], [fracdigits], [KeyOrder], [BitMaskPower], [isindexed]) VALUES (42, 10, 'quantity', 4, 4, 0, 0, 2, 0)
+INSERT INTO [items] ([id], [name], [quantity]) VALUES (1, 'Hammer', 3)
+INSERT INTO [items] ([id], [name], [quantity]) VALUES (2, 'Screwdriver', 5)
+INSERT INTO [SyncTableIDs] ([id], [currentid], [endid], [startid], [usedup], [active], [tableid]) VALUES (1, 100, 101, 100, 0, 1, 10)
+INSERT INTO [SyncTableIDs] ([id], [currentid], [endid], [startid], [usedup], [active], [tableid]) VALUES (2, 200, 299, 200, 0, 0, 10)
+INSERT INTO [SyncRemoteCallParameters] ([id], [name], [call], [defaultValue], [sqlType], [required]) VALUES (1, 'amount', 1, NULL, 4, 1)
+INSERT INTO [SyncRemoteCalls] ([id], [command]) VALUES (1, 'UPDATE items SET quantity = quantity + @amount')
+INSERT INTO [SyncClients] ([id], [login], [password], [license], [name]) VALUES (2, 'p', 'p', NULL, 'Sample user')

@@ -1,0 +1,257 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Data.SqlServerCe;
+using System.Windows.Forms;
+using LorleRen.MiriRex.Core;
+using LorleRen.MiriRex.MvInterface;
+using LorleRen.MiriRex.MvInterface.Database;
+using LorleRen.MiriRex.Sync;
+using LorleRen.MiriRex.SyncConfig;
+using LorleRen.MiriRex.SyncConfig.Functions;
+using Xunit;
+
+namespace MiriRex.Tests
+{
+	/// <summary>
+	/// The sync jobs through SyncClient, on the sample configuration loaded by Program, against the sync server
+	/// stand-in started on free loopback ports (plain and TLS) with its sample data.
+	/// </summary>
+	[Collection("Program")]
+	public class SyncClientTests : IDisposable
+	{
+		private class State : GS
+		{
+			public static void Set(IGlobalState state) { SetGlobalSate(state); }
+		}
+
+		private readonly string coreDir;
+		private readonly string serverDir = Path.Combine(Path.GetTempPath(), "mirirex-syncserver-" + Guid.NewGuid().ToString("N"));
+		private readonly Process server;
+		private readonly int port, tlsPort;
+
+		/// <summary>
+		/// The program's state is set once a process: the sample is loaded by the first test that needs it. Each
+		/// test then starts with no sync status and a new server.
+		/// </summary>
+		public SyncClientTests()
+		{
+			string bin = AppDomain.CurrentDomain.BaseDirectory;
+			if (GS.Instance == null)
+			{
+				string dir = Path.Combine(Path.GetTempPath(), "mirirex-sync-" + Guid.NewGuid().ToString("N"));
+				Copy(Path.Combine(bin, "InventorIX"), Path.Combine(dir, "InventorIX"));
+				Copy(Path.Combine(bin, "Sync"), Path.Combine(dir, "Sync"));
+				Assert.True(Program.LoadConfiguration(dir));
+				State.Set(Program.globalState);
+			}
+			coreDir = LoginSettings.CoreDir;
+			foreach (string file in Directory.GetFiles(Path.Combine(coreDir, "Sync"), "*.*"))
+				if (!file.EndsWith(".sql"))
+					File.Delete(file);
+			Library.StatusLoad();
+
+			string root = bin;
+			while (!File.Exists(Path.Combine(root, "Security.sln")))
+				root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+			string stub = Path.Combine(root, "stubs", "SyncServer");
+			Directory.CreateDirectory(serverDir);
+			ProcessStartInfo start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" 0 --tls 0 \"{2}\" \"{3}\" \"{4}\"",
+				Path.Combine(stub, "bin", "Debug", "net48", "SyncServer.exe"), ServerFile,
+				Path.Combine(root, "001_MiriRex", "Sync", "CreateSyncTables.sql"), Path.Combine(root, "001_MiriRex", "Sync", "FillNewDatabase.sql"), Path.Combine(stub, "sample.sql")));
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			server = Process.Start(start);
+			while (port == 0 || tlsPort == 0)
+			{
+				string[] line = server.StandardOutput.ReadLine().Split(':');
+				if (line[0].StartsWith("listening plain"))
+					port = int.Parse(line[1]);
+				else if (line[0].StartsWith("listening tls"))
+					tlsPort = int.Parse(line[1]);
+			}
+		}
+
+		public void Dispose()
+		{
+			server.Kill();
+			server.WaitForExit();
+			GS.DatabaseManager.DisconnectAll();
+			Directory.Delete(serverDir, true);
+		}
+
+		private string ServerFile { get { return Path.Combine(serverDir, "server.sqlite"); } }
+
+		private static void Copy(string from, string to)
+		{
+			Directory.CreateDirectory(to);
+			foreach (string file in Directory.GetFiles(from))
+				File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+			foreach (string dir in Directory.GetDirectories(from))
+				Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+		}
+
+		/// <summary>A sync with the settings SetupForm saves: this machine, the stand-in's port, client 1.</summary>
+		private Status Sync(bool ssl, string password, string newPassword)
+		{
+			Status status = Library.Status;
+			status.server_address = "127.0.0.1";
+			status.server_port = (ushort)(ssl ? tlsPort : port);
+			status.ssl = ssl;
+			status.clientId = "1";
+			SyncClient client = new SyncClient(status, password ?? status.password, newPassword == null ? "" : "-p:" + newPassword);
+			client.Run();
+			return status;
+		}
+
+		private Status Sync()
+		{
+			Status status = Sync(false, null, null);
+			Assert.True(status.errorDetails == null, status.errorDetails);
+			return status;
+		}
+
+		private static string Client(string sql)
+		{
+			return Convert.ToString(GS.DatabaseManager.Connect(Program.globalState.dbName).ExecuteScalar(sql));
+		}
+
+		private string Server(string sql)
+		{
+			using (SqlCeConnection connection = new SqlCeConnection("Data Source=" + ServerFile))
+			{
+				connection.Open();
+				return Convert.ToString(new SqlCeCommand(sql, connection).ExecuteScalar());
+			}
+		}
+
+		private static string Items(Func<string, string> database)
+		{
+			return database("SELECT group_concat(id || ':' || name || ':' || quantity, ',') FROM (SELECT * FROM items ORDER BY id)");
+		}
+
+		/// <summary>The sample database gone: the first sync makes it from the scripts and fills it from the server.</summary>
+		private Status InitialSync()
+		{
+			GS.DatabaseManager.DisconnectAll();
+			GS.DatabaseManager.DropDatabase(Program.globalState.dbName);
+			return Sync();
+		}
+
+		[Fact]
+		public void InitialSyncCreatesTheTablesOfTheServerAndFillsThem()
+		{
+			Status status = InitialSync();
+			Assert.Equal("1:Hammer:3,2:Screwdriver:5", Items(Client));
+			Assert.Equal("items", Client("SELECT Name FROM SyncTables WHERE Id = 10"));
+			Assert.Equal("p", Client("SELECT login FROM SyncClients"));
+			Assert.Equal(18, status.lastSuccessfulStep);
+			Assert.Equal(CheckPoints.None, new Status(coreDir).CheckPoint);
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void IncrementalSyncCarriesChangesBothWays(bool ssl)
+		{
+			InitialSync();
+			IConnection db = GS.DatabaseManager.Connect(Program.globalState.dbName);
+			db.ExecuteNonQuery("INSERT INTO items (id, name, quantity) VALUES (100, 'Saw ''XL''', 1)");
+			db.ExecuteNonQuery("UPDATE items SET name = 'Claw hammer', quantity = 9 WHERE id = 1");
+			db.ExecuteNonQuery("DELETE FROM items WHERE id = 2");
+			Server("INSERT INTO items (id, name, quantity) VALUES (7, 'Drill', 2)");
+
+			Status status = Sync(ssl, null, null);
+
+			Assert.Null(status.errorMessage);
+			Assert.Equal("1:Claw hammer:9,7:Drill:2,100:Saw 'XL':1", Items(Server));
+			Assert.Equal("1:Claw hammer:9,7:Drill:2,100:Saw 'XL':1", Items(Client));
+			Server("UPDATE items SET quantity = 0 WHERE id = 100");
+			Sync();
+			Assert.Equal("0", Client("SELECT quantity FROM items WHERE id = 100"));
+		}
+
+		[Fact]
+		public void SettingsAreSavedInTheStatusFile()
+		{
+			InitialSync();
+			using (SetupForm form = new SetupForm())
+			{
+				form.Controls[1].Text = "127.0.0.1";
+				form.Controls[3].Text = "1444";
+				form.Controls[7].Text = "42";
+				((ComboBox)form.Controls[11]).SelectedIndex = 1;
+				((CheckBox)form.Controls[13]).Checked = true;
+				form.Menu.MenuItems[1].PerformClick();
+			}
+			Status saved = new Status(coreDir);
+			Assert.Equal("127.0.0.1", saved.server_address);
+			Assert.Equal(1444, saved.server_port);
+			Assert.Equal("42", saved.clientId);
+			Assert.Equal(1, saved.scenario);
+			Assert.True(saved.ssl);
+			using (SetupForm form = new SetupForm())
+				Assert.Equal("Everything", form.Controls[11].Text);
+		}
+
+		[Fact]
+		public void PasswordChangeReachesTheServerAndTheNextLogin()
+		{
+			InitialSync();
+			Status status = Sync(false, null, "n3w");
+			Assert.Null(status.errorMessage);
+			Assert.Equal("n3w", Server("SELECT password FROM SyncClients WHERE login = 'p'"));
+			Assert.Equal("n3w", Client("SELECT password FROM SyncClients WHERE login = 'p'"));
+			Assert.Null(Sync(false, "n3w", null).errorMessage);
+			Assert.IsType<SyncException>(Sync(false, "p", null).Error);
+		}
+
+		[Fact]
+		public void WrongPasswordIsRefusedAndReportedAtTheNextSync()
+		{
+			InitialSync();
+			Status status = Sync(false, "wrong", null);
+			SyncException error = Assert.IsType<SyncException>(status.Error);
+			Assert.Equal("Invalid user name or password.", error.Message);
+			Assert.False(error.IsNewPasswordException());
+			Assert.True(File.Exists(Path.Combine(coreDir, "Sync", "error.file")));
+			Assert.True(Sync(false, "p", null).errorDetails == null);
+			Assert.False(File.Exists(Path.Combine(coreDir, "Sync", "error.file")));
+		}
+
+		[Fact]
+		public void UnreachableServerIsANetworkError()
+		{
+			Status status = Library.Status;
+			status.server_address = "127.0.0.1";
+			status.server_port = 1;
+			new SyncClient(status, status.password, "").Run();
+			Assert.IsType<NetworkException>(status.Error);
+		}
+
+		[Fact]
+		public void NextKeyComesFromTheKeyRangesOfTheServer()
+		{
+			InitialSync();
+			List<object> keys = new List<object>();
+			for (int i = 0; i < 3; i++)
+			{
+				GS.Executor.RunAction("sync.select_next_key", new Dictionary<string, object> { { "table", "items" } });
+				keys.Add(Program.globalState["NextKey.items"]);
+			}
+			Assert.Equal(new object[] { 100, 101, 200 }, keys.ToArray());
+			Assert.Equal("1", Client("SELECT count(*) FROM SyncTableIDs WHERE usedup = 1 AND id = 1"));
+		}
+
+		[Fact]
+		public void RemoteCallRunsOnTheServerAndItsResultIsDownloaded()
+		{
+			InitialSync();
+			Library.Status.server_port = (ushort)port;
+			GS.Executor.RunAction("sync.remote_call", new Dictionary<string, object> { { "id", 1 }, { "name", "Restock" }, { "amount", 10 } });
+			Assert.Equal("1:Hammer:13,2:Screwdriver:15", Items(Server));
+			Assert.Equal("1:Hammer:13,2:Screwdriver:15", Items(Client));
+		}
+	}
+}
