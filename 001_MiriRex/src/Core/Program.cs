@@ -92,6 +92,7 @@ namespace LorleRen.MiriRex.Core
                 globalState.Skin = LoginSettings.Skin;
             if (!databaseExists)
                 CreateDatabase();
+            SyncConfig.Library.Init(globalState);
             return true;
         }
 
