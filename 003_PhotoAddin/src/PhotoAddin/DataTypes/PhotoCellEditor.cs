@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using LorleRen.MiriRex.RenderHelper;
 using LorleRen.MiriRex.MvInterface;
 using System.Collections.Generic;
 

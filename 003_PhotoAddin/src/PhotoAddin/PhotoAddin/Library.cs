@@ -1,6 +1,5 @@
 using LorleRen.MiriRex.MvInterface;
 
-using LorleRen.MiriRex.DSI.Utils;
 
 namespace LorleRen.MiriRex.Addins
 {

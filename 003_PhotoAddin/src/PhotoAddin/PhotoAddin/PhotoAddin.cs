@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.IO;
 
 using LorleRen.MiriRex.MvInterface;
-using LorleRen.MiriRex.DSI.Utils;
 
 namespace LorleRen.MiriRex.Addins
 {
@@ -174,6 +173,7 @@ namespace LorleRen.MiriRex.Addins
                     // Set the registry in the application variable
                     GS.RegistryHandler.Set(FileKey, cameraCaptureDialog1.DefaultFileName);
                     GS.RegistryHandler.Set(RegistryKey, 0);
+                    savedFileWithPath = newfilename;
                     
                     break;
             }
@@ -183,7 +183,7 @@ namespace LorleRen.MiriRex.Addins
         }
         private static void ShowNoCameraErrorMessage()
         {
-            MessageBox.Show(GS.Translator.Translate("Addins.PhotoAddin.Errors.ThereIsNoCamera ", "There is no camera", null).ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+            MessageBox.Show(GS.Translator.Translate("Addins.PhotoAddin.Errors.ThereIsNoCamera ", NoCameraErrorMessage, null).ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
             GS.Logger.Add("Unsupported device for photo addin", LogLevel.CriticalError);
         }
         private static void ShowErrorMessage(Exception exc)

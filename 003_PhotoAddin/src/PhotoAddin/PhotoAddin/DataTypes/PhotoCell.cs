@@ -2,9 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using LorleRen.MiriRex.RenderHelper;
 using LorleRen.MiriRex.MvInterface;
-using LorleRen.MiriRex.DSI.Utils; 
 
 namespace LorleRen.MiriRex.Addins.DataTypes
 {
