@@ -100,7 +100,7 @@ namespace LorleRen.MiriRex.Addins.DataTypes
         public object Value
         {
             get { return this.fileName; }
-            set { FileName = (string)value; }
+            set { FileName = value as string; }
         }
 
         #endregion
