@@ -195,6 +195,57 @@ namespace SBIDEA
 			return Result;
 		}
 
+		/// <summary>
+		/// Initializes CBC encryption: expands the key and keeps the initialization vector
+		/// </summary>
+		public static void InitializeEncryptionCBC(ref TIDEAContext Context, byte[] Key, byte[] InitVector)
+		{
+			ExpandKeyForEncryption(Key, out Context.ExpandedKey);
+			Context.Vector = new byte[TIDEABufferSize];
+			Context.Tail = new byte[TIDEABufferSize];
+			Context.TailLen = 0;
+			SBUtils.__Global.Move(InitVector, 0, Context.Vector, 0, TIDEABufferSize);
+		}
+
+		/// <summary>
+		/// Encrypts (or, with a decryption key, decrypts) one 8-byte block
+		/// </summary>
+		public static void Encrypt(byte[] InBuf, ushort[] Key, out byte[] OutBuf)
+		{
+			ushort X1 = (ushort) (InBuf[0] << 8 | InBuf[1]);
+			ushort X2 = (ushort) (InBuf[2] << 8 | InBuf[3]);
+			ushort X3 = (ushort) (InBuf[4] << 8 | InBuf[5]);
+			ushort X4 = (ushort) (InBuf[6] << 8 | InBuf[7]);
+			ushort S2, S3;
+			int K = 0;
+
+			for (int R = 0; R < 8; R++)
+			{
+				X1 = Multiply(X1, Key[K++]);
+				X2 += Key[K++];
+				X3 += Key[K++];
+				X4 = Multiply(X4, Key[K++]);
+				S3 = X3;
+				X3 ^= X1;
+				X3 = Multiply(X3, Key[K++]);
+				S2 = X2;
+				X2 ^= X4;
+				X2 += X3;
+				X2 = Multiply(X2, Key[K++]);
+				X3 += X2;
+				X1 ^= X2;
+				X4 ^= X3;
+				X2 ^= S3;
+				X3 ^= S2;
+			}
+			X1 = Multiply(X1, Key[K++]);
+			X3 += Key[K++];
+			X2 += Key[K++];
+			X4 = Multiply(X4, Key[K]);
+			OutBuf = new byte[] { (byte) (X1 >> 8), (byte) X1, (byte) (X3 >> 8), (byte) X3,
+				(byte) (X2 >> 8), (byte) X2, (byte) (X4 >> 8), (byte) X4 };
+		}
+
 		internal static ushort Multiply(ushort X, ushort Y)
 		{
 			ushort Lo = 0;

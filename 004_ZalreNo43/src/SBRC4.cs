@@ -38,6 +38,26 @@ namespace SBRC4
 	public class __Global
 	{
 		/// <summary>
+		/// Key scheduling: the initial permutation of the state for Key
+		/// </summary>
+		internal static void ExpandKey(byte[] Key, out byte[] S256)
+		{
+			S256 = new byte[256];
+			int I;
+			byte J = 0;
+			byte Temp;
+			for (I = 0; I < 256; I++)
+				S256[I] = (byte)I;
+			for (I = 0; I < 256; I++)
+			{
+				J = (byte)(J + S256[I] + Key[I % Key.Length]);
+				Temp = S256[I];
+				S256[I] = S256[J];
+				S256[J] = Temp;
+			}
+		}
+
+		/// <summary>
 		///  Cipher preprocessing
 		/// </summary>
 		/// <param name="Context">Encryption context</param>

@@ -94,4 +94,68 @@ namespace SBWinCrypt
 		/// </summary>
 		public System.IntPtr pvHashEncryptionAuxInfo;
 	}
+
+	/// <summary>
+	/// Arbitrary array of bytes (CRYPT_INTEGER_BLOB, CRYPT_ATTR_BLOB and the other blob types)
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential)]
+	public struct CRYPTOAPI_BLOB
+	{
+		public uint cbData;
+		public IntPtr pbData;
+	}
+
+	/// <summary>
+	/// Attribute: object identifier and its encoded values
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Ansi)]
+	public struct _CRYPT_ATTRIBUTE
+	{
+		public string pszObjId;
+		public uint cValue;
+		public IntPtr rgValue;
+	}
+
+	/// <summary>
+	/// Algorithm supported by a cryptographic service provider
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Ansi)]
+	public struct _PROV_ENUMALGS
+	{
+		public uint aiAlgid;
+		public uint dwBitLen;
+		public uint dwNameLen;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=20)]
+		public string szName;
+	}
+
+	/// <summary>
+	/// Object identifier and the address of the function installed for it
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Ansi)]
+	public struct _CRYPT_OID_FUNC_ENTRY
+	{
+		public string pszOID;
+		public IntPtr pvFuncAddr;
+	}
+
+	/// <summary>
+	/// Key container and provider of a certificate's private key
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
+	public struct _CRYPT_KEY_PROV_INFO
+	{
+		public string pwszContainerName;
+		public string pwszProvName;
+		public uint dwProvType;
+		public uint dwFlags;
+		public uint cProvParam;
+		public IntPtr rgProvParam;
+		public uint dwKeySpec;
+	}
+
+	/// <summary>
+	/// Callback for each system store found by CertEnumSystemStore
+	/// </summary>
+	public delegate bool PFN_CERT_ENUM_SYSTEM_STORE(IntPtr pvSystemStore, uint dwFlags, ref _CERT_SYSTEM_STORE_INFO pStoreInfo, IntPtr pvReserved, IntPtr pvArg);
 }

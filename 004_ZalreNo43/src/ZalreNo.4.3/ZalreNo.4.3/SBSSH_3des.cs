@@ -13,19 +13,20 @@ namespace SBSSH3DES
 		{
 			bool Result = true;
 			OutSize = (InBuffer != null) ? (uint)InBuffer.Length : 0;
+			byte[] InputData = new byte[OutSize];
 			if (!SBDES.__Global.EncryptCBC(ref Context.Context1, InBuffer, ref OutBuffer, ref OutSize))
 			{
 				Result = false;
 				return Result;
 			}
 			
-			if (! SBDES.__Global.DecryptCBC(ref Context.Context2, OutBuffer, ref InBuffer, ref OutSize))
+			if (! SBDES.__Global.DecryptCBC(ref Context.Context2, OutBuffer, ref InputData, ref OutSize))
 			{
 				Result = false;
 				return Result;
 			}
 			
-			if (! SBDES.__Global.EncryptCBC(ref Context.Context3, InBuffer, ref OutBuffer, ref OutSize))
+			if (! SBDES.__Global.EncryptCBC(ref Context.Context3, InputData, ref OutBuffer, ref OutSize))
 			{
 				Result = false;
 				return Result;
