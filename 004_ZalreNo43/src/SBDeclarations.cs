@@ -95,8 +95,26 @@ namespace SBZUncompressUnit
 
 namespace SBZCompressUnit
 {
+	/// <summary>
+	/// Deflate stream state (deflate.h); only what deflateInit2_ sets up
+	/// </summary>
 	public class internal_state_s
 	{
+		public SBZCommonUnit.TZStreamRec strm; /* pointer back to this zlib stream */
+		public int status; /* as the name implies */
+		public byte[] pending_buf; /* output still pending */
+		public int pending; /* nb of bytes in the pending buffer */
+		public int wrap; /* bit 0 true for zlib, bit 1 true for gzip */
+		public int last_flush; /* value of flush param for previous deflate call */
+		public int w_size, w_bits, w_mask; /* LZ77 window size, log2, mask */
+		public byte[] window; /* sliding window */
+		public ushort[] prev; /* link to older string with same hash index */
+		public ushort[] head; /* heads of the hash chains or NIL */
+		public int hash_size, hash_bits, hash_mask, hash_shift;
+		public int lit_bufsize; /* size of match buffer for literals/lengths */
+		public int level; /* compression level (1..9) */
+		public int strategy; /* favor or force Huffman coding */
+		public byte method; /* STORED (for zip only) or DEFLATED */
 	}
 
 	public delegate int compress_func(internal_state_s s, int flush);

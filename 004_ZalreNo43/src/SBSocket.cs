@@ -108,19 +108,4 @@ namespace SBSocket
 		
 		internal static int LastNetError = 0;
 	}
-
-	/// <summary>
-	/// Raised by TElSocket when an operation does not suit the socket's state
-	/// </summary>
-	public class EElSocketError : System.Exception
-	{
-		public EElSocketError(string Message) : base(Message)
-		{
-		}
-	}
-
-	/// <summary>
-	/// Called by TElSocket.AsyncConnectEx when the secondary socket is ready
-	/// </summary>
-	public delegate void TElSocketSecondaryEvent(object Sender, TElSocket SecondarySocket, int SecSection, ref bool ShouldBreak);
 }

@@ -15,35 +15,6 @@ namespace SBZCompressUnit
 		public compress_func func;
 	}
 
-	public enum block_state
-	{
-		need_more, block_done, finish_started, finish_done
-	}
-
-	public delegate block_state compress_func(internal_state_s s, int flush);
-
-	/// <summary>
-	/// Deflate stream state (deflate.h); only what deflateInit2_ sets up
-	/// </summary>
-	public class internal_state_s
-	{
-		public TZStreamRec strm; /* pointer back to this zlib stream */
-		public int status; /* as the name implies */
-		public byte[] pending_buf; /* output still pending */
-		public int pending; /* nb of bytes in the pending buffer */
-		public int wrap; /* bit 0 true for zlib, bit 1 true for gzip */
-		public int last_flush; /* value of flush param for previous deflate call */
-		public int w_size, w_bits, w_mask; /* LZ77 window size, log2, mask */
-		public byte[] window; /* sliding window */
-		public ushort[] prev; /* link to older string with same hash index */
-		public ushort[] head; /* heads of the hash chains or NIL */
-		public int hash_size, hash_bits, hash_mask, hash_shift;
-		public int lit_bufsize; /* size of match buffer for literals/lengths */
-		public int level; /* compression level (1..9) */
-		public int strategy; /* favor or force Huffman coding */
-		public byte method; /* STORED (for zip only) or DEFLATED */
-	}
-
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public class __Global
 	{

@@ -52,20 +52,5 @@ public struct TAESContext192
     public int BytesLeft;
 }
 
-/// <summary>
-/// Keeps AES encryption context for 128-bit cipher.
-/// </summary>
-public struct TAESContext128
-{
-    public uint[] ExpandedKey;
-    // vector
-    public byte[] Vector;
-    // tail
-    public byte[] Tail;
-    public uint TailLen;
-    // bytes left from the previous run
-    public int BytesLeft;
-}
-
 
 } // namespace
