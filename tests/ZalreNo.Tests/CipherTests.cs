@@ -246,5 +246,44 @@ namespace ZalreNo.Tests
 			SBRC4.__Global.Encrypt(ref C, new byte[16], ref B, 16);
 			Assert.Equal(H(Stream), A.Concat(B).ToArray());
 		}
+
+		// NESSIE set 1 vector 0 (key 80 00.., zero block; NESSIE byte order); the ECB functions are internal
+		[Theory]
+		[InlineData("80000000000000000000000000000000", "264e5481eff42a4606abda06c0bfda3d")]
+		[InlineData("8000000000000000000000000000000000000000000000000000000000000000", "a223aa1288463c0e2be38ebd825616c0")]
+		public void SerpentMatchesNessieVectors(string Key, string Cipher)
+		{
+			var T = typeof(SBSerpent.__Global);
+			var Flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+			uint[,] Expanded = null;
+			SBSerpent.__Global.ExpandKeyForEncryption(H(Key), ref Expanded);
+			byte[] Out = new byte[16], Back = new byte[16];
+			T.GetMethod("EncryptBlockECB", Flags).Invoke(null, new object[] { new byte[16], Out, Expanded });
+			Assert.Equal(H(Cipher), Out);
+			T.GetMethod("DecryptBlockECB", Flags).Invoke(null, new object[] { Out, Back, Expanded });
+			Assert.Equal(new byte[16], Back);
+		}
+
+		// Twofish paper's vectors (zero block), ECB both ways, and CBC decryption
+		[Theory]
+		[InlineData("00000000000000000000000000000000", "9f589f5cf6122c32b6bfec2f2ae8c35a")]
+		[InlineData("0123456789abcdeffedcba98765432100011223344556677", "cfd1d2e5a9be9cdf501f13b892bd2248")]
+		[InlineData("0123456789abcdeffedcba987654321000112233445566778899aabbccddeeff", "37527be0052334b89f0cfccae87cfa20")]
+		public void TwofishMatchesReferenceVectors(string Key, string Cipher)
+		{
+			var C = new SBTwofish.TTwofishContext();
+			SBTwofish.__Global.InitializeEncryptionCBC(ref C, H(Key), new byte[16]);
+			byte[] Out = new byte[16], Back = new byte[16];
+			uint Size = 16;
+			Assert.True(SBTwofish.__Global.EncryptECB(ref C, new byte[16], ref Out, ref Size));
+			Assert.Equal(H(Cipher), Out);
+			Assert.True(SBTwofish.__Global.DecryptECB(ref C, Out, ref Back, ref Size));
+			Assert.Equal(new byte[16], Back);
+
+			byte[] IV = Random(16, 9), Plain = new byte[16];
+			SBTwofish.__Global.InitializeDecryptionCBC(ref C, H(Key), IV);
+			SBTwofish.__Global.DecryptCBC(ref C, Out, 16, Plain, ref Size);
+			Assert.Equal(IV, Plain);
+		}
 	}
 }
