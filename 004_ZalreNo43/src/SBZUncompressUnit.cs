@@ -17,4 +17,9 @@ namespace SBZUncompressUnit
 			val = aVal;
 		}
 	}
+
+	public enum codetype
+	{
+		CODES, LENS, DISTS
+	}
 }
