@@ -76,11 +76,6 @@ namespace SBUtils
 			Array.Resize(ref Arr, Length);
 		}
 
-		public static void SetLength(ref string S, int Length)
-		{
-			S = (S ?? "").PadRight(Length, '\0').Substring(0, Length);
-		}
-
 		// Fills Count elements from StartIndex with Value
 		public static void FillChar(Array Dest, int Count, byte Value, int StartIndex)
 		{

@@ -2092,16 +2092,16 @@ namespace SBMath
             LSub(P, A, ref Y);
 
             Shift = 0;
-            I = Y.Length;
+            I = 1;
             IsDone = false;
             while(true) {
-                if (!(I > 0))
+                if (!(I <= Y.Length))
                 {
                     break;
                 }
 
                 Tmp = Y.Digits[I - 1];
-                for (J = 0; J <= 7; J++)
+                for (J = 0; J <= 31; J++)
                 {
                     if ((Tmp & 1) == 1)
                     {
@@ -2118,7 +2118,7 @@ namespace SBMath
                     break;
                 }
 
-                I = I - 1;
+                I = I + 1;
             }
 
             LShrNum(Y, ref C, (UInt32)Shift);
@@ -2130,7 +2130,7 @@ namespace SBMath
                 }
 
                 while(true) {
-                    R.Length = (int)SBUtils.__Global.SBRndGenerate((UInt32)(P.Length - 1));
+                    R.Length = (int)SBUtils.__Global.SBRndGenerate((UInt32)(P.Length - 1)) + 1;
                     if (R.Length > 0)
                     {
                         break;

@@ -107,6 +107,7 @@ namespace ZalreNo.Tests
 		public void PrimalityMatchesKnownNumbers(string Number, bool Prime)
 		{
 			Assert.Equal(Prime, M.LIsPrime(L(BigInteger.Parse(Number))));
+			Assert.Equal(Prime, M.LIsPrimeEx(L(BigInteger.Parse(Number))));
 		}
 
 		[Theory]
@@ -122,6 +123,11 @@ namespace ZalreNo.Tests
 				Assert.True(V >> (Digits * 32 - 2) == 3);
 			foreach (int Base in new[] { 2, 3, 5, 7, 11, 13 })
 				Assert.Equal(BigInteger.One, BigInteger.ModPow(Base, V - 1, V));
+			for (int I = 0; I < 20; I++)
+			{
+				M.LGenPrime(P, Digits, ForRSA);
+				Assert.True(M.LIsPrimeEx(P), M.LToStr(P));
+			}
 		}
 
 		// RFC 6229, 64-bit key 0102030405060708, keystream at offset 0
