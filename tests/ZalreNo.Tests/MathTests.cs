@@ -152,6 +152,7 @@ namespace ZalreNo.Tests
 			SBUtils.__Global.LIntToPointer(V, ref Out, ref Size);
 			Assert.Equal(8, Size);
 			Assert.Equal(new byte[] { 0, 0, 1, 2, 3, 4, 5, 6 }, Out);
+			Assert.Equal(Convert.ToBase64String(Out), M.LToBase64(V));
 		}
 	}
 }
