@@ -62,7 +62,10 @@ namespace LorleRen.MiriRex.Core
 
             ConfigSelector selector = new ConfigSelector(configNames);
             if (selector.NeedToShow)
+            {
+                selector.Size = Screen.PrimaryScreen.WorkingArea.Size;
                 selector.ShowDialog();
+            }
             if (selector.Exit)
                 return false;
             LoginSettings.ConfigName = selector.ConfigName;

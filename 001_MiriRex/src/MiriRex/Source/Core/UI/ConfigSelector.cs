@@ -451,7 +451,7 @@ namespace LorleRen.MiriRex.Core.UI
     {
       if (!this.exit)
       {
-        if (this.needFillUserName || this.ctrUserName.Text == "")
+        if (Controls.Contains(ctrUserName) && (this.needFillUserName || this.ctrUserName.Text == ""))
         {
           ctrUserName.Text = Translator.ToLanguage("Core.Login.Message.TypeUserName", "Type user name", null).ToString();
           ctrUserName.SelectAll();
