@@ -177,7 +177,8 @@ namespace LorleRen.MiriRex.Core
                 return null;
             foreach (string extension in extensions)
             {
-                string file = LoginSettings.CoreDir + @"\" + dir + @"\" + name + extension;
+                // GDI+ opens the file itself: the path in this system's form
+                string file = Path.Combine(LoginSettings.CoreDir, dir.Replace('\\', Path.DirectorySeparatorChar), name + extension);
                 if (File.Exists(file))
                     return file;
             }

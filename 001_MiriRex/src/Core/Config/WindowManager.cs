@@ -81,6 +81,7 @@ namespace LorleRen.MiriRex.Core.Config
                     { 
                         statusButtons.BackImage = (control as StdPanel).BackImage;
                     }
+                    Controls.Add(statusButtons);
                 }
                 control.Dock = DockStyle.Fill;
             }
