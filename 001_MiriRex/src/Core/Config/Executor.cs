@@ -112,7 +112,7 @@ namespace LorleRen.MiriRex.Core.Config
             Control window = Program.globalState.WindowManager.ActualWindow;
             ContextMenu menu = new ContextMenu();
             AddPopUpItems(menu.MenuItems, popUp);
-            menu.Show(window, Program.LastMousePosition);
+            menu.Show(window, window.PointToClient(Control.MousePosition));
         }
 
         private void AddPopUpItems(Menu.MenuItemCollection items, PopUp popUp)
