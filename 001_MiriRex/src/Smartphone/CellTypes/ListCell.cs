@@ -1,8 +1,7 @@
 using System;
 using LorleRen.MiriRex.MvInterface;
-using LorleRen.MiriRex.MvInterface.GS;
+using static LorleRen.MiriRex.MvInterface.GS;
 using System.Windows.Forms;
-using System.Windows.Forms.DataGrid;
 using System.Drawing;
 using LorleRen.MiriRex.StdLib.DataTypes.Combo;
 using LorleRen.MiriRex.Core;
@@ -102,7 +101,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
                 {
                     value1 = value;
 
-                    if (value == null)
+                    if (value == null || value is DBNull)
                     {
                         this.value = null;
                     }
@@ -291,8 +290,9 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
                 
                 foreach (Object obj in (FieldType as MiriRex.StdLib.DataTypes.Combo.DataType).pairs.Keys)
                 {
-                    (editor1 as ComboBox).Items.Add(new ComboItem(Convert.ToInt32(obj),
+                    int index = (editor1 as ComboBox).Items.Add(new ComboItem(Convert.ToInt32(obj),
                     ((FieldType as MiriRex.StdLib.DataTypes.Combo.DataType).pairs[obj])));
+                    if (Convert.ToInt32(obj) == value) (editor1 as ComboBox).SelectedIndex = index;
 
 
                 }
@@ -366,7 +366,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
         {
             get
             {
-                return value.ToString();
+                return value == null ? "NULL" : value.ToString();
             }
         }
 
