@@ -1001,7 +1001,7 @@ namespace SBSocket
 			try {
 				if (WaitTime == 0)
 				{
-					result = (FSocket.Available > 0);
+					result = FSocket.Poll(0, SelectMode.SelectWrite);
 				} 
 				else if (FSocket.Available == 0) 
 				{
@@ -1145,8 +1145,8 @@ namespace SBSocket
 				
 				FSocket.Close();
 				FSocket = ASock;
-				FRemoteAddress = ((IPEndPoint)FSocket.LocalEndPoint).Address.ToString();
-				FRemotePort = ((IPEndPoint)FSocket.LocalEndPoint).Port;
+				FRemoteAddress = ((IPEndPoint)FSocket.RemoteEndPoint).Address.ToString();
+				FRemotePort = ((IPEndPoint)FSocket.RemoteEndPoint).Port;
 				result = 0;
 
 			} catch (SocketException e) { 
@@ -1191,8 +1191,8 @@ namespace SBSocket
 						Socket.FState = SST_CONNECTED;
 										   
 						Socket.FSocket = ASock;
-						Socket.FRemoteAddress = ((IPEndPoint)FSocket.LocalEndPoint).Address.ToString();
-						Socket.FRemotePort = ((IPEndPoint)FSocket.LocalEndPoint).Port;
+						Socket.FRemoteAddress = ((IPEndPoint)ASock.RemoteEndPoint).Address.ToString();
+						Socket.FRemotePort = ((IPEndPoint)ASock.RemoteEndPoint).Port;
 			}
 		} 
 
@@ -1210,6 +1210,7 @@ namespace SBSocket
 			
 			int TimedOut = 0;
 			int ConnectResult = 0;
+			int Started = Environment.TickCount;
 
 			Result = 0;
 			while (true)
@@ -1230,7 +1231,8 @@ namespace SBSocket
 
 				try 
 				{
-					Socket.Select(rFD, wFD, eFD, Timeout - TimedOut);
+					Socket.Select(rFD, wFD, eFD, Math.Max(0, Timeout - TimedOut) * 1000);
+					TimedOut = Environment.TickCount - Started;
 					Result = rFD.Count + wFD.Count + eFD.Count;
 				}
 				catch (SocketException e) 
@@ -1281,7 +1283,11 @@ namespace SBSocket
 					}
 					
 					// okay, now lets check our connection status
-					if (dw(FSocket, wFD)) break;
+					if (dw(FSocket, wFD))
+					{
+						SpinWait.SpinUntil(() => FState == SST_CONNECTED, 1000); // OnSocketConnectCallback marks the connection
+						break;
+					}
 				}
 				else if (Result == -1)
 				{
