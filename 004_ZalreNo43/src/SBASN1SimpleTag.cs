@@ -57,7 +57,7 @@ namespace SBASN1Tree
         }
 
         /// <summary>
-        /// The tag content (for INTEGER: big-endian bytes; for BIT STRING: the unused-bits byte first).
+        /// The tag content (INTEGER: big-endian bytes; BIT STRING: the unused-bits byte first).
         /// </summary>
         public byte[] Content { get { return FContent; } set { FContent = value; } }
     }

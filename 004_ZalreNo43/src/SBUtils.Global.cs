@@ -76,11 +76,6 @@ namespace SBUtils
 			Array.Resize(ref Arr, Length);
 		}
 
-		public static void SetLength(ref string S, int Length)
-		{
-			S = (S ?? "").PadRight(Length, '\0').Substring(0, Length);
-		}
-
 		// Fills Count elements from StartIndex with Value
 		public static void FillChar(Array Dest, int Count, byte Value, int StartIndex)
 		{
@@ -169,7 +164,8 @@ namespace SBUtils
 
 		public static char[] ByteArrayToCharArray(byte[] B)
 		{
-			return StringOfBytes(B).ToCharArray();
+			// byte per char; not through StringOfBytes, whose string conversion calls back here
+			return B == null ? new char[0] : Array.ConvertAll(B, b => (char)b);
 		}
 
 		public static byte[] GetByteArrayFromByte(byte Value)
