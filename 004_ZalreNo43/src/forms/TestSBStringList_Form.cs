@@ -282,7 +282,8 @@ namespace SBStringList
 		}
 		public override object Clone()
 		{
-			TElStringList t = base.Clone() as TElStringList;
+			TElStringList t = new TElStringList();
+			t.AddRange(this);
 			t.fObjects = fObjects.Clone() as ArrayList;
 			object result = t;
 			return result;
@@ -447,7 +448,7 @@ namespace SBStringList
 		}
 		public int LastIndexOf(string Value)
 		{
-			int result = LastIndexOf(Value, Count - 1, Count);
+			int result = LastIndexOf(Value, 0, Count);
 			return result;
 		}
 		public int LastIndexOf(string Value, int StartIndex)
