@@ -285,5 +285,69 @@ namespace ZalreNo.Tests
 			SBTwofish.__Global.DecryptCBC(ref C, Out, 16, Plain, ref Size);
 			Assert.Equal(IV, Plain);
 		}
+
+		// RFC 2268 section 6: RC2-CBC parameters, the version standing for the effective key bits
+		[Theory]
+		[InlineData(40, "300e020200a004080001020304050607")]
+		[InlineData(64, "300d0201780408" + "0001020304050607")]
+		[InlineData(128, "300d02013a0408" + "0001020304050607")]
+		[InlineData(32, "300a0408" + "0001020304050607")]
+		[InlineData(512, "300e0202020004080001020304050607")]
+		public void Rc2ParametersRoundTrip(int KeyBits, string Der)
+		{
+			byte[] IV = H("0001020304050607"), Params = null, ReadIV = null;
+			SBRC2.__Global.WriteASN1Params(IV, KeyBits, ref Params);
+			Assert.Equal(H(Der), Params);
+			int ReadBits = 0;
+			Assert.True(SBRC2.__Global.ParseASN1Params(Params, ref ReadIV, ref ReadBits));
+			Assert.Equal(KeyBits, ReadBits);
+			Assert.Equal(IV, ReadIV);
+		}
+
+		[Fact]
+		public void Rc2ParametersRefuseUnknownVersion()
+		{
+			byte[] IV = null;
+			int Bits = 0;
+			Assert.False(SBRC2.__Global.ParseASN1Params(H("300d0201070408" + "0001020304050607"), ref IV, ref Bits));
+		}
+
+		// byte-wise CFB with full-block feedback: the first block is P xor E(IV), then each cipher block is fed back
+		[Fact]
+		public void BlowfishAndIdeaCfbFeedBackWholeBlocks()
+		{
+			byte[] Key = H("0123456789abcdeff0e1d2c3b4a59687"), IV = H("fedcba9876543210"), Plain = Random(21, 8);
+			var C = new SBBlowfish.TSBBlowfishContext();
+			SBBlowfish.__Global.InitializeCFB8(ref C, Key, IV);
+			byte[] Out = new byte[21], Back = new byte[21];
+			uint Size = 21;
+			Assert.True(SBBlowfish.__Global.EncryptCFB8(ref C, Plain, ref Out, ref Size));
+			var E = new SBBlowfish.TSBBlowfishContext();
+			SBBlowfish.__Global.Initialize(ref E, Key);
+			byte[] Block = IV;
+			for (int i = 0; i < 21; i += 8)
+			{
+				byte[] Ks = new byte[8];
+				uint EcbSize = 8;
+				SBBlowfish.__Global.EncryptECB(ref E, Block, ref Ks, ref EcbSize);
+				for (int j = i; j < Math.Min(i + 8, 21); j++)
+					Assert.Equal(Plain[j] ^ Ks[j - i], Out[j]);
+				Block = Out.Skip(i).Take(8).ToArray();
+			}
+			SBBlowfish.__Global.InitializeCFB8(ref C, Key, IV);
+			Assert.True(SBBlowfish.__Global.DecryptCFB8(ref C, Out, ref Back, ref Size));
+			Assert.Equal(Plain, Back);
+
+			byte[] IdeaKey = H("00010002000300040005000600070008"), IdeaPlain = Random(16, 10), IdeaOut = new byte[16], Ks0, Ks1;
+			var I = new SBIDEA.TIDEAContext();
+			SBIDEA.__Global.InitializeEncryptionCFB(ref I, IdeaKey, IV);
+			Size = 16;
+			Assert.True(SBIDEA.__Global.EncryptCFB(ref I, IdeaPlain, ref IdeaOut, ref Size));
+			ushort[] Ek;
+			SBIDEA.__Global.ExpandKeyForEncryption(IdeaKey, out Ek);
+			SBIDEA.__Global.Encrypt(IV, Ek, out Ks0);
+			SBIDEA.__Global.Encrypt(IdeaOut.Take(8).ToArray(), Ek, out Ks1);
+			Assert.Equal(Ks0.Concat(Ks1).Select((K, j) => (byte)(K ^ IdeaPlain[j])).ToArray(), IdeaOut);
+		}
 	}
 }
