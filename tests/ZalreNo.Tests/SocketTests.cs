@@ -199,8 +199,8 @@ namespace ZalreNo.Tests
 		public void ConnectsThroughSocks(string Kind, int Version, string User, string Password)
 		{
 			int Port = Kind == "microsocks"
-				? StartProxy("microsocks", "-i 127.0.0.1 -p PORT -u bob -P pw", null)
-				: StartProxy("danted", "-f CONF", Dante);
+				? StartProxy("/usr/bin/microsocks", "-i 127.0.0.1 -p PORT -u bob -P pw", null)
+				: StartProxy("/usr/sbin/danted", "-f CONF", Dante);
 			var C = Client("127.0.0.1", EchoPort);
 			C.UseSocks = true;
 			C.SocksServer = "127.0.0.1";
@@ -230,7 +230,7 @@ namespace ZalreNo.Tests
 		[InlineData("wrong", -1)]
 		public void ConnectsThroughHttpConnectTunnel(string Password, int Expected)
 		{
-			int Port = StartProxy("tinyproxy", "-d -c CONF", Tiny);
+			int Port = StartProxy("/usr/bin/tinyproxy", "-d -c CONF", Tiny);
 			var C = Client("127.0.0.1", EchoPort);
 			C.UseWebTunneling = true;
 			C.WebTunnelAddress = "127.0.0.1";
