@@ -270,5 +270,26 @@ namespace ZalreNo.Tests
 			Assert.InRange(Clock.ElapsedMilliseconds, 900, 10000);
 			Full.Close();
 		}
+
+		// a secondary socket with data to read raises the event before the connection is looked at; the handler can stop it
+		[Fact]
+		public void AsyncConnectExRaisesTheSecondaryEvent()
+		{
+			var Secondary = Client("127.0.0.1", EchoPort);
+			Assert.Equal(0, Secondary.Connect(2000));
+			int Sent = 0, Calls = 0, Section = -1;
+			Secondary.Send(new byte[] { 1 }, 0, 1, ref Sent);
+			Assert.True(Secondary.CanReceive(2000));
+			var C = Client("127.0.0.1", EchoPort);
+			int Result = C.AsyncConnectEx(2000, Secondary, false, true, (object Sender, TElSocket S, int SecSection, ref bool ShouldBreak) =>
+			{
+				Calls++;
+				Section = SecSection;
+				ShouldBreak = true;
+			});
+			Assert.Equal(-1, Result);
+			Assert.Equal(1, Calls);
+			Assert.Equal(0, Section);
+		}
 	}
 }
