@@ -199,8 +199,8 @@ namespace ZalreNo.Tests
 		public void ConnectsThroughSocks(string Kind, int Version, string User, string Password)
 		{
 			int Port = Kind == "microsocks"
-				? StartProxy("microsocks", "-i 127.0.0.1 -p PORT -u bob -P pw", null)
-				: StartProxy("danted", "-f CONF", Dante);
+				? StartProxy("/usr/bin/microsocks", "-i 127.0.0.1 -p PORT -u bob -P pw", null)
+				: StartProxy("/usr/sbin/danted", "-f CONF", Dante);
 			var C = Client("127.0.0.1", EchoPort);
 			C.UseSocks = true;
 			C.SocksServer = "127.0.0.1";
@@ -230,7 +230,7 @@ namespace ZalreNo.Tests
 		[InlineData("wrong", -1)]
 		public void ConnectsThroughHttpConnectTunnel(string Password, int Expected)
 		{
-			int Port = StartProxy("tinyproxy", "-d -c CONF", Tiny);
+			int Port = StartProxy("/usr/bin/tinyproxy", "-d -c CONF", Tiny);
 			var C = Client("127.0.0.1", EchoPort);
 			C.UseWebTunneling = true;
 			C.WebTunnelAddress = "127.0.0.1";
@@ -269,6 +269,27 @@ namespace ZalreNo.Tests
 			Assert.Equal(10060, T.AsyncConnectEx(1000, new TElSocket(), false, false, null));
 			Assert.InRange(Clock.ElapsedMilliseconds, 900, 10000);
 			Full.Close();
+		}
+
+		// a secondary socket with data to read raises the event before the connection is looked at; the handler can stop it
+		[Fact]
+		public void AsyncConnectExRaisesTheSecondaryEvent()
+		{
+			var Secondary = Client("127.0.0.1", EchoPort);
+			Assert.Equal(0, Secondary.Connect(2000));
+			int Sent = 0, Calls = 0, Section = -1;
+			Secondary.Send(new byte[] { 1 }, 0, 1, ref Sent);
+			Assert.True(Secondary.CanReceive(2000));
+			var C = Client("127.0.0.1", EchoPort);
+			int Result = C.AsyncConnectEx(2000, Secondary, false, true, (object Sender, TElSocket S, int SecSection, ref bool ShouldBreak) =>
+			{
+				Calls++;
+				Section = SecSection;
+				ShouldBreak = true;
+			});
+			Assert.Equal(-1, Result);
+			Assert.Equal(1, Calls);
+			Assert.Equal(0, Section);
 		}
 	}
 }
