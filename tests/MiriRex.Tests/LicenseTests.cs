@@ -18,7 +18,7 @@ namespace MiriRex.Tests
     /// configuration. Each test writes the licence it needs (never shipped); the licence server is the
     /// refusing stand-in.
     /// </summary>
-    [Collection("MiriRex program")]
+    [Collection("Program")]
     public class LicenseTests : IClassFixture<LicenseTests.Cleanup>
     {
         /// <summary>Stops the licence server stand-in after the last test.</summary>
