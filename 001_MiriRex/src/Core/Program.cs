@@ -63,7 +63,10 @@ namespace LorleRen.MiriRex.Core
 
             ConfigSelector selector = new ConfigSelector(configNames);
             if (selector.NeedToShow)
+            {
+                selector.Size = Screen.PrimaryScreen.WorkingArea.Size;
                 selector.ShowDialog();
+            }
             if (selector.Exit)
                 return false;
             LoginSettings.ConfigName = selector.ConfigName;
@@ -197,7 +200,8 @@ namespace LorleRen.MiriRex.Core
                 return null;
             foreach (string extension in extensions)
             {
-                string file = LoginSettings.CoreDir + @"\" + dir + @"\" + name + extension;
+                // GDI+ opens the file itself: the path in this system's form
+                string file = Path.Combine(LoginSettings.CoreDir, dir.Replace('\\', Path.DirectorySeparatorChar), name + extension);
                 if (File.Exists(file))
                     return file;
             }
