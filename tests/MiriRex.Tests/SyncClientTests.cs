@@ -18,7 +18,7 @@ namespace MiriRex.Tests
 	/// The sync jobs through SyncClient, on the sample configuration loaded by Program, against the sync server
 	/// stand-in started on free loopback ports (plain and TLS) with its sample data.
 	/// </summary>
-	[Collection("Program")]
+	[Collection("MiriRex program")]
 	public class SyncClientTests : IDisposable
 	{
 		private class State : GS
@@ -42,11 +42,11 @@ namespace MiriRex.Tests
 			{
 				string dir = Path.Combine(Path.GetTempPath(), "mirirex-sync-" + Guid.NewGuid().ToString("N"));
 				Copy(Path.Combine(bin, "InventorIX"), Path.Combine(dir, "InventorIX"));
-				Copy(Path.Combine(bin, "Sync"), Path.Combine(dir, "Sync"));
 				Assert.True(Program.LoadConfiguration(dir));
 				State.Set(Program.globalState);
 			}
 			coreDir = LoginSettings.CoreDir;
+			Copy(Path.Combine(bin, "Sync"), Path.Combine(coreDir, "Sync"));
 			foreach (string file in Directory.GetFiles(Path.Combine(coreDir, "Sync"), "*.*"))
 				if (!file.EndsWith(".sql"))
 					File.Delete(file);
@@ -87,7 +87,8 @@ namespace MiriRex.Tests
 		{
 			Directory.CreateDirectory(to);
 			foreach (string file in Directory.GetFiles(from))
-				File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+				if (!File.Exists(Path.Combine(to, Path.GetFileName(file))))
+					File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
 			foreach (string dir in Directory.GetDirectories(from))
 				Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
 		}
@@ -143,8 +144,8 @@ namespace MiriRex.Tests
 		public void InitialSyncCreatesTheTablesOfTheServerAndFillsThem()
 		{
 			Status status = InitialSync();
-			Assert.Equal("1:Hammer:3,2:Screwdriver:5", Items(Client));
-			Assert.Equal("items", Client("SELECT Name FROM SyncTables WHERE Id = 10"));
+			Assert.Equal("1:Hammer:3,2:Screwdriver:5,3:Wrench:2", Items(Client));
+			Assert.Equal("items", Client("SELECT Name FROM SyncTables WHERE Id = 100"));
 			Assert.Equal("p", Client("SELECT login FROM SyncClients"));
 			Assert.Equal(18, status.lastSuccessfulStep);
 			Assert.Equal(CheckPoints.None, new Status(coreDir).CheckPoint);
@@ -165,8 +166,8 @@ namespace MiriRex.Tests
 			Status status = Sync(ssl, null, null);
 
 			Assert.Null(status.errorMessage);
-			Assert.Equal("1:Claw hammer:9,7:Drill:2,100:Saw 'XL':1", Items(Server));
-			Assert.Equal("1:Claw hammer:9,7:Drill:2,100:Saw 'XL':1", Items(Client));
+			Assert.Equal("1:Claw hammer:9,3:Wrench:2,7:Drill:2,100:Saw 'XL':1", Items(Server));
+			Assert.Equal("1:Claw hammer:9,3:Wrench:2,7:Drill:2,100:Saw 'XL':1", Items(Client));
 			Server("UPDATE items SET quantity = 0 WHERE id = 100");
 			Sync();
 			Assert.Equal("0", Client("SELECT quantity FROM items WHERE id = 100"));
@@ -250,8 +251,8 @@ namespace MiriRex.Tests
 			InitialSync();
 			Library.Status.server_port = (ushort)port;
 			GS.Executor.RunAction("sync.remote_call", new Dictionary<string, object> { { "id", 1 }, { "name", "Restock" }, { "amount", 10 } });
-			Assert.Equal("1:Hammer:13,2:Screwdriver:15", Items(Server));
-			Assert.Equal("1:Hammer:13,2:Screwdriver:15", Items(Client));
+			Assert.Equal("1:Hammer:13,2:Screwdriver:15,3:Wrench:12", Items(Server));
+			Assert.Equal("1:Hammer:13,2:Screwdriver:15,3:Wrench:12", Items(Client));
 		}
 	}
 }
