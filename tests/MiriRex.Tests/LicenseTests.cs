@@ -21,17 +21,17 @@ namespace MiriRex.Tests
     [Collection("Program")]
     public class LicenseTests : IClassFixture<LicenseTests.Cleanup>
     {
-        /// <summary>Stops the licence server stand-in after the last test.</summary>
+        /// <summary>Stops the licence server stand-in and removes the last test's licence.</summary>
         public class Cleanup : IDisposable
         {
             public void Dispose()
             {
                 if (licenseServer != null && !licenseServer.HasExited)
                     licenseServer.Kill();
+                File.Delete(LicenceFile);
             }
         }
 
-        static string coreDir;
         static Process licenseServer;
         static int licenseServerPort;
         static readonly List<string> licenseServerOutput = new List<string>();
@@ -40,13 +40,16 @@ namespace MiriRex.Tests
 
         public LicenseTests()
         {
-            if (coreDir == null)
+            Sample.Start();
+            LorleRen.MiriRex.SyncConfig.Library.StatusLoad();
+            LorleRen.MiriRex.SyncConfig.Library.Status.server_address = null;   // a new user: no sync settings yet
+            try
             {
-                string dir = Path.Combine(Path.GetTempPath(), "mirirex-license-" + Guid.NewGuid().ToString("N"));
-                CopyDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InventorIX"), Path.Combine(dir, "InventorIX"));
-                Assert.True(Program.LoadConfiguration(dir));
-                coreDir = dir;
                 Program.globalState.DatabaseConnection.ExecuteNonQuery("CREATE TABLE SyncClients ([id] int PRIMARY KEY, [login] nvarchar(50), [password] nvarchar(50), [license] ntext, [name] nvarchar(100))");
+            }
+            catch (LorleRen.MiriRex.MvInterface.Database.SqlCommandException)
+            {
+                // the loaded program's database has it already
             }
             File.Delete(LicenceFile);
             Program.globalState.DatabaseConnection.ExecuteNonQuery("DELETE FROM SyncClients");
@@ -54,18 +57,10 @@ namespace MiriRex.Tests
             Validation.IsMiriRexBlocked = true;
         }
 
+        /// <summary>The licence file where Validation looks for it.</summary>
         static string LicenceFile
         {
-            get { return Path.Combine(Path.Combine(coreDir, "InventorIX"), "license-client.key"); }
-        }
-
-        static void CopyDirectory(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                CopyDirectory(dir, Path.Combine(to, Path.GetFileName(dir)));
+            get { return LoginSettings.ConfigCoreDir + "license-client.key"; }
         }
 
         static string Licence(string version, DateTime modified, DateTime activated, DateTime expires, int interval, int count, int lastCount, string key)
