@@ -53,6 +53,7 @@ namespace LorleRen.MiriRex.StdLib
         // Paints cell (Ovveride)
         protected override void Paint(Graphics g, Rectangle bounds, CurrencyManager source, int rowNum, Brush backBrush, Brush foreBrush, bool alignToRight)
         {
+            if (rowNum >= source.List.Count) return; // Mono's DataGrid paints rows of the list as it was before a change
             IDataHandler FieldValue = PropertyDescriptor.GetValue(source.List[rowNum]) as IDataHandler;
             if (FieldValue != null)
             {

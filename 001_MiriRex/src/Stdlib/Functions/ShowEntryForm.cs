@@ -32,9 +32,12 @@ namespace LorleRen.MiriRex.StdLib.Functions
             if (parameters.ContainsKey("caption"))
                 tableDescriptor.Caption = parameters["caption"].ToString();
 
-            MvRecordEditor dialog = new MvRecordEditor(GetTable(tableDescriptor), tableDescriptor, false);
+            DataRow row = GetTable(tableDescriptor);
+            MvRecordEditor dialog = new MvRecordEditor(row, tableDescriptor, false);
             dialog.Text = tableDescriptor.Caption;
-            dialog.ShowDialog();
+            if (dialog.ShowDialog() == DialogResult.OK)
+                foreach (FieldDescriptor desc in tableDescriptor.Fields)
+                    Program.globalState[tableDescriptor.Name + "." + desc.Name] = (row[desc.Name] as IDataHandler).Value;
         }
 
         private DataRow GetTable(TableDescriptor tableDescpriptor)
