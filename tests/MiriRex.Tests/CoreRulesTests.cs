@@ -109,5 +109,18 @@ namespace MiriRex.Tests
             Assert.Equal("main", items.Pages[0].Name);
             Assert.True(Program.databaseExists);
         }
+
+        [Fact]
+        public void Tables_ConditionOnAnotherFieldMakesItsParent()
+        {
+            // tasks.subcategory: condition "category_id = $[tasks.category]"
+            List<FieldDescriptor> fields = Program.globalState.Tables["tasks"].Fields;
+            FieldDescriptor category = fields.Find(f => f.Name == "category");
+            FieldDescriptor subcategory = fields.Find(f => f.Name == "subcategory");
+
+            Assert.Equal(new[] { subcategory }, category.DependencyChildList);
+            Assert.Equal(new[] { category }, subcategory.DependencyParentList);
+            Assert.Empty(fields.Find(f => f.Name == "priority").DependencyChildList);
+        }
     }
 }
