@@ -16,12 +16,11 @@ namespace MiriRex.Tests
 {
     // The StdLib jobs as the sample configuration joins them: actions by their stdlib.xml names through the
     // Executor, windows shown by the WindowManager, data from the sample database.
-    [Collection("StdLib program")]
     public class StdLibJobTests
     {
         public StdLibJobTests()
         {
-            StdLibProgram.Load();
+            Sample.Start();
             StdLibProgram.ResetTasks();
         }
 

@@ -10,37 +10,9 @@ using Xunit;
 
 namespace MiriRex.Tests
 {
-    [CollectionDefinition("StdLib program", DisableParallelization = true)]
-    public class StdLibProgramCollection
+    // Acting on the windows the StdLib jobs open, on the sample that Sample starts.
+    internal static class StdLibProgram
     {
-    }
-
-    // Loads the sample configuration once, as MiriRex.exe does, in a folder of its own.
-    internal class StdLibProgram : GS
-    {
-        internal static void Load()
-        {
-            if (Program.globalState != null)
-                return;
-            string coreDir = Path.Combine(Path.GetTempPath(), "mirirex-stdlib-" + Guid.NewGuid().ToString("N"));
-            foreach (string dir in new[] { "InventorIX", "DefaultSkins", "files" })
-                Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dir), Path.Combine(coreDir, dir));
-            Assert.True(Program.LoadConfiguration(coreDir));
-            SetGlobalSate(Program.globalState);
-            Program.globalState["appdir"] = coreDir;
-            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                form.Close();
-        }
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-
         // the tasks of the sample SQL again
         internal static void ResetTasks()
         {
