@@ -136,6 +136,7 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
             AutoScroll = true;
 
             this.Resize += new EventHandler(SetupForm_Resize);       
+            SetupForm_Resize(this, EventArgs.Empty);
             ResumeLayout(false);
           
             ControlBox = false;
