@@ -229,6 +229,7 @@ namespace MiriRex.Tests
 			status.server_port = 1;
 			new SyncClient(status, status.password, "").Run();
 			Assert.IsType<NetworkException>(status.Error);
+			Assert.Equal("Failed to connect to server.", new Status(coreDir).errorMessage);
 		}
 
 		[Fact]

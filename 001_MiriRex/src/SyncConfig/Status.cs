@@ -330,9 +330,9 @@ namespace LorleRen.MiriRex.SyncConfig
 
                 if (this.errorMessage != null)
                 {
-                    writer.Write("<error message=\"{0}\">", errorMessage);
+                    writer.Write("<error message=\"{0}\">", System.Security.SecurityElement.Escape(errorMessage));
                     if (errorDetails != null)
-                        writer.Write(this.errorDetails);
+                        writer.Write(System.Security.SecurityElement.Escape(this.errorDetails));
                     writer.Write("</error>");
                 }
 
