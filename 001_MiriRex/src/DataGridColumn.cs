@@ -49,6 +49,11 @@ namespace LorleRen.MiriRex.StdLib
             this.Owner = owner;
             notFocusedDrawParam = new DrawParams(null, GridFont, this.owner.ForeColor);
         }
+        // Edit
+        // The desktop DataGrid's own text box editing is left out: cells edit in their own editors (MvDataGrid.ShowCellEditor)
+        protected override void Edit(CurrencyManager source, int rowNum, Rectangle bounds, bool readOnly, string displayText, bool cellIsVisible)
+        {
+        }
         // Paint
         // Paints cell (Ovveride)
         protected override void Paint(Graphics g, Rectangle bounds, CurrencyManager source, int rowNum, Brush backBrush, Brush foreBrush, bool alignToRight)
