@@ -79,6 +79,7 @@ namespace LorleRen.MiriRex.SyncConfig
                 this.checkPoint = value;
                 this.errorMessage = null;
                 this.errorDetails = null;
+                this.error = null;
 
 
                 /* If we are starting from zero point, we treat the sync as a new one */
@@ -155,6 +156,8 @@ namespace LorleRen.MiriRex.SyncConfig
         public Status(string dirName)
         {
             userName = LoginSettings.UserName;
+            password = LoginSettings.Password;
+            databaseName = Program.globalState.dbName;
             databaseDir = dirName + "\\" + LoginSettings.ConfigName + "\\Database";
             this.server_port = 1331;
             this.errorMessage = null;
@@ -290,7 +293,7 @@ namespace LorleRen.MiriRex.SyncConfig
                 this.errorMessage = errorMessage;
             }
 
-            if (File.Exists(databaseDir + "\\" + databaseName + "_" + userName + "." + dbFileExt))
+            if (File.Exists(databaseDir + "\\" + databaseName + "." + dbFileExt))
                 syncType = ((int) GetINVID.SyncUpDown);
             else
                 syncType = (int) GetINVID.SyncDownAll;
@@ -327,9 +330,9 @@ namespace LorleRen.MiriRex.SyncConfig
 
                 if (this.errorMessage != null)
                 {
-                    writer.Write("<error message=\"{0}\">", errorMessage);
+                    writer.Write("<error message=\"{0}\">", System.Security.SecurityElement.Escape(errorMessage));
                     if (errorDetails != null)
-                        writer.Write(this.errorDetails);
+                        writer.Write(System.Security.SecurityElement.Escape(this.errorDetails));
                     writer.Write("</error>");
                 }
 

@@ -122,6 +122,7 @@ namespace LorleRen.MiriRex.Sync
 
             this.errorFile = status.statusDir + "\\sync-errors.txt";
             SqlDatabase = GS.DatabaseManager;
+            FileData.TempDirectory = status.databaseDir;
         }
 
         public void SetRemoteCall(object remoteCall)
@@ -162,7 +163,7 @@ namespace LorleRen.MiriRex.Sync
             {
                 connection.ExecuteScript(dbCreationFileName);
             }
-            catch (SqlScriptException)
+            catch (ScriptException)
             {
                 throw new Exception("Can't create new database in sync!");
             }
@@ -170,7 +171,7 @@ namespace LorleRen.MiriRex.Sync
             {
                 connection.ExecuteScript(dbInitFileName);
             }
-            catch (SqlScriptException)
+            catch (ScriptException)
             {
                 throw new Exception("Can't fill initial sync data into new database!");
             }
@@ -308,7 +309,7 @@ namespace LorleRen.MiriRex.Sync
                                 StartSync();
                             if (!end)
                             {
-                                if (syncTypes[status.syncType].Stage == SyncType.Stages.DOWNLOAD)
+                                if (syncTypes[status.syncType].Stage == SyncType.Stages.UPLOAD)
                                 {
                                     if (syncTypes[status.syncType].Type == SyncType.Types.INCREMENTAL || syncTypes[status.syncType].Type == SyncType.Types.SYNCVERSION_CHANGE)//INCREMENTAL || SYNCVERSION_CHANGE
                                     { //Send incremental modifications
@@ -525,7 +526,7 @@ namespace LorleRen.MiriRex.Sync
                                         if (clientReader.Read())
                                         {
                                             Program.globalState["userid"] = clientReader["id"];
-                                            Program.globalState["nameoftheuser"] = prevSyncReader["name"] == null ? Program.globalState["nameoftheuser"] : prevSyncReader["name"];
+                                            Program.globalState["nameoftheuser"] = clientReader["name"] == null ? Program.globalState["nameoftheuser"] : clientReader["name"];
                                             Program.globalState["clientid"] = clientReader["id"].ToString();
                                         }
                                     }
@@ -677,12 +678,12 @@ namespace LorleRen.MiriRex.Sync
             try
             {
                 if (status.ssl)
-                    currentStream = new MvNetworkStream(new SSLStream(status.server_address, status.server_port));
+                    currentStream = new LoggedStream(new SSLStream(status.server_address, status.server_port), null);
                 else
                 {
                     client = new System.Net.Sockets.TcpClient();
                     client.Connect(status.server_address, (int)status.server_port);
-                    currentStream = new MvNetworkStream(client.GetStream());
+                    currentStream = new LoggedStream(client.GetStream(), null);
                 }
             }
             catch (System.Net.Sockets.SocketException ex)
@@ -970,7 +971,7 @@ namespace LorleRen.MiriRex.Sync
                         {
                             Dictionary<byte, object> values = new Dictionary<byte, object>();
                             IDataReader deletedRows = db1.ExecuteReader(String.Format("select t.{1} from [tmpCopy{0}] t left outer join [{0}] u on u.{1} = t.{1} where u.{1} is null", currentTable.Name, currentTable.KeyFieldNames.Keys[0]));
-                            string tempStrQuery = String.Format("DELETE FROM [tmpCopy{0}] WHERE [{1}] = ", currentTable.Name, currentTable.keyFields.Keys[0]);
+                            string tempStrQuery = String.Format("DELETE FROM [tmpCopy{0}] WHERE [{1}] = ", currentTable.Name, currentTable.KeyFieldNames.Keys[0]);
                             try
                             {
                                 while (deletedRows.Read())
@@ -999,7 +1000,7 @@ namespace LorleRen.MiriRex.Sync
                                 if (lastRowVersions.Read())
                                 {
                                     object upload = lastRowVersions["upload"];
-                                    if (upload == null)
+                                    if (upload == null || upload == DBNull.Value)
                                         upload = new byte[8];
                                     
                                     string tmpCmdStr = "[inserted]";
@@ -1073,7 +1074,7 @@ namespace LorleRen.MiriRex.Sync
                                                         {
                                                             values.Add(f, val);
                                                             bitMask += (ulong)1 << f;
-                                                            updateCmdStr += String.Format(", [{0}] = {1}", currentTable.FieldNames[f], val);
+                                                            updateCmdStr += String.Format(", [{0}] = '{1}'", currentTable.FieldNames[f], val.ToString().Replace("'", "''"));
                                                         }
                                                     }
                                                 }
@@ -1233,6 +1234,7 @@ namespace LorleRen.MiriRex.Sync
             RawInteger.Serialize(loggedStream, tempStream.Length);
             tempStream.Position = 0;
             tempStream.WriteTo(loggedStream);
+            tempStream.SetLength(0);
         }
 
         #region Receive from server
