@@ -112,7 +112,7 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
                     }
                 }
 
-                cb.SelectedIndex = Library.Status.scenario;
+                cb.SelectedIndex = scenarioIds.IndexOf(Library.Status.scenario);
                 cb.Enabled = true;
 
                 if (cb.Items.Count <= 1)
@@ -136,6 +136,7 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
             AutoScroll = true;
 
             this.Resize += new EventHandler(SetupForm_Resize);       
+            SetupForm_Resize(this, EventArgs.Empty);
             ResumeLayout(false);
           
             ControlBox = false;
