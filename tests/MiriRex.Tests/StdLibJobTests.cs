@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using LorleRen.MiriRex.Core;
 using LorleRen.MiriRex.Core.Config;
 using LorleRen.MiriRex.MvInterface;
+using LorleRen.MiriRex.MvInterface.Database;
 using LorleRen.MiriRex.StdLib;
 using LorleRen.MiriRex.StdLib.CellTypes;
 using LorleRen.MiriRex.StdLib.UI;
@@ -109,6 +110,34 @@ namespace MiriRex.Tests
                     GS.DatabaseConnection.ExecuteNonQuery("UPDATE tasks SET title = 'Book the plane' WHERE id = 3");
                     GS.Executor.RunAction("std.refresh", null);
                     Assert.Contains("Book the plane", Enumerable.Range(0, 3).Select(r => Cell(grid, r, 1)));
+                });
+        }
+
+        // the key of the new row comes from sync.select_next_key, out of the key ranges the server gives a table
+        [Fact]
+        public void Panel_InsertsARowWithTheNextKeyOfItsTable()
+        {
+            foreach (string sql in new[] { "CREATE TABLE [SyncTableIDs] ([id] int, [currentid] int, [endid] int, [startid] int, [usedup] bit, [active] bit, [tableid] int)",
+                "DELETE FROM SyncTableIDs WHERE id = 50", "DELETE FROM SyncTables WHERE id = 50",
+                "INSERT INTO SyncTables ([Id], [Name], [TableOrder]) VALUES (50, 'tasks', 50)",
+                "INSERT INTO SyncTableIDs ([id], [currentid], [endid], [startid], [usedup], [active], [tableid]) VALUES (50, 500, 599, 500, 0, 1, 50)" })
+                try { GS.DatabaseConnection.ExecuteNonQuery(sql); } catch (SqlCommandException) { }
+            ShowPanel(
+                f => GS.Executor.RunAction("std.show_insert_form", null),
+                f =>
+                {
+                    MvRecordEditor editor = Editor();
+                    Control[] page = editor.Controls.OfType<TabControl>().Single().TabPages[0].Controls.Cast<Control>().ToArray();
+                    page.OfType<TextBox>().First().Text = "Paint the fence";
+                    page.OfType<ComboBox>().First().SelectedIndex = 0;
+                    Choose(editor, "Ok");
+                },
+                f =>
+                {
+                    Assert.Equal("Paint the fence", Scalar("SELECT title FROM tasks WHERE id = 500"));
+                    Assert.Equal(1L, Convert.ToInt64(Scalar("SELECT priority FROM tasks WHERE id = 500")));
+                    Assert.Equal(4, ((DataTable)Grid(f).DataSource).Rows.Count);
+                    Assert.Equal(501L, Convert.ToInt64(Scalar("SELECT currentid FROM SyncTableIDs WHERE id = 50")));
                 });
         }
 

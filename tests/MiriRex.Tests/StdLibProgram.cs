@@ -6,6 +6,7 @@ using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using LorleRen.MiriRex.Core;
 using LorleRen.MiriRex.MvInterface;
+using LorleRen.MiriRex.MvInterface.Database;
 using Xunit;
 
 namespace MiriRex.Tests
@@ -14,10 +15,19 @@ namespace MiriRex.Tests
     internal static class StdLibProgram
     {
         // the tasks of the sample SQL again
+        // (the sync tests make the database again from the server's tables: then the sample's script runs again)
         internal static void ResetTasks()
         {
-            GS.DatabaseConnection.ExecuteNonQuery("DELETE FROM tasks");
             string script = Path.Combine(Path.Combine(Path.Combine(LoginSettings.CoreDir, LoginSettings.ConfigName), "Database"), Program.globalState.dbName + ".sql");
+            try
+            {
+                GS.DatabaseConnection.ExecuteNonQuery("DELETE FROM tasks");
+            }
+            catch (Exception)
+            {
+                try { GS.DatabaseConnection.ExecuteScript(script); } catch (ScriptException) { }
+                GS.DatabaseConnection.ExecuteNonQuery("DELETE FROM tasks");
+            }
             foreach (string line in File.ReadAllLines(script).Where(l => l.StartsWith("INSERT INTO [tasks]")))
                 GS.DatabaseConnection.ExecuteNonQuery(line);
         }
