@@ -92,19 +92,24 @@ namespace MiriRex.Tests
                     MvDataGrid grid = Grid(f);
                     System.Drawing.Rectangle header = grid.GetCellBounds(0, 2);
                     Tap(grid, header.X + 5, header.Y - 5);
-                    Tap(grid, header.X + 5, header.Y - 5);
                 },
                 f =>
                 {
-                    // the header double-tap sorted by priority: Low, Normal, High
+                    // a tap on the header sorted by priority (the text: High, Low, Normal); the rows the grid shows are the table's rows
                     MvDataGrid grid = Grid(f);
                     Assert.Equal(new[] { "High", "Low", "Normal" }, Enumerable.Range(0, 3).Select(r => Cell(grid, r, 2)));
-                    TapCell(grid, 2, 1);
-                    TapCell(grid, 2, 1);
+                    Assert.Equal(new[] { "High", "Low", "Normal" }, Enumerable.Range(0, 3).Select(r => ((DataTable)grid.DataSource).Rows[r][2].ToString()));
+                    grid.CurrentCell = new DataGridCell(1, 1);
+                    GS.Executor.RunAction("std.sort", null);
+                    Assert.Equal(new[] { "Book the train", "Mow the lawn", "Write the report" }, Enumerable.Range(0, 3).Select(r => Cell(grid, r, 1)));
+                    grid.CurrentCell = new DataGridCell(1, 1);
+                    Assert.Equal("'Mow the lawn'", GS.RegistryHandler.Get("tasks.title"));
+                    TapCell(grid, 0, 1);
+                    TapCell(grid, 0, 1);
                     TextBox editor = grid.Controls.OfType<TextBox>().Single(c => c.Tag is IDataHandler);
                     Assert.Equal("Book the train", editor.Text);
                     editor.Text = "Book the bus";
-                    grid.CurrentCell = new DataGridCell(0, 1);
+                    grid.CurrentCell = new DataGridCell(1, 1);
                     Assert.Equal("Book the bus", Scalar("SELECT title FROM tasks WHERE id = 3"));
                     Assert.Equal(2L, Convert.ToInt64(Scalar("SELECT priority FROM tasks WHERE id = 3")));
                     GS.DatabaseConnection.ExecuteNonQuery("UPDATE tasks SET title = 'Book the plane' WHERE id = 3");

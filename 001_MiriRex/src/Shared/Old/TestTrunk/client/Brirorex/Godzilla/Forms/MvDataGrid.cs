@@ -138,6 +138,7 @@ namespace LorleRen.MiriRex.StdLib
             string defaultOrderField = string.Empty;
             LastTapOnCell = false;
             this.ForeColor = gridDescriptor.ForeColor;
+            this.AllowSorting = false; // the grid sorts its rows itself (Sort); the desktop DataGrid's own sorting would show them in another order
 
             foreach (FieldDescriptor fDesc in tableDescriptor.Fields)
             {
