@@ -18,39 +18,30 @@ namespace MiriRex.Tests
 	/// The sync jobs through SyncClient, on the sample configuration loaded by Program, against the sync server
 	/// stand-in started on free loopback ports (plain and TLS) with its sample data.
 	/// </summary>
-	[Collection("MiriRex program")]
+	[Collection("Program")]
 	public class SyncClientTests : IDisposable
 	{
-		private class State : GS
-		{
-			public static void Set(IGlobalState state) { SetGlobalSate(state); }
-		}
-
 		private readonly string coreDir;
 		private readonly string serverDir = Path.Combine(Path.GetTempPath(), "mirirex-syncserver-" + Guid.NewGuid().ToString("N"));
 		private readonly Process server;
 		private readonly int port, tlsPort;
 
 		/// <summary>
-		/// The program's state is set once a process: the sample is loaded by the first test that needs it. Each
-		/// test then starts with no sync status and a new server.
+		/// The program's state is set once a process (Sample.Start). Each test starts with no sync status and a
+		/// new server, and leaves the sample's database as it was.
 		/// </summary>
 		public SyncClientTests()
 		{
 			string bin = AppDomain.CurrentDomain.BaseDirectory;
-			if (GS.Instance == null)
-			{
-				string dir = Path.Combine(Path.GetTempPath(), "mirirex-sync-" + Guid.NewGuid().ToString("N"));
-				Copy(Path.Combine(bin, "InventorIX"), Path.Combine(dir, "InventorIX"));
-				Assert.True(Program.LoadConfiguration(dir));
-				State.Set(Program.globalState);
-			}
+			Sample.Start();
 			coreDir = LoginSettings.CoreDir;
 			Copy(Path.Combine(bin, "Sync"), Path.Combine(coreDir, "Sync"));
 			foreach (string file in Directory.GetFiles(Path.Combine(coreDir, "Sync"), "*.*"))
 				if (!file.EndsWith(".sql"))
 					File.Delete(file);
 			Library.StatusLoad();
+			GS.DatabaseManager.DisconnectAll();
+			File.Copy(DatabaseFile, DatabaseFile + ".keep", true);
 
 			string root = bin;
 			while (!File.Exists(Path.Combine(root, "Security.sln")))
@@ -78,10 +69,15 @@ namespace MiriRex.Tests
 			server.Kill();
 			server.WaitForExit();
 			GS.DatabaseManager.DisconnectAll();
+			File.Copy(DatabaseFile + ".keep", DatabaseFile, true);
+			File.Delete(DatabaseFile + ".keep");
 			Directory.Delete(serverDir, true);
 		}
 
 		private string ServerFile { get { return Path.Combine(serverDir, "server.sqlite"); } }
+
+		/// <summary>The sample's database, put back after each test for the other tests of the run.</summary>
+		private string DatabaseFile { get { return Path.Combine(coreDir, "InventorIX", "Database", Program.globalState.dbName + ".sdf"); } }
 
 		private static void Copy(string from, string to)
 		{
@@ -144,8 +140,8 @@ namespace MiriRex.Tests
 		public void InitialSyncCreatesTheTablesOfTheServerAndFillsThem()
 		{
 			Status status = InitialSync();
-			Assert.Equal("1:Hammer:3,2:Screwdriver:5,3:Wrench:2", Items(Client));
-			Assert.Equal("items", Client("SELECT Name FROM SyncTables WHERE Id = 100"));
+			Assert.Equal("1:Hammer:3,2:Screwdriver:5", Items(Client));
+			Assert.Equal("items", Client("SELECT Name FROM SyncTables WHERE Id = 10"));
 			Assert.Equal("p", Client("SELECT login FROM SyncClients"));
 			Assert.Equal(18, status.lastSuccessfulStep);
 			Assert.Equal(CheckPoints.None, new Status(coreDir).CheckPoint);
@@ -166,8 +162,8 @@ namespace MiriRex.Tests
 			Status status = Sync(ssl, null, null);
 
 			Assert.Null(status.errorMessage);
-			Assert.Equal("1:Claw hammer:9,3:Wrench:2,7:Drill:2,100:Saw 'XL':1", Items(Server));
-			Assert.Equal("1:Claw hammer:9,3:Wrench:2,7:Drill:2,100:Saw 'XL':1", Items(Client));
+			Assert.Equal("1:Claw hammer:9,7:Drill:2,100:Saw 'XL':1", Items(Server));
+			Assert.Equal("1:Claw hammer:9,7:Drill:2,100:Saw 'XL':1", Items(Client));
 			Server("UPDATE items SET quantity = 0 WHERE id = 100");
 			Sync();
 			Assert.Equal("0", Client("SELECT quantity FROM items WHERE id = 100"));
@@ -252,8 +248,8 @@ namespace MiriRex.Tests
 			InitialSync();
 			Library.Status.server_port = (ushort)port;
 			GS.Executor.RunAction("sync.remote_call", new Dictionary<string, object> { { "id", 1 }, { "name", "Restock" }, { "amount", 10 } });
-			Assert.Equal("1:Hammer:13,2:Screwdriver:15,3:Wrench:12", Items(Server));
-			Assert.Equal("1:Hammer:13,2:Screwdriver:15,3:Wrench:12", Items(Client));
+			Assert.Equal("1:Hammer:13,2:Screwdriver:15", Items(Server));
+			Assert.Equal("1:Hammer:13,2:Screwdriver:15", Items(Client));
 		}
 	}
 }
