@@ -250,6 +250,12 @@ namespace MiriRex.Tests
 			GS.Executor.RunAction("sync.remote_call", new Dictionary<string, object> { { "id", 1 }, { "name", "Restock" }, { "amount", 10 } });
 			Assert.Equal("1:Hammer:13,2:Screwdriver:15", Items(Server));
 			Assert.Equal("1:Hammer:13,2:Screwdriver:15", Items(Client));
+			List<Form> forms = new List<Form>();
+			foreach (Form form in Application.OpenForms)
+				if (form is RemoteCallSyncForm)
+					forms.Add(form);
+			Assert.Equal("Synchron finished. Logged out.", ((RemoteCallSyncForm)Assert.Single(forms)).logoutLabel.Text);
+			forms[0].Close();
 		}
 	}
 }
