@@ -6,46 +6,28 @@ using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using LorleRen.MiriRex.Core;
 using LorleRen.MiriRex.MvInterface;
+using LorleRen.MiriRex.MvInterface.Database;
 using Xunit;
 
 namespace MiriRex.Tests
 {
-    [CollectionDefinition("StdLib program", DisableParallelization = true)]
-    public class StdLibProgramCollection
+    // Acting on the windows the StdLib jobs open, on the sample that Sample starts.
+    internal static class StdLibProgram
     {
-    }
-
-    // Loads the sample configuration once, as MiriRex.exe does, in a folder of its own.
-    internal class StdLibProgram : GS
-    {
-        internal static void Load()
-        {
-            if (Program.globalState != null)
-                return;
-            string coreDir = Path.Combine(Path.GetTempPath(), "mirirex-stdlib-" + Guid.NewGuid().ToString("N"));
-            foreach (string dir in new[] { "InventorIX", "DefaultSkins", "files" })
-                Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dir), Path.Combine(coreDir, dir));
-            Assert.True(Program.LoadConfiguration(coreDir));
-            SetGlobalSate(Program.globalState);
-            Program.globalState["appdir"] = coreDir;
-            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                form.Close();
-        }
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-
         // the tasks of the sample SQL again
+        // (the sync tests make the database again from the server's tables: then the sample's script runs again)
         internal static void ResetTasks()
         {
-            GS.DatabaseConnection.ExecuteNonQuery("DELETE FROM tasks");
             string script = Path.Combine(Path.Combine(Path.Combine(LoginSettings.CoreDir, LoginSettings.ConfigName), "Database"), Program.globalState.dbName + ".sql");
+            try
+            {
+                GS.DatabaseConnection.ExecuteNonQuery("DELETE FROM tasks");
+            }
+            catch (Exception)
+            {
+                try { GS.DatabaseConnection.ExecuteScript(script); } catch (ScriptException) { }
+                GS.DatabaseConnection.ExecuteNonQuery("DELETE FROM tasks");
+            }
             foreach (string line in File.ReadAllLines(script).Where(l => l.StartsWith("INSERT INTO [tasks]")))
                 GS.DatabaseConnection.ExecuteNonQuery(line);
         }
