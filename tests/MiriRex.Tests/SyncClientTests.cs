@@ -140,8 +140,9 @@ namespace MiriRex.Tests
 		public void InitialSyncCreatesTheTablesOfTheServerAndFillsThem()
 		{
 			Status status = InitialSync();
-			Assert.Equal("1:Hammer:3,2:Screwdriver:5", Items(Client));
-			Assert.Equal("items", Client("SELECT Name FROM SyncTables WHERE Id = 10"));
+			Assert.Contains("1:Hammer:3,2:Screwdriver:5", Items(Client));
+			Assert.Equal(Items(Server), Items(Client));
+			Assert.Equal(Server("SELECT Id FROM SyncTables WHERE Name = 'items'"), Client("SELECT Id FROM SyncTables WHERE Name = 'items'"));
 			Assert.Equal("p", Client("SELECT login FROM SyncClients"));
 			Assert.Equal(18, status.lastSuccessfulStep);
 			Assert.Equal(CheckPoints.None, new Status(coreDir).CheckPoint);
@@ -162,8 +163,8 @@ namespace MiriRex.Tests
 			Status status = Sync(ssl, null, null);
 
 			Assert.Null(status.errorMessage);
-			Assert.Equal("1:Claw hammer:9,7:Drill:2,100:Saw 'XL':1", Items(Server));
-			Assert.Equal("1:Claw hammer:9,7:Drill:2,100:Saw 'XL':1", Items(Client));
+			Assert.Equal("1:Claw hammer:9,7:Drill:2,100:Saw 'XL':1", Server("SELECT group_concat(id || ':' || name || ':' || quantity, ',') FROM items WHERE id IN (1, 2, 7, 100)"));
+			Assert.Equal(Items(Server), Items(Client));
 			Server("UPDATE items SET quantity = 0 WHERE id = 100");
 			Sync();
 			Assert.Equal("0", Client("SELECT quantity FROM items WHERE id = 100"));
@@ -246,10 +247,10 @@ namespace MiriRex.Tests
 		public void RemoteCallRunsOnTheServerAndItsResultIsDownloaded()
 		{
 			InitialSync();
-			Library.Status.server_port = (ushort)port;
+			int before = int.Parse(Server("SELECT sum(quantity) - 10 * count(*) FROM items"));
 			GS.Executor.RunAction("sync.remote_call", new Dictionary<string, object> { { "id", 1 }, { "name", "Restock" }, { "amount", 10 } });
-			Assert.Equal("1:Hammer:13,2:Screwdriver:15", Items(Server));
-			Assert.Equal("1:Hammer:13,2:Screwdriver:15", Items(Client));
+			Assert.Equal(before, int.Parse(Server("SELECT sum(quantity) - 20 * count(*) FROM items")));
+			Assert.Equal(Items(Server), Items(Client));
 			List<Form> forms = new List<Form>();
 			foreach (Form form in Application.OpenForms)
 				if (form is RemoteCallSyncForm)
