@@ -8,6 +8,7 @@ using LorleRen.MiriRex.Core;
 using LorleRen.MiriRex.MvInterface;
 using LorleRen.MiriRex.MvInterface.Database;
 using LorleRen.MiriRex.Sync;
+using LorleRen.MiriRex.Sync.UI;
 using LorleRen.MiriRex.SyncConfig;
 using LorleRen.MiriRex.SyncConfig.Functions;
 using Xunit;
@@ -168,6 +169,35 @@ namespace MiriRex.Tests
 			Server("UPDATE items SET quantity = 0 WHERE id = 100");
 			Sync();
 			Assert.Equal("0", Client("SELECT quantity FROM items WHERE id = 100"));
+		}
+
+		[Fact]
+		public void SyncActionShowsItsProgressUntilClosed()
+		{
+			InitialSync();
+			Server("INSERT INTO items (id, name, quantity) VALUES (8, 'Level', 1)");
+			List<string> shown = new List<string>();
+			Timer timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				Form done = null;
+				foreach (Form form in Application.OpenForms)
+					if (form is ProgressForm && form.Menu.MenuItems[0].Enabled)
+						done = form;
+				if (done == null)
+					return;
+				timer.Stop();
+				foreach (object line in ((ListBox)done.Controls[0]).Items)
+					shown.Add(line.ToString());
+				done.Menu.MenuItems[0].PerformClick();
+			};
+			timer.Start();
+			GS.Executor.RunAction("sync.start", new Dictionary<string, object>());
+			timer.Dispose();
+			Assert.Equal("Synchron finished.", shown[shown.Count - 1]);
+			Assert.Contains("Server data received", shown);
+			Assert.Equal("Level", Client("SELECT name FROM items WHERE id = 8"));
 		}
 
 		[Fact]
