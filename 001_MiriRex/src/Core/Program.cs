@@ -149,6 +149,9 @@ namespace LorleRen.MiriRex.Core
             LoadScreen.SetStatus(translator.Translate("Core.Load.Database", "Create database {0}", globalState.dbName));
             Application.DoEvents();
             globalState.connection.ExecuteScript(script);
+            // the sync's own tables, as SyncClient makes them in a new database: the first sync fills this one
+            globalState.connection.ExecuteScript(LoginSettings.CoreDir + @"\Sync\CreateSyncTables.sql");
+            globalState.connection.ExecuteScript(LoginSettings.CoreDir + @"\Sync\FillNewDatabase.sql");
             databaseExists = true;
         }
 

@@ -1285,7 +1285,7 @@ namespace SBSocket
 					// okay, now lets check our connection status
 					if (dw(FSocket, wFD))
 					{
-						SpinWait.SpinUntil(() => FState == SST_CONNECTED, 1000); // OnSocketConnectCallback marks the connection
+						SpinWait.SpinUntil(() => FState == SST_CONNECTED, Math.Max(1000, Timeout - TimedOut)); // OnSocketConnectCallback marks the connection
 						break;
 					}
 				}
