@@ -41,6 +41,15 @@ namespace SBZUncompressUnit
             return table;
         }
 
+        /* backwards increment of the len-bit code huff */
+        private static uint NextCode(uint huff, uint len)
+        {
+            uint incr = 1U << (int)(len - 1);
+            while ((huff & incr) != 0)
+                incr >>= 1;
+            return incr != 0 ? (huff & (incr - 1)) + incr : 0;
+        }
+
         /// <summary>
         /// Builds the decoding tables for a canonical Huffman code given by its code lengths
         /// into table[next..]; advances next past the tables built; returns 0 on success,
@@ -154,17 +163,7 @@ namespace SBZUncompressUnit
                 }
                 while (fill != 0);
 
-                /* backwards increment the len-bit code huff */
-                incr = 1U << (int)(len - 1);
-                while ((huff & incr) != 0)
-                    incr >>= 1;
-                if (incr != 0)
-                {
-                    huff &= incr - 1;
-                    huff += incr;
-                }
-                else
-                    huff = 0;
+                huff = NextCode(huff, len);
 
                 sym++;
                 if (--count[len] == 0)
@@ -215,16 +214,7 @@ namespace SBZUncompressUnit
                     here.bits = (byte)len;
                 }
                 table[nextIdx + (int)(huff >> (int)drop)] = here;
-                incr = 1U << (int)(len - 1);
-                while ((huff & incr) != 0)
-                    incr >>= 1;
-                if (incr != 0)
-                {
-                    huff &= incr - 1;
-                    huff += incr;
-                }
-                else
-                    huff = 0;
+                huff = NextCode(huff, len);
             }
 
             next = tableBase + (int)used;
