@@ -1752,7 +1752,7 @@ namespace SBMath
             LMod(R0, N, ref XR);
             LMult(M, R0, ref R1);
             LMod(R1, N, ref MR);
-            for (I = S; I >= 1; I--)
+            for (I = (Int32)LBitCount(E); I >= 1; I--)
             {
                 LMontgomeryProduct(XR, XR, N, NDigits, S, ref R1);
                 LSwap(ref R1, ref XR);
@@ -2016,7 +2016,7 @@ namespace SBMath
             var Count = Bits;
             for (I = 1; I <= Count; I++)
             {
-                if (LGetBit(A, (UInt32)I) == 1)
+                if ((I <= (A.Length << 5)) && (LGetBit(A, (UInt32)I) == 1))
                 {
                     LAdd(S, B, ref V);
                     LSwap(ref S, ref V);
@@ -2030,6 +2030,13 @@ namespace SBMath
 
                 LShr(ref S);
             }
+            if (LGreater(S, N) || LEqual(S, N))
+            {
+                LSub(S, N, ref V);
+                LSwap(ref S, ref V);
+            }
+
+            LCopy(ref Res, S);
             LDestroy(ref A1);
             LDestroy(ref T);
             LDestroy(ref S);

@@ -6,10 +6,9 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
-    public sealed class SqlCeConnection : IDisposable
+    public sealed class SqlCeConnection
     {
         internal readonly SqliteConnection Sqlite;
-        private readonly string dataSource;
 
         static SqlCeConnection()
         {
@@ -18,13 +17,7 @@ namespace System.Data.SqlServerCe
 
         public SqlCeConnection(string connectionString)
         {
-            dataSource = DataSourceOf(connectionString);
-            Sqlite = new SqliteConnection("Data Source=" + dataSource + ";Version=3");
-        }
-
-        public string DataSource
-        {
-            get { return dataSource; }
+            Sqlite = new SqliteConnection("Data Source=" + DataSourceOf(connectionString) + ";Version=3");
         }
 
         public ConnectionState State
@@ -40,16 +33,6 @@ namespace System.Data.SqlServerCe
         public void Close()
         {
             Sqlite.Close();
-        }
-
-        public SqlCeCommand CreateCommand()
-        {
-            return new SqlCeCommand(null, this);
-        }
-
-        public void Dispose()
-        {
-            Sqlite.Dispose();
         }
 
         // "Data Source=c:\x\y.sdf;Password=.." -> the file path on this host

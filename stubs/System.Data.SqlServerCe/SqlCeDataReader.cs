@@ -3,7 +3,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
-    public class SqlCeDataReader : IDisposable
+    public class SqlCeDataReader
     {
         private readonly SqliteDataReader reader;
 
@@ -32,16 +32,6 @@ namespace System.Data.SqlServerCe
             get { return reader[name]; }
         }
 
-        public string GetName(int ordinal)
-        {
-            return reader.GetName(ordinal);
-        }
-
-        public bool IsDBNull(int ordinal)
-        {
-            return reader.IsDBNull(ordinal);
-        }
-
         public long GetBytes(int ordinal, long dataIndex, byte[] buffer, int bufferIndex, int length)
         {
             return reader.GetBytes(ordinal, dataIndex, buffer, bufferIndex, length);
@@ -50,11 +40,6 @@ namespace System.Data.SqlServerCe
         public void Close()
         {
             reader.Close();
-        }
-
-        public void Dispose()
-        {
-            reader.Dispose();
         }
     }
 }

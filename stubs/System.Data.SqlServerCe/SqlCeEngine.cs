@@ -3,7 +3,7 @@ using System.IO;
 
 namespace System.Data.SqlServerCe
 {
-    public class SqlCeEngine : IDisposable
+    public class SqlCeEngine
     {
         private readonly string connectionString;
 
@@ -17,14 +17,9 @@ namespace System.Data.SqlServerCe
             string file = SqlCeConnection.DataSourceOf(connectionString);
             if (File.Exists(file))
                 throw new IOException("The database file already exists: " + file);
-            using (SqlCeConnection connection = new SqlCeConnection(connectionString))
-            {
-                connection.Open();
-            }
-        }
-
-        public void Dispose()
-        {
+            SqlCeConnection connection = new SqlCeConnection(connectionString);
+            connection.Open();
+            connection.Close();
         }
     }
 }

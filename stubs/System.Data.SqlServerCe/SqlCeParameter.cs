@@ -8,18 +8,14 @@ namespace System.Data.SqlServerCe
         public SqlCeParameter(string parameterName, SqlDbType dbType)
         {
             ParameterName = parameterName;
-            SqlDbType = dbType;
         }
 
         public SqlCeParameter(string parameterName, SqlDbType dbType, int size)
             : this(parameterName, dbType)
         {
-            Size = size;
         }
 
         public string ParameterName { get; set; }
-        public SqlDbType SqlDbType { get; set; }
-        public int Size { get; set; }
         public object Value { get; set; }
     }
 
@@ -36,11 +32,6 @@ namespace System.Data.SqlServerCe
         public SqlCeParameter this[int index]
         {
             get { return items[index]; }
-        }
-
-        public int Count
-        {
-            get { return items.Count; }
         }
 
         internal IEnumerable<SqlCeParameter> Items

@@ -1,8 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using LorleRen.MiriRex.Core;
+using LorleRen.MiriRex.Core.UI;
 using LorleRen.MiriRex.MvInterface;
 using Xunit;
 
@@ -19,11 +23,11 @@ namespace MiriRex.Tests
 
         static long CountItemsInFile()
         {
-            using (SqlCeConnection connection = new SqlCeConnection("Data Source=" + Sample.DatabaseFile))
-            {
-                connection.Open();
-                return Convert.ToInt64(new SqlCeCommand("SELECT count(*) FROM items", connection).ExecuteScalar());
-            }
+            SqlCeConnection connection = new SqlCeConnection("Data Source=" + Sample.DatabaseFile);
+            connection.Open();
+            long count = Convert.ToInt64(new SqlCeCommand("SELECT count(*) FROM items", connection).ExecuteScalar());
+            connection.Close();
+            return count;
         }
 
         [Fact]
@@ -75,6 +79,43 @@ namespace MiriRex.Tests
 
             Assert.Equal("Items", caption);
             Assert.Equal(CountItemsInFile().ToString(), Program.globalState["items.count"]);
+        }
+
+        [Fact]
+        public void MenuItem_NewTaskInsertsTheEnteredTask()
+        {
+            Sample.InMainMenu(() =>
+            {
+                Sample.WhenShown(form =>
+                {
+                    Control page = form.Controls.OfType<TabControl>().Single().TabPages[0];
+                    page.Controls.OfType<TextBox>().First().Text = "Feed the cat";
+                    page.Controls.OfType<ComboBox>().First().SelectedIndex = 0;
+                    form.Menu.MenuItems.Cast<MenuItem>().Single(m => m.Text == "Ok").PerformClick();
+                });
+                GS.Executor.HandleEvent("new_task.std.on_select");
+            });
+
+            Assert.Equal(1L, Convert.ToInt64(GS.DatabaseConnection.ExecuteScalar("SELECT count(*) FROM tasks WHERE title = 'Feed the cat'")));
+        }
+
+        [Fact]
+        public void ConfigSelector_ListsTheSkinsByTheirFolderNames()
+        {
+            string config = Path.Combine(Sample.CoreDir, "Skinned");
+            foreach (string skin in new[] { "Blue", "Green" })
+                Directory.CreateDirectory(Path.Combine(config, "Skins", skin));
+            try
+            {
+                ConfigSelector selector = new ConfigSelector(new ArrayList { "Skinned" });
+                ComboBox skins = selector.Controls.OfType<ComboBox>().Single(c => c.Items.Contains(selector.Skin));
+                Assert.Equal(new[] { "Blue", "Green" }, skins.Items.Cast<string>().OrderBy(s => s));
+                Assert.True(Directory.Exists(Path.Combine(config, "Skins", selector.Skin)));
+            }
+            finally
+            {
+                Directory.Delete(config, true);
+            }
         }
 
         [Fact]

@@ -9,6 +9,7 @@ using LorleRen.MiriRex.Core;
 using LorleRen.MiriRex.Core.License;
 using LorleRen.MiriRex.Core.License.UI;
 using LorleRen.MiriRex.MvInterface;
+using LorleRen.MiriRex.SyncConfig.Functions;
 using Xunit;
 
 namespace MiriRex.Tests
@@ -120,9 +121,9 @@ namespace MiriRex.Tests
 
         /// <summary>
         /// Runs the program's licence check, answering every dialog it opens: the ConfirmForm with the given
-        /// answer, the others with Cancel. Returns the dialogs seen, as "type: text".
+        /// answer, the sync settings with Back or (setupOk) their Ok, the others with Cancel. Returns the dialogs seen, as "type: text".
         /// </summary>
-        static List<string> CheckLicense(DialogResult confirm, out bool started)
+        static List<string> CheckLicense(DialogResult confirm, out bool started, bool setupOk = false)
         {
             List<string> seen = new List<string>();
             Timer timer = new Timer();
@@ -133,7 +134,10 @@ namespace MiriRex.Tests
                 {
                     FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                     seen.Add(form.GetType().Name + ": " + (text != null ? text.GetValue(form) : form.Text));
-                    form.DialogResult = form is ConfirmForm ? confirm : DialogResult.Cancel;
+                    if (form is SetupForm && setupOk)
+                        form.Menu.MenuItems[1].PerformClick();
+                    else
+                        form.DialogResult = form is ConfirmForm ? confirm : DialogResult.Cancel;
                 }
             };
             timer.Start();
@@ -156,7 +160,19 @@ namespace MiriRex.Tests
             Assert.False(started);
             Assert.True(Validation.IsMiriRexBlocked);
             Assert.Contains("MessageBoxForm: " + NoLicence, seen);
-            Assert.Contains(seen, s => s.StartsWith("SetupForm"));
+            Assert.Single(seen, s => s.StartsWith("SetupForm"));
+            Assert.DoesNotContain(seen, s => s.StartsWith("ProgressForm"));
+        }
+
+        [Fact]
+        public void WithoutLicenceOkInTheSyncSettingsSavesThemAndRunsOneSync()
+        {
+            bool started;
+            List<string> seen = CheckLicense(DialogResult.Cancel, out started, true);
+            Assert.False(started);
+            Assert.Single(seen, s => s.StartsWith("SetupForm"));
+            Assert.Contains("ProgressForm: Synchronization", seen);
+            Assert.Equal("localhost", new LorleRen.MiriRex.SyncConfig.Status(LoginSettings.CoreDir).server_address);
         }
 
         [Fact]

@@ -84,11 +84,10 @@ namespace MiriRex.Tests
                 GS.Executor.HandleEvent("photos.std.on_select");
             });
 
-            using (SqlCeConnection connection = new SqlCeConnection("Data Source=" + Sample.DatabaseFile))
-            {
-                connection.Open();
-                saved = new SqlCeCommand("SELECT photo FROM photos WHERE id = 1", connection).ExecuteScalar() as string;
-            }
+            SqlCeConnection connection = new SqlCeConnection("Data Source=" + Sample.DatabaseFile);
+            connection.Open();
+            saved = new SqlCeCommand("SELECT photo FROM photos WHERE id = 1", connection).ExecuteScalar() as string;
+            connection.Close();
             Assert.NotNull(saved);
             Assert.StartsWith(Sample.CoreDir, saved);
             Assert.True(File.Exists(saved));

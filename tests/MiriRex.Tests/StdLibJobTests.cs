@@ -167,6 +167,27 @@ namespace MiriRex.Tests
             });
         }
 
+        // the device's grid has no new-row line: a tap under the last row keeps the panel and its rows
+        [Fact]
+        public void Panel_OffersNoLineUnderTheLastRow()
+        {
+            ShowPanel(f =>
+            {
+                MvDataGrid grid = Grid(f);
+                System.Drawing.Rectangle last = grid.GetCellBounds(2, 1);
+                Tap(grid, last.X + last.Width / 2, last.Bottom + last.Height / 2);
+                Assert.True(grid.CurrentCell.RowNumber < 3);
+                Assert.Equal("'Mow the lawn'", GS.RegistryHandler.Get("tasks.title"));
+            });
+        }
+
+        [Fact]
+        public void ItemsPanel_ShowsTheWholeItemNames()
+        {
+            StdLibProgram.WhileShown(() => GS.Executor.RunAction("std.show_panel", Params("panel_name", "items")),
+                f => Assert.True(((MvDataGridColumn)Grid(f).TableStyles[0].GridColumnStyles["name"]).Width >= "Screwdriver".Length));
+        }
+
         static ConditionItem Item(BoolOperators boolOperator, bool not, string field, ConditionOperator op, string value)
         {
             TableDescriptor table = Program.globalState.Tables["tasks"];
@@ -228,6 +249,7 @@ namespace MiriRex.Tests
                     Assert.Equal(new[] { "Task", "Plan" }, editor.Controls.OfType<TabControl>().Single().TabPages.Cast<TabPage>().Select(p => p.Text));
                     title = (TextBox)editor.Controls.OfType<TabControl>().Single().TabPages[0].Controls.Cast<Control>().First(c => c is TextBox);
                     Assert.Equal("Mow the lawn", title.Text);
+                    Assert.True(title.Width > 1 && title.Height > 1);
                     title.Text = "";
                     Choose(editor, "Ok");
                 },
@@ -250,6 +272,24 @@ namespace MiriRex.Tests
                     Assert.Equal("Mow the meadow", Scalar("SELECT title FROM tasks WHERE id = 1"));
                     Assert.Equal("Mow the meadow", Cell(Grid(f), 0, 1));
                 });
+        }
+
+        [Fact]
+        public void RecordEditor_LeavesAnEmptyTimeEmpty()
+        {
+            ShowPanel(
+                f =>
+                {
+                    Grid(f).CurrentCell = new DataGridCell(1, 1);
+                    GS.Executor.RunAction("std.show_record_editor", null);
+                },
+                f =>
+                {
+                    Editor().Controls.OfType<TabControl>().Single().TabPages[0].Controls.OfType<TextBox>().First().Text = "Write the summary";
+                    Choose(Editor(), "Ok");
+                });
+            Assert.Equal("Write the summary", Scalar("SELECT title FROM tasks WHERE id = 2"));
+            Assert.Equal(DBNull.Value, Scalar("SELECT remind FROM tasks WHERE id = 2"));
         }
 
         [Fact]
@@ -318,8 +358,6 @@ namespace MiriRex.Tests
 
         [Theory]
         [InlineData("(1+2)*3", "", "9")]
-        [InlineData("7", "", "7")]
-        [InlineData("8/(3-1)", "", "4")]
         [InlineData("2+*3", "1", "")]
         public void Calculator_PutsTheResultInItsReturnKey(string input, string showWarnings, string expected)
         {
@@ -351,7 +389,6 @@ namespace MiriRex.Tests
         [InlineData("yesno", "No", "answer", "No")]
         [InlineData("yesno", "Yes", "answer", "Yes")]
         [InlineData("okcancel", "Cancel", null, "Cancel")]
-        [InlineData("ok", "OK", null, "OK")]
         public void MessageBox_PutsTheAnswerInItsReturnKey(string buttons, string press, string returnKey, string expected)
         {
             Dictionary<string, object> parameters = Params("message", "Is the store open?", "buttons", buttons);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Data.SqlServerCe;
+using System.Reflection;
 using System.Windows.Forms;
 using LorleRen.MiriRex.Core;
 using LorleRen.MiriRex.MvInterface;
@@ -117,11 +118,11 @@ namespace MiriRex.Tests
 
 		private string Server(string sql)
 		{
-			using (SqlCeConnection connection = new SqlCeConnection("Data Source=" + ServerFile))
-			{
-				connection.Open();
-				return Convert.ToString(new SqlCeCommand(sql, connection).ExecuteScalar());
-			}
+			SqlCeConnection connection = new SqlCeConnection("Data Source=" + ServerFile);
+			connection.Open();
+			string value = Convert.ToString(new SqlCeCommand(sql, connection).ExecuteScalar());
+			connection.Close();
+			return value;
 		}
 
 		private static string Items(Func<string, string> database)
@@ -147,6 +148,17 @@ namespace MiriRex.Tests
 			Assert.Equal("p", Client("SELECT login FROM SyncClients"));
 			Assert.Equal(18, status.lastSuccessfulStep);
 			Assert.Equal(CheckPoints.None, new Status(coreDir).CheckPoint);
+		}
+
+		/// <summary>A new database as the start makes it (Program.CreateDatabase): its first sync brings the server's rows.</summary>
+		[Fact]
+		public void FirstSyncOfANewSampleDatabaseTakesTheServersRows()
+		{
+			GS.DatabaseManager.DropDatabase(Program.globalState.dbName);
+			typeof(Program).GetMethod("CreateDatabase", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+			Server("UPDATE items SET quantity = 7 WHERE id = 1");
+			Sync();
+			Assert.Equal("7", Client("SELECT quantity FROM items WHERE id = 1"));
 		}
 
 		[Theory]

@@ -84,6 +84,9 @@ namespace ZalreNo.Tests
 				Assert.Equal(BigInteger.ModPow(X, E, N), B(R));
 				M.LModPower(L(X), L(E), L(N), ref R);
 				Assert.Equal(BigInteger.ModPow(X, E, N), B(R));
+				R = New();
+				M.LMModPower2(L(X), L(E), L(N), ref R);
+				Assert.Equal(BigInteger.ModPow(X, E, N), B(R));
 			}
 		}
 

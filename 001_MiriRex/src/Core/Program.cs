@@ -113,8 +113,8 @@ namespace LorleRen.MiriRex.Core
             loadForm.Close();
             if (!License.Validation.IsMobiSyncBlocked)
             {
-                new SyncConfig.Functions.SetupForm().ShowDialog();
-                SyncConfig.Library.StartSyncClient(null);
+                if (new SyncConfig.Functions.SetupForm().ShowDialog() == DialogResult.OK)
+                    SyncConfig.Library.StartSyncClient(null);
             }
             return false;
         }

@@ -1,6 +1,4 @@
 CREATE TABLE [items] ([id] int NOT NULL PRIMARY KEY, [name] nvarchar(100) NOT NULL, [quantity] int NULL, [rowversion] rowversion, [inserted] bit NULL DEFAULT (1))
-INSERT INTO [items] ([id], [name], [quantity]) VALUES (1, 'Hammer', 3)
-INSERT INTO [items] ([id], [name], [quantity]) VALUES (2, 'Screwdriver', 5)
 CREATE TABLE [photos] ([id] int NOT NULL PRIMARY KEY, [name] nvarchar(100) NOT NULL, [photo] nvarchar(255) NULL)
 INSERT INTO [photos] ([id], [name], [photo]) VALUES (1, 'Front door', NULL)
 CREATE TABLE [categories] ([id] int NOT NULL PRIMARY KEY, [name] nvarchar(50) NOT NULL)

@@ -27,7 +27,9 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 
         public override void SaveEditorValue(Control editor)
         {
-            value = (editor as TimeEditorCell).Value;
+            // an empty time stays empty until the editor is set (it starts at 0 then)
+            if (value >= 0 || (editor as TimeEditorCell).Value != 0)
+                value = (editor as TimeEditorCell).Value;
         }
 
         public override string SqlString

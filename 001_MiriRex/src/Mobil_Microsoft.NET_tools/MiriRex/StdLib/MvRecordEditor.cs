@@ -160,6 +160,7 @@ namespace LorleRen.MiriRex.StdLib
             }
 
             this.TextChanged += new EventHandler(MvRecordEditor_TextChanged);
+            this.Load += delegate { OnResize(EventArgs.Empty); }; // the pages exist now: lay them out
         }
 
         private void InitialComboFilter()

@@ -225,7 +225,7 @@ namespace LorleRen.MiriRex.Core.UI
         {
           foreach (string s in SkinDirsArr)
           {
-            this.ctrSkin.Items.Add(s.Remove(0, s.LastIndexOf("\\") + 1));
+            this.ctrSkin.Items.Add(Path.GetFileName(s));
           }
 
           if (this.savedSkinName.ContainsKey(SelectedConfig))
@@ -391,7 +391,7 @@ namespace LorleRen.MiriRex.Core.UI
         this.ctrSkin.Items.Clear();
         foreach (string s in SkinDirsArr)
         {
-          this.ctrSkin.Items.Add(s.Remove(0, s.LastIndexOf("\\") + 1));
+          this.ctrSkin.Items.Add(Path.GetFileName(s));
         }
 
         if (savedSkinName.ContainsKey(ConfigName))

@@ -166,6 +166,7 @@ namespace LorleRen.MiriRex.StdLib
             SetDefaultColumnsWidth(Screen.PrimaryScreen.WorkingArea.Width);
 
             visibleDataTable = new MvDataTable(tableDescriptor.Name);
+            visibleDataTable.DefaultView.AllowNew = false; // no new-row line: the device's grid has none
             hiddenDataTable = new MvDataTable(tableDescriptor.Name);
 
             style = new DataGridTableStyle();
