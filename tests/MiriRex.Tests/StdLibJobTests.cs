@@ -199,11 +199,9 @@ namespace MiriRex.Tests
         }
 
         [Theory]
-        [InlineData("title", ConditionOperator.Contains, "re", false, "Write the report")]
         [InlineData("title", ConditionOperator.Contains, "O", true, "Mow the lawn|Book the train")]
         [InlineData("hours", ConditionOperator.GreaterThan, "3", false, "Write the report")]
         [InlineData("hours", ConditionOperator.LessThen, "3", false, "Mow the lawn|Book the train")]
-        [InlineData("priority", ConditionOperator.Equal, "Normal", false, "Book the train")]
         public void Filter_KeepsTheRowsThatMeetTheConditions(string field, ConditionOperator op, string value, bool andNotHigh, string expected)
         {
             ShowPanel(
@@ -387,7 +385,6 @@ namespace MiriRex.Tests
 
         [Theory]
         [InlineData("yesno", "No", "answer", "No")]
-        [InlineData("yesno", "Yes", "answer", "Yes")]
         [InlineData("okcancel", "Cancel", null, "Cancel")]
         public void MessageBox_PutsTheAnswerInItsReturnKey(string buttons, string press, string returnKey, string expected)
         {

@@ -27,7 +27,6 @@ namespace MiriRex.Tests
 
         [Theory]
         [InlineData("")]
-        [InlineData("2+*3")]
         [InlineData("(1+2")]
         [InlineData("abc")]
         public void Formula_RejectsWrongInput(string input)

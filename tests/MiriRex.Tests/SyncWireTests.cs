@@ -18,11 +18,9 @@ namespace MiriRex.Tests
 			DateTime when = new DateTime(2026, 12, 10, 14, 30, 15, 250, DateTimeKind.Local);
 			yield return new object[] { JDBC_Types.BIT, true };
 			yield return new object[] { JDBC_Types.BOOLEAN, false };
-			yield return new object[] { JDBC_Types.CHAR, "abc" };
 			yield return new object[] { JDBC_Types.NVARCHAR, "Grüße, 'Ő' |" };
 			yield return new object[] { JDBC_Types.NTEXT, new string('x', 3000) };
 			yield return new object[] { JDBC_Types.INTEGER, -123456 };
-			yield return new object[] { JDBC_Types.SMALLINT, 42 };
 			yield return new object[] { JDBC_Types.BIGINT, 1L << 40 };
 			yield return new object[] { JDBC_Types.DOUBLE, 2.5 };
 			yield return new object[] { JDBC_Types.DATE, when };

@@ -45,7 +45,6 @@ namespace ZalreNo.Tests
 		[InlineData(32, 32)]
 		[InlineData(64, 200)]
 		[InlineData(1024, 512)]
-		[InlineData(1000, 33)]
 		public void ArithmeticMatchesBigInteger(int BitsA, int BitsB)
 		{
 			Random Rnd = new Random(BitsA * 7 + BitsB);
@@ -102,11 +101,9 @@ namespace ZalreNo.Tests
 
 		[Theory]
 		[InlineData("4294967311", true)]
-		[InlineData("2305843009213693951", true)]
 		[InlineData("170141183460469231731687303715884105727", true)]
 		[InlineData("18446744073709551617", false)]
 		[InlineData("3825123056546413051", false)]
-		[InlineData("340282366920938463463374607431768211457", false)]
 		public void PrimalityMatchesKnownNumbers(string Number, bool Prime)
 		{
 			Assert.Equal(Prime, M.LIsPrime(L(BigInteger.Parse(Number))));

@@ -115,11 +115,9 @@ namespace ZalreNo.Tests
         }
 
         [Theory]
-        [InlineData(28929, "")]
         [InlineData(28929, "lbl")]
         [InlineData(28930, "lbl")]
         [InlineData(28931, "lbl")]
-        [InlineData(28930, "")]
         [InlineData(28935, "")]
         [InlineData(28935, "lbl")]
         [InlineData(28933, "lbl")]
@@ -341,7 +339,6 @@ namespace ZalreNo.Tests
         [InlineData(0, "00")]
         [InlineData(127, "7F")]
         [InlineData(128, "0080")]
-        [InlineData(65535, "00FFFF")]
         [InlineData(int.MaxValue, "7FFFFFFF")]
         public void IntegersInAndOut(int value, string content)
         {

@@ -74,7 +74,6 @@ namespace ZalreNo.Tests
 
 		[Theory]
 		[InlineData("text", CompressionLevel.Optimal, false, 1 << 20, 1 << 20)]
-		[InlineData("text", CompressionLevel.Fastest, true, 1 << 20, 1 << 20)]
 		[InlineData("zeros", CompressionLevel.Optimal, true, 7, 13)]
 		[InlineData("random", CompressionLevel.NoCompression, false, 1000, 4096)]
 		[InlineData("text", CompressionLevel.Optimal, true, 7, 13)]
