@@ -32,11 +32,6 @@ namespace System.Data.SqlServerCe
             get { return reader[name]; }
         }
 
-        public long GetBytes(int ordinal, long dataIndex, byte[] buffer, int bufferIndex, int length)
-        {
-            return reader.GetBytes(ordinal, dataIndex, buffer, bufferIndex, length);
-        }
-
         public void Close()
         {
             reader.Close();
