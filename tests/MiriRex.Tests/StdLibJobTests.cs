@@ -182,6 +182,18 @@ namespace MiriRex.Tests
         }
 
         [Fact]
+        public void Panel_TapPicksARowAfterARefresh()
+        {
+            ShowPanel(f =>
+            {
+                MvDataGrid grid = Grid(f);
+                GS.Executor.RunAction("std.refresh", null);
+                TapCell(grid, 1, 1);
+                Assert.Equal("'Write the report'", GS.RegistryHandler.Get("tasks.title"));
+            });
+        }
+
+        [Fact]
         public void ItemsPanel_ShowsTheWholeItemNames()
         {
             StdLibProgram.WhileShown(() => GS.Executor.RunAction("std.show_panel", Params("panel_name", "items")),

@@ -313,6 +313,8 @@ namespace LorleRen.MiriRex.StdLib
                     finally
                     {
                         page.Controls[i + 1].Size = new Size(this.ClientSize.Width - dialogMargin - labelWidth - 5 - defaultControlHeight, height);
+                        if (page.Controls[i + 1] is ComboBox)
+                            (page.Controls[i + 1] as ComboBox).Select(0, 0); // a resized list shows its text from the start
                     }
                     controlSplitterMargin += Math.Max(page.Controls[i].Height, page.Controls[i + 1].Height) + defaultControlHeight / 3;
                 }

@@ -753,6 +753,7 @@ namespace LorleRen.MiriRex.StdLib
 
             string sqlcmd = GS.RegistryHandler.Eval(tableDescriptor.View + Program.globalState[tableDescriptor.Name + ".where"]);
 
+            this.DataSource = null; // refilled unbound, as Sort does: a bound grid keeps no current cell after an empty list
             hiddenDataTable.Rows.Clear();
             visibleDataTable.Rows.Clear();
 
@@ -789,6 +790,7 @@ namespace LorleRen.MiriRex.StdLib
             }
 
             visibleDataTable.AcceptChanges();
+            this.DataSource = visibleDataTable;
 
             this.ResumeLayout();
         }
