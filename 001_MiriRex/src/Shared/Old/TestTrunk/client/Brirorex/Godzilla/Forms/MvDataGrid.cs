@@ -753,7 +753,6 @@ namespace LorleRen.MiriRex.StdLib
 
             string sqlcmd = GS.RegistryHandler.Eval(tableDescriptor.View + Program.globalState[tableDescriptor.Name + ".where"]);
 
-            this.DataSource = null; // refilled unbound, as Sort does: a bound grid keeps no current cell after an empty list
             hiddenDataTable.Rows.Clear();
             visibleDataTable.Rows.Clear();
 
@@ -790,7 +789,6 @@ namespace LorleRen.MiriRex.StdLib
             }
 
             visibleDataTable.AcceptChanges();
-            this.DataSource = visibleDataTable;
 
             this.ResumeLayout();
         }
@@ -1231,7 +1229,9 @@ namespace LorleRen.MiriRex.StdLib
 
         internal void RefreshGrid()
         {
+            this.DataSource = null; // refilled unbound, as Sort does: a bound grid keeps no current cell after an empty list
             FillTable();
+            this.DataSource = visibleDataTable;
         }
     }
 }
