@@ -123,27 +123,35 @@ namespace MiriRex.Tests
         public void Panel_InsertsARowWithTheNextKeyOfItsTable()
         {
             foreach (string sql in new[] { "CREATE TABLE [SyncTableIDs] ([id] int, [currentid] int, [endid] int, [startid] int, [usedup] bit, [active] bit, [tableid] int)",
-                "DELETE FROM SyncTableIDs WHERE id = 50", "DELETE FROM SyncTables WHERE id = 50",
+                "DELETE FROM SyncTableIDs WHERE id = 50", "DELETE FROM SyncTables WHERE id = 50", "DELETE FROM tasks",
                 "INSERT INTO SyncTables ([Id], [Name], [TableOrder]) VALUES (50, 'tasks', 50)",
                 "INSERT INTO SyncTableIDs ([id], [currentid], [endid], [startid], [usedup], [active], [tableid]) VALUES (50, 500, 599, 500, 0, 1, 50)" })
                 try { GS.DatabaseConnection.ExecuteNonQuery(sql); } catch (SqlCommandException) { }
-            ShowPanel(
-                f => GS.Executor.RunAction("std.show_insert_form", null),
-                f =>
+            List<Action<Form>> steps = new List<Action<Form>>();
+            foreach (string title in new[] { "Paint the fence", "Fix the gate" })
+            {
+                steps.Add(f => GS.Executor.RunAction("std.show_insert_form", null));
+                steps.Add(f =>
                 {
                     MvRecordEditor editor = Editor();
                     Control[] page = editor.Controls.OfType<TabControl>().Single().TabPages[0].Controls.Cast<Control>().ToArray();
-                    page.OfType<TextBox>().First().Text = "Paint the fence";
+                    page.OfType<TextBox>().First().Text = title;
                     page.OfType<ComboBox>().First().SelectedIndex = 0;
                     Choose(editor, "Ok");
-                },
-                f =>
-                {
-                    Assert.Equal("Paint the fence", Scalar("SELECT title FROM tasks WHERE id = 500"));
-                    Assert.Equal(1L, Convert.ToInt64(Scalar("SELECT priority FROM tasks WHERE id = 500")));
-                    Assert.Equal(4, ((DataTable)Grid(f).DataSource).Rows.Count);
-                    Assert.Equal(501L, Convert.ToInt64(Scalar("SELECT currentid FROM SyncTableIDs WHERE id = 50")));
                 });
+            }
+            steps.Add(f =>
+            {
+                Assert.Equal("Paint the fence", Scalar("SELECT title FROM tasks WHERE id = 500"));
+                Assert.Equal("Fix the gate", Scalar("SELECT title FROM tasks WHERE id = 501"));
+                Assert.Equal(1L, Convert.ToInt64(Scalar("SELECT priority FROM tasks WHERE id = 500")));
+                Assert.Equal(2, ((DataTable)Grid(f).DataSource).Rows.Count);
+                Assert.Equal(502L, Convert.ToInt64(Scalar("SELECT currentid FROM SyncTableIDs WHERE id = 50")));
+                TapCell(Grid(f), 1, 1); // the table was empty before the first insert; Edit and Delete act on the current row
+                Assert.Equal(1, Grid(f).CurrentCell.RowNumber);
+                Assert.Equal("'Fix the gate'", GS.RegistryHandler.Get("tasks.title"));
+            });
+            ShowPanel(steps.ToArray());
         }
 
         [Fact]

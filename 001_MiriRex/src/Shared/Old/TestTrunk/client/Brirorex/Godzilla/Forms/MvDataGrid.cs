@@ -739,7 +739,9 @@ namespace LorleRen.MiriRex.StdLib
             DialogResult result = me.ShowDialog();
             if (result == DialogResult.OK)
             {
+                this.DataSource = null; // added unbound, as RefreshGrid refills: a bound grid keeps no current cell after an empty list
                 visibleDataTable.Rows.Add(newRow);
+                this.DataSource = visibleDataTable;
                 SaveValuesToRegistry(true, visibleDataTable.Rows.IndexOf(newRow), lastEditorColumn);
                 SaveChanges();
             }
