@@ -4,7 +4,10 @@ using System.Data.SqlServerCe;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
+using LorleRen.MiriRex.Addins.DataTypes;
 using LorleRen.MiriRex.Core;
 using LorleRen.MiriRex.MvInterface;
 using Xunit;
@@ -41,10 +44,12 @@ namespace MiriRex.Tests
         [Theory]
         [InlineData("Capture", 0, "shelf.jpg")]
         [InlineData("Cancel", 3, "''")]
-        public void PhotoAction_CopiesThePictureIntoTheFilesFolderAndSetsItsKeys(string button, int result, string file)
+        public void PhotoAction_SavesThePictureInTheRequestedFolderAndSetsItsKeys(string button, int result, string file)
         {
             string camera = Path.Combine(Sample.CoreDir, "camera");
             File.Delete(Path.Combine(FilesDir, "shelf.jpg"));
+            Directory.CreateDirectory(camera);
+            File.Delete(Path.Combine(camera, "shelf.jpg"));
             Dictionary<string, object> parameters = new Dictionary<string, object>
             {
                 { "path", camera }, { "filename", "shelf.jpg" }, { "width", "320" }, { "height", "200" },
@@ -57,11 +62,35 @@ namespace MiriRex.Tests
             Assert.Equal(Sample.CoreDir + @"\PhotoAddin.dll", Program.globalState.Actions["photo.take_picture"].GetType().Assembly.Location);
             Assert.Equal(result, Program.globalState["shelf.result"]);
             Assert.Equal(file, Program.globalState["shelf.file"]);
-            Assert.False(File.Exists(Path.Combine(camera, "shelf.jpg")));
-            Assert.Equal(result == 0, File.Exists(Path.Combine(FilesDir, "shelf.jpg")));
+            Assert.False(File.Exists(Path.Combine(FilesDir, "shelf.jpg")));
+            Assert.Equal(result == 0, File.Exists(Path.Combine(camera, "shelf.jpg")));
             if (result == 0)
-                using (Image picture = Image.FromFile(Path.Combine(FilesDir, "shelf.jpg")))
+                using (Image picture = Image.FromFile(Path.Combine(camera, "shelf.jpg")))
                     Assert.Equal(new Size(320, 200), picture.Size);
+        }
+
+        [Fact]
+        public void PhotoAction_KeepsTwoPicturesTakenASecondApartUnderTheirDefaultNames()
+        {
+            List<string> files = new List<string>();
+            for (int i = 0; i < 2; i++)
+            {
+                Thread.Sleep(1100 * i);
+                Sample.WhenShown(window => Press(window, "Capture"));
+                GS.Executor.RunAction("photo.take_picture", new Dictionary<string, object> { { "file_key", "default.file" } });
+                files.Add(Program.globalState["default.file"] as string);
+            }
+            Assert.NotEqual(files[0], files[1]);
+            Assert.All(files, file => Assert.True(File.Exists(Path.Combine(FilesDir, file))));
+        }
+
+        [Fact]
+        public void PhotoField_TooltipNarrowerThanOneCharacter_EndsWithACharacterALine()
+        {
+            PhotoCell cell = new PhotoCell();
+            cell.Value = "shelf.jpg";
+            Task<Control> tooltip = Task.Run(() => cell.GetTooltip(Color.Yellow, 0));
+            Assert.True(tooltip.Wait(10000));
         }
 
         [Fact]

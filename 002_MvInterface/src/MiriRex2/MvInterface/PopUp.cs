@@ -25,6 +25,14 @@ namespace LorleRen.MiriRex.MvInterface
 
         public PopUpItem GetItem(string name)
         {
+            if (!index.ContainsKey(name))
+            {
+                for (int i = 0; i < items.Count; i++)
+                {
+                    if (items[i].Name != null)
+                        index[items[i].Name] = i;
+                }
+            }
             return items[index[name]];
         }
     }

@@ -111,11 +111,13 @@ namespace LorleRen.MiriRex.Addins
                 {
                     int charNum = 0;
                     tempLine = "";
-                    while (charNum < wordList[0].Length && (g.MeasureString(tempLine + wordList[0][charNum], this.Font)).Width < this.maxWidth)
+                    while (charNum < wordList[0].Length && (charNum == 0 || (g.MeasureString(tempLine + wordList[0][charNum], this.Font)).Width < this.maxWidth))
                     {
                         tempLine += wordList[0][charNum++];
                     }
                     wordList[0] = wordList[0].Substring(charNum);
+                    if (wordList[0].Length == 0)
+                        wordList.RemoveAt(0);
                     tempLineWidth += Convert.ToInt32(g.MeasureString(tempLine, this.Font).Width) + 1;
                     splittedList.Add(tempLine);
                 }

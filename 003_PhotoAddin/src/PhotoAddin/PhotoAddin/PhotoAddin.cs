@@ -53,7 +53,7 @@ namespace LorleRen.MiriRex.Addins
                 FileName = inputParams["filename"].ToString();
                 cameraCaptureDialog1.DefaultFileName = inputParams["filename"].ToString();
             }else
-                cameraCaptureDialog1.DefaultFileName = "photo_" + DateTime.Now.ToString("yyyyMMdd_hhmm") 
+                cameraCaptureDialog1.DefaultFileName = "photo_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") 
 				+ "_" + GS.RegistryHandler.Get("clientid") 
 				+ "_" + GS.RegistryHandler.Get("userid") + ".jpg";
 
@@ -139,29 +139,33 @@ namespace LorleRen.MiriRex.Addins
             {
                 ShowNoCameraErrorMessage();
                 GS.RegistryHandler.Set(RegistryKey, 1);
-                r = DialogResult.Cancel;
+                r = DialogResult.Abort;
             } catch (ArgumentException)
             {
                 ShowNoCameraErrorMessage();
                 GS.RegistryHandler.Set(RegistryKey, 1);
-                r = DialogResult.Cancel;
+                r = DialogResult.Abort;
             } catch (InvalidOperationException alex) {
                 GS.Logger.Add("Filename:_"+cameraCaptureDialog1.DefaultFileName+"_", LogLevel.CriticalError);
                 GS.Logger.Add("InitialDirectory:_" + cameraCaptureDialog1.InitialDirectory + "_", LogLevel.CriticalError);
                 GS.Logger.Add("SystemState.CameraPresent:"+Microsoft.WindowsMobile.Status.SystemState.CameraPresent.ToString(), LogLevel.CriticalError);
                 ShowErrorMessage(alex);
                 GS.RegistryHandler.Set(RegistryKey, 1);
-                r = DialogResult.Cancel;
+                r = DialogResult.Abort;
             }
             
             switch(r) {
+                case DialogResult.Abort:
+                    GS.RegistryHandler.Set(FileKey, "''");
+                    break;
+
                 case DialogResult.Cancel:
                     GS.RegistryHandler.Set(FileKey, "''");
                     GS.RegistryHandler.Set(RegistryKey, 3);
                     break;
 
                 case DialogResult.OK:
-                    String myphotodir = GS.RegistryHandler.Get("appdir") + @"\files\" + GS.RegistryHandler.Get("projectname");
+                    String myphotodir = cameraCaptureDialog1.InitialDirectory;
                     
                     String newfilename = myphotodir + "\\" + cameraCaptureDialog1.DefaultFileName;
                     if (!File.Exists(newfilename))

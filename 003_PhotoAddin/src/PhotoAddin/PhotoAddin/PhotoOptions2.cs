@@ -32,7 +32,7 @@ namespace LorleRen.MiriRex.Addins
         public PhotoOptions2()
         {
             //Default file name which could be set at later point
-            FileName = "photo_" + DateTime.Now.ToString("yyyyMMdd_hhmm") + "_" + GS.RegistryHandler.Get("clientid") + "_" + GS.RegistryHandler.Get("userid") + "." + Format;
+            FileName = "photo_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + "_" + GS.RegistryHandler.Get("clientid") + "_" + GS.RegistryHandler.Get("userid") + "." + Format;
         }
     }
 }
