@@ -13,7 +13,7 @@ namespace SBCRC
             {
                 int i;
 
-                uint Result = 0;
+                uint Result = 0xFFFFFFFF;
                 int EndIndex = Size - 1;
                 i = 0;
                 if (!(i > EndIndex))
@@ -27,7 +27,7 @@ namespace SBCRC
                     }
                     while (!(i == EndIndex));
                 }
-                return Result;
+                return ~Result;
             }
        }
     }
