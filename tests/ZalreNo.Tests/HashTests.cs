@@ -78,9 +78,16 @@ namespace ZalreNo.Tests
 		}
 
 		[Fact]
-		public void CRC32IsTheReflectedTableCRCWithZeroStartAndNoFinalXor()
+		public void CRC32GivesTheStandardCheckValue()
 		{
-			Assert.Equal(0x2DFD2D88u, SBCRC.__Global.CRC32(Bytes("x123456789"), 1, 9));
+			Assert.Equal(0xCBF43926u, SBCRC.__Global.CRC32(Bytes("x123456789"), 1, 9));
+		}
+
+		// 256 MB of zeros (md5sum's digest) is 2^31 bits: the encoded length must not wrap or sign-extend
+		[Fact]
+		public void OneShotMD5EncodesTheBitLengthOf256MB()
+		{
+			Assert.Equal("1f5039e50bd66b290c56684d8550c6c2", Hex(SBMD.__Global.HashMD5(new byte[256 << 20])));
 		}
 
 		// Streaming in uneven pieces through TElHashFunction gives the one-shot digest of each algorithm

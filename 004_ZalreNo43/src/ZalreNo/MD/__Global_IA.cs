@@ -43,7 +43,7 @@ namespace SBMD
       Result.C = 0x98badcfe;
       Result.D = 0x10325476;
 
-      AllSize = (int)(Size * 8);
+      AllSize = (long)Size * 8;
 
       Padding = new byte[128];
       SBUtils.__Global.ZeroMemory(Padding, 0, Padding.Length);
