@@ -42,7 +42,7 @@ namespace ZalreNo.Tests
 			Assert.Equal("", L.Value("key"));
 		}
 
-		// the objects stay with their strings through sort, exchange, insert, remove and clone
+		// the objects stay with their strings through sort, exchange, insert, remove, clone, add range and reverse
 		[Fact]
 		public void ObjectsFollowTheirStrings()
 		{
@@ -66,6 +66,12 @@ namespace ZalreNo.Tests
 			L.set_Objects(0, 7);
 			Assert.Equal(new object[] { "pear", "kiwi", "Apple" }, C.ToArray());
 			Assert.Equal(3, C.get_Objects(0));
+
+			L.AddRange(new[] { "fig" });
+			L.Reverse();
+			Assert.Equal(new object[] { "fig", "Apple", "kiwi", "pear" }, L.ToArray());
+			Assert.Equal(new object[] { null, 1, 9, 7 }, L.GetObjectsRange(0, 10).ToArray());
+			Assert.Equal(4, L.Add(new byte[] { 0x41 }));
 		}
 
 		[Fact]

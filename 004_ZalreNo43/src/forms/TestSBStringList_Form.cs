@@ -226,8 +226,7 @@ namespace SBStringList
 		}
 		public int Add(byte[] Value)
 		{
-			Add(SBUtils.__Global.StringOfBytes(Value));
-			int result = 0;
+			int result = Add(SBUtils.__Global.StringOfBytes(Value));
 			return result;
 		}
 		public int Add(string name, string value)
@@ -264,7 +263,7 @@ namespace SBStringList
 		}
 		public override void AddRange(ICollection c)
 		{
-			base.AddRange(c);
+			base.InsertRange(Count, c);
 			int I;
 			int stop = c.Count - 1;
 			for (I = 0; I <= stop; I++)
@@ -541,7 +540,7 @@ namespace SBStringList
 		}
 		public override void Reverse()
 		{
-			base.Reverse();
+			base.Reverse(0, Count);
 			fObjects.Reverse();
 			TriggerChange();
 		}
