@@ -173,7 +173,7 @@ namespace SBBlowfish
 			return Result;
 		}
 
-		// This is 8-bit CFB mode encryption
+		// This is CFB mode encryption byte by byte, with a whole block (64 bits) fed back
 		public static bool EncryptCFB8(ref TSBBlowfishContext Context, byte[] InBuffer, ref byte[] OutBuffer, ref uint OutSize)
 		{
 			bool Result;
