@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using LorleRen.MiriRex.Sync;
 using LorleRen.MiriRex.Sync.Types;
 using Xunit;
@@ -102,6 +103,129 @@ namespace MiriRex.Tests
 			Assert.Equal("Password changed", e.Message);
 			Assert.Equal(new DateTime(2026, 1, 2, 3, 4, 5), e.Date);
 			Assert.Equal(0x80, stream.ReadByte());
+		}
+
+		/// <summary>
+		/// A stream that hands over one byte per Read call, as a network stream may.
+		/// </summary>
+		class OneByteStream : MemoryStream
+		{
+			public OneByteStream(byte[] data) : base(data) { }
+
+			public override int Read(byte[] buffer, int offset, int count)
+			{
+				return base.Read(buffer, offset, Math.Min(count, 1));
+			}
+		}
+
+		[Fact]
+		public void ValuesThatArriveInPiecesAreReadWhole()
+		{
+			byte[] blob = new byte[70000];
+			blob[69999] = 9;
+			LongByteArray longBytes = new LongByteArray();
+			longBytes.SetValue(blob);
+			VarBinary varBytes = new VarBinary();
+			varBytes.SetValue(new byte[] { 1, 2, 3 });
+			Date date = new Date();
+			date.AsDateTime = new DateTime(2026, 1, 2, 3, 4, 5);
+			IType number = new LorleRen.MiriRex.Sync.Types.Double();
+			number.SetValue(2.5);
+			Float single = new Float();
+			single.SetValue(1.5);
+			IType[] sent = { longBytes, varBytes, new Long(1L << 40), new Integer(-5), new BigInteger(1L << 50), date, number, single };
+			MemoryStream stream = new MemoryStream();
+			RawInteger.Serialize(stream, 123456789);
+			RawInteger.Serialize(stream, -7);
+			stream.Write(BitConverter.GetBytes(-2L), 0, 8);
+			ByteArray.Serialize(stream, new byte[] { 4, 5 });
+			ByteArray.Serialize(stream, new byte[] { 6, 0 });
+			stream.Write(new byte[] { 1, 0x34, 0x12 }, 0, 3);
+			foreach (IType value in sent)
+				value.Serialize(stream);
+
+			Stream pieces = new OneByteStream(stream.ToArray());
+			Assert.Equal(123456789, RawInteger.StaticDeSerializer(pieces));
+			Assert.Equal(-7, new RawInteger(pieces).ToInt);
+			Assert.Equal(-2L, new RawLong(pieces).AsLong);
+			Assert.Equal(new byte[] { 4, 5 }, ByteArray.StaticDeSerializer(pieces));
+			Assert.Equal(6ul, new ByteArray(pieces).ToUInt64());
+			new Word().DeSerialize(pieces);
+			foreach (IType value in sent)
+			{
+				IType read = (IType)Activator.CreateInstance(value.GetType());
+				read.DeSerialize(pieces);
+				Assert.Equal(value.AsSQLValue, read.AsSQLValue);
+			}
+			Assert.Equal(-1, pieces.ReadByte());
+		}
+
+		[Fact]
+		public void AValueCutShortIsAProtocolError()
+		{
+			Assert.Throws<ProtocolException>(() => RawInteger.StaticDeSerializer(new MemoryStream(new byte[3])));
+			Assert.Throws<ProtocolException>(() => new RawInteger(new MemoryStream(new byte[3])));
+			Assert.Throws<ProtocolException>(() => new RawLong(new MemoryStream(new byte[7])));
+			Assert.Throws<ProtocolException>(() => new Long(new MemoryStream(new byte[] { 1, 0, 0 })));
+			Assert.Throws<ProtocolException>(() => ByteArray.StaticDeSerializer(new MemoryStream(new byte[] { 2, 0, 1 })));
+			Assert.Throws<ProtocolException>(() => new LongByteArray().DeSerialize(new MemoryStream(new byte[] { 2, 0, 0, 0, 1 })));
+			Assert.Throws<ProtocolException>(() => new StringArray().DeSerialize(new MemoryStream(new byte[] { 1 })));
+		}
+
+		[Fact]
+		public void ByteArraysLongerThan32767BytesKeepTheirLength()
+		{
+			byte[] data = new byte[40000];
+			data[39999] = 7;
+			MemoryStream sent = new MemoryStream();
+			ByteArray.Serialize(sent, data);
+			sent.Position = 0;
+			MemoryStream again = new MemoryStream();
+			new ByteArray(sent).Serialize(again);
+			again.Position = 0;
+			Assert.Equal(data, ByteArray.StaticDeSerializer(again));
+
+			VarBinary varBytes = new VarBinary();
+			varBytes.SetValue(data);
+			varBytes.Serialize(again);
+			again.Position = 40002;
+			VarBinary read = new VarBinary();
+			read.DeSerialize(again);
+			Assert.Equal(data, read.AsBytes);
+		}
+
+		[Fact]
+		public void AValueReadAfterANullIsNotNull()
+		{
+			MemoryStream stream = new MemoryStream(new byte[] { 255, 1, 5, 0, 0, 0, 0, 0, 0, 0, 255, 255, 1, 0, 9, 255, 1, 9, 0 });
+			Long number = new Long();
+			number.DeSerialize(stream);
+			number.DeSerialize(stream);
+			ByteArray bytes = new ByteArray();
+			bytes.DeSerialize(stream);
+			bytes.DeSerialize(stream);
+			Word word = new Word();
+			word.DeSerialize(stream);
+			word.DeSerialize(stream);
+			Assert.Equal("5", number.AsSQLValue);
+			Assert.False(bytes.IsNull);
+			Assert.False(word.IsNull);
+		}
+
+		[Fact]
+		public void StringArrayReadsItsElements()
+		{
+			MemoryStream sent = new MemoryStream();
+			sent.Write(new byte[] { 255, 255, 2, 0 }, 0, 4);
+			LorleRen.MiriRex.Sync.Types.String.Serialize(sent, "a");
+			LorleRen.MiriRex.Sync.Types.String.Serialize(sent, "bc");
+			sent.Position = 0;
+			StringArray strings = new StringArray();
+			strings.DeSerialize(sent);
+			strings.DeSerialize(sent);
+			MemoryStream again = new MemoryStream();
+			strings.Serialize(again);
+			Assert.Equal(sent.ToArray().Skip(2), again.ToArray());
 		}
 	}
 }

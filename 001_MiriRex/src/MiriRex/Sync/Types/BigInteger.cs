@@ -68,7 +68,7 @@ namespace LorleRen.MiriRex.Sync.Types
             int size;
             isNull = false;
             buffer = new byte[2];
-            stream.Read(buffer, 0, 2);
+            stream.ReadFully(buffer, 0, 2);
             size = BitConverter.ToInt16(buffer, 0);
             if (size == -1)
             {
@@ -79,7 +79,7 @@ namespace LorleRen.MiriRex.Sync.Types
                 buffer = new byte[8];
             else
                 buffer = new byte[size];
-            stream.Read(buffer, 0, size);
+            stream.ReadFully(buffer, 0, size);
             value = BitConverter.ToInt64(buffer, 0);
         }
 

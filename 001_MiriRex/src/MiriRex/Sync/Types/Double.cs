@@ -44,7 +44,7 @@ namespace LorleRen.MiriRex.Sync.Types
             {
                 isNull = false;
                 buffer = new byte[8];
-                stream.Read(buffer, 0, 8);
+                stream.ReadFully(buffer, 0, 8);
                 double tempValue = BitConverter.ToDouble(buffer, 0);
                 value = tempValue;
             }

@@ -30,4 +30,26 @@ namespace LorleRen.MiriRex.Sync.Types
 		/// </summary>
 		string AsSQLValue {get;}
 	}
+
+	/// <summary>
+	/// Reading of the serialized values.
+	/// </summary>
+	static class StreamReading
+	{
+		/// <summary>
+		/// Reads <c>count</c> bytes, calling Read until all of them have come, as a network stream may hand them over in parts.
+		/// </summary>
+		/// <exception cref="ProtocolException">The stream ends first.</exception>
+		public static void ReadFully(this Stream stream, byte[] buffer, int offset, int count)
+		{
+			while (count > 0)
+			{
+				int read = stream.Read(buffer, offset, count);
+				if (read <= 0)
+					throw new ProtocolException("End of stream");
+				offset += read;
+				count -= read;
+			}
+		}
+	}
 }

@@ -86,7 +86,7 @@ namespace LorleRen.MiriRex.Sync.Types
             {
                 isNull = false;
                 buffer = new byte[4];
-                stream.Read(buffer, 0, 4);
+                stream.ReadFully(buffer, 0, 4);
                 value = BitConverter.ToInt32(buffer, 0);
             }
             else if (nullFlag == 255)

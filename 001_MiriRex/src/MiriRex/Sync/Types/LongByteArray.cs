@@ -33,7 +33,7 @@ namespace LorleRen.MiriRex.Sync.Types
         protected virtual int ReadLength(Stream stream)
         {
             byte[] buffer = new byte[4];
-            stream.Read(buffer, 0, 4);
+            stream.ReadFully(buffer, 0, 4);
             return BitConverter.ToInt32(buffer, 0);
         }
 
@@ -57,7 +57,7 @@ namespace LorleRen.MiriRex.Sync.Types
                 return;
             }
             value = new byte[length];
-            stream.Read(value, 0, length);
+            stream.ReadFully(value, 0, length);
         }
 
         public void SetValue(object value)

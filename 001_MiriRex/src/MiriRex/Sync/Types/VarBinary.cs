@@ -4,7 +4,7 @@ using System.IO;
 namespace LorleRen.MiriRex.Sync.Types
 {
     /// <summary>
-    /// Binary value of limited length: Int16 length (-1 = null) followed by the bytes.
+    /// Binary value of limited length: UInt16 length (FFFF = null) followed by the bytes.
     /// </summary>
     class VarBinary : LongByteArray
     {
@@ -27,8 +27,9 @@ namespace LorleRen.MiriRex.Sync.Types
         protected override int ReadLength(Stream stream)
         {
             byte[] buffer = new byte[2];
-            stream.Read(buffer, 0, 2);
-            return BitConverter.ToInt16(buffer, 0);
+            stream.ReadFully(buffer, 0, 2);
+            int length = BitConverter.ToUInt16(buffer, 0);
+            return length == 0xFFFF ? -1 : length;
         }
     }
 }

@@ -97,7 +97,7 @@ namespace LorleRen.MiriRex.Sync.Types {
 			switch ((byte)stream.ReadByte()) {
 				case 1: //not null
 					byte[] buf = new byte[8];
-					stream.Read(buf, 0, 8);
+					stream.ReadFully(buf, 0, 8);
 
 					long value = BitConverter.ToInt64(buf, 0);
 					string valuestring = value.ToString();

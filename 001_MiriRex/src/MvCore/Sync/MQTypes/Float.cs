@@ -36,7 +36,7 @@ namespace LorleRen.MiriRex.Sync.Types {
 				case 1: //not null
 					this.isNull = false;
 					byte[] buf = new byte[4];
-					stream.Read(buf, 0, 4);
+					stream.ReadFully(buf, 0, 4);
 					float value = BitConverter.ToSingle(buf, 0);
 					this.value = value;
 					break;

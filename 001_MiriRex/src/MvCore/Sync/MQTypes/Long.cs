@@ -34,8 +34,9 @@ namespace LorleRen.MiriRex.Sync.Types {
             byte[] valueBuffer;
 			switch(stream.ReadByte()) {
 				case 1: //not null
+					isNull = false;
 					valueBuffer = new byte[8];
-					stream.Read(valueBuffer, 0, 8);
+					stream.ReadFully(valueBuffer, 0, 8);
 					value = BitConverter.ToInt64(valueBuffer, 0);
 					break;
 				case 255: //null

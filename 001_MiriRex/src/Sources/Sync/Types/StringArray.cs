@@ -42,7 +42,7 @@ namespace LorleRen.MiriRex.Sync.Types
     public void DeSerialize(System.IO.Stream stream)
     {
       byte[] getInt16 = new byte[2];
-      stream.Read(getInt16, 0, 2);
+      stream.ReadFully(getInt16, 0, 2);
       Int16 length = BitConverter.ToInt16(getInt16, 0);
 
       if (length == -1)
@@ -51,10 +51,11 @@ namespace LorleRen.MiriRex.Sync.Types
         return;
       }
 
+      isNull = false;
       value = new String[length];
       for (int i = 0; i < length; i++)
       {
-        value[i].DeSerialize(stream);
+        value[i] = new String(stream);
       }
     }
 

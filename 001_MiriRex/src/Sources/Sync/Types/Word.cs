@@ -38,8 +38,9 @@ namespace LorleRen.MiriRex.Sync.Types
       int nullbyte = stream.ReadByte();
       if (nullbyte == 1)
       {
+        isNull = false;
         byte[] buffer = new byte[2];
-        stream.Read(buffer, 0, 2);
+        stream.ReadFully(buffer, 0, 2);
         value = BitConverter.ToUInt16(buffer, 0);
         return;
       }

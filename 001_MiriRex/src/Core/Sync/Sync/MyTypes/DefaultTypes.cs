@@ -20,14 +20,8 @@ namespace LorleRen.MiriRex.Sync.Types
 
         public static Int32 StaticDeSerializer(Stream stream)
         {
-            if (stream.Read(data, 0, INT_LENGTH) > 0)
-            {
-                return BitConverter.ToInt32(data, 0);
-            }
-            else
-            {
-                throw new ProtocolException("RawIntger deserialization error");
-            }
+            stream.ReadFully(data, 0, INT_LENGTH);
+            return BitConverter.ToInt32(data, 0);
         }
 
         public static void Serialize(Stream stream, Object value)
@@ -60,7 +54,7 @@ namespace LorleRen.MiriRex.Sync.Types
         public void DeSerialize(Stream stream)
         {
             byte[] lengthByte = new byte[INT_LENGTH];
-            stream.Read(lengthByte, 0, INT_LENGTH);
+            stream.ReadFully(lengthByte, 0, INT_LENGTH);
             value = BitConverter.ToInt32(lengthByte, 0);
         }
 

@@ -12,14 +12,14 @@ namespace LorleRen.MiriRex.Sync.Types {
         
         private byte[] value;
         public static byte[] StaticDeSerializer(Stream stream) {
-            short strLength = 0;
-            stream.Read(length, 0, 2);
-            strLength = BitConverter.ToInt16(length, 0);
-            if (strLength == -1) {
+            ushort strLength = 0;
+            stream.ReadFully(length, 0, 2);
+            strLength = BitConverter.ToUInt16(length, 0);
+            if (strLength == 0xFFFF) {
                 return null;
             }
             byte[] value = new byte[strLength];
-            stream.Read(value, 0, strLength);
+            stream.ReadFully(value, 0, strLength);
             return value;
         }
         static byte[] length = new byte[2];
@@ -37,7 +37,7 @@ namespace LorleRen.MiriRex.Sync.Types {
                 stream.Write(new byte[2] { 255, 255 },0, 2);
                 return;
             }
-            byte[] intLength = BitConverter.GetBytes((Int16) ((byte[]) value).Length);
+            byte[] intLength = BitConverter.GetBytes((UInt16) ((byte[]) value).Length);
             stream.Write(intLength, 0, 2);
             stream.Write((byte[]) value, 0, ((byte[]) value).Length);
         }
@@ -80,22 +80,23 @@ namespace LorleRen.MiriRex.Sync.Types {
                 stream.Write(new byte[2] { 255, 255 }, 0, 2);
                 return;
             }
-            byte[] intLength = BitConverter.GetBytes((Int16) this.value.Length);
+            byte[] intLength = BitConverter.GetBytes((UInt16) this.value.Length);
             stream.Write(intLength, 0, 2);
             stream.Write(this.value, 0, this.value.Length);
         }
 
         public void DeSerialize(Stream stream) {
-            short strLength = 0;
+            ushort strLength = 0;
             byte[] length = new byte[2];
-            stream.Read(length, 0, 2);
-            strLength = BitConverter.ToInt16(length, 0);
-            if (strLength == -1) {
+            stream.ReadFully(length, 0, 2);
+            strLength = BitConverter.ToUInt16(length, 0);
+            if (strLength == 0xFFFF) {
                 this.isNull = true;
                 return;
             }
+            this.isNull = false;
             this.value = new byte[strLength];
-            stream.Read(this.value, 0, strLength);
+            stream.ReadFully(this.value, 0, strLength);
         }
 
         public void SetValue(object value) {

@@ -71,7 +71,7 @@ namespace LorleRen.MiriRex.Sync.Types
         public void DeSerialize(Stream stream)
         {
             byte[] data = new byte[8];
-            stream.Read(data, 0, 8);
+            stream.ReadFully(data, 0, 8);
             value = BitConverter.ToInt64(data, 0);
         }
         /// <summary>
