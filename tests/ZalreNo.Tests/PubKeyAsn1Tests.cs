@@ -59,6 +59,27 @@ namespace ZalreNo.Tests
             finally { DigestInfo[DigestInfo.Length - 1] ^= 1; }
         }
 
+        [Fact]
+        public void Pkcs1BlocksOutOfShapeAreRefused()
+        {
+            // 00 01, eight FF, 00, then filler before the DigestInfo
+            byte[] filled = Hex("0001FFFFFFFFFFFFFFFF00").Concat(Enumerable.Repeat((byte)0x5A, 128 - 11 - DigestInfo.Length)).Concat(DigestInfo).ToArray();
+            Assert.False(SBRSA.__Global.ValidateSignature(DigestInfo, P[0], P[1], Raw(filled, P[2])));
+            // 00 02 and nonzero padding to the end, no zero byte before a message
+            byte[] ct = Raw(Hex("0002").Concat(Enumerable.Repeat((byte)7, 126)).ToArray(), P[1]), pt = new byte[129];
+            int size = pt.Length;
+            Assert.False(SBRSA.__Global.Decrypt(ct, P[0], P[2], ref pt, ref size));
+            size = pt.Length;
+            Assert.False(SBRSA.__Global.Decrypt(ct, Key, ref pt, ref size));
+        }
+
+        // Plain RSA of a 128-byte block under the test key's modulus
+        static byte[] Raw(byte[] block, byte[] exp)
+        {
+            Func<byte[], BigInteger> n = b => new BigInteger(b.Reverse().Concat(new byte[] { 0 }).ToArray());
+            return Fit(BigInteger.ModPow(n(block), n(exp), n(P[0])).ToByteArray().Reverse().ToArray(), 128);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -194,6 +215,8 @@ namespace ZalreNo.Tests
             Assert.Equal(new[] { 28932, 28932 }, new[] { h, mh });
             Assert.Equal("label", label);
             Assert.Equal(new byte[] { 5, 0 }, SBRSA.__Global.WriteOAEPParams(28929, 28929, ""));
+            // SHA-1 (the default, left out) with MGF1-SHA-256
+            Assert.Equal(Hex("301EA11C301A06092A864886F70D010108300D06096086480165030402010500"), SBRSA.__Global.WriteOAEPParams(28929, 28932, ""));
         }
 
         [Fact]

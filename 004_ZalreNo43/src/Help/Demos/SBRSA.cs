@@ -72,7 +72,10 @@ namespace SBRSA
 			{
 				Size++;
 			}
-			if (Size >= ((Pointer != null) ? ((System.Array)Pointer).Length : 0) || Pointer[Size] != 0)
+			// PKCS#1 v1.5: at least eight FF bytes, then the zero separator, then the hash and nothing else
+			if (Size >= ((Pointer != null) ? ((System.Array)Pointer).Length : 0) || Pointer[Size] != 0 ||
+				Size - (Pointer[0] == 1 ? 1 : 2) < 8 ||
+				Size + 1 + ((Hash != null) ? ((System.Array)Hash).Length : 0) != ((Pointer != null) ? ((System.Array)Pointer).Length : 0))
 			{
 				return result;
 			}
@@ -698,6 +701,11 @@ namespace SBRSA
 			{
 				TempSize++;
 			}
+			if (TempSize >= ((Temp != null) ? ((System.Array)Temp).Length : 0))
+			{
+				result = false;
+				return result;
+			}
 			SBUtils.__Global.Move(Temp, TempSize + 1, OutBuffer, 0, ((Temp != null) ? ((System.Array)Temp).Length : 0) - TempSize - 1);
 			OutSize = ((Temp != null) ? ((System.Array)Temp).Length : 0) - TempSize - 1;
 			result = true;
@@ -827,6 +835,11 @@ namespace SBRSA
 			while (TempSize < ((Temp != null) ? ((System.Array)Temp).Length : 0) && Temp[TempSize] != 0)
 			{
 				TempSize++;
+			}
+			if (TempSize >= ((Temp != null) ? ((System.Array)Temp).Length : 0))
+			{
+				result = false;
+				return result;
 			}
 			SBUtils.__Global.Move(Temp, TempSize + 1, OutBuffer, 0, ((Temp != null) ? ((System.Array)Temp).Length : 0) - TempSize - 1);
 			OutSize = ((Temp != null) ? ((System.Array)Temp).Length : 0) - TempSize - 1;
@@ -1776,7 +1789,7 @@ namespace SBRSA
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
 				Tag.TagId = 5;
 			}
-			if (HashAlgorithm != 28929)
+			if (MGFHashAlgorithm != 28929)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
 				SubTag.TagId = 161;
@@ -1789,7 +1802,7 @@ namespace SBRSA
 				SubTag.TagId = 48;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
 				Tag.TagId = 6;
-				Tag.Content = SBUtils.__Global.GetOIDByHashAlgorithm(HashAlgorithm);
+				Tag.Content = SBUtils.__Global.GetOIDByHashAlgorithm(MGFHashAlgorithm);
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
 				Tag.TagId = 5;
 			}
@@ -2176,6 +2189,7 @@ namespace SBRSA
                     SBUtils.__Global.PointerToLInt(ref tmpC, r, u);
                     SBMath.__Global.LModPower(tmpE, tmpC, tmpA, ref tmpS);
                     tmp = new byte[tmpS.Length * 4];
+                    tmpSize = tmp.Length;
                     SBUtils.__Global.LIntToPointer(tmpS, ref tmp, ref tmpSize);
                     SBUtils.__Global.Move(tmp, 4 * tmpS.Length - i, Signature, SignatureStart, i);
                     SignatureSize = i;
