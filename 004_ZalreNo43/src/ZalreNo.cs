@@ -460,9 +460,9 @@ namespace SBASN1Tree
                 {
                     ChildSize = Size;
                     int BufferLen;
-                    if (Buffer != null) 
+                    if (ChildData != null) 
                     {
-                        BufferLen = Buffer.Length; 
+                        BufferLen = ChildData.Length; 
                     }
                     else {
                         BufferLen = 0; 

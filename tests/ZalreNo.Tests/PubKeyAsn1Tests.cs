@@ -304,6 +304,20 @@ namespace ZalreNo.Tests
             Assert.Equal(Hex("0101FF0500030200AA"), SBASN1.__Global.WriteBoolean(true).Concat(SBASN1.__Global.WriteNULL()).Concat(SBASN1.__Global.WriteBitString(new byte[] { 0xAA })).ToArray());
             Assert.Equal(Hex("180F32303234303130323033303430355A"), SBASN1.__Global.WriteGeneralizedTime(new DateTime(2024, 1, 2, 3, 4, 5)));
             Assert.Equal(Hex("3009060355040313024869"), SBASN1.__Global.WriteSequence(new[] { SBASN1.__Global.WriteOID(Hex("550403")), SBASN1.__Global.WritePrintableString("Hi") }));
+            Assert.Equal(Hex("0201FF0202FF7F"), SBASN1.__Global.WriteInteger(-1).Concat(SBASN1.__Global.WriteInteger(-129)).ToArray());
+        }
+
+        [Fact]
+        public void ContentOnlyTagsSaveIntoAnExactBuffer()
+        {
+            var outer = new TElASN1ConstrainedTag();
+            var inner = (TElASN1ConstrainedTag)outer.GetField(outer.AddField(true));
+            var leaf = (TElASN1SimpleTag)inner.GetField(inner.AddField(false));
+            leaf.TagId = 4;
+            leaf.Content = new byte[] { 1, 2 };
+            outer.WriteHeader = false;
+            inner.WriteHeader = false;
+            Assert.Equal(Hex("04020102"), Save(outer));
         }
 
         [Fact]
@@ -356,6 +370,18 @@ namespace ZalreNo.Tests
             Assert.Equal(3, seq.Count);
             Assert.Equal(300, SBASN1Tree.__Global.ASN1ReadInteger((TElASN1SimpleTag)seq.GetField(0)));
             Assert.Equal(ber, Save(seq));
+        }
+
+        [Fact]
+        public void StreamingWriterEncodesTagsAndIntegersInDer()
+        {
+            var ms = new MemoryStream();
+            SBASN1.__Global.asn1WriteFunc = (s, d, size, off) => ms.Write(d, off, size);
+            foreach (byte tag in new byte[] { 30, 31, 200 })
+                Assert.True(SBASN1.__Global.asn1AddTag(null, 2, false, tag, 0, null, false, 0));
+            // a big-endian INTEGER 00 00 7F
+            Assert.True(SBASN1.__Global.asn1AddTag(null, 0, false, 2, 3, new byte[] { 0, 0, 0x7F }, false, 0));
+            Assert.Equal(Hex("9E00" + "9F1F00" + "9F814800" + "02017F"), ms.ToArray());
         }
 
         [Theory]

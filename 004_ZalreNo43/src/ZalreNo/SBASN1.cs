@@ -183,7 +183,7 @@ namespace SBASN1
             b = (byte)(((TagType - (int)asn1tUniversal) << 6) | ((TagConstrained == true ? 1 : 0) << 5));
             int i;
 
-            if (TagSize == 1 && (Tag[0] < 30))
+            if (TagSize == 1 && (Tag[0] < 31))
             {
                 b |= Tag[0];
                 i = b;
@@ -199,7 +199,7 @@ namespace SBASN1
                 WriteRepackedBits(Stream, Tag, TagSize, asn1RevertTagBytes, true);
             }
             int inLen = Size;
-            int Start;
+            int Start = 0;
             byte b2;
             if ((Size > 0) && !TagConstrained)
             {
@@ -267,7 +267,7 @@ namespace SBASN1
                 }
                 else
                 {
-                    asn1WriteFunc(Stream, Data, inLen, 0);
+                    asn1WriteFunc(Stream, Data, inLen, Start);
                 }
             }
             Result = true;
@@ -450,14 +450,15 @@ namespace SBASN1
                 Data = new byte[sizeof(int)];
                 SBUtils.__Global.FillChar(Data, Data.Length, (byte)0, 0);
                 Start = Data.Length - 1;
-                while (Number != 0)
+                // a negative number stops once only 0xFF bytes are left and the byte written last carries the sign
+                while (Number != 0 && (Number != -1 || Start == Data.Length - 1 || Data[Start + 1] < 128))
                 {
                     Data[Start] = (byte)(Number & 0xFF);
                     Number >>= 8;
                     Start--;
                 }
                 Data = SBUtils.__Global.CloneBuffer(Data, Start + 1, Data.Length - Start - 1);
-                Data = WriteInteger(Data);
+                Data = (Number < 0) ? WritePrimitive((byte)asn1Integer, Data) : WriteInteger(Data);
             }
             Result = Data;
             return Result;
@@ -741,7 +742,7 @@ namespace SBASN1
             reqBytes = (NO + 6) / 7;
             if (Rest == 0)
                 Rest = 7;
-            b = 128;
+            b = (byte)((reqBytes > 1) ? 128 : 0);
             int remainder = NO % 7;
             if (remainder > 0)
             {
@@ -780,7 +781,8 @@ namespace SBASN1
                         Start--;
                     else
                         Start++;
-                    b |= (byte)(Data[Start] >> (Rest + 1));
+                    if (Rest < 7)
+                        b |= (byte)(Data[Start] >> (Rest + 1));
                     Rest++;
                 }
                 else

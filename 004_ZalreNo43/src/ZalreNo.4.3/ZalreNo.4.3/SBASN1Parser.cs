@@ -114,8 +114,12 @@ namespace SBASN1
 				j += 1;
 			}
 			
+			i -= 1;
+			TagSize -= 1;
 			while (Buf[i] == 0)
 			{
+				if (i == 0)
+					throw new EASN1Error("Invalid tag");
 				i -= 1;
 				TagSize -= 1;
 			}
