@@ -59,6 +59,27 @@ namespace ZalreNo.Tests
             finally { DigestInfo[DigestInfo.Length - 1] ^= 1; }
         }
 
+        [Fact]
+        public void Pkcs1BlocksOutOfShapeAreRefused()
+        {
+            // 00 01, eight FF, 00, then filler before the DigestInfo
+            byte[] filled = Hex("0001FFFFFFFFFFFFFFFF00").Concat(Enumerable.Repeat((byte)0x5A, 128 - 11 - DigestInfo.Length)).Concat(DigestInfo).ToArray();
+            Assert.False(SBRSA.__Global.ValidateSignature(DigestInfo, P[0], P[1], Raw(filled, P[2])));
+            // 00 02 and nonzero padding to the end, no zero byte before a message
+            byte[] ct = Raw(Hex("0002").Concat(Enumerable.Repeat((byte)7, 126)).ToArray(), P[1]), pt = new byte[129];
+            int size = pt.Length;
+            Assert.False(SBRSA.__Global.Decrypt(ct, P[0], P[2], ref pt, ref size));
+            size = pt.Length;
+            Assert.False(SBRSA.__Global.Decrypt(ct, Key, ref pt, ref size));
+        }
+
+        // Plain RSA of a 128-byte block under the test key's modulus
+        static byte[] Raw(byte[] block, byte[] exp)
+        {
+            Func<byte[], BigInteger> n = b => new BigInteger(b.Reverse().Concat(new byte[] { 0 }).ToArray());
+            return Fit(BigInteger.ModPow(n(block), n(exp), n(P[0])).ToByteArray().Reverse().ToArray(), 128);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -194,6 +215,8 @@ namespace ZalreNo.Tests
             Assert.Equal(new[] { 28932, 28932 }, new[] { h, mh });
             Assert.Equal("label", label);
             Assert.Equal(new byte[] { 5, 0 }, SBRSA.__Global.WriteOAEPParams(28929, 28929, ""));
+            // SHA-1 (the default, left out) with MGF1-SHA-256
+            Assert.Equal(Hex("301EA11C301A06092A864886F70D010108300D06096086480165030402010500"), SBRSA.__Global.WriteOAEPParams(28929, 28932, ""));
         }
 
         [Fact]
@@ -281,6 +304,20 @@ namespace ZalreNo.Tests
             Assert.Equal(Hex("0101FF0500030200AA"), SBASN1.__Global.WriteBoolean(true).Concat(SBASN1.__Global.WriteNULL()).Concat(SBASN1.__Global.WriteBitString(new byte[] { 0xAA })).ToArray());
             Assert.Equal(Hex("180F32303234303130323033303430355A"), SBASN1.__Global.WriteGeneralizedTime(new DateTime(2024, 1, 2, 3, 4, 5)));
             Assert.Equal(Hex("3009060355040313024869"), SBASN1.__Global.WriteSequence(new[] { SBASN1.__Global.WriteOID(Hex("550403")), SBASN1.__Global.WritePrintableString("Hi") }));
+            Assert.Equal(Hex("0201FF0202FF7F"), SBASN1.__Global.WriteInteger(-1).Concat(SBASN1.__Global.WriteInteger(-129)).ToArray());
+        }
+
+        [Fact]
+        public void ContentOnlyTagsSaveIntoAnExactBuffer()
+        {
+            var outer = new TElASN1ConstrainedTag();
+            var inner = (TElASN1ConstrainedTag)outer.GetField(outer.AddField(true));
+            var leaf = (TElASN1SimpleTag)inner.GetField(inner.AddField(false));
+            leaf.TagId = 4;
+            leaf.Content = new byte[] { 1, 2 };
+            outer.WriteHeader = false;
+            inner.WriteHeader = false;
+            Assert.Equal(Hex("04020102"), Save(outer));
         }
 
         [Fact]
@@ -333,6 +370,18 @@ namespace ZalreNo.Tests
             Assert.Equal(3, seq.Count);
             Assert.Equal(300, SBASN1Tree.__Global.ASN1ReadInteger((TElASN1SimpleTag)seq.GetField(0)));
             Assert.Equal(ber, Save(seq));
+        }
+
+        [Fact]
+        public void StreamingWriterEncodesTagsAndIntegersInDer()
+        {
+            var ms = new MemoryStream();
+            SBASN1.__Global.asn1WriteFunc = (s, d, size, off) => ms.Write(d, off, size);
+            foreach (byte tag in new byte[] { 30, 31, 200 })
+                Assert.True(SBASN1.__Global.asn1AddTag(null, 2, false, tag, 0, null, false, 0));
+            // a big-endian INTEGER 00 00 7F
+            Assert.True(SBASN1.__Global.asn1AddTag(null, 0, false, 2, 3, new byte[] { 0, 0, 0x7F }, false, 0));
+            Assert.Equal(Hex("9E00" + "9F1F00" + "9F814800" + "02017F"), ms.ToArray());
         }
 
         [Theory]
