@@ -8,6 +8,9 @@ using System.Windows.Forms;
 using LorleRen.MiriRex.Core;
 using LorleRen.MiriRex.Core.UI;
 using LorleRen.MiriRex.MvInterface;
+using LorleRen.MiriRex.MvInterface.Database;
+using LorleRen.MiriRex.SyncConfig;
+using LorleRen.MiriRex.SyncConfig.Functions;
 using Xunit;
 
 namespace MiriRex.Tests
@@ -131,6 +134,55 @@ namespace MiriRex.Tests
             GS.Executor.RunFunction(function);
 
             Assert.Equal(before, CountItemsInFile());
+        }
+
+        [Fact]
+        public void Script_RunsAStatementOverSeveralLinesAndFailsOnAFailedStatement()
+        {
+            string script = Path.Combine(Sample.CoreDir, "spanned.sql");
+            File.WriteAllText(script, "CREATE TABLE spanned (id int)\r\nINSERT INTO spanned\r\nVALUES (1)\r\n");
+            try
+            {
+                GS.DatabaseConnection.ExecuteScript(script);
+                Assert.Equal(1L, Convert.ToInt64(GS.DatabaseConnection.ExecuteScalar("SELECT count(*) FROM spanned")));
+
+                File.WriteAllText(script, "INSERT INTO nosuchtable VALUES (2)\r\n");
+                Assert.Throws<ScriptException>(() => GS.DatabaseConnection.ExecuteScript(script));
+            }
+            finally
+            {
+                GS.DatabaseConnection.ExecuteNonQuery("DROP TABLE IF EXISTS spanned");
+                File.Delete(script);
+                File.Delete(script + ".errors");
+            }
+        }
+
+        [Fact]
+        public void SyncSettings_SaveTheScenarioIdAndStayOpenOnAPortThatIsNoNumber()
+        {
+            GS.DatabaseConnection.ExecuteNonQuery("CREATE TABLE SyncScenarios (id int, caption nvarchar(50), remotecall int)");
+            GS.DatabaseConnection.ExecuteNonQuery("INSERT INTO SyncScenarios VALUES (7, 'Counting', NULL)");
+            try
+            {
+                using (SetupForm form = new SetupForm())
+                {
+                    ((ComboBox)form.Controls[11]).SelectedIndex = 1;
+                    Assert.True(form.OnClose());
+                    Assert.Equal(7, Library.Status.scenario);
+
+                    ushort port = Library.Status.server_port;
+                    form.Controls[3].Text = "13x1";
+                    form.Menu.MenuItems[1].PerformClick();
+                    Assert.Equal(port, Library.Status.server_port);
+                    Assert.False(form.IsDisposed);
+                }
+            }
+            finally
+            {
+                GS.DatabaseConnection.ExecuteNonQuery("DROP TABLE SyncScenarios");
+                Library.Status.scenario = 0;
+                Library.Status.Save();
+            }
         }
 
         static ActionDescriptor Action(string type, string name, string value)

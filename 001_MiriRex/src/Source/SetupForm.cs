@@ -153,6 +153,12 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
 
         void okMenuItem_Click(object sender, EventArgs e)
         {
+            ushort port;
+            if (!ushort.TryParse(editors[1].Text, out port))
+            {
+                editors[1].Focus();
+                return;
+            }
             SaveValues();
             Close();
 
@@ -226,12 +232,15 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
         public bool OnClose()
         {
             
+            ushort port;
+            if (!ushort.TryParse(editors[1].Text, out port))
+                return false;
             Library.Status.server_address = editors[0].Text;
           
             Library.Status.server_port = ushort.Parse(editors[1].Text);
             Library.Status.clientId = editors[3].Text;
             Library.Status.syncTypeCaption = (editors[4] as ComboBox).Text;
-            Library.Status.scenario = (editors[5] as ComboBox).SelectedIndex;
+            Library.Status.scenario = scenarioIds[(editors[5] as ComboBox).SelectedIndex == -1 ? 0 : (editors[5] as ComboBox).SelectedIndex];
             Library.Status.scenarioCaption = (editors[5] as ComboBox).Text;
 
             Library.Status.ssl = (editors[6] as CheckBox).Checked;

@@ -50,13 +50,15 @@ namespace LorleRen.MiriRex.Core
                             catch (MvInterface.Database.SqlCommandException e)
                             {
                                 (Program.globalState.Logger as Core.Config.Logger).AddException(e);
+                                System.IO.File.AppendAllText(errFilename, e.Message + "\r\n");
                             }
                             sb.Length = 0;
                         }
                     }
 
-                    if (cmdStart) { sb.Append(curLine); }
+                    if (cmdStart) { sb.Append(curLine); sb.Append("\r\n"); }
                 }
+                sr.Close();
                 if (System.IO.File.Exists(errFilename))
                 {
                     throw new ScriptException(fileName,errFilename);
