@@ -97,7 +97,8 @@ namespace LorleRen.MiriRex.StdLib.UI {
                         captionFont = new Font( System.Drawing.FontFamily.GenericSansSerif, 10,
                                                 System.Drawing.FontStyle.Regular );
                     }
-                    caption.Height = Convert.ToInt32(30 * graphics.MeasureString( panelDef.Caption, captionFont ).Width / caption.Width + 30);
+                    if ( caption.Width > 0 )
+                        caption.Height = Convert.ToInt32(30 * graphics.MeasureString( panelDef.Caption, captionFont ).Width / caption.Width + 30);
                     captionHeight = caption.Bottom;
                 }
                 mvDataGrid.Location = new Point(0, captionHeight);
