@@ -89,7 +89,7 @@ namespace LorleRen.MiriRex.Core
         string connStr;
         if (!server.IsDatabaseExists(fileName))
         {
-          connStr = string.Format(connStrSkeleton, "master");
+          connStr = ConnStr("master");
           try {
             sqlClientConnection = new SqlConnection(connStr);
             sqlClientConnection.Open();
@@ -121,7 +121,7 @@ namespace LorleRen.MiriRex.Core
         }
         else
         {
-          connStr = string.Format(connStrSkeleton, "master");
+          connStr = ConnStr("master");
           sqlClientConnection = new SqlConnection(connStr);
           sqlClientConnection.Open();
           SqlCommand com;
@@ -174,8 +174,7 @@ namespace LorleRen.MiriRex.Core
         {
           throw new LorleRen.MiriRex.MvInterface.Database.SqlCommandException(com.CommandText, e);
         }
-        reader.Read();
-        object value = reader[0];
+        object value = reader.Read() ? reader[0] : null;
         reader.Close();
         return value;
       }
@@ -185,7 +184,16 @@ namespace LorleRen.MiriRex.Core
       }
     }
 
-    const string connStrSkeleton = "Server=.\\SQLEXPRESS;Initial Catalog={0};User ID=sa;Password=YOUR_PASSWORD;Trusted_Connection=false";
+    const string connStrSkeleton = "Server=.\\SQLEXPRESS;Initial Catalog={0};Trusted_Connection=false";
+
+    // The administrator's login of this install: the registry items sqlserver.user (by default sa) and sqlserver.password.
+    static string ConnStr(string catalog)
+    {
+      SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(string.Format(connStrSkeleton, catalog));
+      builder.UserID = Convert.ToString(Program.globalState.GetRegValue("sqlserver.user", "sa"));
+      builder.Password = Convert.ToString(Program.globalState["sqlserver.password"]);
+      return builder.ConnectionString;
+    }
 
     static string QuoteName(string name)
     {
@@ -228,7 +236,7 @@ namespace LorleRen.MiriRex.Core
     public override void DropDatabase(string fileName)
     {
       string path = @"c:\database\" + fileName;
-      string connStr = string.Format(connStrSkeleton, "master");
+      string connStr = ConnStr("master");
       SqlConnection con = new SqlConnection(connStr);
       con.Open();
 
@@ -251,7 +259,7 @@ namespace LorleRen.MiriRex.Core
 
     public override void CopyDatabase(string db1, string db2)
     {
-      string connStr = string.Format(connStrSkeleton, "master");
+      string connStr = ConnStr("master");
       SqlConnection con = new SqlConnection(connStr);
       con.Open();
 
