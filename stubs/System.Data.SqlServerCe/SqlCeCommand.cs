@@ -9,7 +9,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
-    public class SqlCeCommand
+    public class SqlCeCommand : IDisposable
     {
         const string Tables = "(SELECT name COLLATE NOCASE AS table_name, 'TABLE' AS table_type FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite!_%' ESCAPE '!' AND name NOT LIKE 'sqlce!_%' ESCAPE '!')";
         const string Columns = "(SELECT m.name COLLATE NOCASE AS table_name, c.name COLLATE NOCASE AS column_name, c.cid + 1 AS ordinal_position, c.type AS data_type FROM sqlite_master m JOIN pragma_table_info(m.name) c WHERE m.type = 'table')";
@@ -56,6 +56,11 @@ namespace System.Data.SqlServerCe
             {
                 return command.ExecuteScalar();
             }
+        }
+
+        // nothing held between calls
+        public void Dispose()
+        {
         }
 
         internal static string Translate(string sql)

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace System.Data.SqlServerCe
 {
-    public class SqlCeEngine
+    public class SqlCeEngine : IDisposable
     {
         private readonly string connectionString;
 
@@ -20,6 +20,10 @@ namespace System.Data.SqlServerCe
             SqlCeConnection connection = new SqlCeConnection(connectionString);
             connection.Open();
             connection.Close();
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

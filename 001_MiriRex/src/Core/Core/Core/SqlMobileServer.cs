@@ -91,7 +91,8 @@ namespace LorleRen.MiriRex.Core
             {
                 try
                 {
-                    NewCommand(commandText).ExecuteNonQuery();
+                    using (SqlCeCommand command = NewCommand(commandText))
+                        command.ExecuteNonQuery();
                 }
                 catch (Exception e)
                 {
@@ -103,7 +104,8 @@ namespace LorleRen.MiriRex.Core
             {
                 try
                 {
-                    return NewCommand(commandText).ExecuteScalar();
+                    using (SqlCeCommand command = NewCommand(commandText))
+                        return command.ExecuteScalar();
                 }
                 catch (Exception e)
                 {
@@ -139,7 +141,8 @@ namespace LorleRen.MiriRex.Core
         protected override void CreateNewDatabase(string databaseName, string userName, string password)
         {
             if (!IsDatabaseExists(databaseName))
-                new SqlCeEngine("Data Source=" + FileName(databaseName)).CreateDatabase();
+                using (SqlCeEngine engine = new SqlCeEngine("Data Source=" + FileName(databaseName)))
+                    engine.CreateDatabase();
         }
 
         public override bool IsDatabaseExists(string databaseName)
