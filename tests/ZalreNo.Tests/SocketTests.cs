@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using SBSocket;
 using Xunit;
 
@@ -155,6 +156,12 @@ namespace ZalreNo.Tests
 			Assert.True(Peer.CanReceive(0));
 			Assert.Equal(0, Peer.Receive(ref Buf, 64, ref Received));
 			Assert.Equal("lo", Encoding.ASCII.GetString(Buf, 0, Received));
+
+			// a read larger than the internal buffer waits for data like any other
+			Task.Delay(200).ContinueWith(T => Peer.Send(Encoding.ASCII.GetBytes("late"), 0, 4, ref Sent));
+			Buf = new byte[32768];
+			Assert.Equal(0, C.Receive(ref Buf, Buf.Length, ref Received));
+			Assert.Equal("late", Encoding.ASCII.GetString(Buf, 0, Received));
 			Peer.Close(false);
 			C.Close(false);
 			Server.Close(false);
@@ -185,6 +192,9 @@ namespace ZalreNo.Tests
 			var C = Client("127.0.0.1", FreePort());
 			Assert.NotEqual(0, C.Connect(2000));
 			Assert.NotEqual(__Global.issConnected, C.State);
+			// AsyncConnectEx reports the real error, also without a time limit
+			Assert.Equal(10061, Client("127.0.0.1", FreePort()).AsyncConnectEx(0, null, false, false, null));
+			Assert.Equal(11001, Client("no-such-host.invalid", EchoPort).AsyncConnectEx(1000, null, false, false, null));
 
 			var D = Client("127.0.0.1", EchoPort);
 			Assert.Equal(0, D.Connect(2000));
@@ -225,6 +235,31 @@ namespace ZalreNo.Tests
 			}
 		}
 
+		// a SOCKS5 proxy that takes the request and resets the connection: its reply cannot be read, and Connect fails
+		[Fact]
+		public void SocksConnectFailsWhenTheReplyCannotBeRead()
+		{
+			var Fake = new TcpListener(IPAddress.Loopback, 0);
+			Fake.Start();
+			Task.Run(() =>
+			{
+				Socket P = Fake.AcceptSocket();
+				byte[] B = new byte[64];
+				P.Receive(B);
+				P.Send(new byte[] { 5, 0 });
+				P.Receive(B);
+				P.LingerState = new LingerOption(true, 0);
+				P.Close();
+			});
+			var C = Client("127.0.0.1", EchoPort);
+			C.UseSocks = true;
+			C.SocksServer = "127.0.0.1";
+			C.SocksPort = ((IPEndPoint)Fake.LocalEndpoint).Port;
+			C.SocksVersion = __Global.elSocks5;
+			Assert.Equal(-1, C.Connect(2000));
+			Fake.Stop();
+		}
+
 		[Theory]
 		[InlineData("secret", 0)]
 		[InlineData("wrong", -1)]
@@ -243,13 +278,14 @@ namespace ZalreNo.Tests
 				Assert.Equal("tunnelled", RoundTrip(C, "tunnelled"));
 		}
 
-		// AsyncConnectEx connects while watching a secondary socket, and gives up after its timeout
+		// AsyncConnectEx connects while watching a secondary socket (or none), and gives up after its timeout; so does Connect
 		[Fact]
 		public void AsyncConnectExConnectsAndTimesOut()
 		{
 			var C = Client("127.0.0.1", EchoPort);
 			Assert.Equal(0, C.AsyncConnectEx(5000, new TElSocket(), false, false, null));
 			Assert.Equal("async", RoundTrip(C, "async"));
+			Assert.Equal(0, Client("127.0.0.1", EchoPort).AsyncConnectEx(1000, null, false, false, null));
 
 			// a listener whose backlog is full does not answer
 			var Full = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -267,6 +303,9 @@ namespace ZalreNo.Tests
 			var T = Client("127.0.0.1", Port);
 			var Clock = Stopwatch.StartNew();
 			Assert.Equal(10060, T.AsyncConnectEx(1000, new TElSocket(), false, false, null));
+			Assert.InRange(Clock.ElapsedMilliseconds, 900, 10000);
+			Clock.Restart();
+			Assert.Equal(-1, Client("127.0.0.1", Port).Connect(1000));
 			Assert.InRange(Clock.ElapsedMilliseconds, 900, 10000);
 			Full.Close();
 		}

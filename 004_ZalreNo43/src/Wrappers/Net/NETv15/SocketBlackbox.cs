@@ -540,7 +540,7 @@ namespace SBSocket
 				
 				if ((OK != 0) && (OK != -1))
 				{
-					if (Send(sendBuf, 0, sendBufSize, ref wasSent) == -1)
+					if (Send(sendBuf, 0, sendBufSize, ref wasSent) != 0)
 					{
 						result = false;
 						
@@ -598,7 +598,7 @@ namespace SBSocket
 				
 				if ((OK != 0) && (OK != -1))
 				{
-					if (Receive(ref readBuf, readBufSize, ref wasRead) == -1)
+					if (Receive(ref readBuf, readBufSize, ref wasRead) != 0)
 					{
 						result = false;
 						
@@ -708,6 +708,11 @@ namespace SBSocket
 				
 				socket.FState = (int) (SST_CONNECTED);
 			}
+			catch (SocketException e)
+			{
+				__Global.LastNetError = e.ErrorCode;
+				FState = (int) (SST_ERROR);
+			}
 			catch { }
         }
 
@@ -768,7 +773,13 @@ namespace SBSocket
 				if (Address == null) Address = Dns.Resolve(FRemoteAddress).AddressList[0];
 				
 				IPEndPoint EndPoint = new IPEndPoint(Address, this.FRemotePort);
-				FSocket.Connect(EndPoint);
+				IAsyncResult Connecting = FSocket.BeginConnect(EndPoint, null, null);
+				if (!Connecting.AsyncWaitHandle.WaitOne((Timeout == 0) ? -1 : Timeout))
+				{
+					Close(true);
+					throw new SocketException(__Global.WSAETIMEDOUT);
+				}
+				FSocket.EndConnect(Connecting);
 
 				this.FBoundAddress = ((IPEndPoint)FSocket.LocalEndPoint).Address.ToString();
 				this.FBoundPort = ((IPEndPoint)FSocket.LocalEndPoint).Port;
@@ -877,7 +888,7 @@ namespace SBSocket
 				try {
 					if (DataLen > (FBuffer != null ? FBuffer.Length : 0)) 
 					{					
-						MaxRead = (int)SBUtils.__Global.Min(FSocket.Available, DataLen);
+						MaxRead = DataLen;
 
 						result = FSocket.Receive(Data, MaxRead, SocketFlags.None);
 					}
@@ -1199,6 +1210,8 @@ namespace SBSocket
 		public int AsyncConnectEx(int Timeout, TElSocket SecondarySocket, bool SecSend, bool SecRecv, TElSocketSecondaryEvent SecEvent)
 		{
 			StartAsyncConnect();
+			if (FState == SST_ERROR)
+				return __Global.LastNetError;
 			
 			bool ShouldBreak = false;
 			int Result = 0;
@@ -1223,6 +1236,7 @@ namespace SBSocket
 				eFD.Clear();
 				
 				wFD.Add(FSocket);
+				eFD.Add(FSocket);
 				
 				if (SecSend)
 					wFD.Add(SecondarySocket.FSocket);
@@ -1231,7 +1245,7 @@ namespace SBSocket
 
 				try 
 				{
-					Socket.Select(rFD, wFD, eFD, Math.Max(0, Timeout - TimedOut) * 1000);
+					Socket.Select(rFD, wFD, eFD, (Timeout == 0) ? -1 : Math.Max(0, Timeout - TimedOut) * 1000);
 					TimedOut = Environment.TickCount - Started;
 					Result = rFD.Count + wFD.Count + eFD.Count;
 				}
@@ -1252,11 +1266,12 @@ namespace SBSocket
 					// if error - exit immediately
 					if (dw(FSocket, eFD)) 
 					{
+						__Global.LastNetError = (int)FSocket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Error);
 						Close(true);
 						return __Global.LastNetError;
 					}
 					
-					if (dw(SecondarySocket.FSocket, rFD) || dw(SecondarySocket.FSocket, wFD))
+					if ((SecondarySocket != null) && (dw(SecondarySocket.FSocket, rFD) || dw(SecondarySocket.FSocket, wFD)))
 					{
 						SecSection = 0;
 						if (dw(SecondarySocket.FSocket, rFD))
@@ -1285,7 +1300,8 @@ namespace SBSocket
 					// okay, now lets check our connection status
 					if (dw(FSocket, wFD))
 					{
-						SpinWait.SpinUntil(() => FState == SST_CONNECTED, Math.Max(1000, Timeout - TimedOut)); // OnSocketConnectCallback marks the connection
+						if (SpinWait.SpinUntil(() => FSocket.Connected, Math.Max(1000, Timeout - TimedOut))) // the socket itself: StartAsyncConnect may overwrite the state that OnSocketConnectCallback set
+							FState = SST_CONNECTED;
 						break;
 					}
 				}
