@@ -128,7 +128,7 @@ namespace MiriRex.Tests
                 "INSERT INTO SyncTableIDs ([id], [currentid], [endid], [startid], [usedup], [active], [tableid]) VALUES (50, 500, 599, 500, 0, 1, 50)" })
                 try { GS.DatabaseConnection.ExecuteNonQuery(sql); } catch (SqlCommandException) { }
             List<Action<Form>> steps = new List<Action<Form>>();
-            foreach (string title in new[] { "Paint the fence", "Fix the gate" })
+            foreach (string title in new[] { "Paint the fence", "Fix the {gate}" })
             {
                 steps.Add(f => GS.Executor.RunAction("std.show_insert_form", null));
                 steps.Add(f =>
@@ -143,13 +143,13 @@ namespace MiriRex.Tests
             steps.Add(f =>
             {
                 Assert.Equal("Paint the fence", Scalar("SELECT title FROM tasks WHERE id = 500"));
-                Assert.Equal("Fix the gate", Scalar("SELECT title FROM tasks WHERE id = 501"));
+                Assert.Equal("Fix the {gate}", Scalar("SELECT title FROM tasks WHERE id = 501"));
                 Assert.Equal(1L, Convert.ToInt64(Scalar("SELECT priority FROM tasks WHERE id = 500")));
                 Assert.Equal(2, ((DataTable)Grid(f).DataSource).Rows.Count);
                 Assert.Equal(502L, Convert.ToInt64(Scalar("SELECT currentid FROM SyncTableIDs WHERE id = 50")));
                 TapCell(Grid(f), 1, 1); // the table was empty before the first insert; Edit and Delete act on the current row
                 Assert.Equal(1, Grid(f).CurrentCell.RowNumber);
-                Assert.Equal("'Fix the gate'", GS.RegistryHandler.Get("tasks.title"));
+                Assert.Equal("'Fix the {gate}'", GS.RegistryHandler.Get("tasks.title"));
             });
             ShowPanel(steps.ToArray());
         }
@@ -202,6 +202,39 @@ namespace MiriRex.Tests
         }
 
         [Fact]
+        public void Panel_ShowsTheStatusText()
+        {
+            ShowPanel(f =>
+            {
+                GS.WindowManager.SetStatusText("3 tasks");
+                Assert.Equal("3 tasks", f.Controls.OfType<StatusButtonContainer>().Single().Controls.OfType<Label>().Single().Text);
+            });
+        }
+
+        // with the key column hidden, the grid's columns are not the table's: a move along the row puts the value of the cell it reaches in the registry
+        [Fact]
+        public void Panel_MoveAlongARowWithAHiddenColumnPutsTheCellsValueInTheRegistry()
+        {
+            FieldDescriptor id = Program.globalState.Tables["tasks"].Fields.Single(f => f.Name == "id");
+            id.Visible = false;
+            try
+            {
+                ShowPanel(f =>
+                {
+                    MvDataGrid grid = Grid(f);
+                    grid.CurrentCell = new DataGridCell(1, 0);
+                    GS.RegistryHandler.Set("tasks.priority", null); // another job used the key meanwhile
+                    grid.CurrentCell = new DataGridCell(1, 1);
+                    Assert.Equal("3", GS.RegistryHandler.Get("tasks.priority"));
+                });
+            }
+            finally
+            {
+                id.Visible = true;
+            }
+        }
+
+        [Fact]
         public void ItemsPanel_ShowsTheWholeItemNames()
         {
             StdLibProgram.WhileShown(() => GS.Executor.RunAction("std.show_panel", Params("panel_name", "items")),
@@ -218,6 +251,15 @@ namespace MiriRex.Tests
             return new ConditionItem { BoolOperator = boolOperator, Not = not, ColumnNumber = table.Fields.IndexOf(fd), Operator = op, CurrentCell = cell, editor = editor };
         }
 
+        static void Filter(params ConditionItem[] items)
+        {
+            ConditionForm form = Application.OpenForms.OfType<ConditionForm>().Single();
+            Condition condition = new Condition();
+            condition.ConditionList.AddRange(items);
+            form.Cond = condition;
+            form.Menu.MenuItems.Cast<MenuItem>().Single(m => m.Text == "Ok").PerformClick();
+        }
+
         [Theory]
         [InlineData("title", ConditionOperator.Contains, "O", true, "Mow the lawn|Book the train")]
         [InlineData("hours", ConditionOperator.GreaterThan, "3", false, "Write the report")]
@@ -228,19 +270,49 @@ namespace MiriRex.Tests
                 f => GS.Executor.RunAction("std.show_filter", null),
                 f =>
                 {
-                    ConditionForm form = Application.OpenForms.OfType<ConditionForm>().Single();
-                    Condition condition = new Condition();
-                    condition.ConditionList.Add(Item(BoolOperators.AND, false, field, op, value));
                     if (andNotHigh)
-                        condition.ConditionList.Add(Item(BoolOperators.AND, true, "priority", ConditionOperator.Equal, "High"));
-                    form.Cond = condition;
-                    form.Menu.MenuItems.Cast<MenuItem>().Single(m => m.Text == "Ok").PerformClick();
+                        Filter(Item(BoolOperators.AND, false, field, op, value), Item(BoolOperators.AND, true, "priority", ConditionOperator.Equal, "High"));
+                    else
+                        Filter(Item(BoolOperators.AND, false, field, op, value));
                 },
                 f =>
                 {
                     MvDataGrid grid = Grid(f);
                     Assert.Equal(expected.Split('|'), Enumerable.Range(0, ((DataTable)grid.DataSource).Rows.Count).Select(r => Cell(grid, r, 1)));
                 });
+        }
+
+        // an empty title and an empty list meet no Contains
+        [Fact]
+        public void Filter_ContainsSkipsEmptyCells()
+        {
+            GS.DatabaseConnection.ExecuteNonQuery("UPDATE tasks SET title = '', subcategory = NULL WHERE id = 3");
+            ShowPanel(
+                f => GS.Executor.RunAction("std.show_filter", null),
+                f => Filter(Item(BoolOperators.AND, false, "title", ConditionOperator.Contains, "lawn"), Item(BoolOperators.OR, false, "subcategory", ConditionOperator.Contains, "fi")),
+                f =>
+                {
+                    MvDataGrid grid = Grid(f);
+                    Assert.Equal(new[] { "Mow the lawn", "Write the report" }, Enumerable.Range(0, ((DataTable)grid.DataSource).Rows.Count).Select(r => Cell(grid, r, 1)));
+                });
+        }
+
+        [Fact]
+        public void Filter_ThenAnEditUpdatesTheShownRowOnly()
+        {
+            ShowPanel(
+                f => GS.Executor.RunAction("std.show_filter", null),
+                f => Filter(Item(BoolOperators.AND, false, "hours", ConditionOperator.GreaterThan, "3")),
+                f =>
+                {
+                    MvDataGrid grid = Grid(f);
+                    TapCell(grid, 0, 1);
+                    TapCell(grid, 0, 1);
+                    grid.Controls.OfType<TextBox>().Single(c => c.Tag is IDataHandler).Text = "Write the summary";
+                    grid.CurrentCell = new DataGridCell(0, 2);
+                });
+            Assert.Equal(3L, Convert.ToInt64(Scalar("SELECT count(*) FROM tasks")));
+            Assert.Equal("Write the summary", Scalar("SELECT title FROM tasks WHERE id = 2"));
         }
 
         static MvRecordEditor Editor()
@@ -290,6 +362,52 @@ namespace MiriRex.Tests
                     Assert.Equal("Mow the meadow", Scalar("SELECT title FROM tasks WHERE id = 1"));
                     Assert.Equal("Mow the meadow", Cell(Grid(f), 0, 1));
                 });
+        }
+
+        static TabPage EditorPage()
+        {
+            return Editor().Controls.OfType<TabControl>().Single().TabPages[0];
+        }
+
+        // the third task's subcategory is the second of its category's options
+        [Fact]
+        public void RecordEditor_SelectsTheOptionOfTheRow()
+        {
+            ShowPanel(
+                f =>
+                {
+                    Grid(f).CurrentCell = new DataGridCell(2, 1);
+                    GS.Executor.RunAction("std.show_record_editor", null);
+                },
+                f =>
+                {
+                    RadioGroup subcategory = EditorPage().Controls.OfType<RadioGroup>().Single();
+                    Assert.Equal(new[] { "Office", "Travel" }, subcategory.Controls.Cast<Control>().Select(c => c.Text));
+                    Assert.Equal(1, subcategory.GetSelectedIndex());
+                });
+        }
+
+        // a tabledef may list a dependent field before its parent: once the editor is open, its list follows the parent's default
+        [Fact]
+        public void InsertForm_FiltersADependentListByItsParentsDefault()
+        {
+            List<FieldDescriptor> fields = Program.globalState.Tables["tasks"].Fields;
+            FieldDescriptor subcategory = fields.Single(f => f.Name == "subcategory");
+            fields.Remove(subcategory);
+            fields.Insert(1, subcategory);
+            GS.RegistryHandler.Set("tasks.category_def", "2");
+            try
+            {
+                ShowPanel(
+                    f => GS.Executor.RunAction("std.show_insert_form", null),
+                    f => Assert.Equal(new[] { "Office", "Travel" }, EditorPage().Controls.OfType<RadioGroup>().Single().Controls.Cast<Control>().Select(c => c.Text)));
+            }
+            finally
+            {
+                GS.RegistryHandler.Set("tasks.category_def", null);
+                fields.Remove(subcategory);
+                fields.Insert(fields.IndexOf(fields.Single(f => f.Name == "category")) + 1, subcategory);
+            }
         }
 
         [Fact]
@@ -360,6 +478,61 @@ namespace MiriRex.Tests
                 Assert.Equal(new System.DateTime(2026, 1, 2, 9, 45, 0).Ticks, (editor as TimeEditorCell).Value);
             if (field == "category")
                 Assert.Equal(new[] { "Home", "Work" }, (editor as ComboBox).Items.Cast<object>().Select(i => i.ToString()));
+        }
+
+        // the slider editor fills the rectangle it is given; a pointer over it without a button pressed moves nothing
+        [Fact]
+        public void SliderEditor_FillsItsRectangleAndMovesOnlyWhilePressed()
+        {
+            FieldDescriptor fd = Program.globalState.Tables["tasks"].Fields.Single(f => f.Name == "progress");
+            IDataHandler cell = fd.DataTypeFactory.CreateDataType(fd.Parameters).CreateHandler();
+            cell.Value = 50;
+            SliderCellEditor editor = (SliderCellEditor)cell.CreateEditor(new System.Drawing.Rectangle(0, 0, 200, 20));
+            Control panel = editor.Controls[0];
+            Assert.Equal(new System.Drawing.Size(198, 18), panel.Size);
+            Control slider = panel.Controls[0];
+            Assert.Equal(18, slider.Height);
+            typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(slider, new object[] { new MouseEventArgs(MouseButtons.None, 0, 10, 5, 0) });
+            Assert.Equal(50.0, editor.Value);
+        }
+
+        static System.Drawing.Bitmap OnScreen(Control control)
+        {
+            System.Drawing.Bitmap shot = new System.Drawing.Bitmap(control.Width, control.Height);
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(shot))
+                g.CopyFromScreen(control.PointToScreen(System.Drawing.Point.Empty), System.Drawing.Point.Empty, control.Size);
+            return shot;
+        }
+
+        // two time editors on a form: each clock shows its own hands
+        [Fact]
+        public void TimeEditors_EachClockShowsItsOwnTime()
+        {
+            FieldDescriptor fd = Program.globalState.Tables["tasks"].Fields.Single(f => f.Name == "remind");
+            Form form = new Form();
+            foreach (int hour in new[] { 3, 9 })
+            {
+                IDataHandler cell = fd.DataTypeFactory.CreateDataType(fd.Parameters).CreateHandler();
+                cell.Value = new System.DateTime(2026, 1, 2, hour, 30, 0);
+                form.Controls.Add(cell.CreateEditor(new System.Drawing.Rectangle(hour * 20, 0, 100, 20)));
+            }
+            form.Show();
+            try
+            {
+                Application.DoEvents();
+                AnalogHour[] clocks = form.Controls.Cast<Control>().Select(e => e.Controls.OfType<AnalogHour>().Single()).ToArray();
+                foreach (AnalogHour clock in clocks)
+                {
+                    clock.Invalidate();
+                    clock.Update();
+                }
+                System.Drawing.Bitmap first = OnScreen(clocks[0]), second = OnScreen(clocks[1]);
+                Assert.True(Enumerable.Range(0, first.Width * first.Height).Any(i => first.GetPixel(i % first.Width, i / first.Width) != second.GetPixel(i % first.Width, i / first.Width)));
+            }
+            finally
+            {
+                form.Close();
+            }
         }
 
         [Theory]

@@ -98,6 +98,17 @@ namespace MiriRex.Tests
             cell = Type(new Slider(), new Dictionary<string, object> { { "min", "0" }, { "max", "10" }, { "step", "1" } }).CreateHandler();
             cell.Value = 4;
             Assert.Equal("4", cell.SqlString);
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                cell.Value = 12.5;
+                Assert.Equal("12.5", cell.SqlString);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

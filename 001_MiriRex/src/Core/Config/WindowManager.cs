@@ -98,7 +98,7 @@ namespace LorleRen.MiriRex.Core.Config
             {
                 if ((currentWindow.Parent is MvForms))
                 {
-                    (currentWindow.Parent as MvForms).statusButtons.Text = text;
+                    (currentWindow.Parent as MvForms).statusButtons.SetStatusText(text);
                 }
             }
 

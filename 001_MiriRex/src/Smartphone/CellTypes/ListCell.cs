@@ -123,6 +123,16 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 
                 int currentItemCount=0;
                 int currentKey = 0 ;
+                //the selected key, before the list is cleared
+                switch (conreteDataType.EditorType)
+                {
+                    case EditorType.Combo:
+                        currentKey = ((editor as ComboBox).SelectedIndex >= 0 ? Convert.ToInt32(Value) : int.MaxValue);
+                        break;
+                    case EditorType.Option:
+                        currentKey = ((editor as RadioGroup).GetSelectedKey());
+                        break;
+                }
                 //clear editor list
                 switch (conreteDataType.EditorType)
                 {
@@ -137,16 +147,6 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
                 if (reload && !(fieldType is MiriRex.StdLib.DataTypes.Enum.FieldType))
                 {
                     dr = Program.globalState.DatabaseConnection.ExecuteReader(RegistryHandler.Eval((FieldType as MiriRex.StdLib.DataTypes.Combo.DataType).BaseSqlComand));
-                    currentKey = 0;
-                    switch (conreteDataType.EditorType)
-                    {
-                        case EditorType.Combo:
-                            currentKey = ((editor as ComboBox).SelectedIndex >= 0 ? Convert.ToInt32(Value) : int.MaxValue);
-                            break;
-                        case EditorType.Option:
-                            currentKey = ((editor as RadioGroup).GetSelectedKey());
-                            break;
-                    }
                     while (dr.Read())
                     {
                         switch (conreteDataType.EditorType)
@@ -248,7 +248,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
                                 comboIndex = (editor1 as ComboBox).Items.Add(new ComboItem(Convert.ToInt32(dr[0]),itemText));
                                 break;
                             case EditorType.Option:
-                               
+                                comboIndex = (editor1 as RadioGroup).Controls.Count;
                                 (editor1 as RadioGroup).AddItem(Convert.ToInt32(dr[0]),itemText);
                                 
                                
@@ -377,7 +377,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 
         public override bool Contains(object value)
         {
-            if (this == null)
+            if (this.value == null)
                 return false;
             return ((FieldType as MiriRex.StdLib.DataTypes.Combo.DataType).pairs[this.value]).ToLower().IndexOf(value.ToString().ToLower()) > -1;
         }

@@ -13,7 +13,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 	public class AnalogHour : UserControl
 	{
 		static Image ClockFace = null;
-		static Image ClockFaceClone = null;
+		Image ClockFaceClone = null;
 		private Graphics g;
 		private Graphics bg;
 		private Rectangle rect;

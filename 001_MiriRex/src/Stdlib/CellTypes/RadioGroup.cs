@@ -26,6 +26,8 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
         public void ClearItems()
         {
             Controls.Clear();
+            foreach (RadioButton button in buttons)
+                button.Dispose();
             buttons.Clear();
             keys.Clear();
             Height = 0;

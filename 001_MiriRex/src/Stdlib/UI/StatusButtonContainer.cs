@@ -80,6 +80,7 @@ namespace LorleRen.MiriRex.StdLib.UI
       ((Control)StatusLabel).Width = this.Width;
       ((Control)StatusLabel).BackColor = ((Control)this).BackColor;
       ((Control)StatusLabel).Dock = DockStyle.Left;
+      base.Controls.Add(StatusLabel);
     }
 
     public void SetStatusText(string statusText)

@@ -151,7 +151,7 @@ namespace LorleRen.MiriRex.StdLib.UI {
                 for (int r = 0; r < numberOfRows; r++) {
                     if (locations[c][r] != null) {
                         this.verticalItems.Add(this.locations[c][r]);
-                        locations[c][r].TabIndex = c + r * numberOfRows;
+                        locations[c][r].TabIndex = c + r * numberOfCols;
                     }
                 }
             }

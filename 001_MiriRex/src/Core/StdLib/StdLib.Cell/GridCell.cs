@@ -86,7 +86,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 
         public virtual bool Contains(object value)
         {
-            return Value.ToString().ToLower().IndexOf(value.ToString().ToLower()) > -1;
+            return Value != null && Value.ToString().ToLower().IndexOf(value.ToString().ToLower()) > -1;
         }
 
         #region IDataHandler Members

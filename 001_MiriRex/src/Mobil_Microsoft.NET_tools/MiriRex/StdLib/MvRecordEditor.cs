@@ -160,7 +160,7 @@ namespace LorleRen.MiriRex.StdLib
             }
 
             this.TextChanged += new EventHandler(MvRecordEditor_TextChanged);
-            this.Load += delegate { OnResize(EventArgs.Empty); }; // the pages exist now: lay them out
+            this.Load += delegate { InitialComboFilter(); OnResize(EventArgs.Empty); }; // the pages exist now: filter their lists and lay them out
         }
 
         private void InitialComboFilter()

@@ -248,6 +248,8 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
 			base.OnMouseMove(e);
+			if (e.Button == MouseButtons.None)
+				return;
 			Slide.SlideTo(e.X - Slide.Width / 2);
 			RefreshSlideValue();
 		}
@@ -337,10 +339,6 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
         public SliderCellEditor(IDataType ft, double? value, Rectangle rect)
 		{
 			fieldtype = ft;
-			this.Left = rect.X;
-			this.Top = rect.Y;
-			this.Width = rect.Width;
-			this.Height = rect.Height;
 			this.BackColor = Color.Black;
 
 			this.wpanel = new Panel();
@@ -369,7 +367,10 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 			this.textBox.Top = 0;
             this.textBox.Left = this.slideBar.Left + this.slideBar.Width + 1;
 			this.textBox.LostFocus += new EventHandler(this.tbox_LostFocus);
-
+			this.Left = rect.X;
+			this.Top = rect.Y;
+			this.Width = rect.Width;
+			this.Height = rect.Height;
 
             UpdateText();
 		}
@@ -547,7 +548,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 		{
 			get
 			{
-                return base.Value == null ? "NULL" : base.Value.ToString();
+                return base.Value == null ? "NULL" : base.Value.ToString().Replace(",", ".");
 			}
 		}
 		public override bool IsOperatorSupported(ConditionOperator op)

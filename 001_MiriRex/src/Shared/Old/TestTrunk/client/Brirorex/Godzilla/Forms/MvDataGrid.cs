@@ -332,7 +332,7 @@ namespace LorleRen.MiriRex.StdLib
                 foreach (FieldDescriptor dependencyField in this.tableDescriptor.Fields[columnNumber].DependencyChildList)
                 {
                     idx = this.tableDescriptor.Fields.IndexOf(dependencyField);
-                    if (rowNumber != CurrentCell.RowNumber || idx != CurrentCell.ColumnNumber)
+                    if (rowNumber != CurrentCell.RowNumber || dependencyField.Name != style.GridColumnStyles[CurrentCell.ColumnNumber].MappingName)
                     {
                         (visibleDataTable.Rows[rowNumber][idx] as IDataHandler).Value = null;
                     }
@@ -686,7 +686,7 @@ namespace LorleRen.MiriRex.StdLib
                 }
                 else
                 {
-                    GS.RegistryHandler.Set(tableDescriptor.Name + "." + visibleDataTable.Columns[columnNumber].ColumnName, (visibleDataTable.Rows[rowNumber][columnNumber] as IDataHandler).SqlString);
+                    GS.RegistryHandler.Set(tableDescriptor.Name + "." + style.GridColumnStyles[columnNumber].MappingName, (visibleDataTable.Rows[rowNumber][style.GridColumnStyles[columnNumber].MappingName] as IDataHandler).SqlString);
                 }
             }
             else
@@ -952,6 +952,8 @@ namespace LorleRen.MiriRex.StdLib
                 else
                 {
                     string sqlcmd = "INSERT INTO [" + tableDescriptor.DbTable + "] ({0}) VALUES({1})";
+                    string fields = "";
+                    string values = "";
 
                     //checking that field is unique
                     SortedList<string, object> uniqueFieldList = new SortedList<string, object>();
@@ -967,18 +969,20 @@ namespace LorleRen.MiriRex.StdLib
                                 parameters.Add("database", Program.globalState.dbName);
                                 parameters.Add("idfield", fdes.Name);
                                 GS.Executor.RunAction("sync.select_next_key",parameters);
-                                sqlcmd = string.Format(sqlcmd, "[" + fdes.Name + "] ,{0}", GS.RegistryHandler.Get("NextKey." + tableDescriptor.Name) + " ,{1}");
+                                fields = fields + ", [" + fdes.Name + "]";
+                                values = values + ", " + GS.RegistryHandler.Get("NextKey." + tableDescriptor.Name);
 
                                 (row[fdes.Name] as IDataHandler).Value = GS.RegistryHandler.Get("NextKey." + tableDescriptor.Name);
                             }
                             else
                             {
-                                sqlcmd = string.Format(sqlcmd, "[" + fdes.Name + "] ,{0}", GS.RegistryHandler.Get(tableDescriptor.Name + "." + fdes.Name + "_db") + " ,{1}");
+                                fields = fields + ", [" + fdes.Name + "]";
+                                values = values + ", " + GS.RegistryHandler.Get(tableDescriptor.Name + "." + fdes.Name + "_db");
                             }
                         }
                     }
 
-                    sqlcmd = sqlcmd.Replace(",{0}", "").Replace(",{1}", "");
+                    sqlcmd = string.Format(sqlcmd, fields.Substring(1), values.Substring(1));
 
                     GS.DatabaseConnection.ExecuteNonQuery(sqlcmd);
                 }
@@ -1106,6 +1110,7 @@ namespace LorleRen.MiriRex.StdLib
             {
                 visibleDataTable.Rows.Add(row);
             }
+            visibleDataTable.AcceptChanges();
             this.DataSource = visibleDataTable;
 
             isFilterRunning = false;
