@@ -140,6 +140,11 @@ namespace SyncServer
         private void ChangePassword()
         {
             string password = WireString.StaticDeSerializer(input);
+            if (string.IsNullOrEmpty(password))
+            {
+                Error(9, "The new password can't be empty.");
+                return;
+            }
             Write(c => Store.Execute(c, "UPDATE SyncClients SET password = " + Store.Quote(password) + " WHERE id = " + clientId));
             output.WriteByte(0x7D);
         }
@@ -173,6 +178,7 @@ namespace SyncServer
         /// <summary>
         /// A new client (79) gets the whole database (66). Otherwise the client first sends its changes (17),
         /// then gets the changes made since its last sync by others (18); so does the result of a remote call (111).
+        /// A client listed in SyncStructureUpdates first gets the whole structure (51), once.
         /// </summary>
         private void StartSync()
         {
@@ -195,7 +201,12 @@ namespace SyncServer
                         while (r.Read())
                             scenarioTables.Add(Convert.ToInt64(r[0]));
                 }
-                upto = syncType == 17 ? since : Convert.ToInt64(Store.Scalar(c, "SELECT IFNULL(MAX(seq), 0) FROM ServerLog"));
+                if (syncType == 17 && Convert.ToInt32(Store.Scalar(c, "SELECT count(*) FROM SyncStructureUpdates WHERE clientid = " + clientId)) > 0)
+                {
+                    Store.Execute(c, "DELETE FROM SyncStructureUpdates WHERE clientid = " + clientId);
+                    syncType = 51;
+                }
+                upto = syncType == 17 || syncType == 51 ? since : Convert.ToInt64(Store.Scalar(c, "SELECT IFNULL(MAX(seq), 0) FROM ServerLog"));
             }
             output.WriteByte(0x02);
             output.WriteByte(syncType);
@@ -307,15 +318,15 @@ namespace SyncServer
             return t.Is("SyncTables") || t.Is("SyncFields") || scenarioTables == null || scenarioTables.Contains(t.Id);
         }
 
-        /// <summary>0x04: the whole database after 66, else the changes logged in (since, upto] by others.</summary>
+        /// <summary>0x04: the whole database after 66, SyncTables and SyncFields after 51, else the changes logged in (since, upto] by others.</summary>
         private void Download()
         {
             output.WriteByte(0x04);
             using (SqliteConnection c = store.Open())
             {
-                if (syncType == 66)
+                if (syncType == 66 || syncType == 51)
                 {
-                    foreach (TableInfo t in tables.Where(Sent))
+                    foreach (TableInfo t in tables.Where(x => syncType == 66 ? Sent(x) : x.Is("SyncTables") || x.Is("SyncFields")))
                     {
                         string sql = "SELECT * FROM [" + t.Name + "]" + (t.Is("SyncClients") ? " WHERE [id] = " + clientId : "")
                             + (t.Is("SyncFields") ? " ORDER BY TableId, CASE WHEN KeyOrder > 0 THEN 0 ELSE 1 END, KeyOrder, BitMaskPower" : " ORDER BY rowid");

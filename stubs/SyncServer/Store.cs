@@ -71,6 +71,7 @@ namespace SyncServer
                     Execute(c, "INSERT INTO ServerSession VALUES (0)");
                 Execute(c, "CREATE TABLE IF NOT EXISTS SyncRemoteCalls (id int PRIMARY KEY, command text)");
                 Execute(c, "CREATE TABLE IF NOT EXISTS RemoteCallResults (id INTEGER PRIMARY KEY AUTOINCREMENT, callid int, clientid int, ready int)");
+                Execute(c, "CREATE TABLE IF NOT EXISTS SyncStructureUpdates (clientid int)");
                 Execute(c, "CREATE TABLE IF NOT EXISTS SyncAnnouncements (id int PRIMARY KEY, text nvarchar(4000), blocking bit, link nvarchar(255), date datetime, extra nvarchar(4000))");
                 foreach (string script in isNew ? scripts : new List<string>())
                 {

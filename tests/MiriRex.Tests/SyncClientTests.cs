@@ -183,6 +183,47 @@ namespace MiriRex.Tests
 			Assert.Equal("0", Client("SELECT quantity FROM items WHERE id = 100"));
 		}
 
+		/// <summary>A table keyed by text: a row changed and a row deleted on the client.</summary>
+		[Fact]
+		public void ChangesInATableKeyedByTextReachTheServer()
+		{
+			Server("CREATE TABLE notes ([code] nvarchar(20) PRIMARY KEY, [text] nvarchar(100))");
+			Server("INSERT INTO SyncTables (Id, Name, TableOrder) VALUES (11, 'notes', 11)");
+			Server("INSERT INTO SyncFields (Id, TableId, Name, sqlType, length, fracdigits, KeyOrder, BitMaskPower, isindexed) VALUES (43, 11, 'code', 5002, 20, 0, 1, 0, 0), (44, 11, 'text', 5002, 100, 0, 0, 1, 0)");
+			Server("INSERT INTO notes VALUES ('a', 'first'), ('b', 'second')");
+			InitialSync();
+			IConnection db = GS.DatabaseManager.Connect(Program.globalState.dbName);
+			db.ExecuteNonQuery("UPDATE notes SET text = 'changed' WHERE code = 'a'");
+			db.ExecuteNonQuery("DELETE FROM notes WHERE code = 'b'");
+			Sync();
+			Assert.Equal("a:changed", Server("SELECT group_concat(code || ':' || text) FROM notes"));
+		}
+
+		/// <summary>A structure update (51) from a server that no longer syncs SyncTablesToScenario.</summary>
+		[Fact]
+		public void StructureUpdateKeepsTheServersTablesAndDropsTheOthers()
+		{
+			InitialSync();
+			Server("DELETE FROM SyncFields WHERE TableId = 4");
+			Server("DELETE FROM SyncTables WHERE Id = 4");
+			Server("INSERT INTO SyncStructureUpdates (clientid) VALUES (2)");
+			Sync();
+			Assert.Equal(Items(Server), Items(Client));
+			Assert.Equal("0", Client("SELECT count(*) FROM SyncFields WHERE TableId = 4"));
+		}
+
+		/// <summary>The server's delete of a SyncTables row, as its log carries it to the client.</summary>
+		[Fact]
+		public void TableTheServerDeletesLeavesTheClientsSyncTables()
+		{
+			InitialSync();
+			Server("DELETE FROM SyncTables WHERE Id = 4");
+			Server("INSERT INTO ServerLog (tableid, key, modtype, bitmask) VALUES (1, '4', 2, 0)");
+			Sync();
+			Assert.Equal("0", Client("SELECT count(*) FROM SyncTables WHERE Id = 4"));
+			Sync();
+		}
+
 		[Fact]
 		public void SyncActionShowsItsProgressUntilClosed()
 		{
@@ -236,9 +277,23 @@ namespace MiriRex.Tests
 		}
 
 		[Fact]
+		public void StatusTextsWithApostrophesAreReadBack()
+		{
+			Status status = new Status(coreDir);
+			status.databaseDir = Path.Combine(serverDir, "Tom's");
+			status.NextStep = "Checking [Tom's items]";
+			status.Save();
+			Assert.Equal(status.databaseDir, new Status(coreDir).databaseDir);
+			File.Delete(status.statusFileName);
+		}
+
+		/// <summary>The stand-in refuses an empty new password; then a change to n3w.</summary>
+		[Fact]
 		public void PasswordChangeReachesTheServerAndTheNextLogin()
 		{
 			InitialSync();
+			Assert.IsType<SyncException>(Sync(false, null, "").Error);
+			Assert.Equal("p", Client("SELECT password FROM SyncClients WHERE login = 'p'"));
 			Status status = Sync(false, null, "n3w");
 			Assert.Null(status.errorMessage);
 			Assert.Equal("n3w", Server("SELECT password FROM SyncClients WHERE login = 'p'"));
@@ -285,6 +340,16 @@ namespace MiriRex.Tests
 			Assert.Equal("1", Client("SELECT count(*) FROM SyncTableIDs WHERE usedup = 1 AND id = 1"));
 		}
 
+		/// <summary>The active range used up and the other one not active yet.</summary>
+		[Fact]
+		public void NextKeyTakesARangeNotUsedUpWhenNoneIsActive()
+		{
+			InitialSync();
+			Client("UPDATE SyncTableIDs SET usedup = 1 WHERE id = 1");
+			GS.Executor.RunAction("sync.select_next_key", new Dictionary<string, object> { { "table", "items" } });
+			Assert.Equal(200, Program.globalState["NextKey.items"]);
+		}
+
 		[Fact]
 		public void RemoteCallRunsOnTheServerAndItsResultIsDownloaded()
 		{
@@ -299,6 +364,58 @@ namespace MiriRex.Tests
 					forms.Add(form);
 			Assert.Equal("Synchron finished. Logged out.", ((RemoteCallSyncForm)Assert.Single(forms)).logoutLabel.Text);
 			forms[0].Close();
+		}
+
+		private static void CloseRemoteCallForms()
+		{
+			List<Form> forms = new List<Form>();
+			foreach (Form form in Application.OpenForms)
+				if (form is RemoteCallSyncForm)
+					forms.Add(form);
+			forms.ForEach(form => form.Close());
+		}
+
+		/// <summary>The call's required parameter amount not given: refused while it has no default, then sent with its default 10.</summary>
+		[Fact]
+		public void RemoteCallTakesTheDefaultOfAParameterNotGiven()
+		{
+			InitialSync();
+			Assert.Throws<Exception>(() => GS.Executor.RunAction("sync.remote_call", new Dictionary<string, object> { { "id", 1 } }));
+			Client("UPDATE SyncRemoteCallParameters SET defaultValue = '10' WHERE id = 1");
+			GS.Executor.RunAction("sync.remote_call", new Dictionary<string, object> { { "id", 1 } });
+			CloseRemoteCallForms();
+			Assert.Equal("13", Server("SELECT quantity FROM items WHERE id = 1"));
+		}
+
+		/// <summary>A server that has lost the call's result answers the poll with an error: the user sees it and the call ends.</summary>
+		[Fact]
+		public void RemoteCallWhosePollFailsEndsAfterItsMessage()
+		{
+			InitialSync();
+			Server("CREATE TRIGGER lost AFTER INSERT ON RemoteCallResults BEGIN DELETE FROM RemoteCallResults WHERE id = NEW.id; END");
+			List<Form> shown = new List<Form>();
+			Timer timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				List<Form> dialogs = new List<Form>();
+				foreach (Form form in Application.OpenForms)
+					if (form.Modal && form.Visible)
+						dialogs.Add(form);
+				shown.AddRange(dialogs);
+				dialogs.ForEach(form => form.DialogResult = DialogResult.OK);
+			};
+			timer.Start();
+			try
+			{
+				GS.Executor.RunAction("sync.remote_call", new Dictionary<string, object> { { "id", 1 }, { "amount", 10 } });
+			}
+			finally
+			{
+				timer.Dispose();
+				CloseRemoteCallForms();
+			}
+			Assert.NotEmpty(shown);
 		}
 	}
 }

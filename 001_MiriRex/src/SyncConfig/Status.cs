@@ -318,7 +318,7 @@ namespace LorleRen.MiriRex.SyncConfig
                 if (checkPoint != 0)
                     writer.Write(" checkpoint='{0}'", (int)checkPoint);
                 if (sessionId != null)
-  					writer.Write(" session_id='{0}'", sessionId);
+  					writer.Write(" session_id='{0}'", System.Security.SecurityElement.Escape(sessionId));
                 if (timeStamp != 0)
                     writer.Write(" timestamp='{0}'", timeStamp);
                 if (lastSyncTimeStamp != 0)
@@ -326,7 +326,7 @@ namespace LorleRen.MiriRex.SyncConfig
                 if ( lastSuccessfulStep != 0 )
                     writer.Write(" lastsuccessfulstep='{0}'", lastSuccessfulStep);
                 writer.Write(">", checkPoint);
-                writer.Write("<database directory='{0}' name='{1}'/>", databaseDir, databaseName);
+                writer.Write("<database directory='{0}' name='{1}'/>", System.Security.SecurityElement.Escape(databaseDir), System.Security.SecurityElement.Escape(databaseName));
 
                 if (this.errorMessage != null)
                 {
@@ -338,14 +338,14 @@ namespace LorleRen.MiriRex.SyncConfig
 
                 writer.Write("<config>");
                 writer.Write(String.Format("<server address='{0}' port='{1}' ssl='{2}'/>", 
-                    server_address, server_port, ssl));
+                    System.Security.SecurityElement.Escape(server_address), server_port, ssl));
                 writer.Write(String.Format("<username client_id='{0}'/>", 
-                    this.clientId));
+                    System.Security.SecurityElement.Escape(this.clientId)));
                 writer.Write(String.Format("<sync_type value='{0}' caption='{1}'/>",
-                    syncType, syncTypeCaption));
+                    syncType, System.Security.SecurityElement.Escape(syncTypeCaption)));
                 if (scenario != 0)
                     writer.Write(String.Format("<scenario value='{0}' caption='{1}'/>",
-                        scenario, scenarioCaption));
+                        scenario, System.Security.SecurityElement.Escape(scenarioCaption)));
                 writer.Write( "</config>" );
 
                 foreach ( CheckPoints point in CheckPointNames.Keys )
@@ -353,7 +353,7 @@ namespace LorleRen.MiriRex.SyncConfig
                     writer.Write( String.Format( "<report checkpoint='{0}'>", (int) point ) );
                     foreach ( string brief in checkPointReports[ point ] )
                     {
-                        writer.Write( String.Format( "<message brief='{0}'/>", brief ) );
+                        writer.Write( String.Format( "<message brief='{0}'/>", System.Security.SecurityElement.Escape( brief ) ) );
                     }
                     writer.Write( "</report>" );
                 }
@@ -362,6 +362,7 @@ namespace LorleRen.MiriRex.SyncConfig
             catch (Exception e)
             {
                 ((Logger)Program.globalState.Logger).AddException( e );
+                return;
             }
             finally
             {

@@ -648,7 +648,8 @@ namespace LorleRen.MiriRex.Sync
         {
             RawByte.Serialize(loggedStream, 125);
             Types.String.Serialize(loggedStream, status.newPassword);
-            RawByte.StaticDeSerializer(loggedStream);
+            if (RawByte.StaticDeSerializer(loggedStream) == 0xFF)
+                throw new SyncException(loggedStream);
             status.password = status.newPassword;
         }
         public void ChangePassSyncUsers()
@@ -980,7 +981,7 @@ namespace LorleRen.MiriRex.Sync
                                     RawInteger.Serialize(tempStream, key);
                                     Types.String.Serialize(tempStream, deletedRows[0].ToString());
                                     SendModificationToServer(tempStream);
-                                    db1.ExecuteNonQuery(tempStrQuery + deletedRows[0].ToString());
+                                    db1.ExecuteNonQuery(tempStrQuery + "'" + deletedRows[0].ToString().Replace("'", "''") + "'");
                                 }
                             }
                             finally
@@ -1083,7 +1084,7 @@ namespace LorleRen.MiriRex.Sync
                                                 if (needUpdateMessage)
                                                     RawByte.Serialize(loggedStream, 3);
                                                 if (updateCmdStr.Length > 0)
-                                                    db1.ExecuteNonQuery(String.Format("UPDATE [tmpCopy{0}] set {1} WHERE [{2}] = {3}", currentTable.Name, updateCmdStr, currentTable.KeyFieldNames.Keys[0], rows[currentTable.FieldNames[currentTable.keyFields[1]]]));
+                                                    db1.ExecuteNonQuery(String.Format("UPDATE [tmpCopy{0}] set {1} WHERE [{2}] = '{3}'", currentTable.Name, updateCmdStr, currentTable.KeyFieldNames.Keys[0], rows[currentTable.FieldNames[currentTable.keyFields[1]]].ToString().Replace("'", "''")));
                                             }
                                             if (needUpdateMessage)
                                             {
@@ -1127,6 +1128,7 @@ namespace LorleRen.MiriRex.Sync
             catch (Exception e)
             {
                 Program.Log.Add(e, MvInterface.LogLevel.Debug);
+                throw;
             }
             RawByte.Serialize(loggedStream, ModificationType.End);
             global::MiriRex.MvTimer.Start();
@@ -1659,6 +1661,10 @@ namespace LorleRen.MiriRex.Sync
 
         private void ReceiveDelete()
         {
+            if (syncTableKey > 0)
+                this.DeleteTable(syncTableKey);
+            if (syncFieldKey > 0)
+                this.DeleteField(syncFieldKey);
             sqlCommand.Length = 0;
             sqlCommand.Append(String.Format("DELETE FROM [{0}] WHERE ", currentTable.Name));
             string strWhere = "";
@@ -1666,10 +1672,6 @@ namespace LorleRen.MiriRex.Sync
                 strWhere += String.Format("AND [{0}]={1}", currentTable.FieldNames[currentTable.keyFields[f]], currentTable.FieldSqlValues[currentTable.keyFields[f]]);
             strWhere = strWhere.Remove(0, 3);
             sqlCommand.Append(strWhere);
-            if (syncTableKey > 0)
-                this.DeleteTable(syncTableKey);
-            if (syncFieldKey > 0)
-                this.DeleteField(syncFieldKey);
             tmpTableSqlCommand = sqlCommand.ToString().Replace("DELETE FROM [" + currentTable.Name + "]", "DELETE FROM [tmpCopy" + currentTable.Name + "]");
         }
 
@@ -1753,6 +1755,14 @@ namespace LorleRen.MiriRex.Sync
                 }
                 File.Delete(errorFile);
                 status.NextStep = "Receive records";
+                do
+                {
+                    count++;
+                    if (count % 10 == 0)
+                        status.Step = String.Format("Received {0} records", count);
+                } while (ReceiveRecord());
+                count--;
+                status.Step = String.Format("Received {0} records", count);
                 if (status.syncType == 51)
                 {//structureupdate
                     List<String> deleteFields;
@@ -1859,14 +1869,6 @@ namespace LorleRen.MiriRex.Sync
                     foreach(long k in deleteTables)
                         this.databaseMetaInfo.Remove(k);
                 }
-                do
-                {
-                    count++;
-                    if (count % 10 == 0)
-                        status.Step = String.Format("Received {0} records", count);
-                } while (ReceiveRecord());
-                count--;
-                status.Step = String.Format("Received {0} records", count);
             }
             catch (OutOfMemoryException e)
             {

@@ -108,10 +108,6 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
 					loggedStream.Close();
 					return;
 				}
-				finally
-				{
-					Logout();
-				}
 				form.answerLabel.Visible = true;
 				form.answerLabel.Text = "Download server data";
 				Application.DoEvents();
@@ -310,11 +306,13 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
 						rcp.value = parameters[parameterName];
 						Parameters.Add(rcp);
 					}
-					else if (parameterDefaultValue == null)
+					else if (parameterDefaultValue == null || parameterDefaultValue == DBNull.Value)
 					{
 						if (parameterRequired)
 							throw new Exception("Required parameter (" + parameterName + ") can't be null in remote call " + this.Name);
 					}
+					else
+						Parameters.Add(rcp);
 				}
 			}
 			catch (Exception ex)

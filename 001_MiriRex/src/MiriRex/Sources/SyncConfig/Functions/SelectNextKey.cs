@@ -33,7 +33,7 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
       IDataReader cr = cn.ExecuteReader(sqlString);
       if (!cr.Read())
       {
-        string sqlStringAll = String.Format("SELECT s.id, s.tableid FROM SyncTableIDs s inner join Synctables st on s.tableID = st.id where st.name='{0}'", safeTableName);
+        string sqlStringAll = String.Format("SELECT s.id, s.tableid FROM SyncTableIDs s inner join Synctables st on s.tableID = st.id where st.name='{0}' AND s.usedUp=0", safeTableName);
         IDataReader cr2 = cn.ExecuteReader(sqlStringAll);
         if (cr2.Read())
         {
