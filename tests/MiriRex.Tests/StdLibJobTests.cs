@@ -202,6 +202,17 @@ namespace MiriRex.Tests
         }
 
         [Fact]
+        public void Panel_ResizedToNoWidthLaysOutWithoutAnError()
+        {
+            ShowPanel(f =>
+            {
+                StdPanel panel = (StdPanel)GS.WindowManager.ActualWindow;
+                panel.Width = 0;
+                Assert.Equal(0, Grid(f).Width);
+            });
+        }
+
+        [Fact]
         public void Panel_ShowsTheStatusText()
         {
             ShowPanel(f =>
