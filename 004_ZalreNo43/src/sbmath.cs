@@ -442,7 +442,7 @@ namespace SBMath
             LCreate(ref T2);
             LCopy(ref Tx, N);
             LCopy(ref Res, X);
-            if (LGreater(Res, N))
+            if (LGreater(Res, N) || LEqual(Res, N))
             {
                 LCopy(ref T1, Tx);
                 while(true) {
@@ -519,9 +519,9 @@ namespace SBMath
                 J = Tmp64 % B;
             }
 
-            if (A.Digits[A.Length - 1] == 0)
+            if ((Q.Digits[Q.Length - 1] == 0) && (Q.Length > 1))
             {
-                A.Length = A.Length - 1;
+                Q.Length = Q.Length - 1;
             }
 
             R.Digits[0] = (UInt32)(J);
@@ -1136,7 +1136,7 @@ namespace SBMath
                 Dest.Digits[I - 1] = Src.Digits[(I + Bases) - 1];
             }
 
-            Dest.Length = Src.Length - (Int32)(Bases);
+            Dest.Length = Math.Max(Src.Length - (Int32)(Bases), 0);
         }
         public static void LBModPowB(TLInt Src, TLInt Dest, UInt32 Bases)
         {
@@ -1148,16 +1148,16 @@ namespace SBMath
             }
 
             Dest.Length = (Int32)(Bases);
-            if (Dest.Length > Src.Length)
+            if (Dest.Length > Count)
             {
-                Dest.Length = Src.Length;
+                Dest.Length = Count;
             }
         }
         public static void LBMul(TLInt SrcA, TLInt SrcB, TLInt Dest, UInt32 FromBases, UInt32 ToBases)
         {
             var tmpLength = (UInt32)SrcA.Length;
             UInt32 A, B;
-            long Prod, Tmp64;
+            ulong Prod, Tmp64;
             Int32 I, J, K, M, Pos;
             LZero(ref Dest);
             if (ToBases > (SrcA.Length + (UInt32)SrcB.Length))
@@ -1190,12 +1190,12 @@ namespace SBMath
                 FromBases = FromBases - 1;
             }
             ToBases = ToBases - 1;
-            M = 0;
-            J = 0;
+            M = 1;
+            J = 1;
             for (A = FromBases; A <= ToBases; A++)
             {
                 I = J;
-                K = 0;
+                K = 1;
                 if (SrcA.Digits[M - 1] != 0)
                 {
                     for (B = FromBases; B <= ToBases; B++)
@@ -1203,10 +1203,10 @@ namespace SBMath
                         Pos = I;
                         if (SrcB.Digits[K - 1] != 0)
                         {
-                            Prod = (long)(int)SrcA.Digits[M - 1] * (long)(int)SrcB.Digits[K - 1];
-                            Tmp64 = (long)(int)SrcB.Digits[Pos - 1] + (long)(int)GetLowInt((ulong)Prod);
-                            SrcB.Digits[Pos - 1] = GetLowInt((ulong)Tmp64);
-                            Tmp64 = (int)(GetHighInt((ulong)Tmp64) + GetHighInt((ulong)Prod));
+                            Prod = (ulong)SrcA.Digits[M - 1] * SrcB.Digits[K - 1];
+                            Tmp64 = (ulong)Dest.Digits[Pos - 1] + GetLowInt((ulong)Prod);
+                            Dest.Digits[Pos - 1] = GetLowInt((ulong)Tmp64);
+                            Tmp64 = (ulong)(GetHighInt((ulong)Tmp64) + GetHighInt((ulong)Prod));
                             while(true) {
                                 if (Tmp64 == 0)
                                 {
@@ -1214,9 +1214,9 @@ namespace SBMath
                                 }
 
                                 Pos = Pos + 1;
-                                Tmp64 = (int)(SrcB.Digits[Pos - 1]) + Tmp64;
-                                SrcB.Digits[Pos - 1] = GetLowInt((ulong)Tmp64);
-                                Tmp64 = (int)GetHighInt((ulong)Tmp64);
+                                Tmp64 = (ulong)(Dest.Digits[Pos - 1]) + Tmp64;
+                                Dest.Digits[Pos - 1] = GetLowInt((ulong)Tmp64);
+                                Tmp64 = (ulong)GetHighInt((ulong)Tmp64);
                             }
                         }
                         K = K + 1;
@@ -1274,7 +1274,7 @@ namespace SBMath
             LZero(ref T3);
             LZero(ref T1);
             LBDivPowB(Src, T2, Ws - 1);
-            LBMul(T2, SrcM, T1, Ws + 1, Dig);
+            LBMul(T2, SrcM, T1, 0, Dig);
             LBDivPowB(T1, T1, Ws + 1);
             LBModPowB(Src, T2, Ws + 1);
             LBMul(T1, SrcMod, T3, 0, Ws + 1);
@@ -1282,8 +1282,9 @@ namespace SBMath
             LSub(T2, T3, ref Dest);
             if (Dest.Sign == false)
             {
-                Dest.Sign = true;
-                LBAddPowB(Dest, Dest, Ws + 1);
+                LZero(ref T3);
+                LBAddPowB(T3, T3, Ws + 1);
+                LAdd(T3, Dest, ref Dest);
             }
             LSub(Dest, SrcMod, ref T1);
             if (T1.Sign == Positive)
@@ -1297,7 +1298,10 @@ namespace SBMath
                     break;
                 }
                 LSub(Dest, SrcMod, ref T1);
-                LSwap(ref Dest, ref T1);
+                if (T1.Sign == Positive)
+                {
+                    LSwap(ref Dest, ref T1);
+                }
             }
             Thread.SetData(ss_Q1, T1);
             Thread.SetData(ss_R1, T2);
@@ -1310,10 +1314,9 @@ namespace SBMath
             var T = default(TLInt);
             LCreate(ref T);
             A = (Int32)(LBitCount(SrcB) - 1);
-            if (A == 0)
+            if (A <= 0)
             {
-                Dest.Digits[0] = 1;
-                Dest.Length = 1;
+                LMod((A == 0) ? SrcA : T, SrcMod, ref Dest); // exponent 1 gives the base, 0 gives T, still one
                 return;
             }
             A = A - 1;
@@ -1886,6 +1889,10 @@ namespace SBMath
             }
 
             A.Length = A.Length - (Int32)(N);
+            if (A.Length < 1)
+            {
+                LZero(ref A);
+            }
         }
         internal static int LGetBit(TLInt A, UInt32 Bit)
         {
@@ -2137,7 +2144,7 @@ namespace SBMath
                 }
 
                 while(true) {
-                    R.Length = (int)SBUtils.__Global.SBRndGenerate((UInt32)(P.Length - 1)) + 1;
+                    R.Length = (int)SBUtils.__Global.SBRndGenerate((UInt32)Math.Max(P.Length - 1, 1)) + 1;
                     if (R.Length > 0)
                     {
                         break;
@@ -2146,7 +2153,7 @@ namespace SBMath
                 var Count = R.Length;
                 for (I = 1; I <= Count; I++)
                 {
-                    R.Digits[I - 1] = SBUtils.__Global.SBRndGenerate(0);
+                    R.Digits[I - 1] = SBUtils.__Global.SBRndGenerate((P.Length > 1) ? 0 : P.Digits[0] - 1);
                 }
                 R.Digits[0] = R.Digits[0] | 1;
                 LMModPower(R, C, P, ref X);

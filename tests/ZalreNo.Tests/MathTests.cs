@@ -89,6 +89,46 @@ namespace ZalreNo.Tests
 			}
 		}
 
+		// Barrett's power from exponent 0 up, of 2 (whose powers end in zero digits), of N - 1 and of random bases
+		[Theory]
+		[InlineData("4294967311")]
+		[InlineData("170141183460469231731687303715884105727")]
+		[InlineData("0")]
+		public void BarrettPowerMatchesBigInteger(string Modulus)
+		{
+			Random Rnd = new Random(Modulus.Length + 1);
+			for (int I = 0; I < 10; I++)
+			{
+				BigInteger N = (Modulus == "0") ? Rand(Rnd, 1024) | 1 : BigInteger.Parse(Modulus);
+				BigInteger X = (I % 3 == 0) ? 2 : (I % 3 == 1) ? N - 1 : Rand(Rnd, 1000) % N, E = (I < 2) ? I : Rand(Rnd, 40 + I) | 1;
+				TLInt R = New();
+				M.LBPowMod(L(X), L(E), L(N), ref R, New());
+				Assert.Equal(BigInteger.ModPow(X, E, N), B(R));
+			}
+		}
+
+		[Fact]
+		public void TheModulusReducesToZeroAlsoAsABase()
+		{
+			BigInteger N = BigInteger.Parse("170141183460469231731687303715884105727");
+			TLInt R = New();
+			M.LMod(L(N), L(N), ref R);
+			Assert.Equal(BigInteger.Zero, B(R));
+			M.LMModPower(L(N), L(3), L(N), ref R);
+			Assert.Equal(BigInteger.Zero, B(R));
+			M.LBPowMod(L(N), L(3), L(N), ref R, New());
+			Assert.Equal(BigInteger.Zero, B(R));
+		}
+
+		[Fact]
+		public void ShortDivisionTrimsItsQuotient()
+		{
+			BigInteger A = BigInteger.Parse("123456789012345678901");
+			TLInt Q = New(), R = New();
+			M.LDivSh(L(A), 0xFFFFFFF0, Q, R);
+			Assert.True(M.LEqual(L(A / 0xFFFFFFF0), Q), M.LToStr(Q));
+		}
+
 		[Fact]
 		public void GCDGivesTheInverse()
 		{
@@ -104,6 +144,7 @@ namespace ZalreNo.Tests
 		[InlineData("170141183460469231731687303715884105727", true)]
 		[InlineData("18446744073709551617", false)]
 		[InlineData("3825123056546413051", false)]
+		[InlineData("4294967291", true)]
 		public void PrimalityMatchesKnownNumbers(string Number, bool Prime)
 		{
 			Assert.Equal(Prime, M.LIsPrime(L(BigInteger.Parse(Number))));
