@@ -432,7 +432,7 @@ namespace MiriRex.Tests
                 },
                 f =>
                 {
-                    Editor().Controls.OfType<TabControl>().Single().TabPages[0].Controls.OfType<TextBox>().First().Text = "Write the summary";
+                    EditorPage().Controls.OfType<TextBox>().First().Text = "Write the summary";
                     Choose(Editor(), "Ok");
                 });
             Assert.Equal("Write the summary", Scalar("SELECT title FROM tasks WHERE id = 2"));
