@@ -20,10 +20,10 @@ namespace LorleRen.MiriRex.Addins
 
         public void Run(Dictionary<string, object> inputParams)
         {
-            Microsoft.WindowsMobile.Forms.CameraCaptureDialog cameraCaptureDialog1 = null;
+            Microsoft.WindowsMobile.Forms.CameraCaptureDialog cameraDialog = null;
             try
             {
-                cameraCaptureDialog1 = new Microsoft.WindowsMobile.Forms.CameraCaptureDialog();
+                cameraDialog = new Microsoft.WindowsMobile.Forms.CameraCaptureDialog();
             } 
             catch (NotSupportedException)
             {
@@ -36,28 +36,28 @@ namespace LorleRen.MiriRex.Addins
 
             if (inputParams.ContainsKey("path"))
             {
-                cameraCaptureDialog1.InitialDirectory = inputParams["path"].ToString();
+                cameraDialog.InitialDirectory = inputParams["path"].ToString();
             }
 			else
             {
-                cameraCaptureDialog1.InitialDirectory = GS.RegistryHandler.Get("appdir") + @"\files\" + GS.RegistryHandler.Get("projectname");
+                cameraDialog.InitialDirectory = GS.RegistryHandler.Get("appdir") + @"\files\" + GS.RegistryHandler.Get("projectname");
             }
 
-            if (!Directory.Exists(cameraCaptureDialog1.InitialDirectory))
+            if (!Directory.Exists(cameraDialog.InitialDirectory))
             {
-                Directory.CreateDirectory(cameraCaptureDialog1.InitialDirectory);
+                Directory.CreateDirectory(cameraDialog.InitialDirectory);
             }
 
             if (inputParams.ContainsKey("filename"))
             {
                 FileName = inputParams["filename"].ToString();
-                cameraCaptureDialog1.DefaultFileName = inputParams["filename"].ToString();
+                cameraDialog.DefaultFileName = inputParams["filename"].ToString();
             }else
-                cameraCaptureDialog1.DefaultFileName = "photo_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") 
+                cameraDialog.DefaultFileName = "photo_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") 
 				+ "_" + GS.RegistryHandler.Get("clientid") 
 				+ "_" + GS.RegistryHandler.Get("userid") + ".jpg";
 
-            cameraCaptureDialog1.Mode = Microsoft.WindowsMobile.Forms.CameraCaptureMode.Still;
+            cameraDialog.Mode = Microsoft.WindowsMobile.Forms.CameraCaptureMode.Still;
 
 
 
@@ -65,15 +65,15 @@ namespace LorleRen.MiriRex.Addins
             {
                 try
                 {
-                    cameraCaptureDialog1.Resolution = new System.Drawing.Size(cameraCaptureDialog1.Resolution.Width, Convert.ToInt32(inputParams["height"].ToString()));
+                    cameraDialog.Resolution = new System.Drawing.Size(cameraDialog.Resolution.Width, Convert.ToInt32(inputParams["height"].ToString()));
                 }
                 catch (Exception)
                 {
                     GS.Logger.Add(String.Format("Addin name: photoAddin. Can't convert height parameter to int"), LogLevel.Exception);
-                    cameraCaptureDialog1.Resolution = new System.Drawing.Size(cameraCaptureDialog1.Resolution.Width, 480);
+                    cameraDialog.Resolution = new System.Drawing.Size(cameraDialog.Resolution.Width, 480);
                 }
             }else
-                cameraCaptureDialog1.Resolution = new System.Drawing.Size(cameraCaptureDialog1.Resolution.Width, 480);
+                cameraDialog.Resolution = new System.Drawing.Size(cameraDialog.Resolution.Width, 480);
 
 
 
@@ -81,15 +81,15 @@ namespace LorleRen.MiriRex.Addins
             {
                 try
                 {
-                    cameraCaptureDialog1.Resolution = new System.Drawing.Size(Convert.ToInt32(inputParams["width"].ToString()), cameraCaptureDialog1.Resolution.Height);
+                    cameraDialog.Resolution = new System.Drawing.Size(Convert.ToInt32(inputParams["width"].ToString()), cameraDialog.Resolution.Height);
                 }
                 catch (Exception)
                 {
                     GS.Logger.Add(String.Format("Addin name: photoAddin. Can't convert width parameter to int"), LogLevel.Exception);
-                    cameraCaptureDialog1.Resolution = new System.Drawing.Size(640, cameraCaptureDialog1.Resolution.Height);
+                    cameraDialog.Resolution = new System.Drawing.Size(640, cameraDialog.Resolution.Height);
                 }
             }else
-                cameraCaptureDialog1.Resolution = new System.Drawing.Size(640, cameraCaptureDialog1.Resolution.Height);
+                cameraDialog.Resolution = new System.Drawing.Size(640, cameraDialog.Resolution.Height);
 
            
             if (inputParams.ContainsKey("no_camera_error_message"))
@@ -105,17 +105,17 @@ namespace LorleRen.MiriRex.Addins
                 switch (quality)
                 {
                     case "low":
-                        cameraCaptureDialog1.StillQuality = Microsoft.WindowsMobile.Forms.CameraCaptureStillQuality.Low;
+                        cameraDialog.StillQuality = Microsoft.WindowsMobile.Forms.CameraCaptureStillQuality.Low;
                         break;
                     case "medium":
                     case "normal":
-                        cameraCaptureDialog1.StillQuality = Microsoft.WindowsMobile.Forms.CameraCaptureStillQuality.Normal;
+                        cameraDialog.StillQuality = Microsoft.WindowsMobile.Forms.CameraCaptureStillQuality.Normal;
                         break;
                     case "high":
-                        cameraCaptureDialog1.StillQuality = Microsoft.WindowsMobile.Forms.CameraCaptureStillQuality.High;
+                        cameraDialog.StillQuality = Microsoft.WindowsMobile.Forms.CameraCaptureStillQuality.High;
                         break;
                     default:
-                        cameraCaptureDialog1.StillQuality = Microsoft.WindowsMobile.Forms.CameraCaptureStillQuality.Default;
+                        cameraDialog.StillQuality = Microsoft.WindowsMobile.Forms.CameraCaptureStillQuality.Default;
                         break;
                 }
             }
@@ -134,7 +134,7 @@ namespace LorleRen.MiriRex.Addins
             DialogResult r = DialogResult.Cancel;
             try
             {
-                r = cameraCaptureDialog1.ShowDialog();                
+                r = cameraDialog.ShowDialog();                
             } catch (NotSupportedException)
             {
                 ShowNoCameraErrorMessage();
@@ -145,11 +145,11 @@ namespace LorleRen.MiriRex.Addins
                 ShowNoCameraErrorMessage();
                 GS.RegistryHandler.Set(RegistryKey, 1);
                 r = DialogResult.Abort;
-            } catch (InvalidOperationException alex) {
-                GS.Logger.Add("Filename:_"+cameraCaptureDialog1.DefaultFileName+"_", LogLevel.CriticalError);
-                GS.Logger.Add("InitialDirectory:_" + cameraCaptureDialog1.InitialDirectory + "_", LogLevel.CriticalError);
+            } catch (InvalidOperationException exc) {
+                GS.Logger.Add("Filename:_"+cameraDialog.DefaultFileName+"_", LogLevel.CriticalError);
+                GS.Logger.Add("InitialDirectory:_" + cameraDialog.InitialDirectory + "_", LogLevel.CriticalError);
                 GS.Logger.Add("SystemState.CameraPresent:"+Microsoft.WindowsMobile.Status.SystemState.CameraPresent.ToString(), LogLevel.CriticalError);
-                ShowErrorMessage(alex);
+                ShowErrorMessage(exc);
                 GS.RegistryHandler.Set(RegistryKey, 1);
                 r = DialogResult.Abort;
             }
@@ -165,17 +165,17 @@ namespace LorleRen.MiriRex.Addins
                     break;
 
                 case DialogResult.OK:
-                    String myphotodir = cameraCaptureDialog1.InitialDirectory;
+                    String myphotodir = cameraDialog.InitialDirectory;
                     
-                    String newfilename = myphotodir + "\\" + cameraCaptureDialog1.DefaultFileName;
+                    String newfilename = myphotodir + "\\" + cameraDialog.DefaultFileName;
                     if (!File.Exists(newfilename))
                     {
-                        File.Copy(cameraCaptureDialog1.FileName, newfilename, true);
-                        File.Delete(cameraCaptureDialog1.FileName);
+                        File.Copy(cameraDialog.FileName, newfilename, true);
+                        File.Delete(cameraDialog.FileName);
                     }
 
                     // Set the registry in the application variable
-                    GS.RegistryHandler.Set(FileKey, cameraCaptureDialog1.DefaultFileName);
+                    GS.RegistryHandler.Set(FileKey, cameraDialog.DefaultFileName);
                     GS.RegistryHandler.Set(RegistryKey, 0);
                     savedFileWithPath = newfilename;
                     
