@@ -165,9 +165,7 @@ namespace LorleRen.MiriRex.Addins
                     break;
 
                 case DialogResult.OK:
-                    String myphotodir = cameraDialog.InitialDirectory;
-                    
-                    String newfilename = myphotodir + "\\" + cameraDialog.DefaultFileName;
+                    String newfilename = cameraDialog.InitialDirectory + "\\" + cameraDialog.DefaultFileName;
                     if (!File.Exists(newfilename))
                     {
                         File.Copy(cameraDialog.FileName, newfilename, true);

@@ -26,8 +26,7 @@ namespace LorleRen.MiriRex.Addins.DataTypes
 
         public Control CreateConditionEditor()
         {
-            TextBox tb = new TextBox();
-            return tb;
+            return new TextBox();
 
         }
 
