@@ -60,9 +60,9 @@ namespace LorleRen.MiriRex.Addins
             base.Dispose(disposing);
         }
 
-        protected override void OnResize(EventArgs eventg)
+        protected override void OnResize(EventArgs e)
         {
-            base.OnResize(eventg);
+            base.OnResize(e);
             ResizeMe();
         }
 
