@@ -76,8 +76,8 @@ namespace LorleRen.MiriRex.Addins
                 scale = this.Parent.Height / (double)Image.Height < this.Parent.Width / (double)Image.Width ? this.Parent.Height / (double)Image.Height : this.Parent.Width / (double)Image.Width;
                 scale = scale > 1 ? (int)(scale * scaleRatio) / scaleRatio : 1 / (Math.Ceiling(1 / scale * scaleRatio) / scaleRatio);
 
-                this.Height = (int)((double)Image.Height * scale);
-                this.Width = (int)((double)Image.Width * scale);
+                this.Height = (int)(Image.Height * scale);
+                this.Width = (int)(Image.Width * scale);
 
                 this.Left = (this.Parent.Width - this.Width ) / 2;
                 this.Top = (this.Parent.ClientSize.Height - this.Height ) / 2;
