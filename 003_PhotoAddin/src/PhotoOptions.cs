@@ -4,7 +4,7 @@ using LorleRen.MiriRex.MvInterface;
 
 namespace LorleRen.MiriRex.Addins
 {
-    public class PhotoOptions2
+    public class PhotoOptions
     {
         public string Mode = "interactive";
         public string Target = "file";
@@ -29,7 +29,7 @@ namespace LorleRen.MiriRex.Addins
         /// <summary>
         /// Creates new photooptions.
         /// </summary>
-        public PhotoOptions2()
+        public PhotoOptions()
         {
             //Default file name which could be set at later point
             FileName = "photo_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + "_" + GS.RegistryHandler.Get("clientid") + "_" + GS.RegistryHandler.Get("userid") + "." + Format;
