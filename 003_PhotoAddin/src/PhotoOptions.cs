@@ -9,7 +9,7 @@ namespace LorleRen.MiriRex.Addins
         public string Mode = "interactive";
         public string Target = "file";
         public string FileName;
-        public string Dictionary = (GS.RegistryHandler.Get("appdir") + @"\files\" + GS.RegistryHandler.Get("projectname"));
+        public string Directory = (GS.RegistryHandler.Get("appdir") + @"\files\" + GS.RegistryHandler.Get("projectname"));
         public string Table;
         public string Field;
         public string IdField;
