@@ -30,6 +30,6 @@ namespace LorleRen.MiriRex.MvInterface
             get { return context; }
         }
 
-        public abstract bool IsAllowRunFunction(Function functionName);
+        public abstract bool IsAllowRunFunction(Function function);
     }
 }
