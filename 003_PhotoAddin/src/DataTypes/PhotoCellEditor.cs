@@ -54,11 +54,11 @@ namespace LorleRen.MiriRex.Addins.DataTypes
 
         void takeButton_Click(object sender, EventArgs e)
         {
-            PhotoAddin padd = new PhotoAddin();
+            PhotoAddin photoAddin = new PhotoAddin();
             Dictionary<string, object> props = new Dictionary<string, object>();
-            padd.Run(props);
-            if (!String.IsNullOrEmpty(padd.savedFileWithPath))
-                fileName = padd.savedFileWithPath;
+            photoAddin.Run(props);
+            if (!String.IsNullOrEmpty(photoAddin.savedFileWithPath))
+                fileName = photoAddin.savedFileWithPath;
         }
 
         void showButton_Click(object sender, EventArgs e)
