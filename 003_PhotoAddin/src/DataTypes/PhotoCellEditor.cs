@@ -55,8 +55,7 @@ namespace LorleRen.MiriRex.Addins.DataTypes
         void takeButton_Click(object sender, EventArgs e)
         {
             PhotoAddin photoAddin = new PhotoAddin();
-            Dictionary<string, object> props = new Dictionary<string, object>();
-            photoAddin.Run(props);
+            photoAddin.Run(new Dictionary<string, object>());
             if (!String.IsNullOrEmpty(photoAddin.savedFileWithPath))
                 fileName = photoAddin.savedFileWithPath;
         }
