@@ -109,10 +109,10 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 				else if (value > this.SlideMaxValue)
 				{ this.slideValue = SlideMaxValue; }
 				else { this.slideValue = value; }
-				double zz = SlideMaxValue - SlideMinValue;
-				double zzz = slideValue - this.SlideMinValue;
-				double zzzz = zz / trackBarLineLength;
-				this.TrackValue = (int)(zzz / zzzz + trackBarMinValue);
+				double range = SlideMaxValue - SlideMinValue;
+				double offset = slideValue - this.SlideMinValue;
+				double valuePerPixel = range / trackBarLineLength;
+				this.TrackValue = (int)(offset / valuePerPixel + trackBarMinValue);
 				}
 		 }
 		
@@ -161,24 +161,24 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 		
 		public double CalcSlideValue()
 		{
-			double zz = SlideMaxValue - SlideMinValue;
-			double zzz = zz / trackBarLineLength;
+			double range = SlideMaxValue - SlideMinValue;
+			double valuePerPixel = range / trackBarLineLength;
 
-			double zzzz = zzz * ((double)this.TrackValue - this.trackBarMinValue) + SlideMinValue;
-			if (zzzz > SlideMaxValue)
-			{ zzzz = SlideMaxValue; }
-			else if (zzzz < SlideMinValue) { zzzz = SlideMinValue; }
+			double value = valuePerPixel * ((double)this.TrackValue - this.trackBarMinValue) + SlideMinValue;
+			if (value > SlideMaxValue)
+			{ value = SlideMaxValue; }
+			else if (value < SlideMinValue) { value = SlideMinValue; }
 
-			return zzzz;
+			return value;
 		}
 		private double CalcDefaultSlideValue()
 		{
-			double zz = SlideMaxValue - SlideMinValue;
-			double zzz = zz / trackBarLineLength;
-			double zzzz;
+			double range = SlideMaxValue - SlideMinValue;
+			double valuePerPixel = range / trackBarLineLength;
+			double value;
 			this.TrackValue = trackBarLineLength / 2 + trackBarMinValue;
-			zzzz = zzz * ((double)trackBarLineLength / 2) + SlideMinValue;
-			return zzzz;
+			value = valuePerPixel * ((double)trackBarLineLength / 2) + SlideMinValue;
+			return value;
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
@@ -217,9 +217,9 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 			this.trackBarLineEnd = this.Width - this.Slide.Width ;
 			this.trackBarLineLength = this.trackBarLineEnd - this.trackBarLineStart;
 
-			double zz = SlideMaxValue - SlideMinValue;
-			double zzz = zz / trackBarLineLength;
-			this.TrackValue = (int)((SlideValue - SlideMinValue) / zzz + trackBarMinValue);
+			double range = SlideMaxValue - SlideMinValue;
+			double valuePerPixel = range / trackBarLineLength;
+			this.TrackValue = (int)((SlideValue - SlideMinValue) / valuePerPixel + trackBarMinValue);
 
 
 			Slide.UpdateBounds(this.trackBarMinValue, this.trackBarMaxValue);
@@ -285,9 +285,9 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 			
 		}
 
-		public void SetSvalue(double newsvalue)
+		public void SetSlideValue(double newSlideValue)
 		{
-			this.SlideValue = newsvalue;
+			this.SlideValue = newSlideValue;
 			this.Refresh();
 		}
 
@@ -385,11 +385,11 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 		}
 		private void tbox_LostFocus(object sender, EventArgs e)
 		{
-			double zz=0;
+			double typedValue=0;
 			try{
-				zz=LorleRen.MiriRex.Core.Config.Global.ConvertToDouble(textBox.Text);
-				if((fieldtype as LorleRen.MiriRex.StdLib.DataTypes.Slider.DataType).minValue <= zz && (fieldtype as LorleRen.MiriRex.StdLib.DataTypes.Slider.DataType).maxValue >= zz ){
-					slideBar.SetSvalue(zz);
+				typedValue=LorleRen.MiriRex.Core.Config.Global.ConvertToDouble(textBox.Text);
+				if((fieldtype as LorleRen.MiriRex.StdLib.DataTypes.Slider.DataType).minValue <= typedValue && (fieldtype as LorleRen.MiriRex.StdLib.DataTypes.Slider.DataType).maxValue >= typedValue ){
+					slideBar.SetSlideValue(typedValue);
 				}
 
 			}catch(Exception){

@@ -13,7 +13,7 @@ namespace LorleRen.MiriRex.StdLib.UI {
         List<StdMenuItem> horizontalItems;
         List<StdMenuItem> verticalItems;
         List<StdMenuItem> items = new List<StdMenuItem>();
-        Dictionary<MenuItemDescriptor, StdMenuItem> itemsByDescpritor = new Dictionary<MenuItemDescriptor,StdMenuItem>();
+        Dictionary<MenuItemDescriptor, StdMenuItem> itemsByDescriptor = new Dictionary<MenuItemDescriptor,StdMenuItem>();
         List<List<StdMenuItem>> locations;
 
         int numberOfCols;
@@ -29,7 +29,7 @@ namespace LorleRen.MiriRex.StdLib.UI {
             this.locations = new List<List<StdMenuItem>>();
             foreach (MenuItemDescriptor mi in this.menuDef.MenuItems) {
                 StdMenuItem newItem = new StdMenuItem(mi, this.menuDef.Name);
-                this.itemsByDescpritor.Add(mi, newItem);
+                this.itemsByDescriptor.Add(mi, newItem);
                 this.items.Add(newItem);
                 newItem.KeyDown += new KeyEventHandler(this.newItem_KeyDown);
                 this.Controls.Add(newItem);
@@ -41,9 +41,9 @@ namespace LorleRen.MiriRex.StdLib.UI {
         private void PlaceMenuItems() {
             List<StdMenuItem> itemsLeft = new List<StdMenuItem>();
             foreach (MenuItemDescriptor md in this.menuDef.MenuItems) {
-                this.itemsByDescpritor[md].Xpos = md.X - 1;
-                this.itemsByDescpritor[md].Ypos = md.Y - 1;
-                itemsLeft.Add(this.itemsByDescpritor[md]);
+                this.itemsByDescriptor[md].Xpos = md.X - 1;
+                this.itemsByDescriptor[md].Ypos = md.Y - 1;
+                itemsLeft.Add(this.itemsByDescriptor[md]);
             }
             this.numberOfCols = Screen.PrimaryScreen.Bounds.Height < Screen.PrimaryScreen.Bounds.Width ? menuDef.LandscapeWidth : menuDef.PortraitWidth;
 
@@ -71,10 +71,10 @@ namespace LorleRen.MiriRex.StdLib.UI {
             //--- stage 1: all
             foreach (StdMenuItem mi in itemsLeft) {
                 if (mi.Ypos != -1 && mi.Xpos != -1) {
-                    int y = mi.Xpos;
-                    int x = mi.Ypos;
-                    if (this.locations[y][x] == null) {
-                        this.locations[y][x] = mi;
+                    int x = mi.Xpos;
+                    int y = mi.Ypos;
+                    if (this.locations[x][y] == null) {
+                        this.locations[x][y] = mi;
                     } else {
                         mi.Xpos = -1;
                     }
@@ -102,12 +102,12 @@ namespace LorleRen.MiriRex.StdLib.UI {
             foreach (StdMenuItem mi in itemsLeft) {
                 if (mi.Xpos != -1 && mi.Ypos == -1) {
                     //find place in column
-                    int y = mi.Xpos;
-                    for (int x = 0; x < numberOfRows; x++) {
-                        if (this.locations[y][x] == null) {
-                            this.locations[y][x] = mi;
-                            mi.Xpos = y;
-                            mi.Ypos = x;
+                    int x = mi.Xpos;
+                    for (int y = 0; y < numberOfRows; y++) {
+                        if (this.locations[x][y] == null) {
+                            this.locations[x][y] = mi;
+                            mi.Xpos = x;
+                            mi.Ypos = y;
                             break;
                         }
                     }
@@ -214,31 +214,31 @@ namespace LorleRen.MiriRex.StdLib.UI {
         }
 
         void newItem_KeyDown(object sender, KeyEventArgs e) {
-            int index = this.horizontalItems.IndexOf(sender as StdMenuItem);
-            int index1 = this.verticalItems.IndexOf(sender as StdMenuItem);
+            int horizontalIndex = this.horizontalItems.IndexOf(sender as StdMenuItem);
+            int verticalIndex = this.verticalItems.IndexOf(sender as StdMenuItem);
             if (e.KeyCode == Keys.Right) {
-                if (index == this.horizontalItems.Count - 1) {
+                if (horizontalIndex == this.horizontalItems.Count - 1) {
                     this.horizontalItems[0].Focus();
                 } else {
-                    this.horizontalItems[++index].Focus();
+                    this.horizontalItems[++horizontalIndex].Focus();
                 }
             } else if (e.KeyCode == Keys.Left) {
-                if (index == 0) {
+                if (horizontalIndex == 0) {
                     this.horizontalItems[this.horizontalItems.Count - 1].Focus();
                 } else {
-                    this.horizontalItems[--index].Focus();
+                    this.horizontalItems[--horizontalIndex].Focus();
                 }
             } else if (e.KeyCode == Keys.Down) {
-                if (index1 == this.verticalItems.Count - 1) {
+                if (verticalIndex == this.verticalItems.Count - 1) {
                     this.verticalItems[0].Focus();
                 } else {
-                    this.verticalItems[++index1].Focus();
+                    this.verticalItems[++verticalIndex].Focus();
                 }
             } else if (e.KeyCode == Keys.Up) {
-                if (index1 == 0) {
+                if (verticalIndex == 0) {
                     this.verticalItems[this.verticalItems.Count - 1].Focus();
                 } else {
-                    this.verticalItems[--index1].Focus();
+                    this.verticalItems[--verticalIndex].Focus();
                 }
             } else {
                 base.OnKeyDown(e);
