@@ -760,11 +760,11 @@ namespace LorleRen.MiriRex.StdLib
 
             LorleRen.MiriRex.MvInterface.Database.IDataReader dr = GS.DatabaseConnection.ExecuteReader(sqlcmd);
 
-            bool first = false;
+            bool anyRow = false;
 
             while (dr.Read())
             {
-                first = true;
+                anyRow = true;
                 object[] row = new object[tableDescriptor.Fields.Count];
                 int i = 0;
                 IDataHandler idh;
@@ -785,7 +785,7 @@ namespace LorleRen.MiriRex.StdLib
                 visibleDataTable.Rows.Add(row);
             }
             dr.Close();
-            if (first)
+            if (anyRow)
             {
                 Program.globalState.SelectedRowCount = 1;
             }
@@ -841,10 +841,10 @@ namespace LorleRen.MiriRex.StdLib
 
         internal void SaveChanges()
         {
-            DataTable changedProductsTable = visibleDataTable.GetChanges();
-            if (changedProductsTable != null)
+            DataTable changedTable = visibleDataTable.GetChanges();
+            if (changedTable != null)
             {
-                foreach (DataRow row in changedProductsTable.Rows)
+                foreach (DataRow row in changedTable.Rows)
                 {
                     if (row.RowState == DataRowState.Added)
                     {

@@ -227,17 +227,17 @@ namespace LorleRen.MiriRex.StdLib
 
         void okMenuItem_Click(object sender, EventArgs e)
         {
-            bool hibav = true;
+            bool requiredFilled = true;
             foreach (Control c in editors)
                 (c.Tag as IDataHandler).SaveEditorValue(c);
             foreach (Control c in requirededitors)
                 if ((c.Tag as IDataHandler).Value == null)
-                    hibav = false;
+                    requiredFilled = false;
 
             foreach (Control c in requirededitors)
                 if ((c.Tag as IDataHandler).Value == null)
                 {
-                    hibav = false;
+                    requiredFilled = false;
                     break;
                 }
                     
@@ -246,7 +246,7 @@ namespace LorleRen.MiriRex.StdLib
             if (!this.insert && this.currentRow.RowState == DataRowState.Unchanged)
                 this.currentRow.SetModified();
 
-            if (!hibav)
+            if (!requiredFilled)
             {
                 MessageBox.Show("Please fill all required field!");
                 return;

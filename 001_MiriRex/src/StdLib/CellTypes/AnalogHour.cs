@@ -26,11 +26,11 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 		private nearestFinger selectedfinger;
 		private bool fingersliding;
 		#region events
-		EventHandler r;
+		EventHandler valueChanged;
 		public event EventHandler ValueChanged
 		{
-			add { r += value; }
-			remove { r -= value; }
+			add { valueChanged += value; }
+			remove { valueChanged -= value; }
 		}
 		#endregion
 
@@ -421,10 +421,10 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 					break;
 			}
 			RedrawFingers();
-			EventHandler r;
-			r = this.r;
-			if (r != null)
-				r(this, EventArgs.Empty);
+			EventHandler handler;
+			handler = this.valueChanged;
+			if (handler != null)
+				handler(this, EventArgs.Empty);
 		}
 		private double pDiff(Point p1, Point p2)
 		{

@@ -52,12 +52,12 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
         public override void PaintValue(DrawParams dp)
         {
             foreBrush.Color = dp.Color;
-            string value1 = "";
+            string caption = "";
             try
             {
                 if (this.value.HasValue &&
                     ((FieldType as MiriRex.StdLib.DataTypes.Combo.DataType)).pairs.ContainsKey(value))
-                    value1 = ((FieldType as MiriRex.StdLib.DataTypes.Combo.DataType)).pairs[value];
+                    caption = ((FieldType as MiriRex.StdLib.DataTypes.Combo.DataType)).pairs[value];
 
             }
             catch (Exception)
@@ -65,10 +65,10 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
             }
             finally
             {
-                dp.Graphics.DrawString(value1, this.font, foreBrush,
+                dp.Graphics.DrawString(caption, this.font, foreBrush,
                     dp.Graphics.ClipBounds);
                 int width = (int)dp.Graphics.ClipBounds.Width;
-                int requiredWidth = (int)dp.Graphics.MeasureString(value1, this.font).Width;
+                int requiredWidth = (int)dp.Graphics.MeasureString(caption, this.font).Width;
                 NeedTooltip = requiredWidth > width;
 
             }
@@ -85,12 +85,12 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
             }
             set
             {
-                object value1 = null;
+                object key = null;
                 if (value != null && value.GetType() == typeof(string))
                 {
                     try
                     {
-                        value1 = Convert.ToInt32((((string)value).Trim("'".ToCharArray())));
+                        key = Convert.ToInt32((((string)value).Trim("'".ToCharArray())));
 
                     }
                     catch
@@ -99,7 +99,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
                 }
                 else
                 {
-                    value1 = value;
+                    key = value;
 
                     if (value == null || value is DBNull)
                     {
@@ -108,9 +108,9 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
                     else
                         this.value = Convert.ToInt32(value);
                 }
-                if (value1 != null)
-                    if ((FieldType as MiriRex.StdLib.DataTypes.Combo.DataType).pairs.ContainsKey(value1))
-                        this.value = Convert.ToInt32(value1);
+                if (key != null)
+                    if ((FieldType as MiriRex.StdLib.DataTypes.Combo.DataType).pairs.ContainsKey(key))
+                        this.value = Convert.ToInt32(key);
             }
         }
 
@@ -210,15 +210,15 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
         public override Control CreateEditor(Rectangle rect)
         
         {
-            Control editor1=null;
+            Control editor=null;
             switch (conreteDataType.EditorType)
             {
                 case EditorType.Combo:
-                    editor1 = new ComboBox();
+                    editor = new ComboBox();
                   
                  break;
                 case EditorType.Option:
-                    editor1 = new RadioGroup();
+                    editor = new RadioGroup();
                     break;
             }
             if (!(fieldType is MiriRex.StdLib.DataTypes.Enum.FieldType))
@@ -245,11 +245,11 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
                         switch (conreteDataType.EditorType)
                         {
                             case EditorType.Combo:
-                                comboIndex = (editor1 as ComboBox).Items.Add(new ComboItem(Convert.ToInt32(dr[0]),itemText));
+                                comboIndex = (editor as ComboBox).Items.Add(new ComboItem(Convert.ToInt32(dr[0]),itemText));
                                 break;
                             case EditorType.Option:
-                                comboIndex = (editor1 as RadioGroup).Controls.Count;
-                                (editor1 as RadioGroup).AddItem(Convert.ToInt32(dr[0]),itemText);
+                                comboIndex = (editor as RadioGroup).Controls.Count;
+                                (editor as RadioGroup).AddItem(Convert.ToInt32(dr[0]),itemText);
                                 
                                
                                 break;
@@ -260,14 +260,14 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
                     switch (conreteDataType.EditorType)
                     {
                         case EditorType.Combo:
-                            (editor1 as ComboBox).SelectedIndex = selectedIndex;
-                            editor1.Height = rect.Height;
+                            (editor as ComboBox).SelectedIndex = selectedIndex;
+                            editor.Height = rect.Height;
 
                             break;
                         case EditorType.Option:
-                            (editor1 as RadioGroup).updating = true;
-                            (editor1 as RadioGroup).SetSelectedIndex(selectedIndex);
-                            (editor1 as RadioGroup).updating = false;
+                            (editor as RadioGroup).updating = true;
+                            (editor as RadioGroup).SetSelectedIndex(selectedIndex);
+                            (editor as RadioGroup).updating = false;
 
                             break;
                     }
@@ -286,21 +286,21 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
             }
             else
             {
-                editor1 = new ComboBox();
+                editor = new ComboBox();
                 
                 foreach (Object obj in (FieldType as MiriRex.StdLib.DataTypes.Combo.DataType).pairs.Keys)
                 {
-                    int index = (editor1 as ComboBox).Items.Add(new ComboItem(Convert.ToInt32(obj),
+                    int index = (editor as ComboBox).Items.Add(new ComboItem(Convert.ToInt32(obj),
                     ((FieldType as MiriRex.StdLib.DataTypes.Combo.DataType).pairs[obj])));
-                    if (Convert.ToInt32(obj) == value) (editor1 as ComboBox).SelectedIndex = index;
+                    if (Convert.ToInt32(obj) == value) (editor as ComboBox).SelectedIndex = index;
 
 
                 }
             }
-            editor1.Width = rect.Width;
-            editor1.Left = rect.Left;
-            editor1.Top = rect.Top;
-            return editor1;
+            editor.Width = rect.Width;
+            editor.Left = rect.Left;
+            editor.Top = rect.Top;
+            return editor;
         }
 
         private Object FindValueByCaption(string caption)

@@ -67,11 +67,11 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
         float previousWidth = -1;
         public override int CompareTo(object obj)
         {
-            string obj1 = obj is TextCell ? (obj as TextCell).text : obj.ToString();
-            if (text == null && obj1 == null) return 0;
+            string otherText = obj is TextCell ? (obj as TextCell).text : obj.ToString();
+            if (text == null && otherText == null) return 0;
             if (text == null) return -1;
-            if (obj1 == null) return 1;
-            return text.CompareTo(obj1);
+            if (otherText == null) return 1;
+            return text.CompareTo(otherText);
         }
 
         public override string SqlString

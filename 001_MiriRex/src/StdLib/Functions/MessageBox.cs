@@ -17,14 +17,14 @@ namespace LorleRen.MiriRex.StdLib.Functions
 
       string caption;
 
-      object temp;
-      if(!parameters.TryGetValue("caption", out temp))
+      object captionValue;
+      if(!parameters.TryGetValue("caption", out captionValue))
       {
         caption = "";
       }
       else
       {
-        caption = temp.ToString();
+        caption = captionValue.ToString();
       }
       caption = Program.globalState.Translator.Translate(String.Format("MessageBox.caption.{0}", caption), caption, null);
 

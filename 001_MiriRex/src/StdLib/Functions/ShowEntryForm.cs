@@ -40,16 +40,16 @@ namespace LorleRen.MiriRex.StdLib.Functions
                     Program.globalState[tableDescriptor.Name + "." + desc.Name] = (row[desc.Name] as IDataHandler).Value;
         }
 
-        private DataRow GetTable(TableDescriptor tableDescpriptor)
+        private DataRow GetTable(TableDescriptor tableDescriptor)
         {
             DataTable table = new DataTable();
             Dictionary<string, IDataType> dataTypeFactories = new Dictionary<string, IDataType>();
 
-            foreach (FieldDescriptor desc in tableDescpriptor.Fields)
+            foreach (FieldDescriptor desc in tableDescriptor.Fields)
                 table.Columns.Add(desc.Name, typeof(IDataHandler));
 
             DataRow row = table.NewRow();
-            foreach (FieldDescriptor desc in tableDescpriptor.Fields)
+            foreach (FieldDescriptor desc in tableDescriptor.Fields)
             {
                 row[desc.Name] = desc.DataTypeFactory.CreateDataType(desc.Parameters).CreateHandler();
             }

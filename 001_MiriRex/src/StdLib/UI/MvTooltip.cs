@@ -78,49 +78,49 @@ namespace LorleRen.MiriRex.StdLib.UI
 
             int lineheight = (int)gr.MeasureString(Text, this.Font).Height;
 
-            int lwidth = 0, dheight = 0, currentLine = 0;
+            int lineWidth = 0, tooltipWidth = 0, currentLine = 0;
             float tooltipHeight = 0f;
 
             List<string> list = new List<string>(this.text.Split(' '));
 
             while (currentLine < maxLines && list.Count > 0)
             {
-                lwidth = 0;
+                lineWidth = 0;
 
-                string astr = "";
+                string line = "";
 
-                while (list.Count > 0 && gr.MeasureString(astr + " " + list[0], this.Font).Width < maxWidth)
+                while (list.Count > 0 && gr.MeasureString(line + " " + list[0], this.Font).Width < maxWidth)
                 {
-                    astr += " " + list[0];
+                    line += " " + list[0];
                     list.RemoveAt(0);
                 }
 
-                if (astr == "")
+                if (line == "")
                 {
                     int frontwardConcatIndex;
                     for (frontwardConcatIndex = 0;
                         frontwardConcatIndex < list[0].Length &&
-                        gr.MeasureString(astr + list[0][frontwardConcatIndex], this.Font).Width <
-                        maxWidth; astr += list[0][frontwardConcatIndex++]) ;
+                        gr.MeasureString(line + list[0][frontwardConcatIndex], this.Font).Width <
+                        maxWidth; line += list[0][frontwardConcatIndex++]) ;
                     list[0] = list[0].Substring(frontwardConcatIndex);
-                    lwidth += Convert.ToInt32(gr.MeasureString(astr, this.Font).Width) + 1;
+                    lineWidth += Convert.ToInt32(gr.MeasureString(line, this.Font).Width) + 1;
 
-                    this.splittedList.Add(astr);
+                    this.splittedList.Add(line);
                 }
                 else
                 {
-                    lwidth += Convert.ToInt32(gr.MeasureString(astr, this.Font).Width) + 1;
-                    this.splittedList.Add(astr);
+                    lineWidth += Convert.ToInt32(gr.MeasureString(line, this.Font).Width) + 1;
+                    this.splittedList.Add(line);
                 }
 
                 tooltipHeight += lineheight;
 
-                if (dheight < lwidth) dheight = lwidth;
+                if (tooltipWidth < lineWidth) tooltipWidth = lineWidth;
 
                 currentLine++;
             }
 
-            calculatedRect = new Rectangle(0, 0, dheight, (int)tooltipHeight);
+            calculatedRect = new Rectangle(0, 0, tooltipWidth, (int)tooltipHeight);
         }
 
         protected override void OnPaint(PaintEventArgs e)

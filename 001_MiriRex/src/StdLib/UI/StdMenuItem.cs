@@ -31,8 +31,8 @@ namespace LorleRen.MiriRex.StdLib.UI
 
 			private Bitmap focusedImage;
 
-			private static Pen pen1 = new Pen(Color.Red, 2);
-			private static Pen pen = new Pen(Color.Black, 5);
+			private static Pen innerBorderPen = new Pen(Color.Red, 2);
+			private static Pen outerBorderPen = new Pen(Color.Black, 5);
 
 			private int xpos;
 
@@ -216,8 +216,8 @@ namespace LorleRen.MiriRex.StdLib.UI
 				{
 					if (showSpecialBorder == true)
 					{
-                        g.DrawRectangle(pen, 0, 0, ClientSize.Width, ClientSize.Height);
-                        g.DrawRectangle(pen1, 3, 3, ClientSize.Width - 7, ClientSize.Height - 7);
+                        g.DrawRectangle(outerBorderPen, 0, 0, ClientSize.Width, ClientSize.Height);
+                        g.DrawRectangle(innerBorderPen, 3, 3, ClientSize.Width - 7, ClientSize.Height - 7);
 					}
 				}
 			}
