@@ -182,10 +182,10 @@ namespace LorleRen.MiriRex.StdLib
                 if (fDesc.Visible)
                 {
                     MvDataGridColumn column = new MvDataGridColumn(this);
-                    ((DataGridColumnStyle)column).HeaderText = GS.Translator.Translate(
+                    column.HeaderText = GS.Translator.Translate(
                         this.tableDescriptor.Name + "." + fDesc.Name + ".caption", fDesc.Caption, null);
                     indexOfColumn.Add(column, columnIndex++);
-                    ((DataGridColumnStyle)column).MappingName = fDesc.Name;
+                    column.MappingName = fDesc.Name;
 
                     if (fDesc.Key)
                     {
@@ -200,7 +200,7 @@ namespace LorleRen.MiriRex.StdLib
 
                     PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(typeof(IDataHandler));
                     PropertyDescriptor valueProperty = properties.Find("Value", false);
-                    ((DataGridColumnStyle)column).PropertyDescriptor = valueProperty;
+                    column.PropertyDescriptor = valueProperty;
 
                     style.GridColumnStyles.Add(column);
                 }
@@ -706,9 +706,7 @@ namespace LorleRen.MiriRex.StdLib
         public void ShowRecordEditor()
         {
             MvRecordEditor me;
-            DataGridCell cCell = this.CurrentCell;
-            
-            if (cCell.RowNumber > -1)
+            if (CurrentCell.RowNumber > -1)
             {
                 me = new MvRecordEditor(visibleDataTable.Rows[CurrentCell.RowNumber], tableDescriptor, false);
                 me.Text = this.Name;
@@ -730,14 +728,13 @@ namespace LorleRen.MiriRex.StdLib
             {
                 IDataHandler nullDatahandler = dataTypes[fDesc.Name].CreateHandler();
                 nullDatahandler.Value = null;
-                newRow[i++] = (IDataHandler)nullDatahandler;
+                newRow[i++] = nullDatahandler;
             }
             MvRecordEditor me = new MvRecordEditor(newRow, tableDescriptor, true);
             me.Text = this.Name;
             me.BackImage = this.BackImage;
 
-            DialogResult result = me.ShowDialog();
-            if (result == DialogResult.OK)
+            if (me.ShowDialog() == DialogResult.OK)
             {
                 this.DataSource = null; // added unbound, as RefreshGrid refills: a bound grid keeps no current cell after an empty list
                 visibleDataTable.Rows.Add(newRow);
@@ -864,8 +861,7 @@ namespace LorleRen.MiriRex.StdLib
             DataRow tempRow;
             if (selectedRows.Count == 0)
             {
-                DataGridCell cCell = this.CurrentCell;
-                if (cCell.RowNumber > -1)
+                if (CurrentCell.RowNumber > -1)
                 {
                     selectedRows.Add(CurrentCell.RowNumber,null);
                 }
@@ -1005,7 +1001,7 @@ namespace LorleRen.MiriRex.StdLib
 
             foreach (DataRow row in visibleDataTable.Rows)
             { 
-                rowList.Add(new SortClass((object[])row.ItemArray,
+                rowList.Add(new SortClass(row.ItemArray,
                     row[columnNumber] as IComparable)); // sortcolumn...
             }
 
@@ -1021,14 +1017,14 @@ namespace LorleRen.MiriRex.StdLib
             {
                 for (int i = 0; i < rowList.Count; i++)
                 {
-                    visibleDataTable.Rows.Add(((SortClass)rowList[i]).row);
+                    visibleDataTable.Rows.Add(rowList[i].row);
                 }
             }
             else
             {
                 for (int i = rowList.Count - 1; i > -1; i--)
                 {
-                    visibleDataTable.Rows.Add(((SortClass)rowList[i]).row);
+                    visibleDataTable.Rows.Add(rowList[i].row);
                 }
             }
             asc = lastSortedColumn != columnNumber || !asc;

@@ -265,8 +265,7 @@ namespace LorleRen.MiriRex.StdLib
         {
             Graphics g = this.CreateGraphics();
 
-            ComboBox cb = new ComboBox();
-            int defaultControlHeight = cb.Height;
+            int defaultControlHeight = new ComboBox().Height;
 
             if (pages == null)
                 return;

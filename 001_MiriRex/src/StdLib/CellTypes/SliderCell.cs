@@ -186,7 +186,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 			e.Graphics.DrawRectangle(new Pen(this.backcolor), this.ClientRectangle);
 			e.Graphics.DrawLine(new Pen(this.linecolor), trackBarLineStart, Slide.Height / 2, trackBarLineEnd, Slide.Height / 2);
 
-			Font font=new Font(FontFamily.GenericSansSerif,(float)(Font.Size)/3f*2f,FontStyle.Regular);
+			Font font=new Font(FontFamily.GenericSansSerif,Font.Size/3f*2f,FontStyle.Regular);
 			SizeF size=e.Graphics.MeasureString(this.SlideMinValue.ToString(),font);
 			e.Graphics.DrawString(this.SlideMinValue.ToString(), font , new SolidBrush(Color.Black), new RectangleF(0,sliderRect.Height-size.Height,size.Width,size.Height) );
 			size=e.Graphics.MeasureString(this.SlideMaxValue.ToString(),font);
@@ -211,7 +211,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 			Slide.Top = 1;
 
 			this.trackBarMinValue = Slide.Width / 2;
-			this.trackBarMaxValue = this.Width - (int)((double)Slide.Width * 1.5);
+			this.trackBarMaxValue = this.Width - (int)(Slide.Width * 1.5);
 
 			this.trackBarLineStart = this.Slide.Width ;
 			this.trackBarLineEnd = this.Width - this.Slide.Width ;
@@ -512,8 +512,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 
 		public override Control CreateEditor(Rectangle rect)
 		{
-            SliderCellEditor editor = new SliderCellEditor(fieldType,Convert.ToDouble(Value), rect);
-			return editor;
+            return new SliderCellEditor(fieldType,Convert.ToDouble(Value), rect);
 		}
 
 		public override void SaveEditorValue(Control editor)

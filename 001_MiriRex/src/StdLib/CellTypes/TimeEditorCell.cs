@@ -17,7 +17,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 		{
 			get
 			{
-				return ((DateTime)((LorleRen.MiriRex.StdLib.UI.TimePicker)this.timePicker).Value).Ticks;
+				return this.timePicker.Value.Ticks;
 			}
 			set
 			{
@@ -55,7 +55,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 			TimeCellEditorResize(timePicker.Height + timePicker.Width, rect.Width);
 			this.Controls.Add(timePicker);
 			timePicker.ValueChanged += new EventHandler(timePicker_ValueChanged);
-			DateTime t = (DateTime)timePicker.Value;
+			DateTime t = timePicker.Value;
 			analogHour.SetFingers(t.Hour, t.Minute, t.Second);
 			valuesetting = false;
 		}
@@ -73,7 +73,7 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 		{
 			if (!this.valuesetting)
 			{
-				DateTime dt = (DateTime)timePicker.Value;
+				DateTime dt = timePicker.Value;
 				analogHour.SetFingers(dt.Hour, dt.Minute, dt.Second);
 				this.Value = dt.Ticks;
 			}

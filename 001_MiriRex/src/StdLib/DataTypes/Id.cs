@@ -17,7 +17,7 @@ namespace LorleRen.MiriRex.StdLib.DataTypes
 
         public IDataType CreateDataType(Dictionary<string, object> Params)
         {
-            return (IDataType)new FieldType();
+            return new FieldType();
         }
 
         #endregion

@@ -43,7 +43,6 @@ namespace LorleRen.MiriRex.StdLib.Functions
         private DataRow GetTable(TableDescriptor tableDescriptor)
         {
             DataTable table = new DataTable();
-            Dictionary<string, IDataType> dataTypeFactories = new Dictionary<string, IDataType>();
 
             foreach (FieldDescriptor desc in tableDescriptor.Fields)
                 table.Columns.Add(desc.Name, typeof(IDataHandler));

@@ -67,8 +67,8 @@ namespace LorleRen.MiriRex.StdLib.Functions
 
         private void Start()
         {
-            MvInterface.MvWindow mvHtmlViewer = new global::MiriRex.StdLib.UI.MvHtmlViewer();
-            (mvHtmlViewer as global::MiriRex.StdLib.UI.MvHtmlViewer).HtmlDocument = Regex.Replace(htmlContent, "style=\"background-image:url\\('(.+?)'\\)\"", "background=\"file:///" + execPath.Substring(1) + "$1\"", RegexOptions.IgnoreCase);
+            global::MiriRex.StdLib.UI.MvHtmlViewer mvHtmlViewer = new global::MiriRex.StdLib.UI.MvHtmlViewer();
+            mvHtmlViewer.HtmlDocument = Regex.Replace(htmlContent, "style=\"background-image:url\\('(.+?)'\\)\"", "background=\"file:///" + execPath.Substring(1) + "$1\"", RegexOptions.IgnoreCase);
             if (!string.IsNullOrEmpty(windowCaption))
                 mvHtmlViewer.Name = windowCaption;
 

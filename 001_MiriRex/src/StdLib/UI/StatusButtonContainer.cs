@@ -64,28 +64,28 @@ namespace LorleRen.MiriRex.StdLib.UI
       set
       {
         base.ForeColor = value;
-        textBrush = new SolidBrush(((Control)this).ForeColor);
+        textBrush = new SolidBrush(this.ForeColor);
       }
     }
     public StatusButtonContainer()
     {
       constHeight = 16;
-      textBrush = new SolidBrush(((Control)this).ForeColor);
+      textBrush = new SolidBrush(this.ForeColor);
       InitializeComponent();
       this.Height = (Constants.WORKING_HEIGHT < 400) ? constHeight : constHeight = 32;
       this.Resize += new EventHandler(StatusButtonContainer_Resize);
 
       StatusLabel = new Label();
-      ((Control)StatusLabel).Text = "";
-      ((Control)StatusLabel).Width = this.Width;
-      ((Control)StatusLabel).BackColor = ((Control)this).BackColor;
-      ((Control)StatusLabel).Dock = DockStyle.Left;
+      StatusLabel.Text = "";
+      StatusLabel.Width = this.Width;
+      StatusLabel.BackColor = this.BackColor;
+      StatusLabel.Dock = DockStyle.Left;
       base.Controls.Add(StatusLabel);
     }
 
     public void SetStatusText(string statusText)
     {
-      ((Control)StatusLabel).Text = statusText;
+      StatusLabel.Text = statusText;
     }
 
     public void AddButton(StatusButton button)
@@ -93,20 +93,20 @@ namespace LorleRen.MiriRex.StdLib.UI
       base.Controls.Add(button);
       button.Dock = DockStyle.Right;
       base.Controls.SetChildIndex(button, 0);
-      ((Control)StatusLabel).Width = ((Control)this.Controls[0]).Left;
+      StatusLabel.Width = this.Controls[0].Left;
     }
 
     private void StatusButtonContainer_Resize(object sender, EventArgs e)
     {
       this.Height = constHeight;
-      ((Control)StatusLabel).Width = this.Controls.Count > 1 ? ((Control)this.Controls[0]).Left : this.Width;
+      StatusLabel.Width = this.Controls.Count > 1 ? this.Controls[0].Left : this.Width;
 
     }
 
     protected override void OnPaint(System.Windows.Forms.PaintEventArgs pe)
     {
-      if (((Control)StatusLabel).BackColor != ((Control)this).BackColor)
-        ((Control)StatusLabel).BackColor = ((Control)this).BackColor;
+      if (StatusLabel.BackColor != this.BackColor)
+        StatusLabel.BackColor = this.BackColor;
 
       if (BackImage != null)
       {
@@ -114,12 +114,12 @@ namespace LorleRen.MiriRex.StdLib.UI
       }
       else
       {
-        pe.Graphics.Clear(((Control)this).BackColor);
+        pe.Graphics.Clear(this.BackColor);
 
-        ((Control)this.StatusLabel).Refresh();
+        this.StatusLabel.Refresh();
         base.OnPaint(pe);
       }
-      pe.Graphics.DrawString(Text, Font, textBrush, (RectangleF)pe.ClipRectangle);
+      pe.Graphics.DrawString(Text, Font, textBrush, pe.ClipRectangle);
     }
 
     protected override void Dispose(bool disposing)
