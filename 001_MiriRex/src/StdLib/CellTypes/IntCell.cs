@@ -137,14 +137,14 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
             protected override void OnKeyDown(KeyEventArgs e)
             {
                 this.Text = this.Text == "" || this.Text == "0" ? "" : this.Text;
-                if (e.KeyValue == 38)
+                if (e.KeyCode == Keys.Up)
                 {
                     this.Text = this.Text == "" ? "0" : this.Text;
                     this.Text = Convert.ToString(Convert.ToInt32(this.Text) + 1);
                     e.Handled = true;
                     return;
                 }
-                if (e.KeyValue == 40)
+                if (e.KeyCode == Keys.Down)
                 {
                     this.Text = this.Text == "" ? "0" : this.Text;
                     this.Text = Convert.ToString(Convert.ToInt32(this.Text) - 1);
