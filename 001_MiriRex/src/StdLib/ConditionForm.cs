@@ -35,7 +35,7 @@ namespace LorleRen.MiriRex.StdLib
     /// </summary>
     internal class ConditionForm : Form, IControlWithBackImage
     {
-        private static ConditionOperator[] operators = { ConditionOperator.LessThen, ConditionOperator.Equal, ConditionOperator.GreaterThan, ConditionOperator.Contains };
+        private static ConditionOperator[] operators = { ConditionOperator.Smaller, ConditionOperator.Equals, ConditionOperator.Bigger, ConditionOperator.Contains };
         private static string[] operatorTexts = { "<", "=", ">", "~" };
 
         private TableDescriptor tableDescriptor;

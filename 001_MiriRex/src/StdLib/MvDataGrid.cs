@@ -1136,15 +1136,15 @@ namespace LorleRen.MiriRex.StdLib
 
             switch (condItem.Operator)
             {
-                case ConditionOperator.LessThen:
+                case ConditionOperator.Smaller:
                     result = (row[condItem.ColumnNumber] as IDataHandler).CompareTo(condItem.CurrentCell.GetConditionEditorValue(condItem.editor)) < 0;
                     break;
 
-                case ConditionOperator.Equal:
+                case ConditionOperator.Equals:
                     result = (row[condItem.ColumnNumber] as IDataHandler).CompareTo(condItem.CurrentCell.GetConditionEditorValue(condItem.editor)) == 0;
                     break;
 
-                case ConditionOperator.GreaterThan:
+                case ConditionOperator.Bigger:
                     result = (row[condItem.ColumnNumber] as IDataHandler).CompareTo(condItem.CurrentCell.GetConditionEditorValue(condItem.editor)) > 0;
                     break;
 

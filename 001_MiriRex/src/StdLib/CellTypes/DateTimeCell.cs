@@ -124,10 +124,10 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
             {
                 default:
                     return false;
-                case ConditionOperator.eq:
-                case ConditionOperator.ne:
-                case ConditionOperator.ge:
-                case ConditionOperator.le:
+                case ConditionOperator.Equals:
+                case ConditionOperator.NotEquals:
+                case ConditionOperator.Bigger:
+                case ConditionOperator.Smaller:
                     return true;
             }
         }

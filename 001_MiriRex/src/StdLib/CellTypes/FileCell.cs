@@ -60,9 +60,9 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
         {
             switch (op)
             {
-                case ConditionOperator.Eq:
+                case ConditionOperator.Equals:
                     return true;
-                case ConditionOperator.Neq:
+                case ConditionOperator.NotEquals:
                     return true;
                 case ConditionOperator.Contains:
                     return true;

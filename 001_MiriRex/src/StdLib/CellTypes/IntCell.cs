@@ -120,9 +120,9 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
             switch (op)
             {
                 case ConditionOperator.Equals:
-                case ConditionOperator.Greater:
-                case ConditionOperator.Less:
-                case ConditionOperator.NotEqual:
+                case ConditionOperator.Bigger:
+                case ConditionOperator.Smaller:
+                case ConditionOperator.NotEquals:
                     return true;
 
             }

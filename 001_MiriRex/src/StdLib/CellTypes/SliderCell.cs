@@ -563,11 +563,11 @@ namespace LorleRen.MiriRex.StdLib.CellTypes
 				{
 					return true;
 				}
-			case ConditionOperator.Less:
+			case ConditionOperator.Smaller:
 				{
 					return true;
 				}
-			case ConditionOperator.More:
+			case ConditionOperator.Bigger:
 				{
 					return true;
 				}
