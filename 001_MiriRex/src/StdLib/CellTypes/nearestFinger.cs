@@ -1,7 +1,7 @@
 namespace LorleRen.MiriRex.StdLib.CellTypes
 {
 	/// <summary>
-	/// Nearest finger returned by FaceControl16.
+	/// Finger of the AnalogHour clock face nearest to the touched point.
 	/// </summary>
 	enum nearestFinger
 	{

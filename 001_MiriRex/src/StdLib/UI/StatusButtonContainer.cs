@@ -8,7 +8,7 @@ using LorleRen.MiriRex.MvInterface;
 namespace LorleRen.MiriRex.StdLib.UI
 {
   /// <summary>
-  /// Status containerWidget This widget can inluded container container (StandardPanel).
+  /// Status bar: a status text on the left and StatusButtons on the right.
   /// </summary>
   public class StatusButtonContainer : UserControl, IControlWithBackImage
   {

@@ -114,7 +114,7 @@ namespace LorleRen.MiriRex.StdLib.UI {
             mvDataGrid.ShowRecordEditor();
         }
 
-        // ShowInsertEditor
+        // ShowInsertForm
         public void ShowInsertForm()
         {
             mvDataGrid.ShowInsertEditor();
