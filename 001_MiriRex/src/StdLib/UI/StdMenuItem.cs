@@ -29,7 +29,7 @@ namespace LorleRen.MiriRex.StdLib.UI
 
 			private static int LongTapMs = 500;
 
-			private Bitmap focusedImage;
+			private Bitmap itemImage;
 
 			private static Pen innerBorderPen = new Pen(Color.Red, 2);
 			private static Pen outerBorderPen = new Pen(Color.Black, 5);
@@ -134,10 +134,10 @@ namespace LorleRen.MiriRex.StdLib.UI
 
 			protected override void OnPaintBackground(PaintEventArgs e)
 			{
-                if (this.focusedImage == null)
+                if (this.itemImage == null)
                 {
-                    this.focusedImage = new Bitmap(this.Width, this.Height);
-                    this.drawGraphics = Graphics.FromImage(this.focusedImage);
+                    this.itemImage = new Bitmap(this.Width, this.Height);
+                    this.drawGraphics = Graphics.FromImage(this.itemImage);
                 }
                 this.PaintImage(this.drawGraphics);
 			}
@@ -146,8 +146,8 @@ namespace LorleRen.MiriRex.StdLib.UI
 			{
 				if (drawGraphics != null)
 					drawGraphics.Dispose();
-				if (focusedImage != null)
-					focusedImage.Dispose();
+				if (itemImage != null)
+					itemImage.Dispose();
 				base.Dispose(disposing);
 			}
 
@@ -224,7 +224,7 @@ namespace LorleRen.MiriRex.StdLib.UI
 
             protected override void OnPaint(PaintEventArgs e)
             {
-                e.Graphics.DrawImage(this.focusedImage, 0, 0);
+                e.Graphics.DrawImage(this.itemImage, 0, 0);
             }
 
 			protected override void OnResize(EventArgs e)
@@ -237,8 +237,8 @@ namespace LorleRen.MiriRex.StdLib.UI
 						base.OnResize(e);
                         if (this.Width > 0 && this.Height > 0)
                         {
-                            this.focusedImage = new Bitmap(this.Width, this.Height);
-                            this.drawGraphics = Graphics.FromImage(this.focusedImage);
+                            this.itemImage = new Bitmap(this.Width, this.Height);
+                            this.drawGraphics = Graphics.FromImage(this.itemImage);
                         }
                         Invalidate();
 					}
