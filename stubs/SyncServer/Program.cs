@@ -1,5 +1,5 @@
 // Sync server stand-in: replaces the sync server that MiriRex's SyncClient and RemoteCallClass talk to
-// (001_MiriRex/src/DBAccess/Sync/SyncClient.cs, Launcher/Code/Sync/Functions/RemoteCall.cs). It listens on
+// (001_MiriRex/src/Sync/SyncClient.cs, SyncConfig/Functions/RemoteCallClass.cs). It listens on
 // 127.0.0.1 only, in plain TCP and, when asked, in TLS with a self-signed certificate it makes at start, speaks
 // the client's protocol and keeps its data in its own SQLite file: SyncTables/SyncFields describe the synced
 // tables, SyncClients holds the logins, ServerLog records every change so that each client gets the ones it has
