@@ -284,7 +284,7 @@ namespace LorleRen.MiriRex.SyncConfig
                 Directory.CreateDirectory( databaseDir );
                 /* If the database and the sync status don't match, start full sync again */
                 CheckPoint = CheckPoints.Start;
-                this.syncType = (int) GetINVID.SyncDownAll;
+                this.syncType = (int) SyncTypeCode.SyncDownAll;
                 this.syncTypeCaption = "New database";
             }
             else
@@ -294,9 +294,9 @@ namespace LorleRen.MiriRex.SyncConfig
             }
 
             if (File.Exists(databaseDir + "\\" + databaseName + "." + dbFileExt))
-                syncType = ((int) GetINVID.SyncUpDown);
+                syncType = ((int) SyncTypeCode.SyncUpDown);
             else
-                syncType = (int) GetINVID.SyncDownAll;
+                syncType = (int) SyncTypeCode.SyncDownAll;
             this.startSync = syncType;
 
         }

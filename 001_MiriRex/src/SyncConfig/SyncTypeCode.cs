@@ -3,7 +3,7 @@ namespace LorleRen.MiriRex.SyncConfig
 	/// <summary>
 	/// Sync type codes chosen from the state of the local database.
 	/// </summary>
-	public enum GetINVID
+	public enum SyncTypeCode
 	{
 		/// <summary>
 		/// Incremental sync both ways.
