@@ -111,11 +111,11 @@ namespace LorleRen.MiriRex.Sync
                     this.status.server_address = "";
                     this.status.server_port = 1331;
                     this.status.userName = "";
-                    this.status.syncType = 79;
+                    this.status.syncType = (int)SyncConfig.SyncTypeCode.SyncDownAll;
                 }
                 else
                 {
-                    this.status.syncType = 79; //INITIALIZE_WITH_BACKUP
+                    this.status.syncType = (int)SyncConfig.SyncTypeCode.SyncDownAll; //INITIALIZE_WITH_BACKUP
 
                 }
             }
@@ -788,7 +788,7 @@ namespace LorleRen.MiriRex.Sync
             List<byte> opts = new List<byte>();
             if (remoteCall == null)
             {
-                if (status.syncType != 79)
+                if (status.syncType != (int)SyncConfig.SyncTypeCode.SyncDownAll)
                 {
                     if ((status.lastSuccessfulStep == 65) || (status.lastSuccessfulStep == 66)
                         || (status.lastSuccessfulStep == 67))
@@ -834,7 +834,7 @@ namespace LorleRen.MiriRex.Sync
                     opts.Add(bytes[i]);
             }
             ByteArray.Serialize(loggedStream, opts.ToArray());
-            if (status.syncType == 79)
+            if (status.syncType == (int)SyncConfig.SyncTypeCode.SyncDownAll)
                 status.lastSyncTimeStamp = 0;
             Types.Long.Serialize(loggedStream, status.lastSyncTimeStamp == 0 ? DBNull.Value : (object)status.lastSyncTimeStamp);
             try

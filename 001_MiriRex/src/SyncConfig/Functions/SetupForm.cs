@@ -77,11 +77,11 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
             cb.Items.Add("Incremental");
             cb.Items.Add("Initial");
             cb.Items.Add("Restore");
-            if (Library.Status.syncType == 16)
+            if (Library.Status.syncType == (int)SyncTypeCode.SyncUpDown)
             {
                 cb.SelectedIndex = 1;
             }
-            else if (Library.Status.syncType == 79)
+            else if (Library.Status.syncType == (int)SyncTypeCode.SyncDownAll)
             {
                 cb.SelectedIndex = 2;
             }
