@@ -977,7 +977,7 @@ namespace LorleRen.MiriRex.Sync
                             {
                                 while (deletedRows.Read())
                                 {
-                                    RawByte.Serialize(loggedStream, 2);
+                                    RawByte.Serialize(loggedStream, ModificationType.Delete);
                                     RawInteger.Serialize(tempStream, key);
                                     Types.String.Serialize(tempStream, deletedRows[0].ToString());
                                     SendModificationToServer(tempStream);
@@ -1030,7 +1030,7 @@ namespace LorleRen.MiriRex.Sync
                                             {//insert
                                                 addNewRow = true;
                                                 needUpdateMessage = true;
-                                                RawByte.Serialize(loggedStream, 1);
+                                                RawByte.Serialize(loggedStream, ModificationType.Insert);
                                                 string vals = "";
                                                 foreach (byte f in currentTable.FieldNames.Keys)
                                                 {
@@ -1082,7 +1082,7 @@ namespace LorleRen.MiriRex.Sync
                                                 updateCmdStr = updateCmdStr.Length > 0 ? updateCmdStr.Substring(2) : updateCmdStr;
 
                                                 if (needUpdateMessage)
-                                                    RawByte.Serialize(loggedStream, 3);
+                                                    RawByte.Serialize(loggedStream, ModificationType.Update);
                                                 if (updateCmdStr.Length > 0)
                                                     db1.ExecuteNonQuery(String.Format("UPDATE [tmpCopy{0}] set {1} WHERE [{2}] = '{3}'", currentTable.Name, updateCmdStr, currentTable.KeyFieldNames.Keys[0], rows[currentTable.FieldNames[currentTable.keyFields[1]]].ToString().Replace("'", "''")));
                                             }
@@ -1145,7 +1145,7 @@ namespace LorleRen.MiriRex.Sync
             while (true)
             {
                 ModificationType mod = (ModificationType)RawByte.StaticDeSerializer(loggedStream);
-                if ((int)mod == 0)
+                if (mod == ModificationType.End)
                     break;
                 RawInteger.StaticDeSerializer(loggedStream);
                 int tableId = RawInteger.StaticDeSerializer(loggedStream);
@@ -1680,7 +1680,7 @@ namespace LorleRen.MiriRex.Sync
             try
             {
                 modType = (ModificationType)RawByte.StaticDeSerializer(loggedStream);
-                if ((int)modType == 0)
+                if (modType == ModificationType.End)
                     return false;
                 RawInteger.StaticDeSerializer(loggedStream);
                 tableId = RawInteger.StaticDeSerializer(loggedStream);

@@ -9,7 +9,7 @@ namespace LorleRen.MiriRex.Sync.Types
     {
         private const int INT_LENGTH = 4;
 
-        private static byte[] data = new byte[4];
+        private static byte[] data = new byte[INT_LENGTH];
 
         private Int32 value;
 
