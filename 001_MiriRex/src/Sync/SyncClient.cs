@@ -295,8 +295,7 @@ namespace LorleRen.MiriRex.Sync
                                             File.Delete(status.statusDir + "\\error.file");
                                         else
                                         {
-                                            SyncException exception = new SyncException(loggedStream);
-                                            throw exception;
+                                            throw new SyncException(loggedStream);
                                         }
                                     }
                                 }
@@ -683,7 +682,7 @@ namespace LorleRen.MiriRex.Sync
                 else
                 {
                     client = new System.Net.Sockets.TcpClient();
-                    client.Connect(status.server_address, (int)status.server_port);
+                    client.Connect(status.server_address, status.server_port);
                     currentStream = new LoggedStream(client.GetStream(), null);
                 }
             }
@@ -860,7 +859,7 @@ namespace LorleRen.MiriRex.Sync
                         }
                     }
                     status.timeStamp = new RawLong(loggedStream).AsLong;
-                    status.NextStep = "Start sync, type is " + syncTypes[(int)status.syncType].Type + " " + syncTypes[(int)status.syncType].Stage;
+                    status.NextStep = "Start sync, type is " + syncTypes[status.syncType].Type + " " + syncTypes[status.syncType].Stage;
                 }
                 else
                     throw new SyncException(loggedStream);

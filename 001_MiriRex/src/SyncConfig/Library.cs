@@ -36,7 +36,7 @@ namespace LorleRen.MiriRex.SyncConfig
 
     public static void StartSyncClient(object param)
     {
-      if ((int)Status.CheckPoint == (int)CheckPoints.Invalid)
+      if (Status.CheckPoint == CheckPoints.Invalid)
         Status.CheckPoint = CheckPoints.Setup;
 
       syncClient = new SyncClient(Status, status.password, "");
@@ -54,7 +54,7 @@ namespace LorleRen.MiriRex.SyncConfig
 
     public static void StartSyncClientPass(string pass)
     {
-      if ((int)Status.CheckPoint == (int)CheckPoints.Invalid)
+      if (Status.CheckPoint == CheckPoints.Invalid)
         Status.CheckPoint = CheckPoints.Setup;
 
       syncClient = new SyncClient(Status, status.password, "-p:" + pass);

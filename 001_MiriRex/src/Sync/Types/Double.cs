@@ -45,8 +45,7 @@ namespace LorleRen.MiriRex.Sync.Types
                 isNull = false;
                 buffer = new byte[8];
                 stream.ReadFully(buffer, 0, 8);
-                double tempValue = BitConverter.ToDouble(buffer, 0);
-                value = tempValue;
+                value = BitConverter.ToDouble(buffer, 0);
             }
             else if (nullFlag == 255)
             {

@@ -37,8 +37,7 @@ namespace LorleRen.MiriRex.Sync.Types {
 					this.isNull = false;
 					byte[] buf = new byte[4];
 					stream.ReadFully(buf, 0, 4);
-					float value = BitConverter.ToSingle(buf, 0);
-					this.value = value;
+					this.value = BitConverter.ToSingle(buf, 0);
 					break;
 				case 255: //null
 					this.isNull = true;

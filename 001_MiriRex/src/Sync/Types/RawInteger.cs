@@ -48,7 +48,7 @@ namespace LorleRen.MiriRex.Sync.Types
 
         public void Serialize(Stream stream)
         {
-            RawInteger.Serialize(stream, (Object)(value));
+            RawInteger.Serialize(stream, value);
         }
 
         public void DeSerialize(Stream stream)

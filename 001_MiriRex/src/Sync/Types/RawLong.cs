@@ -59,8 +59,7 @@ namespace LorleRen.MiriRex.Sync.Types
         public void Serialize(Stream stream)
         {
             byte[] data;
-            long temp = value;
-            data = BitConverter.GetBytes(temp);
+            data = BitConverter.GetBytes(value);
             stream.Write(data, 0, 8);
         }
 

@@ -87,9 +87,8 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
 			{
 				form.Close();
 				form.Dispose();
-				ThreadStart threadStart = new ThreadStart(AsyncPoll);
-				Thread loadLookupsThread = new Thread(threadStart);
-				loadLookupsThread.Start();
+				Thread pollThread = new Thread(new ThreadStart(AsyncPoll));
+				pollThread.Start();
 			}
 			else
 			{

@@ -37,7 +37,7 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
         IDataReader cr2 = cn.ExecuteReader(sqlStringAll);
         if (cr2.Read())
         {
-          string sqlStr = String.Format("update synctableids set active=1 where id = {0}", ((object)cr2[0]).ToString());
+          string sqlStr = String.Format("update synctableids set active=1 where id = {0}", cr2[0].ToString());
           cn.ExecuteNonQuery(sqlStr);
           cr = cn.ExecuteReader(sqlString);
           cr.Read();
@@ -47,14 +47,14 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
           throw new System.Exception("The sync.select_next_key can't find any key.");
       }
 
-      if ((int)(object)cr[1] == (int)(object)cr[2])
+      if ((int)cr[1] == (int)cr[2])
       {
         // Fetching is over
-        Program.globalState[String.Format("NextKey.{0}.{1}", dbName, tableName)] = (int)(object)cr[1];
-        Program.globalState[String.Format("NextKey.{0}", tableName)] = (int)(object)cr[1];
-        string sqlStrUpdate = String.Format("update SyncTableIDs set currentID = {1} where ID={0}", cr[0], Convert.ToString((int)(object)cr[1] + 1));
+        Program.globalState[String.Format("NextKey.{0}.{1}", dbName, tableName)] = (int)cr[1];
+        Program.globalState[String.Format("NextKey.{0}", tableName)] = (int)cr[1];
+        string sqlStrUpdate = String.Format("update SyncTableIDs set currentID = {1} where ID={0}", cr[0], Convert.ToString((int)cr[1] + 1));
         cn.ExecuteNonQuery(sqlStrUpdate);
-        sqlString = String.Format("update SyncTableIDs set usedUp=1 where ID={0}", ((object)cr[0]).ToString());
+        sqlString = String.Format("update SyncTableIDs set usedUp=1 where ID={0}", cr[0].ToString());
         sqlStrUpdate = String.Format("update SyncTableIDs set active=1, currentID = startID where tableID={0} and usedUp = 0", cr[6]);
         cn.ExecuteNonQuery(sqlString);
         cn.ExecuteNonQuery(sqlStrUpdate);
@@ -62,9 +62,9 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
       else
       {
         // Still in the middle of fetching
-        Program.globalState[String.Format("NextKey.{0}.{1}", dbName, tableName)] = (int)(object)cr[1];
-        Program.globalState[String.Format("NextKey.{0}", tableName)] = (int)(object)cr[1];
-        string sqlStrUpdate = String.Format("UPDATE SyncTableIDs SET currentID = {0} WHERE ID={1}", Convert.ToString((int)(object)cr[1] + 1), cr[0]);
+        Program.globalState[String.Format("NextKey.{0}.{1}", dbName, tableName)] = (int)cr[1];
+        Program.globalState[String.Format("NextKey.{0}", tableName)] = (int)cr[1];
+        string sqlStrUpdate = String.Format("UPDATE SyncTableIDs SET currentID = {0} WHERE ID={1}", Convert.ToString((int)cr[1] + 1), cr[0]);
         cn.ExecuteNonQuery(sqlStrUpdate);
       }
       cr.Close();
