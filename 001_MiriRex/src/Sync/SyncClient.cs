@@ -23,7 +23,7 @@ namespace LorleRen.MiriRex.Sync
         private System.Net.Sockets.TcpClient client;
         public System.IO.Stream loggedStream;
         private Dictionary<long, DataTable> databaseMetaInfo;
-        private Dictionary<long, long> nameForIds;
+        private Dictionary<long, long> fieldTableIds;
         private Dictionary<long, string> fieldNames;
         private Dictionary<long, List<string>> primaryKeys;
         private List<long> metaTableIDs;
@@ -34,7 +34,7 @@ namespace LorleRen.MiriRex.Sync
         public List<Announcement> announcementList = new List<Announcement>();
         public bool IsError = false;
 
-        private IDatabaseManager SqlDatabase;
+        private IDatabaseManager databaseManager;
         private RemoteCallClass remoteCall;
         private SqlCeCommand rowVersionCommand;
         private Dictionary<int, SyncType> syncTypes = new Dictionary<int, SyncType>();
@@ -64,7 +64,7 @@ namespace LorleRen.MiriRex.Sync
         static Dictionary<long, List<byte>> validFieldBitmasks;
         #endregion
 
-        public SyncClient(SyncConfig.Status status, string pass, string str)
+        public SyncClient(SyncConfig.Status status, string pass, string option)
         {
             syncTypes.Add(17, new SyncType(SyncType.Types.INCREMENTAL, SyncType.Stages.UPLOAD));
             syncTypes.Add(18, new SyncType(SyncType.Types.INCREMENTAL, SyncType.Stages.DOWNLOAD));
@@ -96,12 +96,12 @@ namespace LorleRen.MiriRex.Sync
             this.client = null;
             this.status = status;
             this.status.password = pass;
-            if (str != "")
+            if (option != "")
             {
-                if ((str)[0] == '-')
+                if ((option)[0] == '-')
                 {
-                    str = str.Remove(0, 3);
-                    this.status.newPassword = str;              
+                    option = option.Remove(0, 3);
+                    this.status.newPassword = option;              
 
                     isPassChange = true;
                     this.status.CheckPoint = SyncConfig.CheckPoints.Start;
@@ -121,7 +121,7 @@ namespace LorleRen.MiriRex.Sync
             }
 
             this.errorFile = status.statusDir + "\\sync-errors.txt";
-            SqlDatabase = GS.DatabaseManager;
+            databaseManager = GS.DatabaseManager;
             FileData.TempDirectory = status.databaseDir;
         }
 
@@ -234,7 +234,7 @@ namespace LorleRen.MiriRex.Sync
                         case SyncConfig.CheckPoints.Start:
                             if (!Directory.Exists(status.databaseDir))
                                 Directory.CreateDirectory(status.databaseDir);
-                            if (!SqlDatabase.IsDatabaseExists(workFileName))
+                            if (!databaseManager.IsDatabaseExists(workFileName))
                                 CreateEmptyDb(workFileName);
 
                             status.NextStep = "Login to Sync server";
@@ -356,7 +356,7 @@ namespace LorleRen.MiriRex.Sync
                                         if (status.syncType == 81)//RESTORE_WITH_BACKUP
                                         {
                                             GS.DatabaseManager.Disconnect(workFileName);
-                                            SqlDatabase.DropDatabase(workFileName);
+                                            databaseManager.DropDatabase(workFileName);
                                             CreateEmptyDb(workFileName);
                                         }
                                         status.CheckPoint = SyncConfig.CheckPoints.ReadyToSend;
@@ -378,7 +378,7 @@ namespace LorleRen.MiriRex.Sync
                             if (status.syncType == 115)
                             {//Structure
                                 GS.DatabaseManager.Disconnect(workFileName);
-                                SqlDatabase.DropDatabase(workFileName);
+                                databaseManager.DropDatabase(workFileName);
                                 CreateEmptyDb(workFileName);
                             }
 
@@ -467,7 +467,7 @@ namespace LorleRen.MiriRex.Sync
                         case SyncConfig.CheckPoints.NewDbReady:
                             Logout();
                             status.NextStep = "Logout from sync server";
-                            SqlDatabase.DeleteBackups();
+                            databaseManager.DeleteBackups();
                             status.NextStep = "Synchron procedure is ready.";
                             status.CheckPoint = SyncConfig.CheckPoints.None;
                             break;
@@ -587,7 +587,7 @@ namespace LorleRen.MiriRex.Sync
         {
             this.databaseMetaInfo = new Dictionary<long, DataTable>(); metaTableIDs = new List<long>();
             metaFieldIDs = new List<long>();
-            nameForIds = new Dictionary<long, long>();
+            fieldTableIds = new Dictionary<long, long>();
             fieldNames = new Dictionary<long, string>();
             primaryKeys = new Dictionary<long, List<string>>();
 
@@ -617,7 +617,7 @@ namespace LorleRen.MiriRex.Sync
                         tName = tableName;
                     }
                     t.AddField(fieldName, (JDBC_Types)fieldType, bitMaskPower, keyOrder);
-                    nameForIds.Add(fieldId, tableId);
+                    fieldTableIds.Add(fieldId, tableId);
                     fieldNames.Add(fieldId, fieldName);
                     if (this.metaTableIDs.Contains(tableId))
                         this.metaFieldIDs.Add(fieldId);
@@ -665,9 +665,9 @@ namespace LorleRen.MiriRex.Sync
             {
                 throw ex;
             }
-            catch (SqlCommandException v)
+            catch (SqlCommandException ex)
             {
-                (Program.globalState.Logger as Core.Config.Logger).AddException(v);
+                (Program.globalState.Logger as Core.Config.Logger).AddException(ex);
             }
 
         }
@@ -888,7 +888,7 @@ namespace LorleRen.MiriRex.Sync
             return 0;
         }
 
-        private void SendClientData(IConnection db1)
+        private void SendClientData(IConnection database)
         {
             RawByte.Serialize(loggedStream, 3);
 
@@ -903,7 +903,7 @@ namespace LorleRen.MiriRex.Sync
                 IDataReader ids = null;
                 try
                 {
-                    ids = db1.ExecuteReader(String.Format("SELECT * FROM SyncTablesToScenario WHERE scenarioID={0}", status.scenario));
+                    ids = database.ExecuteReader(String.Format("SELECT * FROM SyncTablesToScenario WHERE scenarioID={0}", status.scenario));
                     while (ids.Read())
                     {
                         tableIds.Add(Convert.ToInt64(ids["tableID"]));
@@ -933,7 +933,7 @@ namespace LorleRen.MiriRex.Sync
                 try
                 {
                     tableIds.Clear();
-                    reader = db1.ExecuteReader(String.Format("SELECT * FROM SyncTables", status.scenario));
+                    reader = database.ExecuteReader(String.Format("SELECT * FROM SyncTables", status.scenario));
                     while (reader.Read())
                     {
                         tableIds.Add(Convert.ToInt64(reader["ID"]));
@@ -970,7 +970,7 @@ namespace LorleRen.MiriRex.Sync
                         using (MemoryStream tempStream = new MemoryStream())
                         {
                             Dictionary<byte, object> values = new Dictionary<byte, object>();
-                            IDataReader deletedRows = db1.ExecuteReader(String.Format("select t.{1} from [tmpCopy{0}] t left outer join [{0}] u on u.{1} = t.{1} where u.{1} is null", currentTable.Name, currentTable.KeyFieldNames.Keys[0]));
+                            IDataReader deletedRows = database.ExecuteReader(String.Format("select t.{1} from [tmpCopy{0}] t left outer join [{0}] u on u.{1} = t.{1} where u.{1} is null", currentTable.Name, currentTable.KeyFieldNames.Keys[0]));
                             string tempStrQuery = String.Format("DELETE FROM [tmpCopy{0}] WHERE [{1}] = ", currentTable.Name, currentTable.KeyFieldNames.Keys[0]);
                             try
                             {
@@ -980,7 +980,7 @@ namespace LorleRen.MiriRex.Sync
                                     RawInteger.Serialize(tempStream, key);
                                     Types.String.Serialize(tempStream, deletedRows[0].ToString());
                                     SendModificationToServer(tempStream);
-                                    db1.ExecuteNonQuery(tempStrQuery + "'" + deletedRows[0].ToString().Replace("'", "''") + "'");
+                                    database.ExecuteNonQuery(tempStrQuery + "'" + deletedRows[0].ToString().Replace("'", "''") + "'");
                                 }
                             }
                             finally
@@ -994,7 +994,7 @@ namespace LorleRen.MiriRex.Sync
                         using (MemoryStream tempStream = new MemoryStream())
                         {
                             Dictionary<byte, object> values = new Dictionary<byte, object>();
-                            IDataReader lastRowVersions = db1.ExecuteReader(String.Format("SELECT * FROM lastrowversions where tableid = '{0}'", key));
+                            IDataReader lastRowVersions = database.ExecuteReader(String.Format("SELECT * FROM lastrowversions where tableid = '{0}'", key));
                             try
                             {
                                 if (lastRowVersions.Read())
@@ -1040,7 +1040,7 @@ namespace LorleRen.MiriRex.Sync
                                                 }
                                                 updateCmdStr = updateCmdStr.Substring(2);
                                                 vals = vals.Substring(2);
-                                                db1.ExecuteNonQuery(String.Format("INSERT INTO [tmpCopy{0}] ({1}) VALUES ({2})", currentTable.Name, updateCmdStr, vals));
+                                                database.ExecuteNonQuery(String.Format("INSERT INTO [tmpCopy{0}] ({1}) VALUES ({2})", currentTable.Name, updateCmdStr, vals));
                                             }
                                             else
                                             {//update
@@ -1083,7 +1083,7 @@ namespace LorleRen.MiriRex.Sync
                                                 if (needUpdateMessage)
                                                     RawByte.Serialize(loggedStream, ModificationType.Update);
                                                 if (updateCmdStr.Length > 0)
-                                                    db1.ExecuteNonQuery(String.Format("UPDATE [tmpCopy{0}] set {1} WHERE [{2}] = '{3}'", currentTable.Name, updateCmdStr, currentTable.KeyFieldNames.Keys[0], rows[currentTable.FieldNames[currentTable.keyFields[1]]].ToString().Replace("'", "''")));
+                                                    database.ExecuteNonQuery(String.Format("UPDATE [tmpCopy{0}] set {1} WHERE [{2}] = '{3}'", currentTable.Name, updateCmdStr, currentTable.KeyFieldNames.Keys[0], rows[currentTable.FieldNames[currentTable.keyFields[1]]].ToString().Replace("'", "''")));
                                             }
                                             if (needUpdateMessage)
                                             {
@@ -1264,7 +1264,7 @@ namespace LorleRen.MiriRex.Sync
         }
         private void ReceiveMetaUpdate()
         {
-            if (nameForIds.ContainsKey(syncFieldKey))
+            if (fieldTableIds.ContainsKey(syncFieldKey))
             {
                 try
                 {
@@ -1319,7 +1319,7 @@ namespace LorleRen.MiriRex.Sync
                     sqlCommand.Length = 0;
                     sqlCommand.Append(String.Format(
                         "ALTER TABLE [{0}] ADD [{1}] {2}",
-                        databaseMetaInfo[nameForIds[syncFieldKey]].Name,
+                        databaseMetaInfo[fieldTableIds[syncFieldKey]].Name,
                         newFieldName,
                         type + (keyOrder > 0 && !newFieldName.StartsWith("SyncCheat") ? " NOT NULL DEFAULT 0" : "")));
                     
@@ -1337,7 +1337,7 @@ namespace LorleRen.MiriRex.Sync
                     {
                         sqlDatabase.ExecuteNonQuery(String.Format(
                             "ALTER TABLE [tmpCopy{0}] ADD [{1}] {2}",
-                            databaseMetaInfo[nameForIds[syncFieldKey]].Name,
+                            databaseMetaInfo[fieldTableIds[syncFieldKey]].Name,
                             newFieldName,
                             type + (keyOrder > 0 && !newFieldName.StartsWith("SyncCheat") ? " NOT NULL DEFAULT 0" : "")));
                     }
@@ -1348,7 +1348,7 @@ namespace LorleRen.MiriRex.Sync
 
                     sqlCommand.Length = 0;
                     sqlCommand.Append(String.Format("UPDATE [{0}] SET [{1}]={2}",
-                        databaseMetaInfo[nameForIds[syncFieldKey]].Name,
+                        databaseMetaInfo[fieldTableIds[syncFieldKey]].Name,
                         newFieldName,
                         fieldNames[syncFieldKey]));
                     try
@@ -1363,7 +1363,7 @@ namespace LorleRen.MiriRex.Sync
                     sqlCommand.Length = 0;
                     sqlCommand.Append(String.Format(
                         "ALTER TABLE [{0}] DROP COLUMN [{1}]",
-                        databaseMetaInfo[nameForIds[syncFieldKey]].Name,
+                        databaseMetaInfo[fieldTableIds[syncFieldKey]].Name,
                         fieldNames[syncFieldKey]));
                     try
                     {
@@ -1378,7 +1378,7 @@ namespace LorleRen.MiriRex.Sync
                     {
                         sqlDatabase.ExecuteNonQuery(String.Format(
                             "ALTER TABLE [tmpCopy{0}] DROP COLUMN [{1}]",
-                            databaseMetaInfo[nameForIds[syncFieldKey]].Name,
+                            databaseMetaInfo[fieldTableIds[syncFieldKey]].Name,
                             fieldNames[syncFieldKey]));
                     }
                     catch (Exception exception)
@@ -1387,8 +1387,8 @@ namespace LorleRen.MiriRex.Sync
                     }
 
                     sqlCommand.Length = 0;
-                    databaseMetaInfo[nameForIds[syncFieldKey]].RemoveField(fieldNames[syncFieldKey]);
-                    databaseMetaInfo[nameForIds[syncFieldKey]].AddField(newFieldName, (JDBC_Types)sqlType, (byte)bitMaskPower, keyOrder);
+                    databaseMetaInfo[fieldTableIds[syncFieldKey]].RemoveField(fieldNames[syncFieldKey]);
+                    databaseMetaInfo[fieldTableIds[syncFieldKey]].AddField(newFieldName, (JDBC_Types)sqlType, (byte)bitMaskPower, keyOrder);
                     fieldNames[syncFieldKey] = newFieldName;
 
                 }
@@ -1625,12 +1625,12 @@ namespace LorleRen.MiriRex.Sync
         }
         private void DeleteField(long id)
         {
-            if (this.nameForIds.ContainsKey(id))
+            if (this.fieldTableIds.ContainsKey(id))
             {
                 sqlCommand.Length = 0;
                 sqlCommand.Append(String.Format(
                     "ALTER TABLE [{0}] DROP COLUMN [{1}]",
-                    this.databaseMetaInfo[nameForIds[id]].Name,
+                    this.databaseMetaInfo[fieldTableIds[id]].Name,
                     fieldNames[id]));
                 try
                 {
@@ -1644,7 +1644,7 @@ namespace LorleRen.MiriRex.Sync
                 {
                     sqlDatabase.ExecuteNonQuery(String.Format(
                         "ALTER TABLE [tmpCopy{0}] DROP COLUMN [{1}]",
-                    this.databaseMetaInfo[nameForIds[id]].Name,
+                    this.databaseMetaInfo[fieldTableIds[id]].Name,
                     fieldNames[id]));
                 }
                 catch (Exception e)
@@ -1652,8 +1652,8 @@ namespace LorleRen.MiriRex.Sync
                     GS.Logger.Add(e, MvInterface.LogLevel.Debug);
                 }
 
-                this.primaryKeys[nameForIds[id]].Remove(fieldNames[id]);
-                this.databaseMetaInfo[nameForIds[id]].RemoveField(fieldNames[id]);
+                this.primaryKeys[fieldTableIds[id]].Remove(fieldNames[id]);
+                this.databaseMetaInfo[fieldTableIds[id]].RemoveField(fieldNames[id]);
                 this.fieldNames.Remove(id);
             }
         }

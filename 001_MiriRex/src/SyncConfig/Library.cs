@@ -14,7 +14,7 @@ namespace LorleRen.MiriRex.SyncConfig
 	{
     public static IGlobalState GlobalState;
     private static Status status;
-    public static ProgressForm pf;
+    public static ProgressForm progressForm;
     public static SyncClient syncClient;
 
     public static Status Status
@@ -44,10 +44,10 @@ namespace LorleRen.MiriRex.SyncConfig
       {
         syncClient.SetRemoteCall(param);
       }
-      pf = new ProgressForm(syncClient);
-      if (pf.Result != DialogResult.Cancel)/* Initialize form returned cancel-> ignore this. */
+      progressForm = new ProgressForm(syncClient);
+      if (progressForm.Result != DialogResult.Cancel)/* Initialize form returned cancel-> ignore this. */
       {
-        pf.ShowDialog();
+        progressForm.ShowDialog();
       }
 
     }
@@ -58,8 +58,8 @@ namespace LorleRen.MiriRex.SyncConfig
         Status.CheckPoint = CheckPoints.Setup;
 
       syncClient = new SyncClient(Status, status.password, "-p:" + pass);
-      pf = new ProgressForm(syncClient);
-      pf.ShowDialog();
+      progressForm = new ProgressForm(syncClient);
+      progressForm.ShowDialog();
       Program.globalState["sync.pass"] = Status.password;
     }
 

@@ -187,7 +187,7 @@ namespace LorleRen.MiriRex.SyncConfig
             for ( int i = 0; i <= (int)CheckPoints.ApplyChangesInMaster; ++i )
                 checkPointReports.Add( (CheckPoints)i, new List<string>() );
 
-            int version = 0;
+            int reportCheckPoint = 0;
             File.Delete(statusFileName + ".new");
             if (File.Exists(statusFileName + ".old"))
             {
@@ -264,7 +264,7 @@ namespace LorleRen.MiriRex.SyncConfig
                     case "report":
                         if ( !reader.IsStartElement() )
                             break;
-                        version = int.Parse( reader.GetAttribute( "checkpoint" ) );
+                        reportCheckPoint = int.Parse( reader.GetAttribute( "checkpoint" ) );
                         break;
                     case "error":
                         if ( !reader.IsStartElement() )
@@ -273,7 +273,7 @@ namespace LorleRen.MiriRex.SyncConfig
                         break;
                     case "message":
                         if ( reader.IsStartElement() )
-                            checkPointReports[ (CheckPoints) version ].Add( reader.GetAttribute( "brief" ) );
+                            checkPointReports[ (CheckPoints) reportCheckPoint ].Add( reader.GetAttribute( "brief" ) );
                         break;
                 }
             }
