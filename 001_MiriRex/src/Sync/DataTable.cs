@@ -147,8 +147,8 @@ namespace LorleRen.MiriRex.Sync {
                         this.FieldTypes[i].SetValue(fieldValues[i]);
                         this.FieldTypes[i].Serialize(stream);
                     }
-                    catch (TargetInvocationException ex3) {
-                        throw ex3.InnerException;
+                    catch (TargetInvocationException ex) {
+                        throw ex.InnerException;
                     }
                 }
             }

@@ -17,7 +17,7 @@ namespace LorleRen.MiriRex.Sync.Types {
 
                     long value = BitConverter.ToInt64(buffer, 0);
                     string valuestring = value.ToString();
-                    int dTempValue = Convert.ToInt32(valuestring.Substring(valuestring.Length - 9));
+                    int timePart = Convert.ToInt32(valuestring.Substring(valuestring.Length - 9));
 
                     int fYear = 0;
                     int fMonth = 0;
@@ -30,21 +30,21 @@ namespace LorleRen.MiriRex.Sync.Types {
                     if (valuestring.Length > 9)
                     {
                         // more than 9 digit
-                        int dDiasporaTemp = Convert.ToInt32(valuestring.Substring(0, valuestring.Length - 9));
-                        fDay = dDiasporaTemp % 100;
-                        dDiasporaTemp = dDiasporaTemp / 100;
-                        fMonth = dDiasporaTemp % 100;
-                        dDiasporaTemp = dDiasporaTemp / 100;
-                        fYear = dDiasporaTemp;
+                        int datePart = Convert.ToInt32(valuestring.Substring(0, valuestring.Length - 9));
+                        fDay = datePart % 100;
+                        datePart = datePart / 100;
+                        fMonth = datePart % 100;
+                        datePart = datePart / 100;
+                        fYear = datePart;
                     }
 
-                    fMsecond = dTempValue % 1000;
-                    dTempValue = dTempValue / 1000;
-                    fSecond = dTempValue % 100;
-                    dTempValue = dTempValue / 100;
-                    fMinute = dTempValue % 100;
-                    dTempValue = dTempValue / 100;
-                    fHour = dTempValue;
+                    fMsecond = timePart % 1000;
+                    timePart = timePart / 1000;
+                    fSecond = timePart % 100;
+                    timePart = timePart / 100;
+                    fMinute = timePart % 100;
+                    timePart = timePart / 100;
+                    fHour = timePart;
 
                     return new DateTime(fYear, fMonth, fDay, fHour, fMinute, fSecond, fMsecond, DateTimeKind.Utc).ToLocalTime();
                 case 255: //null
@@ -79,16 +79,16 @@ namespace LorleRen.MiriRex.Sync.Types {
 			} else {
 				stream.Write(new byte[] { 1 }, 0, 1); //not null
 
-				DateTime tTemp = value.ToUniversalTime();
+				DateTime utc = value.ToUniversalTime();
 				long x = 0;
-				x += tTemp.Year; x *= 100;
-				x += tTemp.Month; x *= 100;
-				x += tTemp.Day; x *= 100;
+				x += utc.Year; x *= 100;
+				x += utc.Month; x *= 100;
+				x += utc.Day; x *= 100;
 
-				x += tTemp.Hour; x *= 100;
-				x += tTemp.Minute; x *= 100;
-				x += tTemp.Second; x *= 1000;
-				x += tTemp.Millisecond;
+				x += utc.Hour; x *= 100;
+				x += utc.Minute; x *= 100;
+				x += utc.Second; x *= 1000;
+				x += utc.Millisecond;
 				byte[] buf = BitConverter.GetBytes(x);
 				stream.Write(buf, 0, 8);
             }
@@ -101,7 +101,7 @@ namespace LorleRen.MiriRex.Sync.Types {
 
 					long value = BitConverter.ToInt64(buf, 0);
 					string valuestring = value.ToString();
-					int dTempValue = Convert.ToInt32(valuestring.Substring(valuestring.Length - 9));
+					int timePart = Convert.ToInt32(valuestring.Substring(valuestring.Length - 9));
 
 					int fYear=0;
 					int fMonth=0;
@@ -113,21 +113,21 @@ namespace LorleRen.MiriRex.Sync.Types {
 
 					if (valuestring.Length > 9) {
 						// more than 9 digit
-						int dDiasporaTemp = Convert.ToInt32(valuestring.Substring(0, valuestring.Length - 9));
-						fDay = dDiasporaTemp % 100;
-						dDiasporaTemp = dDiasporaTemp / 100;
-						fMonth = dDiasporaTemp % 100;
-						dDiasporaTemp = dDiasporaTemp / 100;
-						fYear = dDiasporaTemp;
+						int datePart = Convert.ToInt32(valuestring.Substring(0, valuestring.Length - 9));
+						fDay = datePart % 100;
+						datePart = datePart / 100;
+						fMonth = datePart % 100;
+						datePart = datePart / 100;
+						fYear = datePart;
 					}
 
-					fMsecond = dTempValue % 1000;
-					dTempValue = dTempValue / 1000;
-					fSecond = dTempValue % 100;
-					dTempValue = dTempValue / 100;
-					fMinute = dTempValue % 100;
-					dTempValue = dTempValue / 100;
-					fHour = dTempValue;
+					fMsecond = timePart % 1000;
+					timePart = timePart / 1000;
+					fSecond = timePart % 100;
+					timePart = timePart / 100;
+					fMinute = timePart % 100;
+					timePart = timePart / 100;
+					fHour = timePart;
 
 					this.value = new DateTime(fYear, fMonth, fDay, fHour, fMinute, fSecond, fMsecond, DateTimeKind.Utc).ToLocalTime();
 					break;

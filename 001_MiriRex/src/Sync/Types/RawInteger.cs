@@ -26,8 +26,8 @@ namespace LorleRen.MiriRex.Sync.Types
 
         public static void Serialize(Stream stream, Object value)
         {
-            byte[] lengthByte = BitConverter.GetBytes(Convert.ToInt32(value));
-            stream.Write(lengthByte, 0, INT_LENGTH);
+            byte[] buffer = BitConverter.GetBytes(Convert.ToInt32(value));
+            stream.Write(buffer, 0, INT_LENGTH);
         }
 
 
@@ -53,9 +53,9 @@ namespace LorleRen.MiriRex.Sync.Types
 
         public void DeSerialize(Stream stream)
         {
-            byte[] lengthByte = new byte[INT_LENGTH];
-            stream.ReadFully(lengthByte, 0, INT_LENGTH);
-            value = BitConverter.ToInt32(lengthByte, 0);
+            byte[] buffer = new byte[INT_LENGTH];
+            stream.ReadFully(buffer, 0, INT_LENGTH);
+            value = BitConverter.ToInt32(buffer, 0);
         }
 
 

@@ -30,8 +30,8 @@ namespace LorleRen.MiriRex.Sync.Types
         return;
       }
 
-      byte[] getInt16 = BitConverter.GetBytes((Int16)value.Length);
-      stream.Write(getInt16, 0, 2);
+      byte[] lengthBytes = BitConverter.GetBytes((Int16)value.Length);
+      stream.Write(lengthBytes, 0, 2);
       // Write elements
       for (int i = 0; i < value.Length; i++)
       {
@@ -41,9 +41,9 @@ namespace LorleRen.MiriRex.Sync.Types
 
     public void DeSerialize(System.IO.Stream stream)
     {
-      byte[] getInt16 = new byte[2];
-      stream.ReadFully(getInt16, 0, 2);
-      Int16 length = BitConverter.ToInt16(getInt16, 0);
+      byte[] lengthBytes = new byte[2];
+      stream.ReadFully(lengthBytes, 0, 2);
+      Int16 length = BitConverter.ToInt16(lengthBytes, 0);
 
       if (length == -1)
       {
