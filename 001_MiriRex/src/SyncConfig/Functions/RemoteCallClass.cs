@@ -69,7 +69,7 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
 			{
 				form.loginLabel.Text = string.Format("Unable to connect to {0}:{1}.", server, port);
 
-				form.menuItem1.Enabled = true;
+				form.closeMenuItem.Enabled = true;
 				Application.DoEvents();
 				if (loggedStream != null)
 					loggedStream.Close();
@@ -102,7 +102,7 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
 				catch (Exception ex)
 				{
 					MessageBox.Show(ex.Message, "error", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
-					form.menuItem1.Enabled = true;
+					form.closeMenuItem.Enabled = true;
 					Application.DoEvents();
 					loggedStream.Close();
 					return;
@@ -123,7 +123,7 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
 				form.logoutLabel.Text = "Synchron finished. Logged out.";
 				form.logoutLabel.Visible = true;
 
-				form.menuItem1.Enabled = true;
+				form.closeMenuItem.Enabled = true;
 				Application.DoEvents();
 			}
 		}

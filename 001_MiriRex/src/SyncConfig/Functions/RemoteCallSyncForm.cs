@@ -13,7 +13,7 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
 		public Label waitLabel = new Label();
 		public Label answerLabel = new Label();
 		public Label logoutLabel = new Label();
-		public MenuItem menuItem1 = new MenuItem();
+		public MenuItem closeMenuItem = new MenuItem();
 
 		public RemoteCallSyncForm()
 		{
@@ -26,14 +26,14 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
 				label.Visible = false;
 				Controls.Add(label);
 			}
-			menuItem1.Text = "Close";
-			menuItem1.Enabled = false;
-			menuItem1.Click += new EventHandler(menuItem1_Click);
+			closeMenuItem.Text = "Close";
+			closeMenuItem.Enabled = false;
+			closeMenuItem.Click += new EventHandler(closeMenuItem_Click);
 			Menu = new MainMenu();
-			Menu.MenuItems.Add(menuItem1);
+			Menu.MenuItems.Add(closeMenuItem);
 		}
 
-		private void menuItem1_Click(object sender, EventArgs e)
+		private void closeMenuItem_Click(object sender, EventArgs e)
 		{
 			Close();
 		}

@@ -12,18 +12,18 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
 
         Label[] labels;
         Control[] editors;
-        TextBox t = new TextBox();
+        TextBox sampleTextBox = new TextBox();
 
         List<int> scenarioIds = new List<int>();
         public SetupForm()
         {
             base.DialogResult = DialogResult.OK;
             MainMenu menu = new MainMenu();
-            MenuItem item = new MenuItem();
+            MenuItem backMenuItem = new MenuItem();
 
-            item.Text = GS.Translator.Translate("Core.MenuItem.Back", "Back", null).ToString();
-            item.Click += new EventHandler(item_Click);
-            menu.MenuItems.Add(item);
+            backMenuItem.Text = GS.Translator.Translate("Core.MenuItem.Back", "Back", null).ToString();
+            backMenuItem.Click += new EventHandler(backMenuItem_Click);
+            menu.MenuItems.Add(backMenuItem);
             MenuItem okMenuItem=new MenuItem();
             okMenuItem.Text = "Ok";
             okMenuItem.Click += new EventHandler(okMenuItem_Click);
@@ -165,7 +165,7 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
             this.DialogResult = DialogResult.OK;
         }
 
-        void item_Click(object sender, EventArgs e)
+        void backMenuItem_Click(object sender, EventArgs e)
         {
             this.DialogResult = DialogResult.Cancel;
             this.Close();
@@ -178,16 +178,16 @@ namespace LorleRen.MiriRex.SyncConfig.Functions
 
                 int top = 0;
 
-                int swap = editors[0].Height / 2;
+                int margin = editors[0].Height / 2;
                 int height = editors[0].Height * 4 / 3;
-                int left = Width / 2 - 2 * swap - 25;
-                int width = Width - 2 * swap;
+                int left = Width / 2 - 2 * margin - 25;
+                int width = Width - 2 * margin;
 
                 for (int i = 0; i < editorCnt; i++)
                 {
-                    labels[i].Bounds = new Rectangle(swap, top + swap + height * i, left - swap, t.Height);
-                    editors[i].Location = new Point(left + swap, labels[i].Top);
-                    editors[i].Width = width - left - swap;
+                    labels[i].Bounds = new Rectangle(margin, top + margin + height * i, left - margin, sampleTextBox.Height);
+                    editors[i].Location = new Point(left + margin, labels[i].Top);
+                    editors[i].Width = width - left - margin;
                 }
             }
             catch (Exception)
