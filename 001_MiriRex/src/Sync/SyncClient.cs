@@ -23,7 +23,7 @@ namespace LorleRen.MiriRex.Sync
         private System.Net.Sockets.TcpClient client;
         public System.IO.Stream loggedStream;
         private Dictionary<long, DataTable> databaseMetaInfo;
-        private Dictionary<long, long> nameForIds;
+        private Dictionary<long, long> fieldTableIds;
         private Dictionary<long, string> fieldNames;
         private Dictionary<long, List<string>> primaryKeys;
         private List<long> metaTableIDs;
@@ -34,7 +34,7 @@ namespace LorleRen.MiriRex.Sync
         public List<Announcement> announcementList = new List<Announcement>();
         public bool IsError = false;
 
-        private IDatabaseManager SqlDatabase;
+        private IDatabaseManager databaseManager;
         private RemoteCallClass remoteCall;
         private SqlCeCommand rowVersionCommand;
         private Dictionary<int, SyncType> syncTypes = new Dictionary<int, SyncType>();
@@ -64,7 +64,7 @@ namespace LorleRen.MiriRex.Sync
         static Dictionary<long, List<byte>> validFieldBitmasks;
         #endregion
 
-        public SyncClient(SyncConfig.Status status, string pass, string str)
+        public SyncClient(SyncConfig.Status status, string pass, string option)
         {
             syncTypes.Add(17, new SyncType(SyncType.Types.INCREMENTAL, SyncType.Stages.UPLOAD));
             syncTypes.Add(18, new SyncType(SyncType.Types.INCREMENTAL, SyncType.Stages.DOWNLOAD));
@@ -96,12 +96,12 @@ namespace LorleRen.MiriRex.Sync
             this.client = null;
             this.status = status;
             this.status.password = pass;
-            if (str != "")
+            if (option != "")
             {
-                if ((str)[0] == '-')
+                if ((option)[0] == '-')
                 {
-                    str = str.Remove(0, 3);
-                    this.status.newPassword = str;              
+                    option = option.Remove(0, 3);
+                    this.status.newPassword = option;              
 
                     isPassChange = true;
                     this.status.CheckPoint = SyncConfig.CheckPoints.Start;
@@ -111,17 +111,17 @@ namespace LorleRen.MiriRex.Sync
                     this.status.server_address = "";
                     this.status.server_port = 1331;
                     this.status.userName = "";
-                    this.status.syncType = 79;
+                    this.status.syncType = (int)SyncConfig.SyncTypeCode.SyncDownAll;
                 }
                 else
                 {
-                    this.status.syncType = 79; //INITIALIZE_WITH_BACKUP
+                    this.status.syncType = (int)SyncConfig.SyncTypeCode.SyncDownAll; //INITIALIZE_WITH_BACKUP
 
                 }
             }
 
             this.errorFile = status.statusDir + "\\sync-errors.txt";
-            SqlDatabase = GS.DatabaseManager;
+            databaseManager = GS.DatabaseManager;
             FileData.TempDirectory = status.databaseDir;
         }
 
@@ -234,7 +234,7 @@ namespace LorleRen.MiriRex.Sync
                         case SyncConfig.CheckPoints.Start:
                             if (!Directory.Exists(status.databaseDir))
                                 Directory.CreateDirectory(status.databaseDir);
-                            if (!SqlDatabase.IsDatabaseExists(workFileName))
+                            if (!databaseManager.IsDatabaseExists(workFileName))
                                 CreateEmptyDb(workFileName);
 
                             status.NextStep = "Login to Sync server";
@@ -295,8 +295,7 @@ namespace LorleRen.MiriRex.Sync
                                             File.Delete(status.statusDir + "\\error.file");
                                         else
                                         {
-                                            SyncException exception = new SyncException(loggedStream);
-                                            throw exception;
+                                            throw new SyncException(loggedStream);
                                         }
                                     }
                                 }
@@ -357,7 +356,7 @@ namespace LorleRen.MiriRex.Sync
                                         if (status.syncType == 81)//RESTORE_WITH_BACKUP
                                         {
                                             GS.DatabaseManager.Disconnect(workFileName);
-                                            SqlDatabase.DropDatabase(workFileName);
+                                            databaseManager.DropDatabase(workFileName);
                                             CreateEmptyDb(workFileName);
                                         }
                                         status.CheckPoint = SyncConfig.CheckPoints.ReadyToSend;
@@ -379,7 +378,7 @@ namespace LorleRen.MiriRex.Sync
                             if (status.syncType == 115)
                             {//Structure
                                 GS.DatabaseManager.Disconnect(workFileName);
-                                SqlDatabase.DropDatabase(workFileName);
+                                databaseManager.DropDatabase(workFileName);
                                 CreateEmptyDb(workFileName);
                             }
 
@@ -468,7 +467,7 @@ namespace LorleRen.MiriRex.Sync
                         case SyncConfig.CheckPoints.NewDbReady:
                             Logout();
                             status.NextStep = "Logout from sync server";
-                            SqlDatabase.DeleteBackups();
+                            databaseManager.DeleteBackups();
                             status.NextStep = "Synchron procedure is ready.";
                             status.CheckPoint = SyncConfig.CheckPoints.None;
                             break;
@@ -588,7 +587,7 @@ namespace LorleRen.MiriRex.Sync
         {
             this.databaseMetaInfo = new Dictionary<long, DataTable>(); metaTableIDs = new List<long>();
             metaFieldIDs = new List<long>();
-            nameForIds = new Dictionary<long, long>();
+            fieldTableIds = new Dictionary<long, long>();
             fieldNames = new Dictionary<long, string>();
             primaryKeys = new Dictionary<long, List<string>>();
 
@@ -618,7 +617,7 @@ namespace LorleRen.MiriRex.Sync
                         tName = tableName;
                     }
                     t.AddField(fieldName, (JDBC_Types)fieldType, bitMaskPower, keyOrder);
-                    nameForIds.Add(fieldId, tableId);
+                    fieldTableIds.Add(fieldId, tableId);
                     fieldNames.Add(fieldId, fieldName);
                     if (this.metaTableIDs.Contains(tableId))
                         this.metaFieldIDs.Add(fieldId);
@@ -666,9 +665,9 @@ namespace LorleRen.MiriRex.Sync
             {
                 throw ex;
             }
-            catch (SqlCommandException v)
+            catch (SqlCommandException ex)
             {
-                (Program.globalState.Logger as Core.Config.Logger).AddException(v);
+                (Program.globalState.Logger as Core.Config.Logger).AddException(ex);
             }
 
         }
@@ -683,7 +682,7 @@ namespace LorleRen.MiriRex.Sync
                 else
                 {
                     client = new System.Net.Sockets.TcpClient();
-                    client.Connect(status.server_address, (int)status.server_port);
+                    client.Connect(status.server_address, status.server_port);
                     currentStream = new LoggedStream(client.GetStream(), null);
                 }
             }
@@ -788,7 +787,7 @@ namespace LorleRen.MiriRex.Sync
             List<byte> opts = new List<byte>();
             if (remoteCall == null)
             {
-                if (status.syncType != 79)
+                if (status.syncType != (int)SyncConfig.SyncTypeCode.SyncDownAll)
                 {
                     if ((status.lastSuccessfulStep == 65) || (status.lastSuccessfulStep == 66)
                         || (status.lastSuccessfulStep == 67))
@@ -834,7 +833,7 @@ namespace LorleRen.MiriRex.Sync
                     opts.Add(bytes[i]);
             }
             ByteArray.Serialize(loggedStream, opts.ToArray());
-            if (status.syncType == 79)
+            if (status.syncType == (int)SyncConfig.SyncTypeCode.SyncDownAll)
                 status.lastSyncTimeStamp = 0;
             Types.Long.Serialize(loggedStream, status.lastSyncTimeStamp == 0 ? DBNull.Value : (object)status.lastSyncTimeStamp);
             try
@@ -860,7 +859,7 @@ namespace LorleRen.MiriRex.Sync
                         }
                     }
                     status.timeStamp = new RawLong(loggedStream).AsLong;
-                    status.NextStep = "Start sync, type is " + syncTypes[(int)status.syncType].Type + " " + syncTypes[(int)status.syncType].Stage;
+                    status.NextStep = "Start sync, type is " + syncTypes[status.syncType].Type + " " + syncTypes[status.syncType].Stage;
                 }
                 else
                     throw new SyncException(loggedStream);
@@ -889,7 +888,7 @@ namespace LorleRen.MiriRex.Sync
             return 0;
         }
 
-        private void SendClientData(IConnection db1)
+        private void SendClientData(IConnection database)
         {
             RawByte.Serialize(loggedStream, 3);
 
@@ -904,7 +903,7 @@ namespace LorleRen.MiriRex.Sync
                 IDataReader ids = null;
                 try
                 {
-                    ids = db1.ExecuteReader(String.Format("SELECT * FROM SyncTablesToScenario WHERE scenarioID={0}", status.scenario));
+                    ids = database.ExecuteReader(String.Format("SELECT * FROM SyncTablesToScenario WHERE scenarioID={0}", status.scenario));
                     while (ids.Read())
                     {
                         tableIds.Add(Convert.ToInt64(ids["tableID"]));
@@ -934,7 +933,7 @@ namespace LorleRen.MiriRex.Sync
                 try
                 {
                     tableIds.Clear();
-                    reader = db1.ExecuteReader(String.Format("SELECT * FROM SyncTables", status.scenario));
+                    reader = database.ExecuteReader(String.Format("SELECT * FROM SyncTables", status.scenario));
                     while (reader.Read())
                     {
                         tableIds.Add(Convert.ToInt64(reader["ID"]));
@@ -971,17 +970,17 @@ namespace LorleRen.MiriRex.Sync
                         using (MemoryStream tempStream = new MemoryStream())
                         {
                             Dictionary<byte, object> values = new Dictionary<byte, object>();
-                            IDataReader deletedRows = db1.ExecuteReader(String.Format("select t.{1} from [tmpCopy{0}] t left outer join [{0}] u on u.{1} = t.{1} where u.{1} is null", currentTable.Name, currentTable.KeyFieldNames.Keys[0]));
+                            IDataReader deletedRows = database.ExecuteReader(String.Format("select t.{1} from [tmpCopy{0}] t left outer join [{0}] u on u.{1} = t.{1} where u.{1} is null", currentTable.Name, currentTable.KeyFieldNames.Keys[0]));
                             string tempStrQuery = String.Format("DELETE FROM [tmpCopy{0}] WHERE [{1}] = ", currentTable.Name, currentTable.KeyFieldNames.Keys[0]);
                             try
                             {
                                 while (deletedRows.Read())
                                 {
-                                    RawByte.Serialize(loggedStream, 2);
+                                    RawByte.Serialize(loggedStream, ModificationType.Delete);
                                     RawInteger.Serialize(tempStream, key);
                                     Types.String.Serialize(tempStream, deletedRows[0].ToString());
                                     SendModificationToServer(tempStream);
-                                    db1.ExecuteNonQuery(tempStrQuery + "'" + deletedRows[0].ToString().Replace("'", "''") + "'");
+                                    database.ExecuteNonQuery(tempStrQuery + "'" + deletedRows[0].ToString().Replace("'", "''") + "'");
                                 }
                             }
                             finally
@@ -995,7 +994,7 @@ namespace LorleRen.MiriRex.Sync
                         using (MemoryStream tempStream = new MemoryStream())
                         {
                             Dictionary<byte, object> values = new Dictionary<byte, object>();
-                            IDataReader lastRowVersions = db1.ExecuteReader(String.Format("SELECT * FROM lastrowversions where tableid = '{0}'", key));
+                            IDataReader lastRowVersions = database.ExecuteReader(String.Format("SELECT * FROM lastrowversions where tableid = '{0}'", key));
                             try
                             {
                                 if (lastRowVersions.Read())
@@ -1030,7 +1029,7 @@ namespace LorleRen.MiriRex.Sync
                                             {//insert
                                                 addNewRow = true;
                                                 needUpdateMessage = true;
-                                                RawByte.Serialize(loggedStream, 1);
+                                                RawByte.Serialize(loggedStream, ModificationType.Insert);
                                                 string vals = "";
                                                 foreach (byte f in currentTable.FieldNames.Keys)
                                                 {
@@ -1041,7 +1040,7 @@ namespace LorleRen.MiriRex.Sync
                                                 }
                                                 updateCmdStr = updateCmdStr.Substring(2);
                                                 vals = vals.Substring(2);
-                                                db1.ExecuteNonQuery(String.Format("INSERT INTO [tmpCopy{0}] ({1}) VALUES ({2})", currentTable.Name, updateCmdStr, vals));
+                                                database.ExecuteNonQuery(String.Format("INSERT INTO [tmpCopy{0}] ({1}) VALUES ({2})", currentTable.Name, updateCmdStr, vals));
                                             }
                                             else
                                             {//update
@@ -1082,9 +1081,9 @@ namespace LorleRen.MiriRex.Sync
                                                 updateCmdStr = updateCmdStr.Length > 0 ? updateCmdStr.Substring(2) : updateCmdStr;
 
                                                 if (needUpdateMessage)
-                                                    RawByte.Serialize(loggedStream, 3);
+                                                    RawByte.Serialize(loggedStream, ModificationType.Update);
                                                 if (updateCmdStr.Length > 0)
-                                                    db1.ExecuteNonQuery(String.Format("UPDATE [tmpCopy{0}] set {1} WHERE [{2}] = '{3}'", currentTable.Name, updateCmdStr, currentTable.KeyFieldNames.Keys[0], rows[currentTable.FieldNames[currentTable.keyFields[1]]].ToString().Replace("'", "''")));
+                                                    database.ExecuteNonQuery(String.Format("UPDATE [tmpCopy{0}] set {1} WHERE [{2}] = '{3}'", currentTable.Name, updateCmdStr, currentTable.KeyFieldNames.Keys[0], rows[currentTable.FieldNames[currentTable.keyFields[1]]].ToString().Replace("'", "''")));
                                             }
                                             if (needUpdateMessage)
                                             {
@@ -1145,7 +1144,7 @@ namespace LorleRen.MiriRex.Sync
             while (true)
             {
                 ModificationType mod = (ModificationType)RawByte.StaticDeSerializer(loggedStream);
-                if ((int)mod == 0)
+                if (mod == ModificationType.End)
                     break;
                 RawInteger.StaticDeSerializer(loggedStream);
                 int tableId = RawInteger.StaticDeSerializer(loggedStream);
@@ -1265,7 +1264,7 @@ namespace LorleRen.MiriRex.Sync
         }
         private void ReceiveMetaUpdate()
         {
-            if (nameForIds.ContainsKey(syncFieldKey))
+            if (fieldTableIds.ContainsKey(syncFieldKey))
             {
                 try
                 {
@@ -1320,7 +1319,7 @@ namespace LorleRen.MiriRex.Sync
                     sqlCommand.Length = 0;
                     sqlCommand.Append(String.Format(
                         "ALTER TABLE [{0}] ADD [{1}] {2}",
-                        databaseMetaInfo[nameForIds[syncFieldKey]].Name,
+                        databaseMetaInfo[fieldTableIds[syncFieldKey]].Name,
                         newFieldName,
                         type + (keyOrder > 0 && !newFieldName.StartsWith("SyncCheat") ? " NOT NULL DEFAULT 0" : "")));
                     
@@ -1338,7 +1337,7 @@ namespace LorleRen.MiriRex.Sync
                     {
                         sqlDatabase.ExecuteNonQuery(String.Format(
                             "ALTER TABLE [tmpCopy{0}] ADD [{1}] {2}",
-                            databaseMetaInfo[nameForIds[syncFieldKey]].Name,
+                            databaseMetaInfo[fieldTableIds[syncFieldKey]].Name,
                             newFieldName,
                             type + (keyOrder > 0 && !newFieldName.StartsWith("SyncCheat") ? " NOT NULL DEFAULT 0" : "")));
                     }
@@ -1349,7 +1348,7 @@ namespace LorleRen.MiriRex.Sync
 
                     sqlCommand.Length = 0;
                     sqlCommand.Append(String.Format("UPDATE [{0}] SET [{1}]={2}",
-                        databaseMetaInfo[nameForIds[syncFieldKey]].Name,
+                        databaseMetaInfo[fieldTableIds[syncFieldKey]].Name,
                         newFieldName,
                         fieldNames[syncFieldKey]));
                     try
@@ -1364,7 +1363,7 @@ namespace LorleRen.MiriRex.Sync
                     sqlCommand.Length = 0;
                     sqlCommand.Append(String.Format(
                         "ALTER TABLE [{0}] DROP COLUMN [{1}]",
-                        databaseMetaInfo[nameForIds[syncFieldKey]].Name,
+                        databaseMetaInfo[fieldTableIds[syncFieldKey]].Name,
                         fieldNames[syncFieldKey]));
                     try
                     {
@@ -1379,7 +1378,7 @@ namespace LorleRen.MiriRex.Sync
                     {
                         sqlDatabase.ExecuteNonQuery(String.Format(
                             "ALTER TABLE [tmpCopy{0}] DROP COLUMN [{1}]",
-                            databaseMetaInfo[nameForIds[syncFieldKey]].Name,
+                            databaseMetaInfo[fieldTableIds[syncFieldKey]].Name,
                             fieldNames[syncFieldKey]));
                     }
                     catch (Exception exception)
@@ -1388,8 +1387,8 @@ namespace LorleRen.MiriRex.Sync
                     }
 
                     sqlCommand.Length = 0;
-                    databaseMetaInfo[nameForIds[syncFieldKey]].RemoveField(fieldNames[syncFieldKey]);
-                    databaseMetaInfo[nameForIds[syncFieldKey]].AddField(newFieldName, (JDBC_Types)sqlType, (byte)bitMaskPower, keyOrder);
+                    databaseMetaInfo[fieldTableIds[syncFieldKey]].RemoveField(fieldNames[syncFieldKey]);
+                    databaseMetaInfo[fieldTableIds[syncFieldKey]].AddField(newFieldName, (JDBC_Types)sqlType, (byte)bitMaskPower, keyOrder);
                     fieldNames[syncFieldKey] = newFieldName;
 
                 }
@@ -1626,12 +1625,12 @@ namespace LorleRen.MiriRex.Sync
         }
         private void DeleteField(long id)
         {
-            if (this.nameForIds.ContainsKey(id))
+            if (this.fieldTableIds.ContainsKey(id))
             {
                 sqlCommand.Length = 0;
                 sqlCommand.Append(String.Format(
                     "ALTER TABLE [{0}] DROP COLUMN [{1}]",
-                    this.databaseMetaInfo[nameForIds[id]].Name,
+                    this.databaseMetaInfo[fieldTableIds[id]].Name,
                     fieldNames[id]));
                 try
                 {
@@ -1645,7 +1644,7 @@ namespace LorleRen.MiriRex.Sync
                 {
                     sqlDatabase.ExecuteNonQuery(String.Format(
                         "ALTER TABLE [tmpCopy{0}] DROP COLUMN [{1}]",
-                    this.databaseMetaInfo[nameForIds[id]].Name,
+                    this.databaseMetaInfo[fieldTableIds[id]].Name,
                     fieldNames[id]));
                 }
                 catch (Exception e)
@@ -1653,8 +1652,8 @@ namespace LorleRen.MiriRex.Sync
                     GS.Logger.Add(e, MvInterface.LogLevel.Debug);
                 }
 
-                this.primaryKeys[nameForIds[id]].Remove(fieldNames[id]);
-                this.databaseMetaInfo[nameForIds[id]].RemoveField(fieldNames[id]);
+                this.primaryKeys[fieldTableIds[id]].Remove(fieldNames[id]);
+                this.databaseMetaInfo[fieldTableIds[id]].RemoveField(fieldNames[id]);
                 this.fieldNames.Remove(id);
             }
         }
@@ -1680,7 +1679,7 @@ namespace LorleRen.MiriRex.Sync
             try
             {
                 modType = (ModificationType)RawByte.StaticDeSerializer(loggedStream);
-                if ((int)modType == 0)
+                if (modType == ModificationType.End)
                     return false;
                 RawInteger.StaticDeSerializer(loggedStream);
                 tableId = RawInteger.StaticDeSerializer(loggedStream);
