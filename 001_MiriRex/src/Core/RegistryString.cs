@@ -19,47 +19,47 @@ namespace LorleRen.MiriRex.Core
         }
         public static string Eval(string expr)
         {
-            string _ocrsStr = expr;
+            string result = expr;
             if ((expr != null) && (Program.globalState != null))
             {
                 int i = -1;
-                while ((i = _ocrsStr.LastIndexOf("$[")) != -1)
+                while ((i = result.LastIndexOf("$[")) != -1)
                 {
-                    if ((i == 0) && (_ocrsStr[i] != '\\'))
+                    if ((i == 0) && (result[i] != '\\'))
                     {
-                        int j = _ocrsStr.Substring(i + 2).IndexOf("]");
+                        int j = result.Substring(i + 2).IndexOf("]");
                         if (j > 0)
                         {
-                            if (Program.globalState[_ocrsStr.Substring(i + 2, j)] != null)
-                                _ocrsStr = _ocrsStr.Substring(0, i) + Program.globalState[_ocrsStr.Substring(i + 2, j)] + _ocrsStr.Substring(i + 3 + j);
+                            if (Program.globalState[result.Substring(i + 2, j)] != null)
+                                result = result.Substring(0, i) + Program.globalState[result.Substring(i + 2, j)] + result.Substring(i + 3 + j);
                             else
-                                _ocrsStr = _ocrsStr.Substring(0, i) + _ocrsStr.Substring(i + 3 + j);
+                                result = result.Substring(0, i) + result.Substring(i + 3 + j);
                         }
                         else
-                            _ocrsStr = _ocrsStr.Substring(0, i) + _ocrsStr.Substring(i + 2);
+                            result = result.Substring(0, i) + result.Substring(i + 2);
                     }
                     else
-                        if (((i - 1) >= 0) && (_ocrsStr[i - 1] != '\\'))
+                        if (((i - 1) >= 0) && (result[i - 1] != '\\'))
                         {
-                            int j = _ocrsStr.Substring(i + 2).IndexOf("]");
+                            int j = result.Substring(i + 2).IndexOf("]");
                             if (j > 0)
                             {
-                                if (Program.globalState[_ocrsStr.Substring(i + 2, j)] != null)
-                                    _ocrsStr = _ocrsStr.Substring(0, i) + Program.globalState[_ocrsStr.Substring(i + 2, j)] + _ocrsStr.Substring(i + 3 + j);
+                                if (Program.globalState[result.Substring(i + 2, j)] != null)
+                                    result = result.Substring(0, i) + Program.globalState[result.Substring(i + 2, j)] + result.Substring(i + 3 + j);
                                 else
-                                    _ocrsStr = _ocrsStr.Substring(0, i) + _ocrsStr.Substring(i + 3 + j);
+                                    result = result.Substring(0, i) + result.Substring(i + 3 + j);
                             }
                             else
-                                _ocrsStr = _ocrsStr.Substring(0, i) + _ocrsStr.Substring(i + 2);
+                                result = result.Substring(0, i) + result.Substring(i + 2);
                         }
                         else
-                            _ocrsStr = _ocrsStr.Substring(0, i) + _ocrsStr.Substring(i + 1);
+                            result = result.Substring(0, i) + result.Substring(i + 1);
 
                 }
-                if ((_ocrsStr != "") && (_ocrsStr[0] == '\\'))
-                    _ocrsStr = _ocrsStr.Substring(1);
+                if ((result != "") && (result[0] == '\\'))
+                    result = result.Substring(1);
             }
-            return _ocrsStr;
+            return result;
         }
     }
 }
