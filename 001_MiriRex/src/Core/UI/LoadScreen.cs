@@ -15,28 +15,28 @@ namespace LorleRen.MiriRex.Core.UI
     public LoadScreen(Context context, LorleRen.MiriRex.MvInterface.Environment environment)
     {
       // Title
-      Label l = new Label();
-      ((Control)l).Text = "Load configuration";
-      ((Control)l).Dock = DockStyle.Top;
-      l.TextAlign = ContentAlignment.TopCenter;
+      Label title = new Label();
+      title.Text = "Load configuration";
+      title.Dock = DockStyle.Top;
+      title.TextAlign = ContentAlignment.TopCenter;
       Label spacer = new Label();
-      ((Control)spacer).Text = "";
-      ((Control)spacer).Height = 40;
-      ((Control)spacer).Dock = DockStyle.Top;
+      spacer.Text = "";
+      spacer.Height = 40;
+      spacer.Dock = DockStyle.Top;
 
       statusLabel = new Label();
-      ((Control)statusLabel).Text = "Load configuration";
-      ((Control)statusLabel).Dock = DockStyle.Top;
+      statusLabel.Text = "Load configuration";
+      statusLabel.Dock = DockStyle.Top;
       base.Controls.Add(statusLabel);
 
       base.Controls.Add(spacer);
-      base.Controls.Add(l);
+      base.Controls.Add(title);
 
     }
 
     public static void SetStatus(string text)
     {
-      ((Control)statusLabel).Text = text;
+      statusLabel.Text = text;
     }
 
     public override bool IsAllowRunFunction(Function functionName)
