@@ -153,7 +153,7 @@ namespace LorleRen.MiriRex.Core
             Dictionary<string, IConnection> copy = new Dictionary<string, IConnection>();
            foreach(string cKey in connections.Keys)
            {
-               copy.Add(cKey, (IConnection)connections[cKey]);
+               copy.Add(cKey, connections[cKey]);
            }
            return copy;
         }

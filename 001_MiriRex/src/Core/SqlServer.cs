@@ -275,8 +275,7 @@ namespace LorleRen.MiriRex.Core
 
     public override void DeleteBackups()
     {
-      string[] f = Directory.GetFiles(@"c:\database");
-      foreach (string name in f)
+      foreach (string name in Directory.GetFiles(@"c:\database"))
         if (name.EndsWith(".bak"))
           File.Delete(name);
     }

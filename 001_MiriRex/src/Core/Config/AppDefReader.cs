@@ -50,9 +50,7 @@ namespace LorleRen.MiriRex.Core.Config {
 
             SetRegValues(doc.DocumentElement["registry"], globalState);
             
-            Context context = new Context( fList, coreFunctionList, evList );
-
-            return context;
+            return new Context( fList, coreFunctionList, evList );
         }
 
         private static void SetRegValues( XmlElement element, IGlobalState globalState )

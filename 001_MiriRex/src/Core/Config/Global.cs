@@ -360,7 +360,7 @@ namespace LorleRen.MiriRex.Core.Config
                         MemoryStream writer = new MemoryStream();
                         while (b >= 0)
                         {
-                            writeByte = (byte)((byte)b ^ (byte)key[keyIndex]);
+                            writeByte = (byte)((byte)b ^ key[keyIndex]);
                             keyIndex++;
                             if (keyIndex >= key1.Length)
                                 keyIndex = 0;

@@ -120,8 +120,7 @@ namespace LorleRen.MiriRex.Core.Config
                     {
                         try
                         {
-                            int x = int.Parse(node.Attributes["xpos"].Value);
-                            miDesc.X = x;
+                            miDesc.X = int.Parse(node.Attributes["xpos"].Value);
                         }
                         catch (Exception)
                         {
@@ -132,8 +131,7 @@ namespace LorleRen.MiriRex.Core.Config
                     {
                         try
                         {
-                            int y = int.Parse(node.Attributes["ypos"].Value);
-                            miDesc.Y = y;
+                            miDesc.Y = int.Parse(node.Attributes["ypos"].Value);
                         }
                         catch (Exception)
                         {
@@ -197,8 +195,7 @@ namespace LorleRen.MiriRex.Core.Config
             {
                 try
                 {
-                    int landscapeWidth = int.Parse(node.Attributes["landscape_width"].Value);
-                    descriptor.LandscapeWidth = landscapeWidth;
+                    descriptor.LandscapeWidth = int.Parse(node.Attributes["landscape_width"].Value);
                 }
                 catch (Exception)
                 {
@@ -209,8 +206,7 @@ namespace LorleRen.MiriRex.Core.Config
             {
                 try
                 {
-                    int portraitWidth = int.Parse(node.Attributes["portrait_width"].Value);
-                    descriptor.PortraitWidth = portraitWidth;
+                    descriptor.PortraitWidth = int.Parse(node.Attributes["portrait_width"].Value);
                 }
                 catch (Exception)
                 {
@@ -243,8 +239,7 @@ namespace LorleRen.MiriRex.Core.Config
 
             if (backcolor[0] != '#') // colorname
             {
-                Type clssType = typeof(Color);
-                PropertyInfo property = clssType.GetProperty(backcolor);
+                PropertyInfo property = typeof(Color).GetProperty(backcolor);
                 if (property == null)
                 {
                     ret = false;

@@ -21,7 +21,7 @@ namespace LorleRen.MiriRex.Core.Config
             internal MvForms(MvWindow control)
             {
                  Resize += new EventHandler(MvForms_Resize);
-                Controls.Add((Control)control);
+                Controls.Add(control);
                 MinimizeBox = false;
                 MaximizeBox = false;
                 ControlBox = false;

@@ -245,8 +245,7 @@ namespace LorleRen.MiriRex.Core.UI
       ctrConfigNames.SelectedIndex = ConfigIndex;
 
       // Device Id
-      var _versionNumber = versionNumber;
-      ctrDeviceId.Text = _versionNumber;
+      ctrDeviceId.Text = versionNumber;
       Controls.Add(ctrDeviceId);
 
       // setup menu items
@@ -571,7 +570,7 @@ namespace LorleRen.MiriRex.Core.UI
         else
         {
           int iError = Marshal.GetLastWin32Error();
-          switch ((int)iError)
+          switch (iError)
           {
             case ERROR_NOT_SUPPORTED:
               throw new NotSupportedException(

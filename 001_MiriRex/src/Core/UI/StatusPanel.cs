@@ -34,8 +34,7 @@ namespace LorleRen.MiriRex.Core.UI
 
     private void StatusPanel_Resize(object sender, EventArgs e)
     {
-      Size mySize = ClientSize;
-      int iconWidth = mySize.Height;
+      int iconWidth = ClientSize.Height;
       int debugLog = notifyControls.Count * iconWidth;
 
       debugLogLabel.Location = new Point(0, ClientSize.Height - debugLogLabel.Height - 1);
