@@ -14,10 +14,10 @@ namespace LorleRen.MiriRex.Addins
     {
         public void Run(Dictionary<string, object> inputParams)
         {
-            string innput = "";
+            string input = "";
             if (inputParams.ContainsKey("input"))
             {
-                innput = inputParams["input"].ToString();
+                input = inputParams["input"].ToString();
             }
 
             string returnKey = "";
@@ -43,7 +43,7 @@ namespace LorleRen.MiriRex.Addins
             lf.errorMesages4 = GS.Translator.Translate("mathematical.errorMessage3", lf.errorMesages4).ToString();
             lf.errorMesages5 = GS.Translator.Translate("mathematical.errorMessage4", lf.errorMesages5).ToString();
             string result = "";
-            if (lf.calculate(innput, ref result))
+            if (lf.calculate(input, ref result))
             {
                 GS.RegistryHandler.Set(returnKey, result);
             }

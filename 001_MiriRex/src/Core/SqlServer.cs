@@ -207,12 +207,12 @@ namespace LorleRen.MiriRex.Core
 
     protected override AbstractServer.Connection CreateNewConnection(string databaseName, string userName, string password)
     {
-      SqlServer.Connection tmp = new Connection(this, databaseName);
+      SqlServer.Connection connection = new Connection(this, databaseName);
       
       Program.Log.Add("Create connection (SqlServer.CreateNewConnection(); " + 
         databaseName + 
-        "): " + tmp.GetHashCode(), MvInterface.LogLevel.Error);
-      return tmp;
+        "): " + connection.GetHashCode(), MvInterface.LogLevel.Error);
+      return connection;
     }
 
     protected override void CreateNewDatabase(string databaseName, string userName, string password)

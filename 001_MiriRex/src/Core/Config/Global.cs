@@ -293,12 +293,12 @@ namespace LorleRen.MiriRex.Core.Config
         {
             if (bitmap != null)
             {
-                Rectangle r2 = window.RectangleToScreen(clipRect);
+                Rectangle screenRect = window.RectangleToScreen(clipRect);
                 Rectangle rSource = new Rectangle(
-                    bitmap.Width * r2.Left / Screen.PrimaryScreen.Bounds.Width,
-                    bitmap.Height * r2.Top / Screen.PrimaryScreen.Bounds.Height,
-                    bitmap.Width * r2.Width / Screen.PrimaryScreen.Bounds.Width,
-                    bitmap.Height * r2.Height / Screen.PrimaryScreen.Bounds.Height);
+                    bitmap.Width * screenRect.Left / Screen.PrimaryScreen.Bounds.Width,
+                    bitmap.Height * screenRect.Top / Screen.PrimaryScreen.Bounds.Height,
+                    bitmap.Width * screenRect.Width / Screen.PrimaryScreen.Bounds.Width,
+                    bitmap.Height * screenRect.Height / Screen.PrimaryScreen.Bounds.Height);
                 g.DrawImage(bitmap, clipRect,
                             rSource,
                             GraphicsUnit.Pixel);

@@ -138,18 +138,18 @@ namespace LorleRen.MiriRex.Core.Config
                         }
                     }
 
-                    foreach (XmlNode element2 in node.ChildNodes)
+                    foreach (XmlNode eventNode in node.ChildNodes)
                     {
-                        if (element2.LocalName == "event")
+                        if (eventNode.LocalName == "event")
                         {
                             string type = "std.on_select";
                             string function = null;
-                            if (element2.Attributes["type"] != null)
-                                type = element2.Attributes["type"].Value;
+                            if (eventNode.Attributes["type"] != null)
+                                type = eventNode.Attributes["type"].Value;
 
-                            if (element2.Attributes["function"] != null)
+                            if (eventNode.Attributes["function"] != null)
                             {
-                                function = element2.Attributes["function"].Value;
+                                function = eventNode.Attributes["function"].Value;
                             }
 
                             if (!String.IsNullOrEmpty(function))
@@ -165,9 +165,9 @@ namespace LorleRen.MiriRex.Core.Config
                                 if (eventHandler != null)
                                     eventList.AddEvent(miDesc.Name + "." + type, eventHandler);
                             }
-                            else if (element2.ChildNodes.Count > 0)
+                            else if (eventNode.ChildNodes.Count > 0)
                             {
-                                PopUp popUpWindow = PanelReader.ReadPopUp(element2, localFunctions, ref eventList);
+                                PopUp popUpWindow = PanelReader.ReadPopUp(eventNode, localFunctions, ref eventList);
                                 eventList.AddEvent(miDesc.Name + "." + type, popUpWindow);
                             }
                         }
@@ -228,18 +228,18 @@ namespace LorleRen.MiriRex.Core.Config
         }
 
 
-        public static bool GetColor(out Color color, string backcolor)
+        public static bool GetColor(out Color color, string colorText)
         {
             bool ret = false;
-            if (String.IsNullOrEmpty(backcolor))
+            if (String.IsNullOrEmpty(colorText))
             {
                 color = Color.Black;
                 return false;
             }
 
-            if (backcolor[0] != '#') // colorname
+            if (colorText[0] != '#') // colorname
             {
-                PropertyInfo property = typeof(Color).GetProperty(backcolor);
+                PropertyInfo property = typeof(Color).GetProperty(colorText);
                 if (property == null)
                 {
                     ret = false;
@@ -254,9 +254,9 @@ namespace LorleRen.MiriRex.Core.Config
             else // hexa value
             {
                 int red = 0, green = 0, blue = 0;
-                red = Convert.ToInt32(backcolor[1].ToString() + backcolor[2].ToString(), 16);
-                green = Convert.ToInt32(backcolor[3].ToString() + backcolor[4].ToString(), 16);
-                blue = Convert.ToInt32(backcolor[5].ToString() + backcolor[6].ToString(), 16);
+                red = Convert.ToInt32(colorText[1].ToString() + colorText[2].ToString(), 16);
+                green = Convert.ToInt32(colorText[3].ToString() + colorText[4].ToString(), 16);
+                blue = Convert.ToInt32(colorText[5].ToString() + colorText[6].ToString(), 16);
 
                 try
                 {

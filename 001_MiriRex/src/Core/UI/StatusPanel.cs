@@ -35,10 +35,10 @@ namespace LorleRen.MiriRex.Core.UI
     private void StatusPanel_Resize(object sender, EventArgs e)
     {
       int iconWidth = ClientSize.Height;
-      int debugLog = notifyControls.Count * iconWidth;
+      int iconsWidth = notifyControls.Count * iconWidth;
 
       debugLogLabel.Location = new Point(0, ClientSize.Height - debugLogLabel.Height - 1);
-      debugLogLabel.Size = new Size(ClientSize.Width - debugLog, debugLogLabel.Height);
+      debugLogLabel.Size = new Size(ClientSize.Width - iconsWidth, debugLogLabel.Height);
       int offset = ClientSize.Width;
       foreach (Control c in notifyControls)
       {
