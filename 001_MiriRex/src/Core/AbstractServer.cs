@@ -179,12 +179,12 @@ namespace LorleRen.MiriRex.Core
 
         public void ReconnectAll()
         {
-            List<string> closeKeys = new List<string>();
+            List<string> keys = new List<string>();
             foreach (string key in connections.Keys)
             {
-                closeKeys.Add(key);
+                keys.Add(key);
             }
-            foreach (string key in closeKeys)
+            foreach (string key in keys)
             {
                 Connect(key);
             }

@@ -486,9 +486,9 @@ namespace LorleRen.MiriRex.Core.UI
       const int iconDivisor = 3;
       marginWidth = marginDivisor * ctrPassword.Height / iconDivisor;
       iconWidth = ctrPassword.Height + marginWidth - 2;
-      int Y = 3 * ctrPassword.Height / 2 + marginWidth;
-      int width = ClientSize.Width - Y - marginWidth;
-      Point p = new Point(Y, ClientSize.Height - marginWidth);
+      int left = 3 * ctrPassword.Height / 2 + marginWidth;
+      int width = ClientSize.Width - left - marginWidth;
+      Point p = new Point(left, ClientSize.Height - marginWidth);
 
       // ctrDeviceId
       ctrDeviceId.Height = ctrPassword.Height;
