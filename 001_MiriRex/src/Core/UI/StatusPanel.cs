@@ -34,12 +34,11 @@ namespace LorleRen.MiriRex.Core.UI
 
     private void StatusPanel_Resize(object sender, EventArgs e)
     {
-      Size mySize = ClientSize;
-      int iconWidth = mySize.Height;
-      int debugLog = notifyControls.Count * iconWidth;
+      int iconWidth = ClientSize.Height;
+      int iconsWidth = notifyControls.Count * iconWidth;
 
       debugLogLabel.Location = new Point(0, ClientSize.Height - debugLogLabel.Height - 1);
-      debugLogLabel.Size = new Size(ClientSize.Width - debugLog, debugLogLabel.Height);
+      debugLogLabel.Size = new Size(ClientSize.Width - iconsWidth, debugLogLabel.Height);
       int offset = ClientSize.Width;
       foreach (Control c in notifyControls)
       {

@@ -245,8 +245,7 @@ namespace LorleRen.MiriRex.Core.UI
       ctrConfigNames.SelectedIndex = ConfigIndex;
 
       // Device Id
-      var _versionNumber = versionNumber;
-      ctrDeviceId.Text = _versionNumber;
+      ctrDeviceId.Text = versionNumber;
       Controls.Add(ctrDeviceId);
 
       // setup menu items
@@ -487,9 +486,9 @@ namespace LorleRen.MiriRex.Core.UI
       const int iconDivisor = 3;
       marginWidth = marginDivisor * ctrPassword.Height / iconDivisor;
       iconWidth = ctrPassword.Height + marginWidth - 2;
-      int Y = 3 * ctrPassword.Height / 2 + marginWidth;
-      int width = ClientSize.Width - Y - marginWidth;
-      Point p = new Point(Y, ClientSize.Height - marginWidth);
+      int left = 3 * ctrPassword.Height / 2 + marginWidth;
+      int width = ClientSize.Width - left - marginWidth;
+      Point p = new Point(left, ClientSize.Height - marginWidth);
 
       // ctrDeviceId
       ctrDeviceId.Height = ctrPassword.Height;
@@ -571,7 +570,7 @@ namespace LorleRen.MiriRex.Core.UI
         else
         {
           int iError = Marshal.GetLastWin32Error();
-          switch ((int)iError)
+          switch (iError)
           {
             case ERROR_NOT_SUPPORTED:
               throw new NotSupportedException(

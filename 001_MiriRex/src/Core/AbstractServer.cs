@@ -153,7 +153,7 @@ namespace LorleRen.MiriRex.Core
             Dictionary<string, IConnection> copy = new Dictionary<string, IConnection>();
            foreach(string cKey in connections.Keys)
            {
-               copy.Add(cKey, (IConnection)connections[cKey]);
+               copy.Add(cKey, connections[cKey]);
            }
            return copy;
         }
@@ -179,12 +179,12 @@ namespace LorleRen.MiriRex.Core
 
         public void ReconnectAll()
         {
-            List<string> closeKeys = new List<string>();
+            List<string> keys = new List<string>();
             foreach (string key in connections.Keys)
             {
-                closeKeys.Add(key);
+                keys.Add(key);
             }
-            foreach (string key in closeKeys)
+            foreach (string key in keys)
             {
                 Connect(key);
             }

@@ -207,12 +207,12 @@ namespace LorleRen.MiriRex.Core
 
     protected override AbstractServer.Connection CreateNewConnection(string databaseName, string userName, string password)
     {
-      SqlServer.Connection tmp = new Connection(this, databaseName);
+      SqlServer.Connection connection = new Connection(this, databaseName);
       
       Program.Log.Add("Create connection (SqlServer.CreateNewConnection(); " + 
         databaseName + 
-        "): " + tmp.GetHashCode(), MvInterface.LogLevel.Error);
-      return tmp;
+        "): " + connection.GetHashCode(), MvInterface.LogLevel.Error);
+      return connection;
     }
 
     protected override void CreateNewDatabase(string databaseName, string userName, string password)
@@ -275,8 +275,7 @@ namespace LorleRen.MiriRex.Core
 
     public override void DeleteBackups()
     {
-      string[] f = Directory.GetFiles(@"c:\database");
-      foreach (string name in f)
+      foreach (string name in Directory.GetFiles(@"c:\database"))
         if (name.EndsWith(".bak"))
           File.Delete(name);
     }
