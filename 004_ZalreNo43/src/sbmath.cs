@@ -1164,7 +1164,7 @@ namespace SBMath
             {
                 ToBases = (UInt32)(SrcA.Length + SrcB.Length);
             }
-            var Max = (UInt32)768;
+            var Max = (UInt32)MAXDIGIT;
             for (A = (UInt32)(SBUtils.__Global.Min(SBUtils.__Global.Min((long)SrcA.Length, (long)SrcB.Length), (long)Dest.Length) + 1); A <= Max; A++)
             {
                 if (A > SrcA.Length)
@@ -1240,7 +1240,7 @@ namespace SBMath
             var T1 = default(TLInt);
             var T2 = default(TLInt);
             var T3 = default(TLInt);
-            Dig = 768;
+            Dig = MAXDIGIT;
             Ws = (Bits + 32 - 1) >> 5;
             if (!SlotsAllocated) {
                 ss_Q1 = Thread.AllocateDataSlot();
@@ -1686,7 +1686,7 @@ namespace SBMath
 
             Key = default(TLInt);
             LCreate(ref Key);
-            LGenerate(ref Key, 2);
+            LGenerate(ref Key, RandKeyLength);
             LRC4Randomize(ref Ctx, Key);
             LDestroy(ref Key);
         }
