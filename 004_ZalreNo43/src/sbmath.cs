@@ -204,24 +204,24 @@ namespace SBMath
                 }
             }
         }
-        public static void LSub(TLInt A, TLInt B, ref TLInt PTm)
+        public static void LSub(TLInt A, TLInt B, ref TLInt C)
         {
             var Positive = true;
             if ((!A.Sign) && (B.Sign == Positive))
             {
                 A.Sign = true;
-                LAdd(A, B, ref PTm);
+                LAdd(A, B, ref C);
                 A.Sign = false;
-                PTm.Sign = false;
+                C.Sign = false;
                 return;
             }
 
             if ((!B.Sign) && (A.Sign == Positive))
             {
                 B.Sign = true;
-                LAdd(A, B, ref PTm);
+                LAdd(A, B, ref C);
                 B.Sign = false;
-                PTm.Sign = true;
+                C.Sign = true;
                 return;
             }
 
@@ -229,13 +229,13 @@ namespace SBMath
             {
                 A.Sign = true;
                 B.Sign = true;
-                LSub(B, A, ref PTm);
-                if ((object)B != (object)PTm)
+                LSub(B, A, ref C);
+                if ((object)B != (object)C)
                 {
                     B.Sign = false;
                 }
 
-                if ((object)A != (object)PTm)
+                if ((object)A != (object)C)
                 {
                     A.Sign = false;
                 }
@@ -248,14 +248,14 @@ namespace SBMath
             TLInt TmpC;
             if (LGreater(B, A) && (!LEqual(B, A)))
             {
-                TmpC = PTm;
+                TmpC = C;
                 LSub(B, A, ref TmpC);
                 TmpC.Sign = false;
             }
 
             else
             {
-                TmpC = PTm;
+                TmpC = C;
 
                 J = 0;
                 var Count = A.Length;
@@ -1639,10 +1639,8 @@ namespace SBMath
         {
             Int32 I;
             var Tmp = default(UInt32);
-            var CalcForce = 8;
             var Result = true;
-            var LJR = 300;
-            var Count = LJR;
+            var Count = 300;
             for (I = 0; I <= Count; I++)
             {
                 LModSh(P, SmallPrimes[I], ref Tmp);
@@ -1652,8 +1650,7 @@ namespace SBMath
                     return Result;
                 }
             }
-            LJR = CalcForce;
-            var Rounds = LJR;
+            var Rounds = 8;
             for (I = 1; I <= Rounds; I++)
             {
                 if (!LRabinMillerPrimeTest(P))
@@ -1856,11 +1853,9 @@ namespace SBMath
         {
             var Tmp = default(UInt32);
             var I = default(UInt32);
-            UInt32 JR = 4;
-            UInt32 Cl;
+            var Rounds = 4;
             var Result = true;
-            I = 300;
-            var Count = I;
+            UInt32 Count = 300;
             for (I = 0; I <= Count; I++)
             {
                 LModSh(P, SmallPrimes[I], ref Tmp);
@@ -1871,8 +1866,7 @@ namespace SBMath
                 }
             }
 
-            Cl = JR;
-            if (!LRabinMillerPrimeTestEx(P, (Int32)Cl))
+            if (!LRabinMillerPrimeTestEx(P, Rounds))
             {
                 Result = false;
                 return Result;
@@ -1982,26 +1976,26 @@ namespace SBMath
             var R = default(TLInt);
             LCreate(ref R);
             LCopy(ref E1, E);
-            Int32 IJCnt = 0;
+            Int32 Squarings = 0;
             while(true) {
                 if (!LEven(E1))
                 {
                     break;
                 }
 
-                IJCnt = IJCnt + 1;
+                Squarings = Squarings + 1;
                 LShr(ref E1);
             }
 
             LMModPower(X, E1, N, ref R);
             while(true) {
-                if (!(IJCnt > 0))
+                if (!(Squarings > 0))
                 {
                     break;
                 }
                 LMult(R, R, ref E1);
                 LModEx(E1, N, ref R);
-                IJCnt = IJCnt - 1;
+                Squarings = Squarings - 1;
             }
             LCopy(ref Res, R);
             LDestroy(ref E1);
