@@ -69,12 +69,12 @@ namespace SBMD
           SBUtils.__Global.Move(Buffer, (int)(Index), Chunk, 0, 64);
         else
         {
-          uint вместоТернарного;
+          uint PaddingOffset;
           if (Index <= Size)
-            вместоТернарного = 0;
+            PaddingOffset = 0;
           else
-            вместоТернарного = 64;
-          SBUtils.__Global.Move(Padding, (int)вместоТернарного, Chunk, 0, 64);
+            PaddingOffset = 64;
+          SBUtils.__Global.Move(Padding, (int)PaddingOffset, Chunk, 0, 64);
         }
         SBMD.__Global.InternalMD5(Chunk, ref Result.A, ref Result.B, ref Result.C, ref Result.D);
         Index += 64;
