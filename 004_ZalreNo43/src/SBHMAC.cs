@@ -105,7 +105,7 @@ public partial class __Global
 			else
 			{
 				SBUtils.__Global.Move(Chunk, 0, Context.Buffer, (int)Context.BufSize, (int)R);
-				j += (uint)R;
+				j += R;
 				Len -= R;
 				SBUtils.__Global.Move(Context.Buffer, 0, TmpBL, 0, 64);
 				SBMD.__Global.InternalMD5(TmpBL, ref Context.A, ref Context.B, ref Context.C, ref Context.D);
@@ -254,13 +254,12 @@ public partial class __Global
 
 	public static TMessageDigest256 FinalizeMACSHA256(ref TMACSHA256Context Context)
 	{
-		TMessageDigest256 result1 = SBSHA2.__Global.FinalizeSHA256(ref Context.Ctx);
+		TMessageDigest256 Inner = SBSHA2.__Global.FinalizeSHA256(ref Context.Ctx);
 		TSHA256Context tmpCtx = default;
 		SBSHA2.__Global.InitializeSHA256(ref tmpCtx);
 		SBSHA2.__Global.HashSHA256(ref tmpCtx, Context.oKey, 0, (uint)Context.oKey.Length);
-		SBSHA2.__Global.HashSHA256(ref tmpCtx, SBUtils.__Global.StructureToByteArray(result1), 0, 0x20);
-		TMessageDigest256 FinalizeMACSHA256 = SBSHA2.__Global.FinalizeSHA256(ref tmpCtx);
-		return FinalizeMACSHA256;
+		SBSHA2.__Global.HashSHA256(ref tmpCtx, SBUtils.__Global.StructureToByteArray(Inner), 0, 0x20);
+		return SBSHA2.__Global.FinalizeSHA256(ref tmpCtx);
 	}
 
 	public static void HashMACSHA256(ref TMACSHA256Context Context, byte[] Chunk, int StartIndex, int Size)
@@ -270,13 +269,12 @@ public partial class __Global
 
 	public static TMessageDigest512 FinalizeMACSHA512(ref TMACSHA512Context Context)
 	{
-		TMessageDigest512 result1 = SBSHA2.__Global.FinalizeSHA512(ref Context.Ctx);
+		TMessageDigest512 Inner = SBSHA2.__Global.FinalizeSHA512(ref Context.Ctx);
 		SBSHA2.TSHA512Context tmpCtx = default;
 		SBSHA2.__Global.InitializeSHA512(ref tmpCtx);
 		SBSHA2.__Global.HashSHA512(ref tmpCtx, Context.oKey, 0, (uint)Context.oKey.Length);
-		SBSHA2.__Global.HashSHA512(ref tmpCtx, SBUtils.__Global.StructureToByteArray(result1), 0, 0x40);
-		TMessageDigest512 FinalizeMACSHA512 = SBSHA2.__Global.FinalizeSHA512(ref tmpCtx);
-		return FinalizeMACSHA512;
+		SBSHA2.__Global.HashSHA512(ref tmpCtx, SBUtils.__Global.StructureToByteArray(Inner), 0, 0x40);
+		return SBSHA2.__Global.FinalizeSHA512(ref tmpCtx);
 	}
 
 	public static void HashMACSHA512(ref TMACSHA512Context Context, byte[] Chunk, int StartIndex, int Size)
@@ -286,13 +284,12 @@ public partial class __Global
 
 	public static TMessageDigest224 FinalizeMACSHA224(ref TMACSHA256Context Context)
 	{
-		TMessageDigest224 result1 = SBSHA2.__Global.FinalizeSHA224(ref Context.Ctx);
+		TMessageDigest224 Inner = SBSHA2.__Global.FinalizeSHA224(ref Context.Ctx);
 		TSHA256Context tmpCtx = default;
 		SBSHA2.__Global.InitializeSHA224(ref tmpCtx);
 		SBSHA2.__Global.HashSHA224(ref tmpCtx, Context.oKey, 0, (uint)Context.oKey.Length);
-		SBSHA2.__Global.HashSHA224(ref tmpCtx, SBUtils.__Global.StructureToByteArray(result1), 0, 0x1c);
-		TMessageDigest224 FinalizeMACSHA224 = SBSHA2.__Global.FinalizeSHA224(ref tmpCtx);
-		return FinalizeMACSHA224;
+		SBSHA2.__Global.HashSHA224(ref tmpCtx, SBUtils.__Global.StructureToByteArray(Inner), 0, 0x1c);
+		return SBSHA2.__Global.FinalizeSHA224(ref tmpCtx);
 	}
 
 	public static void HashMACSHA224(ref TMACSHA256Context Context, byte[] Chunk, int StartIndex, int Size)
@@ -302,13 +299,12 @@ public partial class __Global
 
 	public static TMessageDigest384 FinalizeMACSHA384(ref TMACSHA512Context Context)
 	{
-		TMessageDigest384 result1 = SBSHA2.__Global.FinalizeSHA384(ref Context.Ctx);
+		TMessageDigest384 Inner = SBSHA2.__Global.FinalizeSHA384(ref Context.Ctx);
 		SBSHA2.TSHA512Context tmpCtx = default;
 		SBSHA2.__Global.InitializeSHA384(ref tmpCtx);
 		SBSHA2.__Global.HashSHA384(ref tmpCtx, Context.oKey, 0, (uint)Context.oKey.Length);
-		SBSHA2.__Global.HashSHA384(ref tmpCtx, SBUtils.__Global.StructureToByteArray(result1), 0, 0x30);
-		TMessageDigest384 FinalizeMACSHA384 = SBSHA2.__Global.FinalizeSHA384(ref tmpCtx);
-		return FinalizeMACSHA384;
+		SBSHA2.__Global.HashSHA384(ref tmpCtx, SBUtils.__Global.StructureToByteArray(Inner), 0, 0x30);
+		return SBSHA2.__Global.FinalizeSHA384(ref tmpCtx);
 	}
 
 	public static void HashMACSHA384(ref TMACSHA512Context Context, byte[] Chunk, int StartIndex, int Size)
