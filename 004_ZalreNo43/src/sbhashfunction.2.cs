@@ -10,15 +10,6 @@ namespace SBHashFunction
 	[StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]
 	public partial class TElHashFunction 
 	{
-		private const int SB_CERT_ALGORITHM_ID_SHA1 = 28929;
-		private const int SB_CERT_ALGORITHM_ID_MD5 = 28930;
-		private const int SB_CERT_ALGORITHM_ID_MD2 = 28931;
-		private const int SB_CERT_ALGORITHM_ID_SHA256 = 28932;
-		private const int SB_CERT_ALGORITHM_ID_SHA384 = 28933;
-		private const int SB_CERT_ALGORITHM_ID_SHA512 = 28934;
-		private const int SB_CERT_ALGORITHM_ID_SHA224 = 28935;
-		private const int SB_CERT_OID_UNKNOWN = 32767;
-						
 		private int FAlgorithm;
 		private TMD2Context FCtxMD2;
 		private TMD5Context FCtxMD5;
@@ -31,25 +22,25 @@ namespace SBHashFunction
 		private void InitializeDigest()
 		{
 			switch (FAlgorithm) {
-				case SB_CERT_ALGORITHM_ID_MD2 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_MD2 :
 					SBMD.__Global.InitializeMD2(ref FCtxMD2);
 					break;
-				case SB_CERT_ALGORITHM_ID_MD5 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_MD5 :
 					SBMD.__Global.InitializeMD5(ref FCtxMD5);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA1 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA1 :
 					SBSHA.__Global.InitializeSHA1(ref FCtxSHA1);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA224 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA224 :
 					SBSHA2.__Global.InitializeSHA224(ref FCtxSHA256);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA256 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA256 :
 					SBSHA2.__Global.InitializeSHA256(ref FCtxSHA256);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA512 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA512 :
 					SBSHA2.__Global.InitializeSHA512(ref FCtxSHA512);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA384 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA384 :
 					SBSHA2.__Global.InitializeSHA384(ref FCtxSHA512);
 					break;
 				default:
@@ -62,27 +53,27 @@ namespace SBHashFunction
 		{
 			byte[] lTemp;
 			switch (FAlgorithm) {
-				case SB_CERT_ALGORITHM_ID_MD2 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_MD2 :
 					SBMD.__Global.HashMD2(ref FCtxMD2, Buffer, StartIndex, Count);
 					break;
-				case SB_CERT_ALGORITHM_ID_MD5 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_MD5 :
 					lTemp = SBUtils.__Global.CloneBuffer(Buffer, StartIndex, Count);
 					SBMD.__Global.HashMD5(ref FCtxMD5, lTemp, (uint)Count);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA1 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA1 :
 					lTemp = SBUtils.__Global.CloneBuffer(Buffer, StartIndex, Count);
 					SBSHA.__Global.HashSHA1(ref FCtxSHA1, lTemp, (uint)Count);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA224 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA224 :
 					SBSHA2.__Global.HashSHA224(ref FCtxSHA256, Buffer, StartIndex, (uint)Count);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA256 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA256 :
 					SBSHA2.__Global.HashSHA256(ref FCtxSHA256, Buffer, StartIndex, (uint)Count);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA512 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA512 :
 					SBSHA2.__Global.HashSHA512(ref FCtxSHA512, Buffer, StartIndex, (uint)Count);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA384 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA384 :
 					SBSHA2.__Global.HashSHA384(ref FCtxSHA512, Buffer, StartIndex, (uint)Count);
 					break;
 				default:
@@ -101,31 +92,31 @@ namespace SBHashFunction
 			TMessageDigest384 Digest384;
 			
 			switch (FAlgorithm) {
-				case SB_CERT_ALGORITHM_ID_MD2 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_MD2 :
 					Digest128 = SBMD.__Global.FinalizeMD2(ref FCtxMD2);
 					FDigest = SBUtils.__Global.StructureToByteArray(Digest128);
 					break;
-				case SB_CERT_ALGORITHM_ID_MD5 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_MD5 :
 					Digest128 = SBMD.__Global.FinalizeMD5(ref FCtxMD5);
 					FDigest = SBUtils.__Global.StructureToByteArray(Digest128);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA1 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA1 :
 					Digest160 = SBSHA.__Global.FinalizeSHA1(ref FCtxSHA1);
 					FDigest = SBUtils.__Global.StructureToByteArray(Digest160);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA224 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA224 :
 					Digest224 = SBSHA2.__Global.FinalizeSHA224(ref FCtxSHA256);
 					FDigest = SBUtils.__Global.StructureToByteArray(Digest224);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA256 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA256 :
 					Digest256 = SBSHA2.__Global.FinalizeSHA256(ref FCtxSHA256);
 					FDigest = SBUtils.__Global.StructureToByteArray(Digest256);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA512 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA512 :
 					Digest512 = SBSHA2.__Global.FinalizeSHA512(ref FCtxSHA512);
 					FDigest = SBUtils.__Global.StructureToByteArray(Digest512);
 					break;
-				case SB_CERT_ALGORITHM_ID_SHA384 :
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA384 :
 					Digest384 = SBSHA2.__Global.FinalizeSHA384(ref FCtxSHA512);
 					FDigest = SBUtils.__Global.StructureToByteArray(Digest384);
 					break;
@@ -195,7 +186,7 @@ namespace SBHashFunction
 		public static int GetDigestSizeBits(byte[] OID)
 		{
 			int Alg = SBUtils.__Global.GetHashAlgorithmByOID(OID);
-			if (Alg != SB_CERT_OID_UNKNOWN) {
+			if (Alg != SBConstants.__Global.SB_ALGORITHM_UNKNOWN) {
 				return GetDigestSizeBits(Alg);
 			}
 			else{
