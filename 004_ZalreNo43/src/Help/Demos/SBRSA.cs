@@ -1581,7 +1581,7 @@ namespace SBRSA
 			return result;
 		}
 
-		public static byte[] WritePSSParams(int HashAlgorithm = 28929, int SaltSize = 20, int MGFAlgorithm = 513, int TrailerField = 1)
+		public static byte[] WritePSSParams(int HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, int SaltSize = 20, int MGFAlgorithm = 513, int TrailerField = 1)
 		{
 			TElASN1SimpleTag Tag;
 			TElASN1ConstrainedTag MainTag, SubTag;
@@ -1593,7 +1593,7 @@ namespace SBRSA
 			}
 			MainTag = new TElASN1ConstrainedTag();
 			MainTag.TagId = 48;
-			if (HashAlgorithm != 28929)
+			if (HashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
 				SubTag.TagId = 160;
@@ -1605,7 +1605,7 @@ namespace SBRSA
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
 				Tag.TagId = 5;
 			}
-			if (HashAlgorithm != 28929)
+			if (HashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
 				SubTag.TagId = 161;
@@ -1650,10 +1650,10 @@ namespace SBRSA
 			TElASN1ConstrainedTag MainTag, Seq, Tag;
 			int Stage, Index;
 			bool result = false;
-			HashAlgorithm = 28929;
+			HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
 			SaltSize = 20;
 			MGF = 513;
-			MGFHashAlgorithm = 28929;
+			MGFHashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
 			TrailerField = 1;
 			MainTag = new TElASN1ConstrainedTag();
 			MainTag.LoadFromBuffer(InBuffer, InBufferStart, InBufferSize);
@@ -1777,7 +1777,7 @@ namespace SBRSA
 			byte[] result = SBUtils.__Global.EmptyBuffer;
 			MainTag = new TElASN1ConstrainedTag();
 			MainTag.TagId = 48;
-			if (HashAlgorithm != 28929)
+			if (HashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
 				SubTag.TagId = 160;
@@ -1789,7 +1789,7 @@ namespace SBRSA
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
 				Tag.TagId = 5;
 			}
-			if (MGFHashAlgorithm != 28929)
+			if (MGFHashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
 				SubTag.TagId = 161;
@@ -1841,8 +1841,8 @@ namespace SBRSA
 			TElASN1ConstrainedTag MainTag, Seq, Tag;
 			int Stage, Index;
 			bool result = false;
-			HashAlgorithm = 28929;
-			MGFHashAlgorithm = 28929;
+			HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
+			MGFHashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
 			StrLabel = "";
 			MainTag = new TElASN1ConstrainedTag();
 			if (!MainTag.LoadFromBuffer(InBuffer, InBufferStart, InBufferSize))
@@ -1974,7 +1974,7 @@ namespace SBRSA
 			byte[] h = default;
 			switch (Algorithm)
 			{
-				case 28929:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA1:
 					if (Count > 0)
 					{
 						TempDigest160 = SBSHA.__Global.HashSHA1(SBUtils.__Global.CloneBuffer(Buffer, StartIndex, Count), (uint)Count);
@@ -1985,15 +1985,15 @@ namespace SBRSA
 						h = CopyArray(EMPTY_MSG_SHA1);
 					}
 					break;
-				case 28930:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_MD5:
 					TempDigest128 = SBMD.__Global.HashMD5(SBUtils.__Global.CloneBuffer(Buffer, StartIndex, Count), (uint)Count);
 					h = SBUtils.__Global.StructureToByteArray(TempDigest128);
 					break;
-				case 28931:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_MD2:
 					TempDigest128 = SBMD.__Global.HashMD2(SBUtils.__Global.CloneBuffer(Buffer, StartIndex, Count), (uint)Count);
 					h = SBUtils.__Global.StructureToByteArray(TempDigest128);
 					break;
-				case 28935:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA224:
 					if (Count > 0)
 					{
 						TempDigest224 = SBSHA2.__Global.HashSHA224(Buffer, StartIndex, (uint)Count);
@@ -2004,7 +2004,7 @@ namespace SBRSA
 						h = SBUtils.__Global.StructureToByteArray(SBSHA2.__Global.HashSHA224(SBUtils.__Global.EmptyBuffer, 0, 0));
 					}
 					break;
-				case 28932:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA256:
 					if (Count > 0)
 					{
 						TempDigest256 = SBSHA2.__Global.HashSHA256(Buffer, StartIndex, (uint)Count);
@@ -2015,7 +2015,7 @@ namespace SBRSA
 						h = CopyArray(EMPTY_MSG_SHA256);
 					}
 					break;
-				case 28933:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA384:
 					if (Count > 0)
 					{
 						TempDigest384 = SBSHA2.__Global.HashSHA384(Buffer, StartIndex, (uint)Count);
@@ -2026,7 +2026,7 @@ namespace SBRSA
 						h = CopyArray(EMPTY_MSG_SHA384);
 					}
 					break;
-				case 28934:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA512:
 					if (Count > 0)
 					{
 						TempDigest512 = SBSHA2.__Global.HashSHA512(Buffer, StartIndex, (uint)Count);
