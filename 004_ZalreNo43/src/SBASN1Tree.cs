@@ -69,7 +69,7 @@ namespace SBASN1Tree
                 Array.Copy(Buffer, 0, Buf, 0,
                     SBMath.__Global.Length(Buffer));
             }
-            Tag.TagId = 2;
+            Tag.TagId = SB_ASN1_INTEGER;
             Tag.Content = Buf;
         }
 
@@ -97,7 +97,7 @@ namespace SBASN1Tree
         {
             byte[] Buffer;
 
-            Tag.TagId = 2;  // SB_ASN1_INTEGER
+            Tag.TagId = SB_ASN1_INTEGER;
             Buffer = new byte[4];
             Buffer[0] = (byte)(Value >> 24);
             Buffer[1] = (byte)((Value >> 16) & 0xff);

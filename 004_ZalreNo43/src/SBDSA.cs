@@ -13,9 +13,9 @@ namespace SBDSA
 		public static bool EncodePrivateKey(byte[] P, byte[] Q, byte[] G, byte[] Y, byte[] X, ref byte[] OutBuffer, ref int OutSize)
 		{
 			TElASN1ConstrainedTag MainTag = new TElASN1ConstrainedTag();
-			MainTag.TagId = 48;
+			MainTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 			TElASN1SimpleTag Tag = (TElASN1SimpleTag)MainTag.GetField(MainTag.AddField(false));
-			Tag.TagId = 2;
+			Tag.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			Tag.Content = SBUtils.__Global.GetByteArrayFromByte(0);
 			byte[][] Values = new byte[][] { P, Q, G, Y, X };
 			for (int i = 0; i < Values.Length; i++)
@@ -33,7 +33,7 @@ namespace SBDSA
 			TElASN1ConstrainedTag Tag;
 			int i;
 			bool result = false;
-			if (!MainTag.LoadFromBuffer(Buffer) || MainTag.Count < 1 || !MainTag.GetField(0).CheckType(48, true))
+			if (!MainTag.LoadFromBuffer(Buffer) || MainTag.Count < 1 || !MainTag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 			{
 				return result;
 			}
@@ -44,7 +44,7 @@ namespace SBDSA
 			}
 			for (i = 0; i < 6; i++)
 			{
-				if (!Tag.GetField(i).CheckType(2, false))
+				if (!Tag.GetField(i).CheckType(SBASN1Tree.__Global.SB_ASN1_INTEGER, false))
 				{
 					return result;
 				}

@@ -185,7 +185,7 @@ namespace SBASN1Tree
         { int i;
           TElASN1ConstrainedTag Owner;
           
-            if (TagType == 4 /* atEndOfContents */) 
+            if (TagType == SBASN1.__Global.asn1tEOC) 
             {
                 if (FStack.Count > 0) 
                 {
@@ -241,7 +241,7 @@ namespace SBASN1Tree
                 Field.Parent = Owner;
                 Field.FTagOffset = FCurrBufferIndex - FLastHeaderLen - Size;
                 Field.FTagSize = Size + FLastHeaderLen;
-                if (Tag[0] == 3 /* BITSTRING */) 
+                if (Tag[0] == SBASN1.__Global.asn1BitStr) 
                 {
                     Field.FTagOffset = Field.FTagOffset - 1;
                     Field.FTagSize = Field.FTagSize + 1;
@@ -253,7 +253,7 @@ namespace SBASN1Tree
                 Field.TagId = (byte)((TagType - 0) << 6 | ((TagConstrained) ? 1 : 0) << 5 | Tag[0]);
                 TElASN1SimpleTag SimpleField = Field as TElASN1SimpleTag;
                 SimpleField.FContent = new byte[Size];
-                if (Field.TagId != 2 /* atInteger */) 
+                if (Field.TagId != __Global.SB_ASN1_INTEGER) 
                 {
                     SBUtils.__Global.Move(Data, 0, SimpleField.FContent, 0, Size);
                 }
@@ -261,7 +261,7 @@ namespace SBASN1Tree
                     int LastIndex;
                     for (i = 0, LastIndex = Size - 1; i <= LastIndex; i++) SimpleField.FContent[i] = Data[Size - 1 - i];
                 }
-                if (Tag[0] == 3 /* BITSTRING */) 
+                if (Tag[0] == SBASN1.__Global.asn1BitStr) 
                 {
                     byte[] Content = SimpleField.FContent;
                     int ContentLen;

@@ -207,9 +207,9 @@ namespace SBASN1
                     Start = Size - 1;
                 else
                     Start = 0;
-                if (IsUniType(TagType, Tag, TagSize, 0x3))
+                if (IsUniType(TagType, Tag, TagSize, asn1BitStr))
                     inLen++;
-                if (IsUniType(TagType, Tag, TagSize, 0x2))
+                if (IsUniType(TagType, Tag, TagSize, asn1Integer))
                 {
                     while (inLen > 1)
                     {
@@ -256,7 +256,7 @@ namespace SBASN1
             }
             if ((Size > 0) && !TagConstrained)
             {
-                if (IsUniType(TagType, Tag, TagSize, 0x3))
+                if (IsUniType(TagType, Tag, TagSize, asn1BitStr))
                 {
                     asn1WriteFunc(Stream, BitConverter.GetBytes(BitRest), 1, 0);
                     inLen = Size;

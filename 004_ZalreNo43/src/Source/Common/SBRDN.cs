@@ -78,7 +78,7 @@ namespace SBRDN {
         
         public bool LoadFromTag(TElASN1ConstrainedTag Tag, bool IgnoreTopSequence = false) {
             bool Result = false;
-		    if ((!IgnoreTopSequence) && (Tag.TagId != 48))
+		    if ((!IgnoreTopSequence) && (Tag.TagId != SBASN1Tree.__Global.SB_ASN1_SEQUENCE))
 			    return Result;
             TElASN1ConstrainedTag OuterTag;
 		    TElASN1ConstrainedTag InnerTag;
@@ -93,19 +93,19 @@ namespace SBRDN {
 		    
 		    for (int i = 0; i <= Tag.Count - 1; i++)
 		    {
-			    if ((!Tag.GetField(i).IsConstrained) || (Tag.GetField(i).TagId != 49))
+			    if ((!Tag.GetField(i).IsConstrained) || (Tag.GetField(i).TagId != SBASN1Tree.__Global.SB_ASN1_SET))
 				    return Result;
 			    OuterTag = Tag.GetField(i) as TElASN1ConstrainedTag;
 			    
 			    for (int j = 0; j <= OuterTag.Count - 1; j++)
 			    {
-				    if ((!OuterTag.GetField(j).IsConstrained) || (OuterTag.GetField(j).TagId != 48))
+				    if ((!OuterTag.GetField(j).IsConstrained) || (OuterTag.GetField(j).TagId != SBASN1Tree.__Global.SB_ASN1_SEQUENCE))
 					    return Result;
 				    InnerTag = OuterTag.GetField(j) as TElASN1ConstrainedTag;
 				    if (InnerTag.Count != 2)
 					    return Result;
 				    
-				    if ((InnerTag.GetField(0).IsConstrained) || (InnerTag.GetField(0).TagId != 6))
+				    if ((InnerTag.GetField(0).IsConstrained) || (InnerTag.GetField(0).TagId != SBASN1Tree.__Global.SB_ASN1_OBJECT))
 					    return Result;
 				    tgid = (InnerTag.GetField(0) as TElASN1SimpleTag).FContent;
 				    
@@ -147,14 +147,14 @@ namespace SBRDN {
 			TElASN1ConstrainedTag OuterTag;
 			TElASN1ConstrainedTag InnerTag;
 			TElASN1SimpleTag Tmp;
-			Tag.TagId = 48;
+			Tag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 			for ( int i = 0; i <= FTypes.Count - 1; i++ ) {
 				OuterTag = Tag.GetField(Tag.AddField(true)) as TElASN1ConstrainedTag;
-				OuterTag.TagId = 49;
+				OuterTag.TagId = SBASN1Tree.__Global.SB_ASN1_SET;
 				InnerTag = OuterTag.GetField(OuterTag.AddField(true)) as TElASN1ConstrainedTag;
-				InnerTag.TagId = 48;
+				InnerTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tmp = InnerTag.GetField(InnerTag.AddField(false)) as TElASN1SimpleTag;
-				Tmp.TagId = 6;
+				Tmp.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tmp.Content = FTypes[i] as byte[];
 				Tmp = InnerTag.GetField(InnerTag.AddField(false)) as TElASN1SimpleTag;
 				Tmp.TagId = FTags[i];
@@ -175,7 +175,7 @@ namespace SBRDN {
 			if (Tag !=0)
                 set_Tags(id, Tag);
 			else
-				set_Tags(id, 4);
+				set_Tags(id, SBASN1Tree.__Global.SB_ASN1_OCTETSTRING);
 			Result = id;
 			return Result;
 		}

@@ -195,9 +195,9 @@ using System.Runtime.InteropServices;
 		bool result;
 		Tmp = new SBASN1Tree.TElASN1ConstrainedTag();
 		Tmp2 = Tmp;
-		Tmp2.TagId = 48;
+		Tmp2.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 		Tmp3 = (SBASN1Tree.TElASN1SimpleTag)Tmp2.GetField(Tmp2.AddField(false));
-		Tmp3.TagId = 2;
+		Tmp3.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 		if (Modulus[0] < 0x80)
 		{
 			SBUtils.__Global.SetLength(ref arr_Tmp3_content, ModSize);
@@ -212,7 +212,7 @@ using System.Runtime.InteropServices;
 		SBUtils.__Global.Move(Modulus, 0, arr_Tmp3_content, j, ModSize);
 		Tmp3.Content = arr_Tmp3_content;
 		Tmp3 = (SBASN1Tree.TElASN1SimpleTag)Tmp2.GetField(Tmp2.AddField(false));
-		Tmp3.TagId = 2;
+		Tmp3.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 		if (Exponent[0] < 0x80)
 		{
 			SBUtils.__Global.SetLength(ref arr_Tmp3_content, ExpSize);
