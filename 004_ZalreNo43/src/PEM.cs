@@ -82,14 +82,14 @@ namespace SBPEM
 				Result = new byte[(HexStr == null ? 0 : HexStr.Length) / 2];
 				while (I < (Result == null ? 0 : Result.Length))
 				{
-					Result[I] = dp(HexStr[I * 2 + 1 - 1], HexStr[I * 2 + 2 - 1]);
+					Result[I] = HexPairToByte(HexStr[I * 2 + 1 - 1], HexStr[I * 2 + 2 - 1]);
 					I++;
 				}
 			}
 			return Result;
 		}
 
-		static byte dp(char B1, char B2)
+		static byte HexPairToByte(char B1, char B2)
 		{
 			byte Result;
 			byte a, b;

@@ -527,11 +527,11 @@ namespace SBASN1
             byte[] b;
             StringBuilder sb = new StringBuilder()  ;
             sb.Append(T.Year.ToString());
-            sb.Append(dq((ushort)T.Month));
-            sb.Append(dq((ushort)T.Day));
-            sb.Append(dq((ushort)T.Hour));
-            sb.Append(dq((ushort)T.Minute));
-            sb.Append(dq((ushort)T.Second));
+            sb.Append(TwoDigits((ushort)T.Month));
+            sb.Append(TwoDigits((ushort)T.Day));
+            sb.Append(TwoDigits((ushort)T.Hour));
+            sb.Append(TwoDigits((ushort)T.Minute));
+            sb.Append(TwoDigits((ushort)T.Second));
             sb.Append('Z');
             b = Encoding.ASCII.GetBytes(sb.ToString());
             int l;
@@ -830,7 +830,7 @@ namespace SBASN1
             return Result;
         }
 
-        private static string dq(ushort Value)
+        private static string TwoDigits(ushort Value)
         {
             string Result;
             Result = ((int)((Value / 10) % 10)).ToString() + ((int)(Value % 10)).ToString();

@@ -189,7 +189,7 @@ namespace SBRSA
 			NewTag.TagId = 48;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
 			NewField.TagId = 2;
-			NewField.Content = dx;
+			NewField.Content = VersionZero;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
 			NewField.TagId = 2;
 			if (PublicModulus[0] >= 128)
@@ -1957,7 +1957,7 @@ namespace SBRSA
 			return result;
 		}
 
-		internal static byte[] dx = new byte[] { 0 };
+		internal static byte[] VersionZero = new byte[] { 0 };
 		internal static byte[] EMPTY_MSG_SHA1 = new byte[]{218, 57, 163, 238, 94, 107, 75, 13, 50, 85, 191, 239, 149, 96, 24, 144, 175, 216, 7, 9};
 		internal static byte[] EMPTY_MSG_SHA256 = new byte[]{227, 176, 196, 66, 152, 252, 28, 20, 154, 251, 244, 200, 153, 111, 185, 36, 39, 174, 65, 228, 100, 155, 147, 76, 164, 149, 153, 27, 120, 82, 184, 85};
 		internal static byte[] EMPTY_MSG_SHA384 = new byte[] {56, 176, 96, 167, 81, 172, 150, 56, 76, 217, 50, 126, 177, 177, 227, 106, 33, 253, 183, 17, 20, 190, 7, 67, 76, 12, 199, 191, 99, 246, 225, 218, 39, 78, 222, 191, 231, 111, 101, 251, 213, 26, 210, 241, 72, 152, 185, 91};
