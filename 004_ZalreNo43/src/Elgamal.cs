@@ -6,13 +6,13 @@ namespace SBElgamal
 	{
 		public static bool Generate(int Bits, TLInt P, TLInt G, TLInt X, TLInt Y)
 		{
-			SBMath.__Global.LGenPrime(P, (int) (Bits / 32), false);
+			SBMath.__Global.LGenPrime(P, Bits / 32, false);
 			
 			TRC4RandomContext Context = new TRC4RandomContext();
 			SBMath.__Global.LRC4Init(ref Context);
 			G.Digits[0] = 2;
 			G.Length = 1;
-			SBMath.__Global.LRandom(ref Context, X, (int) (Bits / 8));
+			SBMath.__Global.LRandom(ref Context, X, Bits / 8);
 			while (SBMath.__Global.LGreater(X, P))
 				SBMath.__Global.LShr(ref X);
 			
@@ -80,8 +80,8 @@ namespace SBElgamal
 			SBMath.__Global.LCreate(ref T);
 			TLInt D = default(TLInt);
 			SBMath.__Global.LCreate(ref D);
-			TLInt descType = default(TLInt);
-			SBMath.__Global.LCreate(ref descType);
+			TLInt XA = default(TLInt);
+			SBMath.__Global.LCreate(ref XA);
 			TLInt one = default(TLInt);
 			SBMath.__Global.LCreate(ref one);
 			SBMath.__Global.LSub(P, one, ref D);
@@ -97,20 +97,20 @@ namespace SBElgamal
 			while (!(T.Length == 1 && T.Digits[0] == 1));
 			SBSSHMath.__Global.LSSHModPower(G, K, P, A);
 			SBMath.__Global.LMult(A, X, ref T);
-			SBMath.__Global.LModEx(T, D, ref descType);
+			SBMath.__Global.LModEx(T, D, ref XA);
 			
-			if (!SBMath.__Global.LGreater(Src, descType))
+			if (!SBMath.__Global.LGreater(Src, XA))
 				SBMath.__Global.LAdd(Src, D, ref T);
 			else
 				SBMath.__Global.LCopy(ref T, Src);
-			SBMath.__Global.LSub(T, descType, ref B);
+			SBMath.__Global.LSub(T, XA, ref B);
 			SBMath.__Global.LMult(B, R, ref T);
 			SBMath.__Global.LModEx(T, D, ref B);
 			SBMath.__Global.LDestroy(ref K);
 			SBMath.__Global.LDestroy(ref R);
 			SBMath.__Global.LDestroy(ref T);
 			SBMath.__Global.LDestroy(ref D);
-			SBMath.__Global.LDestroy(ref descType);
+			SBMath.__Global.LDestroy(ref XA);
 			SBMath.__Global.LDestroy(ref one);
 			return true;
 		}
