@@ -189,7 +189,7 @@ using System.Runtime.InteropServices;
 		SBASN1Tree.TElASN1ConstrainedTag Tmp;
 		SBASN1Tree.TElASN1ConstrainedTag Tmp2;
 		SBASN1Tree.TElASN1SimpleTag Tmp3;
-		byte[] arr_Tmp3_content = null;
+		byte[] IntContent = null;
 		int ModSize = Modulus == null ? 0 : Modulus.Length, ExpSize = Exponent == null ? 0 : Exponent.Length;
 		int j;
 		bool result;
@@ -200,32 +200,32 @@ using System.Runtime.InteropServices;
 		Tmp3.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 		if (Modulus[0] < 0x80)
 		{
-			SBUtils.__Global.SetLength(ref arr_Tmp3_content, ModSize);
+			SBUtils.__Global.SetLength(ref IntContent, ModSize);
 			j = 0;
 		}
 		else
 		{
-			SBUtils.__Global.SetLength(ref arr_Tmp3_content, ModSize + 1);
-			arr_Tmp3_content[0] = 0;
+			SBUtils.__Global.SetLength(ref IntContent, ModSize + 1);
+			IntContent[0] = 0;
 			j = 1;
 		}
-		SBUtils.__Global.Move(Modulus, 0, arr_Tmp3_content, j, ModSize);
-		Tmp3.Content = arr_Tmp3_content;
+		SBUtils.__Global.Move(Modulus, 0, IntContent, j, ModSize);
+		Tmp3.Content = IntContent;
 		Tmp3 = (SBASN1Tree.TElASN1SimpleTag)Tmp2.GetField(Tmp2.AddField(false));
 		Tmp3.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 		if (Exponent[0] < 0x80)
 		{
-			SBUtils.__Global.SetLength(ref arr_Tmp3_content, ExpSize);
+			SBUtils.__Global.SetLength(ref IntContent, ExpSize);
 			j = 0;
 		}
 		else
 		{
-			SBUtils.__Global.SetLength(ref arr_Tmp3_content, ExpSize + 1);
-			arr_Tmp3_content[0] = 0;
+			SBUtils.__Global.SetLength(ref IntContent, ExpSize + 1);
+			IntContent[0] = 0;
 			j = 1;
 		}
-		SBUtils.__Global.Move(Exponent, 0, arr_Tmp3_content, j, ExpSize);
-		Tmp3.Content = arr_Tmp3_content;
+		SBUtils.__Global.Move(Exponent, 0, IntContent, j, ExpSize);
+		Tmp3.Content = IntContent;
 		result = Tmp2.SaveToBuffer(ref OutBuffer, ref OutSize);
 		return result;
 	}
@@ -236,8 +236,8 @@ using System.Runtime.InteropServices;
 	internal static int DSS2PrivateKey(byte[] Buffer, int P, int BytesInKey, ref byte[] OutBuffer, ref int OutSize)
 	{ 
 		int result, j;
-		byte[] P_Key = null, Q_Key = null, X_Key = null, Y_Key = null, Z_Key = null;
-		SBMath.TLInt tQ = default(SBMath.TLInt), tP = default(SBMath.TLInt), tG = default(SBMath.TLInt), tX = default(SBMath.TLInt);
+		byte[] P_Key = null, Q_Key = null, G_Key = null, X_Key = null, Y_Key = null;
+		SBMath.TLInt tX = default(SBMath.TLInt), tG = default(SBMath.TLInt), tP = default(SBMath.TLInt), tY = default(SBMath.TLInt);
 		// read next key in OLE format
 		SBUtils.__Global.SetLength(ref P_Key, BytesInKey);
 		j = BytesInKey - 1;
@@ -255,44 +255,44 @@ using System.Runtime.InteropServices;
 			P++;
 			j--;
 		}
-		SBUtils.__Global.SetLength(ref X_Key, BytesInKey);
+		SBUtils.__Global.SetLength(ref G_Key, BytesInKey);
 		j = BytesInKey - 1;
+		while (j >= 0)
+		{
+			G_Key[j] = Buffer[P];
+			P++;
+			j--;
+		}
+		SBUtils.__Global.SetLength(ref X_Key, 20);
+		j = 20 - 1;
 		while (j >= 0)
 		{
 			X_Key[j] = Buffer[P];
 			P++;
 			j--;
 		}
-		SBUtils.__Global.SetLength(ref Y_Key, 20);
-		j = 20 - 1;
-		while (j >= 0)
-		{
-			Y_Key[j] = Buffer[P];
-			P++;
-			j--;
-		}
-		SBUtils.__Global.SetLength(ref Z_Key, (X_Key == null ? 0 : X_Key.Length) + 4);
-		if (!SBDSA.__Global.EncodePrivateKey(P_Key, Q_Key, X_Key, Z_Key, Y_Key, ref OutBuffer, ref OutSize))
+		SBUtils.__Global.SetLength(ref Y_Key, (G_Key == null ? 0 : G_Key.Length) + 4);
+		if (!SBDSA.__Global.EncodePrivateKey(P_Key, Q_Key, G_Key, Y_Key, X_Key, ref OutBuffer, ref OutSize))
 		{
 			result = SB_MSKEYBLOB_ERROR_BUFFER_TOO_SMALL;
 			return result;
 		}
 		
-		SBMath.__Global.LCreate(ref tQ);
-		SBMath.__Global.LCreate(ref tP);
-		SBMath.__Global.LCreate(ref tG);
 		SBMath.__Global.LCreate(ref tX);
-		SBUtils.__Global.PointerToLInt(ref tQ, Y_Key, 20);
-		SBUtils.__Global.PointerToLInt(ref tP, X_Key, BytesInKey);
-		SBUtils.__Global.PointerToLInt(ref tG, P_Key, BytesInKey);
-		SBMath.__Global.LMModPower(tP, tQ, tG, ref tX);
-		SBUtils.__Global.SetLength(ref Z_Key, tX.Length * 4);
-		SBUtils.__Global.LIntToPointer(tX, ref Z_Key);
-		SBMath.__Global.LDestroy(ref tQ);
-		SBMath.__Global.LDestroy(ref tP);
-		SBMath.__Global.LDestroy(ref tG);
+		SBMath.__Global.LCreate(ref tG);
+		SBMath.__Global.LCreate(ref tP);
+		SBMath.__Global.LCreate(ref tY);
+		SBUtils.__Global.PointerToLInt(ref tX, X_Key, 20);
+		SBUtils.__Global.PointerToLInt(ref tG, G_Key, BytesInKey);
+		SBUtils.__Global.PointerToLInt(ref tP, P_Key, BytesInKey);
+		SBMath.__Global.LMModPower(tG, tX, tP, ref tY);
+		SBUtils.__Global.SetLength(ref Y_Key, tY.Length * 4);
+		SBUtils.__Global.LIntToPointer(tY, ref Y_Key);
 		SBMath.__Global.LDestroy(ref tX);
-		if (SBDSA.__Global.EncodePrivateKey(P_Key, Q_Key, X_Key, Z_Key, Y_Key, ref OutBuffer, ref OutSize))
+		SBMath.__Global.LDestroy(ref tG);
+		SBMath.__Global.LDestroy(ref tP);
+		SBMath.__Global.LDestroy(ref tY);
+		if (SBDSA.__Global.EncodePrivateKey(P_Key, Q_Key, G_Key, Y_Key, X_Key, ref OutBuffer, ref OutSize))
 		{
 			result = 0;
 		}
@@ -464,7 +464,7 @@ using System.Runtime.InteropServices;
 		SBASN1Tree.TElASN1ConstrainedTag Tmp;
 		int i, KeyBitLen, Key_2Bytes;
 		SBASN1Tree.TElASN1SimpleTag Tmp2;
-		byte[] Content = null, Modulus = null, ZZZ = null;
+		byte[] Content = null, Modulus = null, Padded = null;
 		int j;
 		Tmp = new SBASN1Tree.TElASN1ConstrainedTag();
 		if (!Tmp.LoadFromBuffer(Buffer))
@@ -510,11 +510,11 @@ using System.Runtime.InteropServices;
 		}
 		if ((Content == null ? 0 : Content.Length) < 4)
 		{
-			SBUtils.__Global.SetLength(ref ZZZ, 4);
-			SBUtils.__Global.FillChar(ZZZ, 4, (byte)0, 0);
-			SBUtils.__Global.Move(Content, 0, ZZZ, 4 - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
+			SBUtils.__Global.SetLength(ref Padded, 4);
+			SBUtils.__Global.FillChar(Padded, 4, (byte)0, 0);
+			SBUtils.__Global.Move(Content, 0, Padded, 4 - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
 			SBUtils.__Global.SetLength(ref Content, 4);
-			SBUtils.__Global.Move(ZZZ, 0, Content, 0, 4);
+			SBUtils.__Global.Move(Padded, 0, Content, 0, 4);
 		}
 		Dest[j + 8] = Content[3];
 		Dest[j + 9] = Content[2];
@@ -536,11 +536,11 @@ using System.Runtime.InteropServices;
 		Key_2Bytes = KeyBitLen >> 4;
 		if ((Content == null ? 0 : Content.Length) < Key_2Bytes)
 		{
-			SBUtils.__Global.SetLength(ref ZZZ, Key_2Bytes);
-			SBUtils.__Global.FillChar(ZZZ, Key_2Bytes, (byte)0, 0);
-			SBUtils.__Global.Move(Content, 0, ZZZ, Key_2Bytes - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
+			SBUtils.__Global.SetLength(ref Padded, Key_2Bytes);
+			SBUtils.__Global.FillChar(Padded, Key_2Bytes, (byte)0, 0);
+			SBUtils.__Global.Move(Content, 0, Padded, Key_2Bytes - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
 			SBUtils.__Global.SetLength(ref Content, Key_2Bytes);
-			SBUtils.__Global.Move(ZZZ, 0, Content, 0, Key_2Bytes);
+			SBUtils.__Global.Move(Padded, 0, Content, 0, Key_2Bytes);
 		}
 		for (i = 0; i <= (Content == null ? 0 : Content.Length) - 1; i++)
 		{
@@ -556,11 +556,11 @@ using System.Runtime.InteropServices;
 		Key_2Bytes = KeyBitLen >> 4;
 		if ((Content == null ? 0 : Content.Length) < Key_2Bytes)
 		{
-			SBUtils.__Global.SetLength(ref ZZZ, Key_2Bytes);
-			SBUtils.__Global.FillChar(ZZZ, Key_2Bytes, (byte)0, 0);
-			SBUtils.__Global.Move(Content, 0, ZZZ, Key_2Bytes - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
+			SBUtils.__Global.SetLength(ref Padded, Key_2Bytes);
+			SBUtils.__Global.FillChar(Padded, Key_2Bytes, (byte)0, 0);
+			SBUtils.__Global.Move(Content, 0, Padded, Key_2Bytes - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
 			SBUtils.__Global.SetLength(ref Content, Key_2Bytes);
-			SBUtils.__Global.Move(ZZZ, 0, Content, 0, Key_2Bytes);
+			SBUtils.__Global.Move(Padded, 0, Content, 0, Key_2Bytes);
 		}
 		for (i = 0; i <= (Content == null ? 0 : Content.Length) - 1; i++)
 		{
@@ -576,11 +576,11 @@ using System.Runtime.InteropServices;
 		Key_2Bytes = KeyBitLen >> 4;
 		if ((Content == null ? 0 : Content.Length) < Key_2Bytes)
 		{
-			SBUtils.__Global.SetLength(ref ZZZ, Key_2Bytes);
-			SBUtils.__Global.FillChar(ZZZ, Key_2Bytes, (byte)0, 0);
-			SBUtils.__Global.Move(Content, 0, ZZZ, Key_2Bytes - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
+			SBUtils.__Global.SetLength(ref Padded, Key_2Bytes);
+			SBUtils.__Global.FillChar(Padded, Key_2Bytes, (byte)0, 0);
+			SBUtils.__Global.Move(Content, 0, Padded, Key_2Bytes - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
 			SBUtils.__Global.SetLength(ref Content, Key_2Bytes);
-			SBUtils.__Global.Move(ZZZ, 0, Content, 0, Key_2Bytes);
+			SBUtils.__Global.Move(Padded, 0, Content, 0, Key_2Bytes);
 		}
 		for (i = 0; i <= (Content == null ? 0 : Content.Length) - 1; i++)
 		{
@@ -596,11 +596,11 @@ using System.Runtime.InteropServices;
 		Key_2Bytes = KeyBitLen >> 4;
 		if ((Content == null ? 0 : Content.Length) < Key_2Bytes)
 		{
-			SBUtils.__Global.SetLength(ref ZZZ, Key_2Bytes);
-			SBUtils.__Global.FillChar(ZZZ, Key_2Bytes, (byte)0, 0);
-			SBUtils.__Global.Move(Content, 0, ZZZ, Key_2Bytes - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
+			SBUtils.__Global.SetLength(ref Padded, Key_2Bytes);
+			SBUtils.__Global.FillChar(Padded, Key_2Bytes, (byte)0, 0);
+			SBUtils.__Global.Move(Content, 0, Padded, Key_2Bytes - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
 			SBUtils.__Global.SetLength(ref Content, Key_2Bytes);
-			SBUtils.__Global.Move(ZZZ, 0, Content, 0, Key_2Bytes);
+			SBUtils.__Global.Move(Padded, 0, Content, 0, Key_2Bytes);
 		}
 		for (i = 0; i <= (Content == null ? 0 : Content.Length) - 1; i++)
 		{
@@ -616,11 +616,11 @@ using System.Runtime.InteropServices;
 		Key_2Bytes = KeyBitLen >> 4;
 		if ((Content == null ? 0 : Content.Length) < Key_2Bytes)
 		{
-			SBUtils.__Global.SetLength(ref ZZZ, Key_2Bytes);
-			SBUtils.__Global.FillChar(ZZZ, Key_2Bytes, (byte)0, 0);
-			SBUtils.__Global.Move(Content, 0, ZZZ, Key_2Bytes - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
+			SBUtils.__Global.SetLength(ref Padded, Key_2Bytes);
+			SBUtils.__Global.FillChar(Padded, Key_2Bytes, (byte)0, 0);
+			SBUtils.__Global.Move(Content, 0, Padded, Key_2Bytes - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
 			SBUtils.__Global.SetLength(ref Content, Key_2Bytes);
-			SBUtils.__Global.Move(ZZZ, 0, Content, 0, Key_2Bytes);
+			SBUtils.__Global.Move(Padded, 0, Content, 0, Key_2Bytes);
 		}
 		for (i = 0; i <= (Content == null ? 0 : Content.Length) - 1; i++)
 		{
@@ -636,11 +636,11 @@ using System.Runtime.InteropServices;
 		Key_2Bytes = KeyBitLen >> 3;
 		if ((Content == null ? 0 : Content.Length) < Key_2Bytes)
 		{
-			SBUtils.__Global.SetLength(ref ZZZ, Key_2Bytes);
-			SBUtils.__Global.FillChar(ZZZ, Key_2Bytes, (byte)0, 0);
-			SBUtils.__Global.Move(Content, 0, ZZZ, Key_2Bytes - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
+			SBUtils.__Global.SetLength(ref Padded, Key_2Bytes);
+			SBUtils.__Global.FillChar(Padded, Key_2Bytes, (byte)0, 0);
+			SBUtils.__Global.Move(Content, 0, Padded, Key_2Bytes - (Content == null ? 0 : Content.Length), Content == null ? 0 : Content.Length);
 			SBUtils.__Global.SetLength(ref Content, Key_2Bytes);
-			SBUtils.__Global.Move(ZZZ, 0, Content, 0, Key_2Bytes);
+			SBUtils.__Global.Move(Padded, 0, Content, 0, Key_2Bytes);
 		}
 		for (i = 0; i <= (Content == null ? 0 : Content.Length) - 1; i++)
 		{
