@@ -2042,8 +2042,7 @@ namespace SBRSA
 		}
 		private static byte[] CopyArray(byte[] Arr)
 		{
-			byte[] bytes = Arr;
-			byte[] buffer = new byte[(bytes != null) ? ((System.Array)bytes).Length : 0];
+			byte[] buffer = new byte[(Arr != null) ? Arr.Length : 0];
 			SBUtils.__Global.Move(Arr, 0, buffer, 0, (buffer != null) ? ((System.Array)buffer).Length : 0);
 			return buffer;
 		}
@@ -2118,28 +2117,28 @@ namespace SBRSA
         }
 		internal static int GetPublicKeySizeBits(byte[] PrivateKeyBlob, int PrivateKeyBlobStart, int PrivateKeyBlobSize)
 		{
-			byte[] D = null, q = null, r = null;
-			TLInt tmpD = null;
-			int s, t, u;
+			byte[] Modulus = null, PubExp = null, PrivExp = null;
+			TLInt ModulusVal = null;
+			int ModulusSize, PubExpSize, PrivExpSize;
 			int result = 0;
 
-			s = 0;
-			t = 0;
-			u = 0;
-			DecodePrivateKey(PrivateKeyBlob, ref D, ref s, ref q, ref t, ref r, ref u);
+			ModulusSize = 0;
+			PubExpSize = 0;
+			PrivExpSize = 0;
+			DecodePrivateKey(PrivateKeyBlob, ref Modulus, ref ModulusSize, ref PubExp, ref PubExpSize, ref PrivExp, ref PrivExpSize);
 
-			D = new byte[s];
-			q = new byte[t];
-			r = new byte[u];
+			Modulus = new byte[ModulusSize];
+			PubExp = new byte[PubExpSize];
+			PrivExp = new byte[PrivExpSize];
 
-			if (!DecodePrivateKey(PrivateKeyBlob, ref D, ref s, ref q, ref t, ref r, ref u))
+			if (!DecodePrivateKey(PrivateKeyBlob, ref Modulus, ref ModulusSize, ref PubExp, ref PubExpSize, ref PrivExp, ref PrivExpSize))
 			{
 				return result;
 			}
-			SBMath.__Global.LCreate(ref tmpD);
-			SBUtils.__Global.PointerToLInt(ref tmpD, D, s);
-			result = (int)SBMath.__Global.LBitCount(tmpD);
-			SBMath.__Global.LDestroy(ref tmpD);
+			SBMath.__Global.LCreate(ref ModulusVal);
+			SBUtils.__Global.PointerToLInt(ref ModulusVal, Modulus, ModulusSize);
+			result = (int)SBMath.__Global.LBitCount(ModulusVal);
+			SBMath.__Global.LDestroy(ref ModulusVal);
 			return result;
 		}
         internal static bool SignRSASP1(
@@ -2147,30 +2146,30 @@ namespace SBRSA
             byte[] KeyBlob, int KeyBlobStart, int KeyBlobSize, 
             ref byte[] Signature, int SignatureStart, ref int SignatureSize)
         {
-            byte[] d = null, q = null, r = null, tmp;
-            int s, t, u, i, tmpSize;
+            byte[] Modulus = null, PubExp = null, PrivExp = null, tmp;
+            int ModulusSize, PubExpSize, PrivExpSize, i, tmpSize;
             TLInt tmpA = null, tmpC = null, tmpE = null, tmpS = null;
             bool result = false;
 
-            s = 0;
-            t = 0;
-            u = 0;
+            ModulusSize = 0;
+            PubExpSize = 0;
+            PrivExpSize = 0;
             tmpSize = 0;
-            DecodePrivateKey(KeyBlob, ref d, ref s, ref q, ref t, ref r, ref u);
+            DecodePrivateKey(KeyBlob, ref Modulus, ref ModulusSize, ref PubExp, ref PubExpSize, ref PrivExp, ref PrivExpSize);
 
-            d = new byte[s];
-            q = new byte[t];
-            r = new byte[u];
-            if (!DecodePrivateKey(KeyBlob, ref d, ref s, ref q, ref t, ref r, ref u))
+            Modulus = new byte[ModulusSize];
+            PubExp = new byte[PubExpSize];
+            PrivExp = new byte[PrivExpSize];
+            if (!DecodePrivateKey(KeyBlob, ref Modulus, ref ModulusSize, ref PubExp, ref PubExpSize, ref PrivExp, ref PrivExpSize))
             {
                 return result;
             }
             i = 0;
-            while (i < s && d[i] == 0)
+            while (i < ModulusSize && Modulus[i] == 0)
             {
                 i++;
             }
-            i = s - i;
+            i = ModulusSize - i;
             if (SignatureSize < i)
             {
                 SignatureSize = i;
@@ -2182,11 +2181,11 @@ namespace SBRSA
             SBMath.__Global.LCreate(ref tmpS);
             try
             {
-                SBUtils.__Global.PointerToLInt(ref tmpA, d, s);
+                SBUtils.__Global.PointerToLInt(ref tmpA, Modulus, ModulusSize);
                 SBUtils.__Global.PointerToLInt(ref tmpE, EMessage, EMessageSize);
                 if (SBMath.__Global.LGreater(tmpA, tmpE))
                 {
-                    SBUtils.__Global.PointerToLInt(ref tmpC, r, u);
+                    SBUtils.__Global.PointerToLInt(ref tmpC, PrivExp, PrivExpSize);
                     SBMath.__Global.LModPower(tmpE, tmpC, tmpA, ref tmpS);
                     tmp = new byte[tmpS.Length * 4];
                     tmpSize = tmp.Length;
