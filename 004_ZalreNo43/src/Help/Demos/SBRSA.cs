@@ -1022,37 +1022,37 @@ namespace SBRSA
 					
 		public static bool IsValidKey(byte[] Blob)
 		{
-			byte[] tmpA = null, tmpC = null, tmpD = null, tmpH = null, tmpI = null, tmpK = null, tmpPExp = null, tmpQExp = null;
-            int n, p, q, s, w, x, y;
-            int tmpAs;
+			byte[] Modulus = null, PubExp = null, PrivExp = null, P = null, Q = null, E1 = null, E2 = null, U = null;
+            int PubExpSize, PrivExpSize, PSize, QSize, E1Size, E2Size, USize;
+            int ModulusSize;
 			TLInt tmpP = null, tmpQ = null, tmpPE = null, A10 = null;
 			bool result = false;
 
-			tmpAs = 0;
-			n = 0;
-			p = 0;
-			q = 0;
-			s = 0;
-			w = 0;
-			x = 0;
-			y = 0;
+			ModulusSize = 0;
+			PubExpSize = 0;
+			PrivExpSize = 0;
+			PSize = 0;
+			QSize = 0;
+			E1Size = 0;
+			E2Size = 0;
+			USize = 0;
 
-			DecodePrivateKey(Blob, ref tmpA, ref tmpAs, ref tmpC, ref n, 
-				ref tmpD, ref p, ref tmpH, ref q, ref tmpI, ref s, 
-				ref tmpK, ref w, ref tmpPExp, ref x, ref tmpQExp, ref y);
+			DecodePrivateKey(Blob, ref Modulus, ref ModulusSize, ref PubExp, ref PubExpSize, 
+				ref PrivExp, ref PrivExpSize, ref P, ref PSize, ref Q, ref QSize, 
+				ref E1, ref E1Size, ref E2, ref E2Size, ref U, ref USize);
 
-			tmpA = new byte[tmpAs];
-			tmpC = new byte[n];
-			tmpD = new byte[p];
-			tmpH = new byte[q];
-			tmpI = new byte[s];
-			tmpK = new byte[w];
-			tmpPExp = new byte[x];
-			tmpQExp = new byte[y];
+			Modulus = new byte[ModulusSize];
+			PubExp = new byte[PubExpSize];
+			PrivExp = new byte[PrivExpSize];
+			P = new byte[PSize];
+			Q = new byte[QSize];
+			E1 = new byte[E1Size];
+			E2 = new byte[E2Size];
+			U = new byte[USize];
 
-			if (!DecodePrivateKey(Blob, ref tmpA, ref tmpAs, ref tmpC, ref n,
-				ref tmpD, ref p, ref tmpH, ref q, ref tmpI, ref s,
-				ref tmpK, ref w, ref tmpPExp, ref x, ref tmpQExp, ref y))
+			if (!DecodePrivateKey(Blob, ref Modulus, ref ModulusSize, ref PubExp, ref PubExpSize,
+				ref PrivExp, ref PrivExpSize, ref P, ref PSize, ref Q, ref QSize,
+				ref E1, ref E1Size, ref E2, ref E2Size, ref U, ref USize))
 			{
 				return result;
 			}
@@ -1064,15 +1064,15 @@ namespace SBRSA
 
             try
             {
-                SBUtils.__Global.PointerToLInt(ref tmpP, tmpH);
-                SBUtils.__Global.PointerToLInt(ref tmpQ, tmpI);
+                SBUtils.__Global.PointerToLInt(ref tmpP, P);
+                SBUtils.__Global.PointerToLInt(ref tmpQ, Q);
 
                 if (!SBMath.__Global.LIsPrime(tmpP) || !SBMath.__Global.LIsPrime(tmpQ))
                 {
                     return result;
                 }
 
-                SBUtils.__Global.PointerToLInt(ref tmpPE, tmpA);
+                SBUtils.__Global.PointerToLInt(ref tmpPE, Modulus);
                 SBMath.__Global.LMult(tmpP, tmpQ, ref A10);
                 if (!SBMath.__Global.LEqual(A10, tmpPE))
                 {
@@ -1082,8 +1082,8 @@ namespace SBRSA
                 SBMath.__Global.LDec(ref tmpP);
                 SBMath.__Global.LDec(ref tmpQ);
                 SBMath.__Global.LMult(tmpP, tmpQ, ref A10);
-                SBUtils.__Global.PointerToLInt(ref tmpP, tmpC);
-                SBUtils.__Global.PointerToLInt(ref tmpQ, tmpD);
+                SBUtils.__Global.PointerToLInt(ref tmpP, PubExp);
+                SBUtils.__Global.PointerToLInt(ref tmpQ, PrivExp);
                 SBMath.__Global.LMult(tmpP, tmpQ, ref tmpPE);
                 SBMath.__Global.LMod(tmpPE, A10, ref tmpP);
                 SBMath.__Global.LDec(ref tmpP);
