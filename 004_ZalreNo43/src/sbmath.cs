@@ -18,10 +18,10 @@ namespace SBMath
             Num.Digits[Num.Length + 1 - 1] = 0;
             for (var A = Num.Length + 1; A >= 2; A--)
             {
-                Num.Digits[A - 1] = (UInt32)((UInt32)(Num.Digits[A - 1] << 1) + (UInt32)(Num.Digits[A - 1 - 1] >> 31));
+                Num.Digits[A - 1] = (Num.Digits[A - 1] << 1) + (Num.Digits[A - 1 - 1] >> 31);
             }
 
-            Num.Digits[0] = (UInt32)(Num.Digits[0] << 1);
+            Num.Digits[0] = Num.Digits[0] << 1;
             if (Num.Digits[Num.Length + 1 - 1] != 0)
             {
                 Num.Length = Num.Length + 1;
@@ -40,7 +40,7 @@ namespace SBMath
             var M = D + (UInt32)(Src.Length) + 1;
             for (A = 1; A <= M; A++)
             {
-                B.Digits[A - 1] = (UInt32)(0);
+                B.Digits[A - 1] = 0;
             }
 
             A = 0;
@@ -50,16 +50,16 @@ namespace SBMath
                     break;
                 }
 
-                H = (UInt32)((C.Digits[0] & 1));
-                I = (UInt32)(((A >> 5) + D) + 1);
-                K = (UInt32)((A % 32) + F);
+                H = C.Digits[0] & 1;
+                I = ((A >> 5) + D) + 1;
+                K = (A % 32) + F;
                 if (K >= 32)
                 {
-                    K = (UInt32)(K - 32);
+                    K = K - 32;
                     I = I + 1;
                 }
 
-                B.Digits[I - 1] = (UInt32)(B.Digits[I - 1] | (UInt32)(H << (Int32)(K)));
+                B.Digits[I - 1] = B.Digits[I - 1] | (H << (Int32)(K));
                 LShr(ref C);
                 A = A + 1;
             }
@@ -74,7 +74,7 @@ namespace SBMath
             var B = Num.Length;
             for (var A = 1; A <= B; A++)
             {
-                Num.Digits[A - 1] = (UInt32)((Num.Digits[A - 1] >> 1) | (UInt32)(Num.Digits[A + 1 - 1] << 31));
+                Num.Digits[A - 1] = (Num.Digits[A - 1] >> 1) | (Num.Digits[A + 1 - 1] << 31);
             }
 
             if ((Num.Digits[Num.Length - 1] == 0) && (Num.Length > 1))
@@ -259,7 +259,7 @@ namespace SBMath
 
                 J = 0;
                 var Count = A.Length;
-                for (I = (UInt32)(1); I <= Count; I++)
+                for (I = 1; I <= Count; I++)
                 {
                     if (I > B.Length)
                     {
@@ -324,7 +324,7 @@ namespace SBMath
             var Count = A.Length;
             for (I = 1; I <= Count; I++)
             {
-                var Tmp64 = A.Digits[I - 1] * (ulong)B + (UInt32)(J);
+                var Tmp64 = A.Digits[I - 1] * (ulong)B + J;
                 if ((Tmp64 > 0xFFFFFFFF) || (Tmp64 < 0))
                 {
                     J = (UInt32)(Tmp64 >> 32);
@@ -332,7 +332,7 @@ namespace SBMath
                 }
                 else
                 {
-                    J = (UInt32)(0);
+                    J = 0;
                 }
 
                 Res.Digits[I - 1] = (UInt32)Tmp64;
@@ -340,7 +340,7 @@ namespace SBMath
 
             if (J != 0)
             {
-                Res.Digits[(A.Length) + 1 - 1] = (UInt32)J;
+                Res.Digits[(A.Length) + 1 - 1] = J;
                 Res.Length = (A.Length) + 1;
             }
             else
@@ -355,7 +355,7 @@ namespace SBMath
                     break;
                 }
 
-                I = (UInt32)(I - 1);
+                I = I - 1;
             }
 
             Res.Length = (Int32)(I);
@@ -566,7 +566,7 @@ namespace SBMath
                     LSwap(ref U, ref R);
                 }
 
-                J = (UInt32)(J >> 1);
+                J = J >> 1;
                 if (J == 0)
                 {
                     J = 0x80000000;
@@ -1130,7 +1130,7 @@ namespace SBMath
         public static void LBDivPowB(TLInt Src, TLInt Dest, UInt32 Bases)
         {
             UInt32 I;
-            var Count = (Int32)(Src.Length - (Int32)Bases);
+            var Count = Src.Length - (Int32)Bases;
             for (I = 1; (Int32)I <= Count; I++)
             {
                 Dest.Digits[I - 1] = Src.Digits[(I + Bases) - 1];
@@ -1204,9 +1204,9 @@ namespace SBMath
                         if (SrcB.Digits[K - 1] != 0)
                         {
                             Prod = (ulong)SrcA.Digits[M - 1] * SrcB.Digits[K - 1];
-                            Tmp64 = (ulong)Dest.Digits[Pos - 1] + GetLowInt((ulong)Prod);
-                            Dest.Digits[Pos - 1] = GetLowInt((ulong)Tmp64);
-                            Tmp64 = (ulong)(GetHighInt((ulong)Tmp64) + GetHighInt((ulong)Prod));
+                            Tmp64 = (ulong)Dest.Digits[Pos - 1] + GetLowInt(Prod);
+                            Dest.Digits[Pos - 1] = GetLowInt(Tmp64);
+                            Tmp64 = GetHighInt(Tmp64) + GetHighInt(Prod);
                             while(true) {
                                 if (Tmp64 == 0)
                                 {
@@ -1214,9 +1214,9 @@ namespace SBMath
                                 }
 
                                 Pos = Pos + 1;
-                                Tmp64 = (ulong)(Dest.Digits[Pos - 1]) + Tmp64;
-                                Dest.Digits[Pos - 1] = GetLowInt((ulong)Tmp64);
-                                Tmp64 = (ulong)GetHighInt((ulong)Tmp64);
+                                Tmp64 = Dest.Digits[Pos - 1] + Tmp64;
+                                Dest.Digits[Pos - 1] = GetLowInt(Tmp64);
+                                Tmp64 = GetHighInt(Tmp64);
                             }
                         }
                         K = K + 1;
@@ -1345,7 +1345,7 @@ namespace SBMath
                 }
                 else
                 {
-                    C = (UInt32)(C >> 1);
+                    C = C >> 1;
                 }
                 A = A - 1;
             }
@@ -1455,7 +1455,7 @@ namespace SBMath
             NDigits.Digits[0] = N.Digits[0];
             LShiftLeft(ref ECopy, 1);
             LGCD(NDigits, ECopy, ref R0, ref ModD);
-            NN = (UInt32)(((0xFFFFFFFF - ModD.Digits[0]) + 1));
+            NN = (0xFFFFFFFF - ModD.Digits[0]) + 1;
             LShlNum(R1, R, I);
             LMod(R, N, ref R1);
             LShlNum(X, R0, I);
@@ -1580,7 +1580,7 @@ namespace SBMath
                 }
                 LShrNum(Y, ref X, 1);
                 LSwap(ref X, ref Y);
-                J = (UInt32)(J + 1);
+                J = J + 1;
             }
             if (P.Length > 1)
             {
@@ -1611,7 +1611,7 @@ namespace SBMath
                 {
                     break;
                 }
-                K = (UInt32)(K + 1);
+                K = K + 1;
                 if ((K < J) && (!LEqual(X, B)))
                 {
                     LMult(X, X, ref Y);
@@ -1804,7 +1804,7 @@ namespace SBMath
             NDigits.Digits[0] = N.Digits[0];
             LShiftLeft(ref ECopy, 1);
             LGCD(NDigits, ECopy, ref R0, ref ModD);
-            NN = (UInt32)(((0xFFFFFFFF - ModD.Digits[0]) + 1));
+            NN = (0xFFFFFFFF - ModD.Digits[0]) + 1;
             LShlNum(R1, R, I);
             LMod(R, N, ref R1);
             LShlNum(X, R0, I);
@@ -2118,7 +2118,7 @@ namespace SBMath
                     }
 
                     Shift = Shift + 1;
-                    Tmp = (uint)(Tmp >> 1);
+                    Tmp = Tmp >> 1;
                 }
 
                 if (IsDone)
