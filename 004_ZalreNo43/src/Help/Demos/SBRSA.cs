@@ -186,12 +186,12 @@ namespace SBRSA
 			SBUtils.__Global.LIntToPointer(PrivExp, ref PrivateExponent, ref PrivateExponentSize);
 
 			NewTag = new TElASN1ConstrainedTag();
-			NewTag.TagId = 48;
+			NewTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			NewField.Content = VersionZero;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			if (PublicModulus[0] >= 128)
 			{
 				TempPtr = new byte[PublicModulus.Length + 1];
@@ -204,7 +204,7 @@ namespace SBRSA
 			}
 			NewField.Content = TempPtr;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			if (PublicExponent[0] >= 128)
 			{
 				TempPtr = new byte[PublicExponent.Length + 1];
@@ -217,7 +217,7 @@ namespace SBRSA
 			}
 			NewField.Content = TempPtr;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			if (PrivateExponent[0] >= 128)
 			{
 				TempPtr = new byte[PrivateExponent.Length + 1];
@@ -230,7 +230,7 @@ namespace SBRSA
 			}
 			NewField.Content = TempPtr;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			Size = P.Length * 4;
 			TempPtr = new byte[Size];
 			SBUtils.__Global.LIntToPointer(P, ref TempPtr, ref Size);
@@ -242,7 +242,7 @@ namespace SBRSA
 			}
 			NewField.Content = TempPtr;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			Size = Q.Length * 4;
 			TempPtr = new byte[Size];
 			SBUtils.__Global.LIntToPointer(Q, ref TempPtr, ref Size);
@@ -255,7 +255,7 @@ namespace SBRSA
 			NewField.Content = TempPtr;
 			SBMath.__Global.LMod(PrivExp, A1, ref Exp);
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			Size = Exp.Length * 4;
 			TempPtr = new byte[Size];
 			SBUtils.__Global.LIntToPointer(Exp, ref TempPtr, ref Size);
@@ -268,7 +268,7 @@ namespace SBRSA
 			NewField.Content = TempPtr;
 			SBMath.__Global.LMod(PrivExp, A2, ref Exp);
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			Size = Exp.Length * 4;
 			TempPtr = new byte[Size];
 			SBUtils.__Global.LIntToPointer(Exp, ref TempPtr, ref Size);
@@ -281,7 +281,7 @@ namespace SBRSA
 			NewField.Content = TempPtr;
 			SBMath.__Global.LGCD(Q, P, ref UVal, ref Exp);
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			Size = Exp.Length * 4;
 			TempPtr = new byte[Size];
 			SBUtils.__Global.LIntToPointer(Exp, ref TempPtr, ref Size);
@@ -447,7 +447,7 @@ namespace SBRSA
 			i = 0;
 			while (i <= 8)
 			{
-				if (Tag.GetField(i).IsConstrained || Tag.GetField(i).TagId != 2)
+				if (Tag.GetField(i).IsConstrained || Tag.GetField(i).TagId != SBASN1Tree.__Global.SB_ASN1_INTEGER)
 				{
 					return result;
 				}
@@ -749,7 +749,7 @@ namespace SBRSA
 			i = 0;
 			while (i <= 8)
 			{
-				if (Tag.GetField(i).IsConstrained || Tag.GetField(i).TagId != 2)
+				if (Tag.GetField(i).IsConstrained || Tag.GetField(i).TagId != SBASN1Tree.__Global.SB_ASN1_INTEGER)
 				{
 					return result;
 				}
@@ -854,7 +854,7 @@ namespace SBRSA
 			byte[] Content;
 			bool result = false;
 			MainTag = new TElASN1ConstrainedTag();
-			if (!MainTag.LoadFromBuffer(Buffer) || MainTag.Count < 1 || MainTag.GetField(0).TagId != 48 ||
+			if (!MainTag.LoadFromBuffer(Buffer) || MainTag.Count < 1 || MainTag.GetField(0).TagId != SBASN1Tree.__Global.SB_ASN1_SEQUENCE ||
 				!MainTag.GetField(0).IsConstrained)
 			{
 				return result;
@@ -867,7 +867,7 @@ namespace SBRSA
 			i = 0;
 			while (i < Tag.Count)
 			{
-				if (Tag.GetField(i).TagId != 2 || Tag.GetField(i).IsConstrained)
+				if (Tag.GetField(i).TagId != SBASN1Tree.__Global.SB_ASN1_INTEGER || Tag.GetField(i).IsConstrained)
 				{
 					return result;
 				}
@@ -910,7 +910,7 @@ namespace SBRSA
 			byte[] Content;
 			bool result = false;
 			MainTag = new TElASN1ConstrainedTag();
-			if (!MainTag.LoadFromBuffer(Buffer) || MainTag.Count < 1 || MainTag.GetField(0).TagId != 48 ||
+			if (!MainTag.LoadFromBuffer(Buffer) || MainTag.Count < 1 || MainTag.GetField(0).TagId != SBASN1Tree.__Global.SB_ASN1_SEQUENCE ||
 				!MainTag.GetField(0).IsConstrained)
 			{
 				return result;
@@ -923,7 +923,7 @@ namespace SBRSA
 			i = 0;
 			while (i <= 8)
 			{
-				if (Tag.GetField(i).TagId != 2 || Tag.GetField(i).IsConstrained)
+				if (Tag.GetField(i).TagId != SBASN1Tree.__Global.SB_ASN1_INTEGER || Tag.GetField(i).IsConstrained)
 				{
 					return result;
 				}
@@ -979,9 +979,9 @@ namespace SBRSA
 			TElASN1SimpleTag Tag;
 
             MainTag = new TElASN1ConstrainedTag();
-            MainTag.TagId = 48;
+            MainTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
             Tag = (TElASN1SimpleTag)MainTag.GetField(MainTag.AddField(false));
-            Tag.TagId = 2;
+            Tag.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
             Tag.Content = SBUtils.__Global.GetByteArrayFromByte(0);
             Tag = (TElASN1SimpleTag)MainTag.GetField(MainTag.AddField(false));
             SBASN1Tree.__Global.asymWriteInteger(Tag, PublicModulus);
@@ -1006,9 +1006,9 @@ namespace SBRSA
 		internal static bool EncodePrivateKey(byte[] PublicModulus, byte[] PublicExponent, byte[] PrivateExponent, ref byte[] OutBuffer, ref int OutSize)
 		{
 			TElASN1ConstrainedTag MainTag = new TElASN1ConstrainedTag();
-			MainTag.TagId = 48;
+			MainTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 			TElASN1SimpleTag Tag = (TElASN1SimpleTag)MainTag.GetField(MainTag.AddField(false));
-			Tag.TagId = 2;
+			Tag.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			Tag.Content = SBUtils.__Global.GetByteArrayFromByte(0);
 			Tag = (TElASN1SimpleTag)MainTag.GetField(MainTag.AddField(false));
 			SBASN1Tree.__Global.asymWriteInteger(Tag, PublicModulus);
@@ -1114,12 +1114,12 @@ namespace SBRSA
             {
                 if (MainTag.LoadFromBuffer(Buffer))
                 {
-                    if (MainTag.Count == 1 && MainTag.GetField(0).CheckType(48, true))
+                    if (MainTag.Count == 1 && MainTag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
                     {
                         Tag = (TElASN1ConstrainedTag)MainTag.GetField(0);
-                        if (Tag.Count == 2 && Tag.GetField(0).CheckType(48, true) && Tag.GetField(1).CheckType(3, false))
+                        if (Tag.Count == 2 && Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true) && Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_BITSTRING, false))
                         {
-                            if (((TElASN1ConstrainedTag)Tag.GetField(0)).GetField(0).CheckType(6, false) &&
+                            if (((TElASN1ConstrainedTag)Tag.GetField(0)).GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) &&
                                 SBUtils.__Global.CompareContent(((TElASN1SimpleTag)((TElASN1ConstrainedTag)Tag.GetField(0)).GetField(0)).FContent, SBConstants.__Global.SB_OID_RSAENCRYPTION))
                             {
                                 AlgID = ((TElASN1SimpleTag)((TElASN1ConstrainedTag)Tag.GetField(0)).GetField(0)).FContent;
@@ -1130,10 +1130,10 @@ namespace SBRSA
                                 {
                                     if (TagDecodedKey.LoadFromBuffer(TempBuf))
                                     {
-                                        if (TagDecodedKey.Count == 1 && TagDecodedKey.GetField(0).CheckType(48, true))
+                                        if (TagDecodedKey.Count == 1 && TagDecodedKey.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
                                         {
                                             Tag = (TElASN1ConstrainedTag)TagDecodedKey.GetField(0);
-                                            if (Tag.Count == 2 && Tag.GetField(0).CheckType(2, false) && Tag.GetField(1).CheckType(2, false))
+                                            if (Tag.Count == 2 && Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_INTEGER, false) && Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_INTEGER, false))
                                             {
                                                 ModulusSize = ((TElASN1SimpleTag)Tag.GetField(0)).FContent.Length;
                                                 ExponentSize = ((TElASN1SimpleTag)Tag.GetField(1)).FContent.Length;
@@ -1186,25 +1186,25 @@ namespace SBRSA
             try
             {
                 // algorithm identifier
-                MainTag.TagId = 48;
+                MainTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
                 Seq = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-                Seq.TagId = 48;
+                Seq.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
                 Tag = (TElASN1SimpleTag)Seq.GetField(Seq.AddField(false));
-                Tag.TagId = 6;
+                Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
                 Tag.Content = AlgID;
                 Tag = (TElASN1SimpleTag)Seq.GetField(Seq.AddField(false));
-                Tag.TagId = 5;
+                Tag.TagId = SBASN1Tree.__Global.SB_ASN1_NULL;
                 Tag.Content = SBUtils.__Global.EmptyBuffer;
                 // key content
                 Seq1 = new TElASN1ConstrainedTag();
                 try
                 {
-                    Seq1.TagId = 48;
+                    Seq1.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
                     Tag = (TElASN1SimpleTag)Seq1.GetField(Seq1.AddField(false));
-                    Tag.TagId = 2;
+                    Tag.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
                     Tag.Content = FormatIntegerValue(PublicModulus);
                     Tag = (TElASN1SimpleTag)Seq1.GetField(Seq1.AddField(false));
-                    Tag.TagId = 2;
+                    Tag.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
                     Tag.Content = FormatIntegerValue(PublicExponent);
                     i = 0;
                     Seq1.SaveToBuffer(ref Buffer, ref i);
@@ -1223,7 +1223,7 @@ namespace SBRSA
                     Seq1 = obj as TElASN1ConstrainedTag;
                 }
                 Tag = (TElASN1SimpleTag)MainTag.GetField(MainTag.AddField(false));
-                Tag.TagId = 3;
+                Tag.TagId = SBASN1Tree.__Global.SB_ASN1_BITSTRING;
                 Tag.Content = Buffer;
                 result = MainTag.SaveToBuffer(ref OutBuffer, ref OutSize);
             }
@@ -1592,47 +1592,47 @@ namespace SBRSA
 				return result;
 			}
 			MainTag = new TElASN1ConstrainedTag();
-			MainTag.TagId = 48;
+			MainTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 			if (HashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-				SubTag.TagId = 160;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A0;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = SBUtils.__Global.GetOIDByHashAlgorithm(HashAlgorithm);
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 5;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_NULL;
 			}
 			if (HashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-				SubTag.TagId = 161;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A1;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = (byte[])SBConstants.__Global.SB_OID_MGF1;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = SBUtils.__Global.GetOIDByHashAlgorithm(HashAlgorithm);
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 5;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_NULL;
 			}
 			SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-			SubTag.TagId = 162;
+			SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A2;
 			Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-			Tag.TagId = 2;
+			Tag.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			SBASN1Tree.__Global.ASN1WriteInteger(Tag, SaltSize);
 			if (TrailerField != 1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-				SubTag.TagId = 163;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A3;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 2;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 				SBASN1Tree.__Global.ASN1WriteInteger(Tag, TrailerField);
 			}
 			Size = 0;
@@ -1661,12 +1661,12 @@ namespace SBRSA
 			{
 				return result;
 			}
-			if (MainTag.GetField(0).CheckType(5, false))
+			if (MainTag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_NULL, false))
 			{
 				result = true;
 				return result;
 			}
-			if (!MainTag.GetField(0).CheckType(48, true))
+			if (!MainTag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 			{
 				return result;
 			}
@@ -1685,7 +1685,7 @@ namespace SBRSA
 				{
 					return result;
 				}
-				if (Tag.TagId == 160)
+				if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A0)
 				{
 					if (Stage > 0)
 					{
@@ -1696,14 +1696,14 @@ namespace SBRSA
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(0);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false) || !Tag.GetField(1).CheckType(5, false))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) || !Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_NULL, false))
 					{
 						return result;
 					}
 					HashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(((TElASN1SimpleTag)Tag.GetField(0)).FContent);
 					Stage = 1;
 				}
-				else if (Tag.TagId == 161)
+				else if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A1)
 				{
 					if (Stage > 1)
 					{
@@ -1714,7 +1714,7 @@ namespace SBRSA
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(0);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false) || !Tag.GetField(1).CheckType(48, true))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) || !Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 					{
 						return result;
 					}
@@ -1723,33 +1723,33 @@ namespace SBRSA
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(1);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false) || !Tag.GetField(1).CheckType(5, false))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) || !Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_NULL, false))
 					{
 						return result;
 					}
 					MGFHashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(((TElASN1SimpleTag)Tag.GetField(0)).FContent);
 					Stage = 2;
 				}
-				else if (Tag.TagId == 162)
+				else if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A2)
 				{
 					if (Stage > 2)
 					{
 						return result;
 					}
-					if (!Tag.GetField(0).CheckType(2, false))
+					if (!Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_INTEGER, false))
 					{
 						return result;
 					}
 					SaltSize = SBASN1Tree.__Global.ASN1ReadInteger((TElASN1SimpleTag)Tag.GetField(0));
 					Stage = 3;
 				}
-				else if (Tag.TagId == 163)
+				else if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A3)
 				{
 					if (Stage > 3)
 					{
 						return result;
 					}
-					if (!Tag.GetField(0).CheckType(2, false))
+					if (!Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_INTEGER, false))
 					{
 						return result;
 					}
@@ -1776,47 +1776,47 @@ namespace SBRSA
 			int Size;
 			byte[] result = SBUtils.__Global.EmptyBuffer;
 			MainTag = new TElASN1ConstrainedTag();
-			MainTag.TagId = 48;
+			MainTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 			if (HashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-				SubTag.TagId = 160;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A0;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = SBUtils.__Global.GetOIDByHashAlgorithm(HashAlgorithm);
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 5;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_NULL;
 			}
 			if (MGFHashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-				SubTag.TagId = 161;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A1;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = (byte[])SBConstants.__Global.SB_OID_MGF1;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = SBUtils.__Global.GetOIDByHashAlgorithm(MGFHashAlgorithm);
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 5;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_NULL;
 			}
 			if (!string.IsNullOrEmpty(StrLabel))
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-				SubTag.TagId = 162;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A2;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = (byte[])SBConstants.__Global.SB_OID_OAEP_SRC_SPECIFIED;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 4;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OCTETSTRING;
 				Tag.Content = SBUtils.__Global.BytesOfString(StrLabel);
 			}
 			Size = 0;
@@ -1853,12 +1853,12 @@ namespace SBRSA
 			{
 				return result;
 			}
-			if (MainTag.GetField(0).CheckType(5, false))
+			if (MainTag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_NULL, false))
 			{
 				result = true;
 				return result;
 			}
-			if (!MainTag.GetField(0).CheckType(48, true))
+			if (!MainTag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 			{
 				return result;
 			}
@@ -1877,7 +1877,7 @@ namespace SBRSA
 				{
 					return result;
 				}
-				if (Tag.TagId == 160)
+				if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A0)
 				{
 					if (Stage > 0)
 					{
@@ -1888,14 +1888,14 @@ namespace SBRSA
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(0);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false) || !Tag.GetField(1).CheckType(5, false))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) || !Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_NULL, false))
 					{
 						return result;
 					}
 					HashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(((TElASN1SimpleTag)Tag.GetField(0)).FContent);
 					Stage = 1;
 				}
-				else if (Tag.TagId == 161)
+				else if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A1)
 				{
 					if (Stage > 1)
 					{
@@ -1906,7 +1906,7 @@ namespace SBRSA
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(0);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false) || !Tag.GetField(1).CheckType(48, true))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) || !Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 					{
 						return result;
 					}
@@ -1915,25 +1915,25 @@ namespace SBRSA
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(1);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false) || !Tag.GetField(1).CheckType(5, false))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) || !Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_NULL, false))
 					{
 						return result;
 					}
 					MGFHashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(((TElASN1SimpleTag)Tag.GetField(0)).FContent);
 					Stage = 2;
 				}
-				else if (Tag.TagId == 162)
+				else if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A2)
 				{
 					if (Stage > 2)
 					{
 						return result;
 					}
-					if (!Tag.GetField(0).CheckType(48, true))
+					if (!Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 					{
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(0);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false))
 					{
 						return result;
 					}
@@ -1941,7 +1941,7 @@ namespace SBRSA
 					{
 						return result;
 					}
-					if (!Tag.GetField(1).CheckType(4, false))
+					if (!Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_OCTETSTRING, false))
 					{
 						return result;
 					}
