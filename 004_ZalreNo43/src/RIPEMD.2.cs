@@ -88,8 +88,8 @@ namespace SBRIPEMD
 				SBUtils.__Global.FillChar(Context.Buffer, (Context.Buffer == null) ? 0 : Context.Buffer.Length, 0, 0);
 			}
 
-			Context.Buffer[14] = (uint) (Context.MessageSizeLo << 3);
-			Context.Buffer[15] = (uint) (Context.MessageSizeLo >> 29 | Context.MessageSizeHi << 3);
+			Context.Buffer[14] = Context.MessageSizeLo << 3;
+			Context.Buffer[15] = Context.MessageSizeLo >> 29 | Context.MessageSizeHi << 3;
 
 			HashBlockRMD160(ref Context, ref Context.Buffer);
 

@@ -95,7 +95,7 @@ public partial class __Global
 		/* process remainder of previous Chunk */
 		if (Context.BufSize > 0)
 		{
-			R = (uint)(64 - Context.BufSize);
+			R = 64 - Context.BufSize;
 			if (R > Len)
 			{
 				SBUtils.__Global.Move(Chunk, 0, Context.Buffer, (int)Context.BufSize, (int)Len);
@@ -212,7 +212,7 @@ public partial class __Global
 	
 		if (Context.BufSize > 0)
 		{
-			i = (uint)(64 - Context.BufSize);
+			i = 64 - Context.BufSize;
 			if (Size < i)
 			{
 				SBUtils.__Global.Move(Chunk, 0, Context.Buffer, (int)Context.BufSize, (int)Size);

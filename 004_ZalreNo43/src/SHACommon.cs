@@ -29,7 +29,7 @@ namespace SBSHA
 			byte[] TempBlock;
 
 			P = 0;
-			if (Size == (uint) 0)
+			if (Size == 0)
 				return ;
 			Context.Size += (int) Size;
 			if (Context.BufSize != 0)
