@@ -25,7 +25,7 @@ namespace SBSSHMath
         {
             unchecked
             {
-                ulong Temp = (ulong)(W * (ulong)A + R + C);
+                ulong Temp = W * (ulong)A + R + C;
                 R = (uint)(Temp & 0xffffffff);
                 C = (uint)((Temp >> 32) & 0xffffffff);
             }
@@ -56,8 +56,7 @@ namespace SBSSHMath
                     ApIndex += 4;
                     RpIndex += 4;
                 }
-                uint __Result = Carry;
-                return __Result;
+                return Carry;
             }
         }
 
@@ -78,8 +77,7 @@ namespace SBSSHMath
                 SBMath.__Global.LMult(A, B, ref T);
             }
             LFromMont(T, Res, Mont, Ctx);
-            bool __Result = true;
-            return __Result;
+            return true;
         }
     }
 }
