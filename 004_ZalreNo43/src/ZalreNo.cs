@@ -552,7 +552,6 @@ namespace SBASN1Tree
         public bool SaveContentToBuffer(ref byte[] Buffer, ref int Size)
         { int i;
           int Offset;
-          int SomeData2Size;
           
             int SomeDataSize = 0;
             bool Result = false;
@@ -592,9 +591,8 @@ namespace SBASN1Tree
                 else {
                     ContentLen = 0; 
                 }
-                SomeData2Size = ContentLen;
-                SBUtils.__Global.Move((GetField(i) as TElASN1SimpleTag).FContent, 0, Buffer, Offset, SomeData2Size);
-                Offset += SomeData2Size;
+                SBUtils.__Global.Move((GetField(i) as TElASN1SimpleTag).FContent, 0, Buffer, Offset, ContentLen);
+                Offset += ContentLen;
             }
 
             Result = true;
