@@ -186,12 +186,12 @@ namespace SBRSA
 			SBUtils.__Global.LIntToPointer(PrivExp, ref PrivateExponent, ref PrivateExponentSize);
 
 			NewTag = new TElASN1ConstrainedTag();
-			NewTag.TagId = 48;
+			NewTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
-			NewField.Content = dx;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
+			NewField.Content = VersionZero;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			if (PublicModulus[0] >= 128)
 			{
 				TempPtr = new byte[PublicModulus.Length + 1];
@@ -204,7 +204,7 @@ namespace SBRSA
 			}
 			NewField.Content = TempPtr;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			if (PublicExponent[0] >= 128)
 			{
 				TempPtr = new byte[PublicExponent.Length + 1];
@@ -217,7 +217,7 @@ namespace SBRSA
 			}
 			NewField.Content = TempPtr;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			if (PrivateExponent[0] >= 128)
 			{
 				TempPtr = new byte[PrivateExponent.Length + 1];
@@ -230,7 +230,7 @@ namespace SBRSA
 			}
 			NewField.Content = TempPtr;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			Size = P.Length * 4;
 			TempPtr = new byte[Size];
 			SBUtils.__Global.LIntToPointer(P, ref TempPtr, ref Size);
@@ -242,7 +242,7 @@ namespace SBRSA
 			}
 			NewField.Content = TempPtr;
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			Size = Q.Length * 4;
 			TempPtr = new byte[Size];
 			SBUtils.__Global.LIntToPointer(Q, ref TempPtr, ref Size);
@@ -255,7 +255,7 @@ namespace SBRSA
 			NewField.Content = TempPtr;
 			SBMath.__Global.LMod(PrivExp, A1, ref Exp);
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			Size = Exp.Length * 4;
 			TempPtr = new byte[Size];
 			SBUtils.__Global.LIntToPointer(Exp, ref TempPtr, ref Size);
@@ -268,7 +268,7 @@ namespace SBRSA
 			NewField.Content = TempPtr;
 			SBMath.__Global.LMod(PrivExp, A2, ref Exp);
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			Size = Exp.Length * 4;
 			TempPtr = new byte[Size];
 			SBUtils.__Global.LIntToPointer(Exp, ref TempPtr, ref Size);
@@ -281,7 +281,7 @@ namespace SBRSA
 			NewField.Content = TempPtr;
 			SBMath.__Global.LGCD(Q, P, ref UVal, ref Exp);
 			NewField = (TElASN1SimpleTag)NewTag.GetField(NewTag.AddField(false));
-			NewField.TagId = 2;
+			NewField.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			Size = Exp.Length * 4;
 			TempPtr = new byte[Size];
 			SBUtils.__Global.LIntToPointer(Exp, ref TempPtr, ref Size);
@@ -447,7 +447,7 @@ namespace SBRSA
 			i = 0;
 			while (i <= 8)
 			{
-				if (Tag.GetField(i).IsConstrained || Tag.GetField(i).TagId != 2)
+				if (Tag.GetField(i).IsConstrained || Tag.GetField(i).TagId != SBASN1Tree.__Global.SB_ASN1_INTEGER)
 				{
 					return result;
 				}
@@ -749,7 +749,7 @@ namespace SBRSA
 			i = 0;
 			while (i <= 8)
 			{
-				if (Tag.GetField(i).IsConstrained || Tag.GetField(i).TagId != 2)
+				if (Tag.GetField(i).IsConstrained || Tag.GetField(i).TagId != SBASN1Tree.__Global.SB_ASN1_INTEGER)
 				{
 					return result;
 				}
@@ -854,7 +854,7 @@ namespace SBRSA
 			byte[] Content;
 			bool result = false;
 			MainTag = new TElASN1ConstrainedTag();
-			if (!MainTag.LoadFromBuffer(Buffer) || MainTag.Count < 1 || MainTag.GetField(0).TagId != 48 ||
+			if (!MainTag.LoadFromBuffer(Buffer) || MainTag.Count < 1 || MainTag.GetField(0).TagId != SBASN1Tree.__Global.SB_ASN1_SEQUENCE ||
 				!MainTag.GetField(0).IsConstrained)
 			{
 				return result;
@@ -867,7 +867,7 @@ namespace SBRSA
 			i = 0;
 			while (i < Tag.Count)
 			{
-				if (Tag.GetField(i).TagId != 2 || Tag.GetField(i).IsConstrained)
+				if (Tag.GetField(i).TagId != SBASN1Tree.__Global.SB_ASN1_INTEGER || Tag.GetField(i).IsConstrained)
 				{
 					return result;
 				}
@@ -910,7 +910,7 @@ namespace SBRSA
 			byte[] Content;
 			bool result = false;
 			MainTag = new TElASN1ConstrainedTag();
-			if (!MainTag.LoadFromBuffer(Buffer) || MainTag.Count < 1 || MainTag.GetField(0).TagId != 48 ||
+			if (!MainTag.LoadFromBuffer(Buffer) || MainTag.Count < 1 || MainTag.GetField(0).TagId != SBASN1Tree.__Global.SB_ASN1_SEQUENCE ||
 				!MainTag.GetField(0).IsConstrained)
 			{
 				return result;
@@ -923,7 +923,7 @@ namespace SBRSA
 			i = 0;
 			while (i <= 8)
 			{
-				if (Tag.GetField(i).TagId != 2 || Tag.GetField(i).IsConstrained)
+				if (Tag.GetField(i).TagId != SBASN1Tree.__Global.SB_ASN1_INTEGER || Tag.GetField(i).IsConstrained)
 				{
 					return result;
 				}
@@ -979,9 +979,9 @@ namespace SBRSA
 			TElASN1SimpleTag Tag;
 
             MainTag = new TElASN1ConstrainedTag();
-            MainTag.TagId = 48;
+            MainTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
             Tag = (TElASN1SimpleTag)MainTag.GetField(MainTag.AddField(false));
-            Tag.TagId = 2;
+            Tag.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
             Tag.Content = SBUtils.__Global.GetByteArrayFromByte(0);
             Tag = (TElASN1SimpleTag)MainTag.GetField(MainTag.AddField(false));
             SBASN1Tree.__Global.asymWriteInteger(Tag, PublicModulus);
@@ -1006,9 +1006,9 @@ namespace SBRSA
 		internal static bool EncodePrivateKey(byte[] PublicModulus, byte[] PublicExponent, byte[] PrivateExponent, ref byte[] OutBuffer, ref int OutSize)
 		{
 			TElASN1ConstrainedTag MainTag = new TElASN1ConstrainedTag();
-			MainTag.TagId = 48;
+			MainTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 			TElASN1SimpleTag Tag = (TElASN1SimpleTag)MainTag.GetField(MainTag.AddField(false));
-			Tag.TagId = 2;
+			Tag.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			Tag.Content = SBUtils.__Global.GetByteArrayFromByte(0);
 			Tag = (TElASN1SimpleTag)MainTag.GetField(MainTag.AddField(false));
 			SBASN1Tree.__Global.asymWriteInteger(Tag, PublicModulus);
@@ -1022,37 +1022,37 @@ namespace SBRSA
 					
 		public static bool IsValidKey(byte[] Blob)
 		{
-			byte[] tmpA = null, tmpC = null, tmpD = null, tmpH = null, tmpI = null, tmpK = null, tmpPExp = null, tmpQExp = null;
-            int n, p, q, s, w, x, y;
-            int tmpAs;
+			byte[] Modulus = null, PubExp = null, PrivExp = null, P = null, Q = null, E1 = null, E2 = null, U = null;
+            int PubExpSize, PrivExpSize, PSize, QSize, E1Size, E2Size, USize;
+            int ModulusSize;
 			TLInt tmpP = null, tmpQ = null, tmpPE = null, A10 = null;
 			bool result = false;
 
-			tmpAs = 0;
-			n = 0;
-			p = 0;
-			q = 0;
-			s = 0;
-			w = 0;
-			x = 0;
-			y = 0;
+			ModulusSize = 0;
+			PubExpSize = 0;
+			PrivExpSize = 0;
+			PSize = 0;
+			QSize = 0;
+			E1Size = 0;
+			E2Size = 0;
+			USize = 0;
 
-			DecodePrivateKey(Blob, ref tmpA, ref tmpAs, ref tmpC, ref n, 
-				ref tmpD, ref p, ref tmpH, ref q, ref tmpI, ref s, 
-				ref tmpK, ref w, ref tmpPExp, ref x, ref tmpQExp, ref y);
+			DecodePrivateKey(Blob, ref Modulus, ref ModulusSize, ref PubExp, ref PubExpSize, 
+				ref PrivExp, ref PrivExpSize, ref P, ref PSize, ref Q, ref QSize, 
+				ref E1, ref E1Size, ref E2, ref E2Size, ref U, ref USize);
 
-			tmpA = new byte[tmpAs];
-			tmpC = new byte[n];
-			tmpD = new byte[p];
-			tmpH = new byte[q];
-			tmpI = new byte[s];
-			tmpK = new byte[w];
-			tmpPExp = new byte[x];
-			tmpQExp = new byte[y];
+			Modulus = new byte[ModulusSize];
+			PubExp = new byte[PubExpSize];
+			PrivExp = new byte[PrivExpSize];
+			P = new byte[PSize];
+			Q = new byte[QSize];
+			E1 = new byte[E1Size];
+			E2 = new byte[E2Size];
+			U = new byte[USize];
 
-			if (!DecodePrivateKey(Blob, ref tmpA, ref tmpAs, ref tmpC, ref n,
-				ref tmpD, ref p, ref tmpH, ref q, ref tmpI, ref s,
-				ref tmpK, ref w, ref tmpPExp, ref x, ref tmpQExp, ref y))
+			if (!DecodePrivateKey(Blob, ref Modulus, ref ModulusSize, ref PubExp, ref PubExpSize,
+				ref PrivExp, ref PrivExpSize, ref P, ref PSize, ref Q, ref QSize,
+				ref E1, ref E1Size, ref E2, ref E2Size, ref U, ref USize))
 			{
 				return result;
 			}
@@ -1064,15 +1064,15 @@ namespace SBRSA
 
             try
             {
-                SBUtils.__Global.PointerToLInt(ref tmpP, tmpH);
-                SBUtils.__Global.PointerToLInt(ref tmpQ, tmpI);
+                SBUtils.__Global.PointerToLInt(ref tmpP, P);
+                SBUtils.__Global.PointerToLInt(ref tmpQ, Q);
 
                 if (!SBMath.__Global.LIsPrime(tmpP) || !SBMath.__Global.LIsPrime(tmpQ))
                 {
                     return result;
                 }
 
-                SBUtils.__Global.PointerToLInt(ref tmpPE, tmpA);
+                SBUtils.__Global.PointerToLInt(ref tmpPE, Modulus);
                 SBMath.__Global.LMult(tmpP, tmpQ, ref A10);
                 if (!SBMath.__Global.LEqual(A10, tmpPE))
                 {
@@ -1082,8 +1082,8 @@ namespace SBRSA
                 SBMath.__Global.LDec(ref tmpP);
                 SBMath.__Global.LDec(ref tmpQ);
                 SBMath.__Global.LMult(tmpP, tmpQ, ref A10);
-                SBUtils.__Global.PointerToLInt(ref tmpP, tmpC);
-                SBUtils.__Global.PointerToLInt(ref tmpQ, tmpD);
+                SBUtils.__Global.PointerToLInt(ref tmpP, PubExp);
+                SBUtils.__Global.PointerToLInt(ref tmpQ, PrivExp);
                 SBMath.__Global.LMult(tmpP, tmpQ, ref tmpPE);
                 SBMath.__Global.LMod(tmpPE, A10, ref tmpP);
                 SBMath.__Global.LDec(ref tmpP);
@@ -1114,12 +1114,12 @@ namespace SBRSA
             {
                 if (MainTag.LoadFromBuffer(Buffer))
                 {
-                    if (MainTag.Count == 1 && MainTag.GetField(0).CheckType(48, true))
+                    if (MainTag.Count == 1 && MainTag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
                     {
                         Tag = (TElASN1ConstrainedTag)MainTag.GetField(0);
-                        if (Tag.Count == 2 && Tag.GetField(0).CheckType(48, true) && Tag.GetField(1).CheckType(3, false))
+                        if (Tag.Count == 2 && Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true) && Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_BITSTRING, false))
                         {
-                            if (((TElASN1ConstrainedTag)Tag.GetField(0)).GetField(0).CheckType(6, false) &&
+                            if (((TElASN1ConstrainedTag)Tag.GetField(0)).GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) &&
                                 SBUtils.__Global.CompareContent(((TElASN1SimpleTag)((TElASN1ConstrainedTag)Tag.GetField(0)).GetField(0)).FContent, SBConstants.__Global.SB_OID_RSAENCRYPTION))
                             {
                                 AlgID = ((TElASN1SimpleTag)((TElASN1ConstrainedTag)Tag.GetField(0)).GetField(0)).FContent;
@@ -1130,10 +1130,10 @@ namespace SBRSA
                                 {
                                     if (TagDecodedKey.LoadFromBuffer(TempBuf))
                                     {
-                                        if (TagDecodedKey.Count == 1 && TagDecodedKey.GetField(0).CheckType(48, true))
+                                        if (TagDecodedKey.Count == 1 && TagDecodedKey.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
                                         {
                                             Tag = (TElASN1ConstrainedTag)TagDecodedKey.GetField(0);
-                                            if (Tag.Count == 2 && Tag.GetField(0).CheckType(2, false) && Tag.GetField(1).CheckType(2, false))
+                                            if (Tag.Count == 2 && Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_INTEGER, false) && Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_INTEGER, false))
                                             {
                                                 ModulusSize = ((TElASN1SimpleTag)Tag.GetField(0)).FContent.Length;
                                                 ExponentSize = ((TElASN1SimpleTag)Tag.GetField(1)).FContent.Length;
@@ -1186,25 +1186,25 @@ namespace SBRSA
             try
             {
                 // algorithm identifier
-                MainTag.TagId = 48;
+                MainTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
                 Seq = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-                Seq.TagId = 48;
+                Seq.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
                 Tag = (TElASN1SimpleTag)Seq.GetField(Seq.AddField(false));
-                Tag.TagId = 6;
+                Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
                 Tag.Content = AlgID;
                 Tag = (TElASN1SimpleTag)Seq.GetField(Seq.AddField(false));
-                Tag.TagId = 5;
+                Tag.TagId = SBASN1Tree.__Global.SB_ASN1_NULL;
                 Tag.Content = SBUtils.__Global.EmptyBuffer;
                 // key content
                 Seq1 = new TElASN1ConstrainedTag();
                 try
                 {
-                    Seq1.TagId = 48;
+                    Seq1.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
                     Tag = (TElASN1SimpleTag)Seq1.GetField(Seq1.AddField(false));
-                    Tag.TagId = 2;
+                    Tag.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
                     Tag.Content = FormatIntegerValue(PublicModulus);
                     Tag = (TElASN1SimpleTag)Seq1.GetField(Seq1.AddField(false));
-                    Tag.TagId = 2;
+                    Tag.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
                     Tag.Content = FormatIntegerValue(PublicExponent);
                     i = 0;
                     Seq1.SaveToBuffer(ref Buffer, ref i);
@@ -1223,7 +1223,7 @@ namespace SBRSA
                     Seq1 = obj as TElASN1ConstrainedTag;
                 }
                 Tag = (TElASN1SimpleTag)MainTag.GetField(MainTag.AddField(false));
-                Tag.TagId = 3;
+                Tag.TagId = SBASN1Tree.__Global.SB_ASN1_BITSTRING;
                 Tag.Content = Buffer;
                 result = MainTag.SaveToBuffer(ref OutBuffer, ref OutSize);
             }
@@ -1581,7 +1581,7 @@ namespace SBRSA
 			return result;
 		}
 
-		public static byte[] WritePSSParams(int HashAlgorithm = 28929, int SaltSize = 20, int MGFAlgorithm = 513, int TrailerField = 1)
+		public static byte[] WritePSSParams(int HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, int SaltSize = 20, int MGFAlgorithm = 513, int TrailerField = 1)
 		{
 			TElASN1SimpleTag Tag;
 			TElASN1ConstrainedTag MainTag, SubTag;
@@ -1592,47 +1592,47 @@ namespace SBRSA
 				return result;
 			}
 			MainTag = new TElASN1ConstrainedTag();
-			MainTag.TagId = 48;
-			if (HashAlgorithm != 28929)
+			MainTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
+			if (HashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-				SubTag.TagId = 160;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A0;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = SBUtils.__Global.GetOIDByHashAlgorithm(HashAlgorithm);
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 5;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_NULL;
 			}
-			if (HashAlgorithm != 28929)
+			if (HashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-				SubTag.TagId = 161;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A1;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = (byte[])SBConstants.__Global.SB_OID_MGF1;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = SBUtils.__Global.GetOIDByHashAlgorithm(HashAlgorithm);
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 5;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_NULL;
 			}
 			SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-			SubTag.TagId = 162;
+			SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A2;
 			Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-			Tag.TagId = 2;
+			Tag.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 			SBASN1Tree.__Global.ASN1WriteInteger(Tag, SaltSize);
 			if (TrailerField != 1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-				SubTag.TagId = 163;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A3;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 2;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_INTEGER;
 				SBASN1Tree.__Global.ASN1WriteInteger(Tag, TrailerField);
 			}
 			Size = 0;
@@ -1650,10 +1650,10 @@ namespace SBRSA
 			TElASN1ConstrainedTag MainTag, Seq, Tag;
 			int Stage, Index;
 			bool result = false;
-			HashAlgorithm = 28929;
+			HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
 			SaltSize = 20;
 			MGF = 513;
-			MGFHashAlgorithm = 28929;
+			MGFHashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
 			TrailerField = 1;
 			MainTag = new TElASN1ConstrainedTag();
 			MainTag.LoadFromBuffer(InBuffer, InBufferStart, InBufferSize);
@@ -1661,12 +1661,12 @@ namespace SBRSA
 			{
 				return result;
 			}
-			if (MainTag.GetField(0).CheckType(5, false))
+			if (MainTag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_NULL, false))
 			{
 				result = true;
 				return result;
 			}
-			if (!MainTag.GetField(0).CheckType(48, true))
+			if (!MainTag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 			{
 				return result;
 			}
@@ -1685,7 +1685,7 @@ namespace SBRSA
 				{
 					return result;
 				}
-				if (Tag.TagId == 160)
+				if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A0)
 				{
 					if (Stage > 0)
 					{
@@ -1696,14 +1696,14 @@ namespace SBRSA
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(0);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false) || !Tag.GetField(1).CheckType(5, false))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) || !Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_NULL, false))
 					{
 						return result;
 					}
 					HashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(((TElASN1SimpleTag)Tag.GetField(0)).FContent);
 					Stage = 1;
 				}
-				else if (Tag.TagId == 161)
+				else if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A1)
 				{
 					if (Stage > 1)
 					{
@@ -1714,7 +1714,7 @@ namespace SBRSA
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(0);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false) || !Tag.GetField(1).CheckType(48, true))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) || !Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 					{
 						return result;
 					}
@@ -1723,33 +1723,33 @@ namespace SBRSA
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(1);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false) || !Tag.GetField(1).CheckType(5, false))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) || !Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_NULL, false))
 					{
 						return result;
 					}
 					MGFHashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(((TElASN1SimpleTag)Tag.GetField(0)).FContent);
 					Stage = 2;
 				}
-				else if (Tag.TagId == 162)
+				else if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A2)
 				{
 					if (Stage > 2)
 					{
 						return result;
 					}
-					if (!Tag.GetField(0).CheckType(2, false))
+					if (!Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_INTEGER, false))
 					{
 						return result;
 					}
 					SaltSize = SBASN1Tree.__Global.ASN1ReadInteger((TElASN1SimpleTag)Tag.GetField(0));
 					Stage = 3;
 				}
-				else if (Tag.TagId == 163)
+				else if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A3)
 				{
 					if (Stage > 3)
 					{
 						return result;
 					}
-					if (!Tag.GetField(0).CheckType(2, false))
+					if (!Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_INTEGER, false))
 					{
 						return result;
 					}
@@ -1776,47 +1776,47 @@ namespace SBRSA
 			int Size;
 			byte[] result = SBUtils.__Global.EmptyBuffer;
 			MainTag = new TElASN1ConstrainedTag();
-			MainTag.TagId = 48;
-			if (HashAlgorithm != 28929)
+			MainTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
+			if (HashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-				SubTag.TagId = 160;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A0;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = SBUtils.__Global.GetOIDByHashAlgorithm(HashAlgorithm);
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 5;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_NULL;
 			}
-			if (MGFHashAlgorithm != 28929)
+			if (MGFHashAlgorithm != SBConstants.__Global.SB_ALGORITHM_DGST_SHA1)
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-				SubTag.TagId = 161;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A1;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = (byte[])SBConstants.__Global.SB_OID_MGF1;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = SBUtils.__Global.GetOIDByHashAlgorithm(MGFHashAlgorithm);
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 5;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_NULL;
 			}
 			if (!string.IsNullOrEmpty(StrLabel))
 			{
 				SubTag = (TElASN1ConstrainedTag)MainTag.GetField(MainTag.AddField(true));
-				SubTag.TagId = 162;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_A2;
 				SubTag = (TElASN1ConstrainedTag)SubTag.GetField(SubTag.AddField(true));
-				SubTag.TagId = 48;
+				SubTag.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 6;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
 				Tag.Content = (byte[])SBConstants.__Global.SB_OID_OAEP_SRC_SPECIFIED;
 				Tag = (TElASN1SimpleTag)SubTag.GetField(SubTag.AddField(false));
-				Tag.TagId = 4;
+				Tag.TagId = SBASN1Tree.__Global.SB_ASN1_OCTETSTRING;
 				Tag.Content = SBUtils.__Global.BytesOfString(StrLabel);
 			}
 			Size = 0;
@@ -1841,8 +1841,8 @@ namespace SBRSA
 			TElASN1ConstrainedTag MainTag, Seq, Tag;
 			int Stage, Index;
 			bool result = false;
-			HashAlgorithm = 28929;
-			MGFHashAlgorithm = 28929;
+			HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
+			MGFHashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
 			StrLabel = "";
 			MainTag = new TElASN1ConstrainedTag();
 			if (!MainTag.LoadFromBuffer(InBuffer, InBufferStart, InBufferSize))
@@ -1853,12 +1853,12 @@ namespace SBRSA
 			{
 				return result;
 			}
-			if (MainTag.GetField(0).CheckType(5, false))
+			if (MainTag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_NULL, false))
 			{
 				result = true;
 				return result;
 			}
-			if (!MainTag.GetField(0).CheckType(48, true))
+			if (!MainTag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 			{
 				return result;
 			}
@@ -1877,7 +1877,7 @@ namespace SBRSA
 				{
 					return result;
 				}
-				if (Tag.TagId == 160)
+				if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A0)
 				{
 					if (Stage > 0)
 					{
@@ -1888,14 +1888,14 @@ namespace SBRSA
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(0);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false) || !Tag.GetField(1).CheckType(5, false))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) || !Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_NULL, false))
 					{
 						return result;
 					}
 					HashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(((TElASN1SimpleTag)Tag.GetField(0)).FContent);
 					Stage = 1;
 				}
-				else if (Tag.TagId == 161)
+				else if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A1)
 				{
 					if (Stage > 1)
 					{
@@ -1906,7 +1906,7 @@ namespace SBRSA
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(0);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false) || !Tag.GetField(1).CheckType(48, true))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) || !Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 					{
 						return result;
 					}
@@ -1915,25 +1915,25 @@ namespace SBRSA
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(1);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false) || !Tag.GetField(1).CheckType(5, false))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false) || !Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_NULL, false))
 					{
 						return result;
 					}
 					MGFHashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(((TElASN1SimpleTag)Tag.GetField(0)).FContent);
 					Stage = 2;
 				}
-				else if (Tag.TagId == 162)
+				else if (Tag.TagId == SBASN1Tree.__Global.SB_ASN1_A2)
 				{
 					if (Stage > 2)
 					{
 						return result;
 					}
-					if (!Tag.GetField(0).CheckType(48, true))
+					if (!Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 					{
 						return result;
 					}
 					Tag = (TElASN1ConstrainedTag)Tag.GetField(0);
-					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(6, false))
+					if (Tag.Count != 2 || !Tag.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false))
 					{
 						return result;
 					}
@@ -1941,7 +1941,7 @@ namespace SBRSA
 					{
 						return result;
 					}
-					if (!Tag.GetField(1).CheckType(4, false))
+					if (!Tag.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_OCTETSTRING, false))
 					{
 						return result;
 					}
@@ -1957,7 +1957,7 @@ namespace SBRSA
 			return result;
 		}
 
-		internal static byte[] dx = new byte[] { 0 };
+		internal static byte[] VersionZero = new byte[] { 0 };
 		internal static byte[] EMPTY_MSG_SHA1 = new byte[]{218, 57, 163, 238, 94, 107, 75, 13, 50, 85, 191, 239, 149, 96, 24, 144, 175, 216, 7, 9};
 		internal static byte[] EMPTY_MSG_SHA256 = new byte[]{227, 176, 196, 66, 152, 252, 28, 20, 154, 251, 244, 200, 153, 111, 185, 36, 39, 174, 65, 228, 100, 155, 147, 76, 164, 149, 153, 27, 120, 82, 184, 85};
 		internal static byte[] EMPTY_MSG_SHA384 = new byte[] {56, 176, 96, 167, 81, 172, 150, 56, 76, 217, 50, 126, 177, 177, 227, 106, 33, 253, 183, 17, 20, 190, 7, 67, 76, 12, 199, 191, 99, 246, 225, 218, 39, 78, 222, 191, 231, 111, 101, 251, 213, 26, 210, 241, 72, 152, 185, 91};
@@ -1974,7 +1974,7 @@ namespace SBRSA
 			byte[] h = default;
 			switch (Algorithm)
 			{
-				case 28929:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA1:
 					if (Count > 0)
 					{
 						TempDigest160 = SBSHA.__Global.HashSHA1(SBUtils.__Global.CloneBuffer(Buffer, StartIndex, Count), (uint)Count);
@@ -1985,15 +1985,15 @@ namespace SBRSA
 						h = CopyArray(EMPTY_MSG_SHA1);
 					}
 					break;
-				case 28930:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_MD5:
 					TempDigest128 = SBMD.__Global.HashMD5(SBUtils.__Global.CloneBuffer(Buffer, StartIndex, Count), (uint)Count);
 					h = SBUtils.__Global.StructureToByteArray(TempDigest128);
 					break;
-				case 28931:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_MD2:
 					TempDigest128 = SBMD.__Global.HashMD2(SBUtils.__Global.CloneBuffer(Buffer, StartIndex, Count), (uint)Count);
 					h = SBUtils.__Global.StructureToByteArray(TempDigest128);
 					break;
-				case 28935:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA224:
 					if (Count > 0)
 					{
 						TempDigest224 = SBSHA2.__Global.HashSHA224(Buffer, StartIndex, (uint)Count);
@@ -2004,7 +2004,7 @@ namespace SBRSA
 						h = SBUtils.__Global.StructureToByteArray(SBSHA2.__Global.HashSHA224(SBUtils.__Global.EmptyBuffer, 0, 0));
 					}
 					break;
-				case 28932:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA256:
 					if (Count > 0)
 					{
 						TempDigest256 = SBSHA2.__Global.HashSHA256(Buffer, StartIndex, (uint)Count);
@@ -2015,7 +2015,7 @@ namespace SBRSA
 						h = CopyArray(EMPTY_MSG_SHA256);
 					}
 					break;
-				case 28933:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA384:
 					if (Count > 0)
 					{
 						TempDigest384 = SBSHA2.__Global.HashSHA384(Buffer, StartIndex, (uint)Count);
@@ -2026,7 +2026,7 @@ namespace SBRSA
 						h = CopyArray(EMPTY_MSG_SHA384);
 					}
 					break;
-				case 28934:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA512:
 					if (Count > 0)
 					{
 						TempDigest512 = SBSHA2.__Global.HashSHA512(Buffer, StartIndex, (uint)Count);
@@ -2042,8 +2042,7 @@ namespace SBRSA
 		}
 		private static byte[] CopyArray(byte[] Arr)
 		{
-			byte[] bytes = Arr;
-			byte[] buffer = new byte[(bytes != null) ? ((System.Array)bytes).Length : 0];
+			byte[] buffer = new byte[(Arr != null) ? Arr.Length : 0];
 			SBUtils.__Global.Move(Arr, 0, buffer, 0, (buffer != null) ? ((System.Array)buffer).Length : 0);
 			return buffer;
 		}
@@ -2118,28 +2117,28 @@ namespace SBRSA
         }
 		internal static int GetPublicKeySizeBits(byte[] PrivateKeyBlob, int PrivateKeyBlobStart, int PrivateKeyBlobSize)
 		{
-			byte[] D = null, q = null, r = null;
-			TLInt tmpD = null;
-			int s, t, u;
+			byte[] Modulus = null, PubExp = null, PrivExp = null;
+			TLInt ModulusVal = null;
+			int ModulusSize, PubExpSize, PrivExpSize;
 			int result = 0;
 
-			s = 0;
-			t = 0;
-			u = 0;
-			DecodePrivateKey(PrivateKeyBlob, ref D, ref s, ref q, ref t, ref r, ref u);
+			ModulusSize = 0;
+			PubExpSize = 0;
+			PrivExpSize = 0;
+			DecodePrivateKey(PrivateKeyBlob, ref Modulus, ref ModulusSize, ref PubExp, ref PubExpSize, ref PrivExp, ref PrivExpSize);
 
-			D = new byte[s];
-			q = new byte[t];
-			r = new byte[u];
+			Modulus = new byte[ModulusSize];
+			PubExp = new byte[PubExpSize];
+			PrivExp = new byte[PrivExpSize];
 
-			if (!DecodePrivateKey(PrivateKeyBlob, ref D, ref s, ref q, ref t, ref r, ref u))
+			if (!DecodePrivateKey(PrivateKeyBlob, ref Modulus, ref ModulusSize, ref PubExp, ref PubExpSize, ref PrivExp, ref PrivExpSize))
 			{
 				return result;
 			}
-			SBMath.__Global.LCreate(ref tmpD);
-			SBUtils.__Global.PointerToLInt(ref tmpD, D, s);
-			result = (int)SBMath.__Global.LBitCount(tmpD);
-			SBMath.__Global.LDestroy(ref tmpD);
+			SBMath.__Global.LCreate(ref ModulusVal);
+			SBUtils.__Global.PointerToLInt(ref ModulusVal, Modulus, ModulusSize);
+			result = (int)SBMath.__Global.LBitCount(ModulusVal);
+			SBMath.__Global.LDestroy(ref ModulusVal);
 			return result;
 		}
         internal static bool SignRSASP1(
@@ -2147,30 +2146,30 @@ namespace SBRSA
             byte[] KeyBlob, int KeyBlobStart, int KeyBlobSize, 
             ref byte[] Signature, int SignatureStart, ref int SignatureSize)
         {
-            byte[] d = null, q = null, r = null, tmp;
-            int s, t, u, i, tmpSize;
+            byte[] Modulus = null, PubExp = null, PrivExp = null, tmp;
+            int ModulusSize, PubExpSize, PrivExpSize, i, tmpSize;
             TLInt tmpA = null, tmpC = null, tmpE = null, tmpS = null;
             bool result = false;
 
-            s = 0;
-            t = 0;
-            u = 0;
+            ModulusSize = 0;
+            PubExpSize = 0;
+            PrivExpSize = 0;
             tmpSize = 0;
-            DecodePrivateKey(KeyBlob, ref d, ref s, ref q, ref t, ref r, ref u);
+            DecodePrivateKey(KeyBlob, ref Modulus, ref ModulusSize, ref PubExp, ref PubExpSize, ref PrivExp, ref PrivExpSize);
 
-            d = new byte[s];
-            q = new byte[t];
-            r = new byte[u];
-            if (!DecodePrivateKey(KeyBlob, ref d, ref s, ref q, ref t, ref r, ref u))
+            Modulus = new byte[ModulusSize];
+            PubExp = new byte[PubExpSize];
+            PrivExp = new byte[PrivExpSize];
+            if (!DecodePrivateKey(KeyBlob, ref Modulus, ref ModulusSize, ref PubExp, ref PubExpSize, ref PrivExp, ref PrivExpSize))
             {
                 return result;
             }
             i = 0;
-            while (i < s && d[i] == 0)
+            while (i < ModulusSize && Modulus[i] == 0)
             {
                 i++;
             }
-            i = s - i;
+            i = ModulusSize - i;
             if (SignatureSize < i)
             {
                 SignatureSize = i;
@@ -2182,11 +2181,11 @@ namespace SBRSA
             SBMath.__Global.LCreate(ref tmpS);
             try
             {
-                SBUtils.__Global.PointerToLInt(ref tmpA, d, s);
+                SBUtils.__Global.PointerToLInt(ref tmpA, Modulus, ModulusSize);
                 SBUtils.__Global.PointerToLInt(ref tmpE, EMessage, EMessageSize);
                 if (SBMath.__Global.LGreater(tmpA, tmpE))
                 {
-                    SBUtils.__Global.PointerToLInt(ref tmpC, r, u);
+                    SBUtils.__Global.PointerToLInt(ref tmpC, PrivExp, PrivExpSize);
                     SBMath.__Global.LModPower(tmpE, tmpC, tmpA, ref tmpS);
                     tmp = new byte[tmpS.Length * 4];
                     tmpSize = tmp.Length;
