@@ -1,5 +1,5 @@
 // Licence server stand-in: replaces the licence server that MiriRex's Core.License.Activation talks to
-// (001_MiriRex/src/MiriRex/3_0/SyncUpdatePrep/SyncUpdatePrep/License/Activation.cs). It listens in TLS on
+// (001_MiriRex/src/Core/License/Activation.cs). It listens in TLS on
 // 127.0.0.1 only, with a self-signed certificate it makes at start, reads the "ACT" header and the client's
 // certificate, answers the start, and then REFUSES every activation, validation or upgrade request with an
 // error (never code 769, which would make the client retry); it answers the finish. It never grants or
