@@ -1,6 +1,6 @@
 namespace SBAES
 {
-	// AES (FIPS-197) tables and block encryption over the little-endian key schedule of ZalreNo.2.cs
+	// AES (FIPS-197) tables and block encryption over the little-endian key schedule of AESKeyScheduleAndControlBase.cs
 	public partial class __Global
 	{
 		// S-box value in the low byte

@@ -2,7 +2,7 @@ namespace SBSerpent
 {
     using System;
 
-    // Serpent tables and the parts of the reference (table-driven) implementation that SBSerpentUtils.cs calls
+    // Serpent tables and the parts of the reference (table-driven) implementation that SBSerpent.Global.cs calls
     public partial class __Global
     {
         // IP: bit i of the result is bit IPTable[i] of the input; FP is its inverse

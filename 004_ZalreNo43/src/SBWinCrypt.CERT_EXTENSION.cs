@@ -1,4 +1,4 @@
-// CERT_EXTENSION.cs
+// SBWinCrypt.CERT_EXTENSION.cs
 
 namespace SBWinCrypt
 {

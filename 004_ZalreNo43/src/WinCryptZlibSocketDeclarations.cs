@@ -1,6 +1,5 @@
-// SBDeclarations.cs
-// Declarations the library's files name but do not hold: the WinCrypt structures, the zlib stream and
-// state records and the socket error and event.
+// WinCryptZlibSocketDeclarations.cs
+// The WinCrypt structures, the zlib stream and state records and the socket error and event.
 
 using System;
 using System.Runtime.InteropServices;
