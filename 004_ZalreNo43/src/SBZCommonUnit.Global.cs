@@ -73,7 +73,7 @@ namespace SBZCommonUnit
 
                     while (n >= 16)
                     {
-                        dr(ref s1, buf, bufIndex, ref s2);
+                        DO16(ref s1, buf, bufIndex, ref s2);
                         bufIndex += 16;
                         n -= 16;
                     }
@@ -123,31 +123,31 @@ namespace SBZCommonUnit
             Array.Copy(source, 0, dest, 0, count);
         }
 
-        private static void dr(ref uint s1, byte[] buf, int bufIndex, ref uint s2)
+        private static void DO16(ref uint s1, byte[] buf, int bufIndex, ref uint s2)
         {
-            ds(0, ref s1, buf, bufIndex, ref s2);
-            ds(8, ref s1, buf, bufIndex, ref s2);
+            DO8(0, ref s1, buf, bufIndex, ref s2);
+            DO8(8, ref s1, buf, bufIndex, ref s2);
         }
 
-        private static void ds(byte i, ref uint s1, byte[] buf, int bufIndex, ref uint s2)
+        private static void DO8(byte i, ref uint s1, byte[] buf, int bufIndex, ref uint s2)
         {
-            dt(i, ref s1, buf, bufIndex, ref s2);
-            dt((byte)(i + 4), ref s1, buf, bufIndex, ref s2);
+            DO4(i, ref s1, buf, bufIndex, ref s2);
+            DO4((byte)(i + 4), ref s1, buf, bufIndex, ref s2);
         }
 
-        private static void dt(byte i, ref uint s1, byte[] buf, int bufIndex, ref uint s2)
+        private static void DO4(byte i, ref uint s1, byte[] buf, int bufIndex, ref uint s2)
         {
-            du(i, ref s1, buf, bufIndex, ref s2);
-            du((byte)(i + 2), ref s1, buf, bufIndex, ref s2);
+            DO2(i, ref s1, buf, bufIndex, ref s2);
+            DO2((byte)(i + 2), ref s1, buf, bufIndex, ref s2);
         }
 
-        private static void du(byte i, ref uint s1, byte[] buf, int bufIndex, ref uint s2)
+        private static void DO2(byte i, ref uint s1, byte[] buf, int bufIndex, ref uint s2)
         {
-            dv(i, ref s1, buf, bufIndex, ref s2);
-            dv((byte)(i + 1), ref s1, buf, bufIndex, ref s2);
+            DO1(i, ref s1, buf, bufIndex, ref s2);
+            DO1((byte)(i + 1), ref s1, buf, bufIndex, ref s2);
         }
 
-        private static void dv(byte i, ref uint s1, byte[] buf, int bufIndex, ref uint s2)
+        private static void DO1(byte i, ref uint s1, byte[] buf, int bufIndex, ref uint s2)
         {
             s1 = s1 + (uint)buf[bufIndex + i];
             s2 = s2 + s1;

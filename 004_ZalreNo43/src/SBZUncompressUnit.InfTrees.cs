@@ -8,7 +8,7 @@ namespace SBZUncompressUnit
         public const int MAXBITS = 15;
 
         /* permutation of code lengths */
-        internal static readonly ushort[] dg = new ushort[] { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
+        internal static readonly ushort[] order = new ushort[] { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
 
         /* Length codes 257..285 base and extra, distance codes 0..29 base and extra */
         private static readonly ushort[] lbase = new ushort[] { 3, 4, 5, 6, 7, 8, 9, 10, 11, 13, 15, 17, 19, 23, 27, 31,

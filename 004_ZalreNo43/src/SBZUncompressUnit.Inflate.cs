@@ -611,7 +611,7 @@ namespace SBZUncompressUnit
                         NEEDBITS(3, ref bits, ref have, ref inflateCond1, ref z.next_in, ref NextIn, ref hold);
                         if (!inflateCond1)
                             break;
-                        ((inflate_state_s)z.@internal).lens[dg[(int)((inflate_state_s)z.@internal).have]] = (byte)BITSS(3, ref hold);
+                        ((inflate_state_s)z.@internal).lens[order[(int)((inflate_state_s)z.@internal).have]] = (byte)BITSS(3, ref hold);
                         ((inflate_state_s)z.@internal).have++;
                         DROPBITS(3, ref bits, ref hold);
                     }
@@ -623,7 +623,7 @@ namespace SBZUncompressUnit
 
                     while (((inflate_state_s)z.@internal).have < 19)
                     {
-                        ((inflate_state_s)z.@internal).lens[dg[(int)((inflate_state_s)z.@internal).have]] = (short)0;
+                        ((inflate_state_s)z.@internal).lens[order[(int)((inflate_state_s)z.@internal).have]] = (short)0;
                         ((inflate_state_s)z.@internal).have++;
                     }
 
