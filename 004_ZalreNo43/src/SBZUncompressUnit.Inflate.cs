@@ -318,7 +318,7 @@ namespace SBZUncompressUnit
             bits = bits - (bits & 7);
         }
         
-        public static int inflate(ref TZStreamRec z, int f)
+        public static int inflate(ref TZStreamRec z, int flush)
         {
             int Result = 0;
 
@@ -479,7 +479,7 @@ namespace SBZUncompressUnit
 
                 if (((inflate_state_s)z.@internal).mode == inflate_mode.TYPEB)
                 {
-                    if (f == 5)
+                    if (flush == SBZCommonUnit.__Global.Z_BLOCK)
                     {
                         inflateCond1 = false;
                         leave = true;
@@ -1092,7 +1092,7 @@ namespace SBZUncompressUnit
             if (((inflate_state_s)z.@internal).mode == inflate_mode.TYPEB)
                 z.data_type = z.data_type + 128;
 
-            if (((_in == 0 && _out == 0) || f == 4) && (ret == 0))
+            if (((_in == 0 && _out == 0) || flush == SBZCommonUnit.__Global.Z_FINISH) && (ret == SBZCommonUnit.__Global.Z_OK))
                 ret = SBZCommonUnit.__Global.Z_BUF_ERROR;
 
             Result = ret;

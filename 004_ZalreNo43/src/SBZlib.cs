@@ -49,7 +49,7 @@ namespace SBZlib
 		{
 			if (Context.strm == null) 
 				Context.strm = new SBZCommonUnit.TZStreamRec();
-			SBZCompressUnit.__Global.deflateInit2_(ref Context.strm, Level, 8, -13, 8, 0, SBZCommonUnit.__Global.ZLIB_VERSION);
+			SBZCompressUnit.__Global.deflateInit2_(ref Context.strm, Level, SBZCommonUnit.__Global.Z_DEFLATED, -13, 8, 0, SBZCommonUnit.__Global.ZLIB_VERSION);
 		}
 
 		/// <summary>
@@ -65,9 +65,9 @@ namespace SBZlib
 			Context.strm.next_in_index = 0;
 			Context.strm.next_out_index = 0;
 			if (UseZLib)
-				SBZUncompressUnit.__Global.inflateInit2_(ref Context.strm, 15, SBZCommonUnit.__Global.ZLIB_VERSION);
+				SBZUncompressUnit.__Global.inflateInit2_(ref Context.strm, SBZCommonUnit.__Global.MAX_WBITS, SBZCommonUnit.__Global.ZLIB_VERSION);
 			else
-				SBZUncompressUnit.__Global.inflateInit2_(ref Context.strm, -15, SBZCommonUnit.__Global.ZLIB_VERSION);
+				SBZUncompressUnit.__Global.inflateInit2_(ref Context.strm, -SBZCommonUnit.__Global.MAX_WBITS, SBZCommonUnit.__Global.ZLIB_VERSION);
 		}
 
 		/// <summary>
