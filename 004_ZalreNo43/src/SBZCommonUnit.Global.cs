@@ -57,8 +57,7 @@ namespace SBZCommonUnit
                 int bufIndex = 0;
                 if (SBMath.__Global.Length(buf) == 0)
                 {
-                    uint __Result = 1;
-                    return __Result;
+                    return 1;
                 }
 
                 /* do length NMAX blocks -- requires just one modulo operation */
@@ -98,8 +97,7 @@ namespace SBZCommonUnit
 
         public static byte[] zlibAllocMem(byte[] AppData, int Items, int Size)
         {
-            byte[] __Result = new byte[Items * Size];
-            return __Result;
+            return new byte[Items * Size];
         }
 
         public static void zlibFreeMem(byte[] AppData, byte[] Block)

@@ -60,7 +60,7 @@ namespace SBZUncompressUnit
 
             if (z == null)
                 z = new TZStreamRec();
-            if ((version != null ? ((System.Array)version).Length : 0) == 0 || (version)[0] != SBZCommonUnit.__Global.ZLIB_VERSION[0])
+            if ((version != null ? version.Length : 0) == 0 || (version)[0] != SBZCommonUnit.__Global.ZLIB_VERSION[0])
             {
                 Result = SBZCommonUnit.__Global.Z_VERSION_ERROR;
                 return Result;
@@ -87,7 +87,7 @@ namespace SBZUncompressUnit
 
             inflate_state_s _internalTemp = new inflate_state_s();
             _internalTemp.codes = new code[2049];
-            z.@internal = (inflate_state_s)_internalTemp;
+            z.@internal = _internalTemp;
 
             if ((z.@internal) == null)
             {
@@ -194,13 +194,13 @@ namespace SBZUncompressUnit
             state = ((inflate_state_s)strm.@internal);
             from = ((inflate_state_s)strm.@internal).window;
 
-            if ((from != null ? ((System.Array)from).Length : 0) == 0)
+            if ((from != null ? from.Length : 0) == 0)
             {
                 // if window not in use yet, initialize 
                 state.window = SBZCommonUnit.__Global.zlibAllocMem(strm.AppData, 1 << (int)((inflate_state_s)strm.@internal).wbits, 1);
                 from = ((inflate_state_s)strm.@internal).window;
 
-                if ((from != null ? ((System.Array)from).Length : 0) == 0)
+                if ((from != null ? from.Length : 0) == 0)
                 {
                     Result = 1;
                     return Result;
@@ -219,7 +219,7 @@ namespace SBZUncompressUnit
 
             if (copy >= ((inflate_state_s)strm.@internal).wsize)
             {
-                SBUtils.__Global.Move((object)strm.next_out as System.Array, (int)(strm.next_out_index - ((inflate_state_s)strm.@internal).wsize), (object)state.window as System.Array, 0, (int)((inflate_state_s)strm.@internal).wsize);
+                SBUtils.__Global.Move(strm.next_out, (int)(strm.next_out_index - ((inflate_state_s)strm.@internal).wsize), state.window, 0, (int)((inflate_state_s)strm.@internal).wsize);
                 ((inflate_state_s)strm.@internal).Write = 0;
                 ((inflate_state_s)strm.@internal).whave = ((inflate_state_s)strm.@internal).wsize;
 
@@ -233,12 +233,12 @@ namespace SBZUncompressUnit
                     dist = copy;
                 }
 
-                SBUtils.__Global.Move((object)strm.next_out as System.Array, (int)(strm.next_out_index - copy), (object)((inflate_state_s)strm.@internal).window as System.Array, (int)((inflate_state_s)strm.@internal).Write, (int)dist);
+                SBUtils.__Global.Move(strm.next_out, (int)(strm.next_out_index - copy), ((inflate_state_s)strm.@internal).window, (int)((inflate_state_s)strm.@internal).Write, (int)dist);
                 copy -= dist;
 
                 if (copy != 0)
                 {
-                    SBUtils.__Global.Move((object)strm.next_out as System.Array, (int)(strm.next_out_index - copy), (object)((inflate_state_s)strm.@internal).window as System.Array, 0, (int)copy);
+                    SBUtils.__Global.Move(strm.next_out, (int)(strm.next_out_index - copy), ((inflate_state_s)strm.@internal).window, 0, (int)copy);
                     ((inflate_state_s)strm.@internal).Write = copy;
                     ((inflate_state_s)strm.@internal).whave = ((inflate_state_s)strm.@internal).wsize;
                 }
@@ -305,10 +305,10 @@ namespace SBZUncompressUnit
 
         internal static void fixedtables(ref inflate_state_s state)
         {
-            state.distcode = distfix as code[];
+            state.distcode = distfix;
             state.distcodeoffset = 0;
             state.distbits = 5;
-            state.lencode = lenfix as code[];
+            state.lencode = lenfix;
             state.lenbits = 9;
         }
 
@@ -354,7 +354,7 @@ namespace SBZUncompressUnit
 
             State = (((inflate_state_s)(z.@internal)));
             
-            if ((lens != null ? ((System.Array)(lens)).Length : 0) == 0)
+            if ((lens != null ? lens.Length : 0) == 0)
                 SBUtils.__Global.SetLength(ref State.lens, 320);
 
             if (((inflate_state_s)(z.@internal)).work == null)
@@ -572,7 +572,7 @@ namespace SBZUncompressUnit
                             leave = true;
                             break;
                         }
-                        SBUtils.__Global.Move((object)z.next_in as System.Array, NextIn, (object)z.next_out as System.Array, put, (int)cntcopy);
+                        SBUtils.__Global.Move(z.next_in, NextIn, z.next_out, put, (int)cntcopy);
                         have -= cntcopy;
                         NextIn += (int)cntcopy;
                         left -= cntcopy;
@@ -631,7 +631,7 @@ namespace SBZUncompressUnit
                     State.next = 0;
                     State.lencode = ((inflate_state_s)z.@internal).codes;
                     State.lenbits = 7;
-                    ret = (int)inflate_table(codetype.CODES, State.lens, 19, ref State.codes, ref State.next, ref State.lenbits, ref State.work);
+                    ret = inflate_table(codetype.CODES, State.lens, 19, ref State.codes, ref State.next, ref State.lenbits, ref State.work);
                     if (ret != 0)
                     {
                         z.msg = "invalid code lengths set";
@@ -739,7 +739,7 @@ namespace SBZUncompressUnit
                     State.lencode = State.codes;
                     State.lenbits = 9;
 
-                    ret = (int)inflate_table(codetype.LENS, State.lens, State.nlen, ref State.codes, ref State.next, ref State.lenbits, ref State.work);
+                    ret = inflate_table(codetype.LENS, State.lens, State.nlen, ref State.codes, ref State.next, ref State.lenbits, ref State.work);
 
                     if (ret != 0)
                     {
@@ -753,16 +753,16 @@ namespace SBZUncompressUnit
                     State.distcodeoffset = (uint)State.next;
                     State.distbits = 6;
 
-                    SBUtils.__Global.SetLength(ref work, (State.lens != null ? ((System.Array)State.lens).Length : 0) - (int)State.nlen);
+                    SBUtils.__Global.SetLength(ref work, (State.lens != null ? State.lens.Length : 0) - (int)State.nlen);
 
-                    int upper = (work != null ? ((System.Array)work).Length : 0) - 1;
+                    int upper = (work != null ? work.Length : 0) - 1;
                     for (int index = 0; index <= upper; index++)
                     {
                         work[index] = State.lens[index + (int)State.nlen];
                     }
 
-                    ret = (int)inflate_table(codetype.DISTS, work, State.ndist, ref State.codes, ref State.next, ref State.distbits, ref State.work);
-                    SBUtils.__Global.Move(((System.Array)(work)), 0, ((System.Array)State.lens), (int)State.nlen, (work != null ? ((System.Array)work).Length : 0));
+                    ret = inflate_table(codetype.DISTS, work, State.ndist, ref State.codes, ref State.next, ref State.distbits, ref State.work);
+                    SBUtils.__Global.Move(work, 0, State.lens, (int)State.nlen, (work != null ? work.Length : 0));
 
                     if (ret != 0)
                     {
