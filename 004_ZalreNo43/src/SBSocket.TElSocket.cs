@@ -54,7 +54,7 @@ namespace SBSocket
 
 		protected void FinishAsyncConnect()
 		{
-			FState = (int)SST_CONNECTED;
+			FState = SST_CONNECTED;
 			FBoundAddress = ((IPEndPoint)FSocket.LocalEndPoint).Address.ToString();
 			FBoundPort = ((IPEndPoint)FSocket.LocalEndPoint).Port;
 		}
@@ -147,7 +147,7 @@ namespace SBSocket
 				{
 				}
 				
-				if ((V1 == 1) && (((int)(V2) != 0)?(V2 == 1):true) && (V3 == 200))
+				if ((V1 == 1) && ((V2 != 0)?(V2 == 1):true) && (V3 == 200))
 				{
 					result = 0;
 				}
@@ -486,7 +486,6 @@ namespace SBSocket
 			bool result = false;
 			int T = 0;
 			int SD = 0;
-			System.Net.Sockets.SocketException SocketExeption = null;
 			int WaitTime = 0;
 			int OK = 0;
 
@@ -529,8 +528,7 @@ namespace SBSocket
 				}
 				catch (System.Net.Sockets.SocketException exc)
 				{
-					SocketExeption = exc;
-					__Global.LastNetError = SocketExeption.ErrorCode;
+					__Global.LastNetError = exc.ErrorCode;
 					OK = -1;
 				}
 				catch(Exception e)
@@ -591,8 +589,7 @@ namespace SBSocket
 				}
 				catch (System.Net.Sockets.SocketException exc)
 				{
-					SocketExeption = exc;
-					__Global.LastNetError = SocketExeption.ErrorCode;
+					__Global.LastNetError = exc.ErrorCode;
 					OK = -1;
 				}
 				
@@ -651,7 +648,7 @@ namespace SBSocket
 				FSocket.BeginConnect(EndPoint, new AsyncCallback(this.OnSocketConnectCallback), this);
 
 				result = -1;
-				__Global.LastNetError = (int) (WSAEWOULDBLOCK);
+				__Global.LastNetError = WSAEWOULDBLOCK;
 				
 			} catch (SocketException e) { 
 				__Global.LastNetError = e.ErrorCode;
@@ -662,17 +659,16 @@ namespace SBSocket
 			}
 			if (result != 0)
 			{
-				int temp = __Global.LastNetError;
-				switch (temp)
+				switch (__Global.LastNetError)
 				{
-					case (int) WSAEWOULDBLOCK:
-					case (int) WSAEINPROGRESS:
-					case (int) WSAEALREADY:
+					case WSAEWOULDBLOCK:
+					case WSAEINPROGRESS:
+					case WSAEALREADY:
 
 						FState = SST_CONNECTING;
 						result = __Global.LastNetError;
 						break;
-					case (int) WSAEISCONN:
+					case WSAEISCONN:
 						FState = SST_CONNECTED;
 						break;
 					default:
@@ -706,12 +702,12 @@ namespace SBSocket
 				TElSocket socket = (TElSocket)ar.AsyncState;
 				socket.FSocket.EndConnect(ar);
 				
-				socket.FState = (int) (SST_CONNECTED);
+				socket.FState = SST_CONNECTED;
 			}
 			catch (SocketException e)
 			{
 				__Global.LastNetError = e.ErrorCode;
-				FState = (int) (SST_ERROR);
+				FState = SST_ERROR;
 			}
 			catch { }
         }
@@ -719,7 +715,7 @@ namespace SBSocket
 		public TElSocket()
 		{
 			FSocket = null;
-			FState = (int) SST_NONE;
+			FState = SST_NONE;
 			SBUtils.__Global.SetLength(ref FBuffer, 16384);
 			FSocksVersion = 1;
 		}
@@ -735,7 +731,7 @@ namespace SBSocket
 				if (FSocket != null) {
 					FSocket.Close();
 					FSocket = null;
-					FState = (int)SST_NONE;
+					FState = SST_NONE;
 				}
 				else if (FState == SST_CONNECTING)
 				{
@@ -1347,7 +1343,7 @@ namespace SBSocket
 
 		public string ListenAddress {
 			get { string result = FBoundAddress; return result; }
-			set { FBoundAddress = (string)value; }
+			set { FBoundAddress = value; }
 		} 
 
 		public int BoundPort {
