@@ -99,7 +99,7 @@ namespace SBSocket
 				}
 				A = ((ASCIIEncoding)System.Text.Encoding.ASCII);  
 			
-				if ((1 == FWebTunnelAuthentication) && ((FWebTunnelUserId != null) && ((FWebTunnelUserId.Length > 0) && ((FWebTunnelPassword != null) && (FWebTunnelPassword.Length > 0)))))
+				if ((__Global.wtaRequiresAuthentication == FWebTunnelAuthentication) && ((FWebTunnelUserId != null) && ((FWebTunnelUserId.Length > 0) && ((FWebTunnelPassword != null) && (FWebTunnelPassword.Length > 0)))))
 				{
 					UserPass = string.Format("{0}:{1}", FWebTunnelUserId, FWebTunnelPassword);
 					BufSize = 0;
@@ -242,15 +242,15 @@ namespace SBSocket
 				
 				try
 				{
-					if (FSocksVersion == 1)
+					if (FSocksVersion == __Global.elSocks5)
 					{
 						BufLen = 4;
 						
-						if (FSocksAuthentication == 1)
+						if (FSocksAuthentication == __Global.saUsercode)
 						{
 							SBUtils.__Global.PlaceIntToByteArray(ref Buf, 0, 33554949 /*  $02010105 */ );
 						}
-						else if (FSocksAuthentication == 0)
+						else if (FSocksAuthentication == __Global.saNoAuthentication)
 						{
 							SBUtils.__Global.PlaceIntToByteArray(ref Buf, 0, 261 /*  $105 */ );
 							BufLen = 3;
@@ -716,8 +716,8 @@ namespace SBSocket
 		{
 			FSocket = null;
 			FState = SST_NONE;
-			SBUtils.__Global.SetLength(ref FBuffer, 16384);
-			FSocksVersion = 1;
+			SBUtils.__Global.SetLength(ref FBuffer, __Global.DEF_BUFFER_SIZE);
+			FSocksVersion = __Global.elSocks5;
 		}
 
 		public virtual void Dispose()
@@ -1313,7 +1313,7 @@ namespace SBSocket
 				FState = SST_BOUND;
 				// such an error should fire if connect() call
 				// timed out before we connected to remote side
-				ConnectResult = 10060; //WSAETIMEDOUT;
+				ConnectResult = __Global.WSAETIMEDOUT;
 			}
 			else
 			{
