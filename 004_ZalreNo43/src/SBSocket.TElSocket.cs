@@ -76,9 +76,9 @@ namespace SBSocket
 			int WasSent = 0;
 			int WasRead = 0;
 			byte[] Response = null;
-			int V1 = 0;
-			int V2 = 0;
-			int V3 = 0;
+			int Major = 0;
+			int Minor = 0;
+			int StatusCode = 0;
 
 			BufSize = 1024;
 			SBUtils.__Global.SetLength(ref Buf, BufSize);
@@ -134,20 +134,20 @@ namespace SBSocket
 					return result;
 				}
 			
-				V1 = 0;
-				V2 = 0;
-				V3 = 0;
+				Major = 0;
+				Minor = 0;
+				StatusCode = 0;
 				try
 				{
-					V1 = short.Parse(A.GetString(Buf, 5, 1));
-					V2 = short.Parse(A.GetString(Buf, 7, 1));
-					V3 = short.Parse(A.GetString(Buf, 9, 3));
+					Major = short.Parse(A.GetString(Buf, 5, 1));
+					Minor = short.Parse(A.GetString(Buf, 7, 1));
+					StatusCode = short.Parse(A.GetString(Buf, 9, 3));
 				}
 				catch
 				{
 				}
 				
-				if ((V1 == 1) && ((V2 != 0)?(V2 == 1):true) && (V3 == 200))
+				if ((Major == 1) && ((Minor != 0)?(Minor == 1):true) && (StatusCode == 200))
 				{
 					result = 0;
 				}
@@ -484,20 +484,20 @@ namespace SBSocket
 		protected bool SocksSendReceive(int Timeout, ref byte[] sendBuf, int sendBufSize, out int wasSent, ref byte[] readBuf, int readBufSize, out int wasRead)
 		{
 			bool result = false;
-			int T = 0;
-			int SD = 0;
+			int Elapsed = 0;
+			int StartTick = 0;
 			int WaitTime = 0;
 			int OK = 0;
 
 			wasSent = 0;
 			wasRead = 0;
 			
-			SD = (int)SBUtils.__Global.GetTickCount();
+			StartTick = (int)SBUtils.__Global.GetTickCount();
 			while (true)
 			{
-				T = (int)SBUtils.__Global.TickDiff(SD, SBUtils.__Global.GetTickCount());
+				Elapsed = (int)SBUtils.__Global.TickDiff(StartTick, SBUtils.__Global.GetTickCount());
 				
-				if ((Timeout > 0) && (T >= Timeout))
+				if ((Timeout > 0) && (Elapsed >= Timeout))
 				{
 					result = false;
 					
@@ -510,7 +510,7 @@ namespace SBSocket
 				}
 				else
 				{
-					WaitTime = (Timeout - T) * 1000;
+					WaitTime = (Timeout - Elapsed) * 1000;
 				}
 				
 				OK = -1;
@@ -556,9 +556,9 @@ namespace SBSocket
 
 			while (true)
 			{
-				T = (int)(SBUtils.__Global.GetTickCount() - SD);
+				Elapsed = (int)(SBUtils.__Global.GetTickCount() - StartTick);
 				
-				if ((Timeout > 0) && (T >= Timeout))
+				if ((Timeout > 0) && (Elapsed >= Timeout))
 				{
 					result = false;
 					
@@ -571,7 +571,7 @@ namespace SBSocket
 				}
 				else
 				{
-					WaitTime = (Timeout - T) * 1000;
+					WaitTime = (Timeout - Elapsed) * 1000;
 				}
 				
 				OK = -1;
@@ -1260,19 +1260,19 @@ namespace SBSocket
 				
 					// first we check for our socket status
 					// if error - exit immediately
-					if (dw(FSocket, eFD)) 
+					if (IsInSet(FSocket, eFD)) 
 					{
 						__Global.LastNetError = (int)FSocket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Error);
 						Close(true);
 						return __Global.LastNetError;
 					}
 					
-					if ((SecondarySocket != null) && (dw(SecondarySocket.FSocket, rFD) || dw(SecondarySocket.FSocket, wFD)))
+					if ((SecondarySocket != null) && (IsInSet(SecondarySocket.FSocket, rFD) || IsInSet(SecondarySocket.FSocket, wFD)))
 					{
 						SecSection = 0;
-						if (dw(SecondarySocket.FSocket, rFD))
+						if (IsInSet(SecondarySocket.FSocket, rFD))
 							SecSection = 0;
-						if (dw(SecondarySocket.FSocket, wFD))
+						if (IsInSet(SecondarySocket.FSocket, wFD))
 						{	
 							if (SecSection == 0)
 								SecSection = 2;
@@ -1294,7 +1294,7 @@ namespace SBSocket
 					}
 					
 					// okay, now lets check our connection status
-					if (dw(FSocket, wFD))
+					if (IsInSet(FSocket, wFD))
 					{
 						if (SpinWait.SpinUntil(() => FSocket.Connected, Math.Max(1000, Timeout - TimedOut))) // the socket itself: StartAsyncConnect may overwrite the state that OnSocketConnectCallback set
 							FState = SST_CONNECTED;
@@ -1427,7 +1427,7 @@ namespace SBSocket
 		//
 		// socket private functions
 		//
-		private bool dw(Socket ASocket, ArrayList ASet)
+		private bool IsInSet(Socket ASocket, ArrayList ASet)
 		{
 			bool result = ASet.Contains(ASocket);
 			return result;
