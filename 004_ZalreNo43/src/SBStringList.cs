@@ -486,7 +486,7 @@ namespace SBStringList
 			int stop = 0;
 			for (i = fObjects.Count - 1; i >= stop; i--)
 			{
-				if (obj.Equals(fObjects[i] as object)) { result = i; break; }
+				if (obj.Equals(fObjects[i])) { result = i; break; }
 			}
 			
 			return result;
@@ -498,7 +498,7 @@ namespace SBStringList
 			int stop = StartIndex;
 			for (i = fObjects.Count - 1; i >= stop; i--)
 			{
-				if (obj.Equals(fObjects[i] as object)) { result = i; break; }
+				if (obj.Equals(fObjects[i])) { result = i; break; }
 			}
 			
 			return result;
@@ -512,7 +512,7 @@ namespace SBStringList
 			int stop = StartIndex;
 			for (i = StartIndex + Count - 1; i >= stop; i--)
 			{
-				if (obj.Equals(fObjects[i] as object)) { result = i; break; }
+				if (obj.Equals(fObjects[i])) { result = i; break; }
 			}
 			
 			return result;
