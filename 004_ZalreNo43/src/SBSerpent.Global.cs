@@ -56,10 +56,10 @@ namespace SBSerpent
             ((byte) (((Bit0 | (Bit1 << 1)) | (Bit2 << 2)) | (Bit3 << 3)));
 
         internal static byte GetBit(uint X, int P) => 
-            ((byte) ((X & (((int) 1) << P)) >> P));
+            ((byte) ((X & (1 << P)) >> P));
 
         internal static byte GetBit(byte X, int P) => 
-            ((byte) ((X & (((int) 1) << P)) >> P));
+            ((byte) ((X & (1 << P)) >> P));
 
         internal static byte GetBit(uint[] X, int P) => 
             ((byte) ((X[P / 0x20] & (((uint) 1) << (P % 0x20))) >> (P % 0x20)));
@@ -68,11 +68,11 @@ namespace SBSerpent
         {
             if (Bit != 0)
             {
-                X[(int) (P / 0x20)] |= ((uint) 1) << (P % 0x20);
+                X[P / 0x20] |= ((uint) 1) << (P % 0x20);
             }
             else
             {
-                X[(int) (P / 0x20)] &= ~(((uint) 1) << (P % 0x20));
+                X[P / 0x20] &= ~(((uint) 1) << (P % 0x20));
             }
         }
 
@@ -141,7 +141,7 @@ namespace SBSerpent
             for (int i = 0; i <= 0x7f; i++)
             {
                 byte Bit = 0;
-                for (int j = 0; Table[i, j] != 0xff; j++)
+                for (int j = 0; Table[i, j] != MARKER; j++)
                 {
                     Bit = (byte) (Bit ^ GetBit(Input, Table[i, j]));
                 }
