@@ -20,11 +20,9 @@ namespace SBSerpent
 
         public static void ExpandKeyForEncryption(byte[] Key, ref uint[,] ExpandedKey)
         {
-            byte[] key = Key;
-            if (((key != null) ? key.Length : 0) <= 0x20)
+            if (((Key != null) ? Key.Length : 0) <= 0x20)
             {
-                uint[,] expandedKey = ExpandedKey;
-                if (((expandedKey != null) ? expandedKey.Length : 0) != 0x84)
+                if (((ExpandedKey != null) ? ExpandedKey.Length : 0) != 0x84)
                 {
                     ExpandedKey = new uint[0x21, 4];
                 }
@@ -89,8 +87,7 @@ namespace SBSerpent
 
         internal static void CanonizeKey(ref byte[] Key)
         {
-            byte[] key = Key;
-            int length = (key != null) ? key.Length : 0;
+            int length = (Key != null) ? Key.Length : 0;
             if (length < 0x20)
             {
                 if (Key != null)
@@ -179,8 +176,7 @@ namespace SBSerpent
 
         internal static void FP(uint[] Input, byte[] Output)
         {
-            byte[] output = Output;
-            uint[] words = new uint[((output != null) ? output.Length : 0) / 4];
+            uint[] words = new uint[((Output != null) ? Output.Length : 0) / 4];
             ApplyPermutation(FPTable, Input, words);
             int index = ((words != null) ? words.Length : 0) - 1;
             for (int i = 0; i <= index; i++)
@@ -191,8 +187,7 @@ namespace SBSerpent
 
         internal static void IPInverse(uint[] Output, byte[] Input)
         {
-            byte[] input = Input;
-            uint[] words = new uint[((input != null) ? input.Length : 0) / 4];
+            uint[] words = new uint[((Input != null) ? Input.Length : 0) / 4];
             ApplyPermutation(FPTable, Output, words);
             int index = ((words != null) ? words.Length : 0) - 1;
             for (int i = 0; i <= index; i++)
@@ -203,8 +198,7 @@ namespace SBSerpent
 
         internal static void FPInverse(byte[] Output, uint[] Input)
         {
-            byte[] output = Output;
-            uint[] words = new uint[((output != null) ? output.Length : 0) / 4];
+            uint[] words = new uint[((Output != null) ? Output.Length : 0) / 4];
             int index = ((words != null) ? words.Length : 0) - 1;
             for (int i = 0; i <= index; i++)
             {
