@@ -34,7 +34,7 @@ namespace SBTwofish
 			Temp2 = 0;
 			for (I = 0; I <= (int)(InSize / 16) - 1; I++)
 			{
-				SBUtils.__Global.Move(InBuffer, (int)(Temp2), PrevIV, (int)(0x00), 16);
+				SBUtils.__Global.Move(InBuffer, (int)(Temp2), PrevIV, 0, 16);
 				DecryptBlock(Context.ExpandedKey, PrevIV, ref Temp1);
                 
 				// XOR the decrypted data with the Initialization Vector.
@@ -43,8 +43,8 @@ namespace SBTwofish
 					Block[J] = (byte)(Temp1[J] ^ Context.IV[J]);
 				}
 
-				SBUtils.__Global.Move(PrevIV, (int)(0x00), Context.IV, (int)(0x00), 16);
-				SBUtils.__Global.Move(Block, (int)(0x00), OutBuffer, (int)(Temp2), 16);
+				SBUtils.__Global.Move(PrevIV, 0, Context.IV, 0, 16);
+				SBUtils.__Global.Move(Block, 0, OutBuffer, (int)(Temp2), 16);
 				Temp2 += 16;
 			}
 
@@ -99,9 +99,9 @@ namespace SBTwofish
 
 			for (I = 0; I <= (int)(Len / 16) - 1; I++)
 			{
-				SBUtils.__Global.Move(Chunk, (int)(16 * I), Block, (int)(0x00), 16);
+				SBUtils.__Global.Move(Chunk, 16 * I, Block, 0, 16);
 				EncryptBlock(Context.ExpandedKey, Block, ref Res);
-				SBUtils.__Global.Move(Res, (int)(0x00), OutBuf, (int)(16 * I), 16);
+				SBUtils.__Global.Move(Res, 0, OutBuf, 16 * I, 16);
 			}
 
 			OutSize = Len;
@@ -135,9 +135,9 @@ namespace SBTwofish
 
 			for (I = 0; I <= (int)(Len / 16) - 1; I++)
 			{
-				SBUtils.__Global.Move(Chunk, (int)(16 * I), Block, (int)(0x00), 16);
+				SBUtils.__Global.Move(Chunk, 16 * I, Block, 0, 16);
 				DecryptBlock(Context.ExpandedKey, Block, ref Res);
-				SBUtils.__Global.Move(Res, (int)(0x00), OutBuf, (int)(16 * I), 16);
+				SBUtils.__Global.Move(Res, 0, OutBuf, 16 * I, 16);
 			}
 
 			OutSize = Len;
