@@ -12,8 +12,8 @@ namespace SBTwofish
 		public static void DecryptCBC(ref TTwofishContext Context, byte[] InBuffer, uint InSize, byte[] OutBuffer, ref uint OutSize)
 		{
 			int I;
-			byte[] Temp1 = null;
-			uint Temp2;
+			byte[] Decrypted = null;
+			uint Offset;
 			byte[] PrevIV = null;
 			byte[] Block = null;
 
@@ -29,23 +29,23 @@ namespace SBTwofish
 
 			SBUtils.__Global.SetLength(ref PrevIV, 16);
 			SBUtils.__Global.SetLength(ref Block, 16);
-			SBUtils.__Global.SetLength(ref Temp1, 16);
+			SBUtils.__Global.SetLength(ref Decrypted, 16);
 
-			Temp2 = 0;
+			Offset = 0;
 			for (I = 0; I <= (int)(InSize / 16) - 1; I++)
 			{
-				SBUtils.__Global.Move(InBuffer, (int)(Temp2), PrevIV, 0, 16);
-				DecryptBlock(Context.ExpandedKey, PrevIV, ref Temp1);
+				SBUtils.__Global.Move(InBuffer, (int)(Offset), PrevIV, 0, 16);
+				DecryptBlock(Context.ExpandedKey, PrevIV, ref Decrypted);
                 
 				// XOR the decrypted data with the Initialization Vector.
 				for (int J = 0; J <= 15; J++)
 				{
-					Block[J] = (byte)(Temp1[J] ^ Context.IV[J]);
+					Block[J] = (byte)(Decrypted[J] ^ Context.IV[J]);
 				}
 
 				SBUtils.__Global.Move(PrevIV, 0, Context.IV, 0, 16);
-				SBUtils.__Global.Move(Block, 0, OutBuffer, (int)(Temp2), 16);
-				Temp2 += 16;
+				SBUtils.__Global.Move(Block, 0, OutBuffer, (int)(Offset), 16);
+				Offset += 16;
 			}
 
 			OutSize = InSize;
