@@ -11,15 +11,15 @@ namespace SB3DES
 		byte[] Key2, byte[] Key3, ref T3DESExpandedKey ExpandedKey)
 		{
 			byte[,] e1 = ExpandedKey.Key1;
-			if (e1 == null || e1.Length != 768)
+			if (e1 == null || e1.Length != SBDES.__Global.TDESExpandedKeySize)
 			{
 				ExpandedKey.Key1 = new byte[16 - 1 + 1, 48 - 1 + 1];
 				ExpandedKey.Key2 = new byte[16 - 1 + 1, 48 - 1 + 1];
 				ExpandedKey.Key3 = new byte[16 - 1 + 1, 48 - 1 + 1];
 			}
-			SBUtils.__Global.ZeroMemory(ExpandedKey.Key1, 0, (48 - 1 + 1) * (16 - 1 + 1));
-			SBUtils.__Global.ZeroMemory(ExpandedKey.Key2, 0, (48 - 1 + 1) * (16 - 1 + 1));
-			SBUtils.__Global.ZeroMemory(ExpandedKey.Key3, 0, (48 - 1 + 1) * (16 - 1 + 1));
+			SBUtils.__Global.ZeroMemory(ExpandedKey.Key1, 0, SBDES.__Global.TDESExpandedKeySize);
+			SBUtils.__Global.ZeroMemory(ExpandedKey.Key2, 0, SBDES.__Global.TDESExpandedKeySize);
+			SBUtils.__Global.ZeroMemory(ExpandedKey.Key3, 0, SBDES.__Global.TDESExpandedKeySize);
 			SBDES.__Global.ExpandKeyForEncryption(Key1, out ExpandedKey.Key1);
 			SBDES.__Global.ExpandKeyForDecryption(Key2, out ExpandedKey.Key2);
 			SBDES.__Global.ExpandKeyForEncryption(Key3, out ExpandedKey.Key3);
@@ -29,15 +29,15 @@ namespace SB3DES
 		byte[] Key2, byte[] Key3, ref T3DESExpandedKey ExpandedKey)
 		{
 			byte[,] e1 = ExpandedKey.Key1;
-			if (e1 == null || e1.Length != 768)
+			if (e1 == null || e1.Length != SBDES.__Global.TDESExpandedKeySize)
 			{
 				ExpandedKey.Key1 = new byte[16 - 1 + 1, 48 - 1 + 1];
 				ExpandedKey.Key2 = new byte[16 - 1 + 1, 48 - 1 + 1];
 				ExpandedKey.Key3 = new byte[16 - 1 + 1, 48 - 1 + 1];
 			}
-			SBUtils.__Global.ZeroMemory(ExpandedKey.Key1, 0, (48 - 1 + 1) * (16 - 1 + 1));
-			SBUtils.__Global.ZeroMemory(ExpandedKey.Key2, 0, (48 - 1 + 1) * (16 - 1 + 1));
-			SBUtils.__Global.ZeroMemory(ExpandedKey.Key3, 0, (48 - 1 + 1) * (16 - 1 + 1));
+			SBUtils.__Global.ZeroMemory(ExpandedKey.Key1, 0, SBDES.__Global.TDESExpandedKeySize);
+			SBUtils.__Global.ZeroMemory(ExpandedKey.Key2, 0, SBDES.__Global.TDESExpandedKeySize);
+			SBUtils.__Global.ZeroMemory(ExpandedKey.Key3, 0, SBDES.__Global.TDESExpandedKeySize);
 			SBDES.__Global.ExpandKeyForDecryption(Key1, out ExpandedKey.Key1);
 			SBDES.__Global.ExpandKeyForEncryption(Key2, out ExpandedKey.Key2);
 			SBDES.__Global.ExpandKeyForDecryption(Key3, out ExpandedKey.Key3);
@@ -47,9 +47,9 @@ namespace SB3DES
 		{
 			Correct3DESContext(ref Context);
 			ExpandKeyForEncryption(Key, ref Context.ExpandedKey);
-			SBUtils.__Global.Move(Context.ExpandedKey.Key1, 0, Context.ExpandedKeyEx[0], 0, (48 - 1 + 1) * (16 - 1 + 1));
-			SBUtils.__Global.Move(Context.ExpandedKey.Key2, 0, Context.ExpandedKeyEx[1], 0, (48 - 1 + 1) * (16 - 1 + 1));
-			SBUtils.__Global.Move(Context.ExpandedKey.Key3, 0, Context.ExpandedKeyEx[2], 0, (48 - 1 + 1) * (16 - 1 + 1));
+			SBUtils.__Global.Move(Context.ExpandedKey.Key1, 0, Context.ExpandedKeyEx[0], 0, SBDES.__Global.TDESExpandedKeySize);
+			SBUtils.__Global.Move(Context.ExpandedKey.Key2, 0, Context.ExpandedKeyEx[1], 0, SBDES.__Global.TDESExpandedKeySize);
+			SBUtils.__Global.Move(Context.ExpandedKey.Key3, 0, Context.ExpandedKeyEx[2], 0, SBDES.__Global.TDESExpandedKeySize);
 			Buffer.BlockCopy(InitVector, 0, Context.Vector, 0, 8);
 			Context.TailLen = 0;
 		}
@@ -58,9 +58,9 @@ namespace SB3DES
 		{
 			Correct3DESContext(ref Context);
 			ExpandKeyForDecryption(Key, ref Context.ExpandedKey);
-			SBUtils.__Global.Move(Context.ExpandedKey.Key1, 0, Context.ExpandedKeyEx[0], 0, (48 - 1 + 1) * (16 - 1 + 1));
-			SBUtils.__Global.Move(Context.ExpandedKey.Key2, 0, Context.ExpandedKeyEx[1], 0, (48 - 1 + 1) * (16 - 1 + 1));
-			SBUtils.__Global.Move(Context.ExpandedKey.Key3, 0, Context.ExpandedKeyEx[2], 0, (48 - 1 + 1) * (16 - 1 + 1));
+			SBUtils.__Global.Move(Context.ExpandedKey.Key1, 0, Context.ExpandedKeyEx[0], 0, SBDES.__Global.TDESExpandedKeySize);
+			SBUtils.__Global.Move(Context.ExpandedKey.Key2, 0, Context.ExpandedKeyEx[1], 0, SBDES.__Global.TDESExpandedKeySize);
+			SBUtils.__Global.Move(Context.ExpandedKey.Key3, 0, Context.ExpandedKeyEx[2], 0, SBDES.__Global.TDESExpandedKeySize);
 			Buffer.BlockCopy(InitVector, 0, Context.Vector, 0, 8);
 			Context.TailLen = 0;
 		}
