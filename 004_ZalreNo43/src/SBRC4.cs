@@ -64,15 +64,15 @@ namespace SBRC4
 		/// <param name="Key">User key</param>
 		public static void Initialize(ref TRC4Context Context, byte[] Key)
 		{
-			byte[] TempConst;
+			byte[] ExpandedKey;
 			if ((Context.TK == null) || (Context.TK.GetLength(0) != 256))
 			{
 				Context.TK = new byte[256];
 			}
-			ExpandKey(Key, out TempConst);
+			ExpandKey(Key, out ExpandedKey);
 			Context.L = 0;
 			Context.K = 0;
-			SBUtils.__Global.Move(TempConst, 0, Context.TK, 0, 256);
+			SBUtils.__Global.Move(ExpandedKey, 0, Context.TK, 0, 256);
 		}
 
 		/// <summary>
