@@ -254,12 +254,12 @@ namespace SBIDEA
 			
 			if (T != 0)
 			{
-				Lo = (ushort) (T >> 16);
-				Hi = (ushort) (T << 16 >> 16);
-				Lo = (ushort) (Hi - Lo);
-				if (Hi < Lo)
-					Lo++;
-				return Lo;
+				Hi = (ushort) (T >> 16);
+				Lo = (ushort) (T << 16 >> 16);
+				Hi = (ushort) (Lo - Hi);
+				if (Lo < Hi)
+					Hi++;
+				return Hi;
 
 			}
 			else return (ushort) (0x10001 - X - Y);
