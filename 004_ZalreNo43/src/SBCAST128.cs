@@ -113,7 +113,7 @@ uint TR;
 public static void Encrypt16(byte[] Output, byte[] Input, ref uint[] ExpandedKey)
 {
 uint L, R, TR, FR = default;
-int InIndex = 0;
+int KmIndex = 0;
 int KrIndex = 16;
 
 	L = (uint)Input[0] << 24 | (uint)Input[1] << 16 | (uint)Input[2] << 8 | (uint)Input[3];
@@ -123,143 +123,143 @@ int KrIndex = 16;
 	{
 		TR = R;
 
-		CAST128Type1(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type1(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
 
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 
 		TR = R;
 
-		CAST128Type2(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type2(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
 
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 
 		TR = R;
 
-		CAST128Type3(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type3(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
 
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 
 		TR = R;
 
-		CAST128Type1(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type1(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
 
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 
 		TR = R;
 
-		CAST128Type2(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type2(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
 
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 
 		TR = R;
 
-		CAST128Type3(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type3(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
 
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 
 		TR = R;
 
-		CAST128Type1(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type1(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
 
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 
 		TR = R;
 
-		CAST128Type2(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type2(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
 
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 
 		TR = R;
 
-		CAST128Type3(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type3(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
 
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 
 		TR = R;
 
-		CAST128Type1(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type1(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
 
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 
 		TR = R;
 
-		CAST128Type2(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type2(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 		
 		R = L ^ FR;
 		L = TR;
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 		TR = R;
 
-		CAST128Type3(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
-
-		R = L ^ FR;
-		L = TR;
-		InIndex++;
-		KrIndex++;
-		TR = R;
-		CAST128Type1(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type3(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 		TR = R;
-		CAST128Type2(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type1(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 		TR = R;
-		CAST128Type3(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type2(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
-		InIndex++;
+		KmIndex++;
 		KrIndex++;
 		TR = R;
-		CAST128Type1(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+		CAST128Type3(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
+
+		R = L ^ FR;
+		L = TR;
+		KmIndex++;
+		KrIndex++;
+		TR = R;
+		CAST128Type1(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 		R = L ^ FR;
 		L = TR;
@@ -280,7 +280,7 @@ public static void Decrypt16(byte[] Output, byte[] Input, ref uint[] ExpandedKey
 		uint L, R;
 		uint TR = default;
 		uint FR = default;
-		int InIndex = 15;
+		int KmIndex = 15;
 		int KrIndex = 31;
 	
 		L = (uint)Input[0] << 24 | (uint)Input[1] << 16 | (uint)Input[2] << 8 | (uint)Input[3];
@@ -289,142 +289,142 @@ public static void Decrypt16(byte[] Output, byte[] Input, ref uint[] ExpandedKey
 		unchecked
 		{
 			TR = R;
-			CAST128Type1(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type1(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type3(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type3(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type2(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type2(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type1(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type1(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type3(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type3(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type2(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type2(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type1(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type1(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type3(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type3(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type2(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type2(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type1(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type1(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type3(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type3(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type2(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type2(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type1(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type1(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type3(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type3(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type2(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type2(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
 
-			InIndex--;
+			KmIndex--;
 			KrIndex--;
 			TR = R;
 
-			CAST128Type1(ref FR, R, ExpandedKey[InIndex], ExpandedKey[KrIndex]);
+			CAST128Type1(ref FR, R, ExpandedKey[KmIndex], ExpandedKey[KrIndex]);
 
 			R = L ^ FR;
 			L = TR;
