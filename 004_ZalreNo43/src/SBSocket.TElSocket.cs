@@ -67,12 +67,12 @@ namespace SBSocket
 			string OldAddress = null;
 			ushort OldPort = 0;
 			string UserPass = null;
-			byte[] B = null;
+			byte[] EncodedUserPass = null;
 			string Req = null;
 			byte[] Request = null;
 			int RequestLen = 0;
 			int Start = 0;
-			ASCIIEncoding A = null;
+			ASCIIEncoding Ascii = null;
 			int WasSent = 0;
 			int WasRead = 0;
 			byte[] Response = null;
@@ -97,21 +97,21 @@ namespace SBSocket
 					
 					return result;
 				}
-				A = ((ASCIIEncoding)System.Text.Encoding.ASCII);  
+				Ascii = ((ASCIIEncoding)System.Text.Encoding.ASCII);  
 			
 				if ((__Global.wtaRequiresAuthentication == FWebTunnelAuthentication) && ((FWebTunnelUserId != null) && ((FWebTunnelUserId.Length > 0) && ((FWebTunnelPassword != null) && (FWebTunnelPassword.Length > 0)))))
 				{
 					UserPass = string.Format("{0}:{1}", FWebTunnelUserId, FWebTunnelPassword);
 					BufSize = 0;
-					SBUtils.__Global.Base64Encode(A.GetBytes(UserPass), ref B, ref BufSize, false);
-					Req = string.Format("CONNECT {0}:{1} HTTP/1.1\r\nUser-agent: ZalreNo\r\nProxy-Authorization: Basic {2}\r\n\r\n",OldAddress, OldPort.ToString(), A.GetString(B, 0, B.Length));
+					SBUtils.__Global.Base64Encode(Ascii.GetBytes(UserPass), ref EncodedUserPass, ref BufSize, false);
+					Req = string.Format("CONNECT {0}:{1} HTTP/1.1\r\nUser-agent: ZalreNo\r\nProxy-Authorization: Basic {2}\r\n\r\n",OldAddress, OldPort.ToString(), Ascii.GetString(EncodedUserPass, 0, EncodedUserPass.Length));
 				}
 				else
 				{
 					Req = string.Format("CONNECT {0}:{1} HTTP/1.1\r\nUser-agent: ZalreNo\r\n\r\n",OldAddress, OldPort.ToString());
 				}
 			
-				Request = A.GetBytes(Req);
+				Request = Ascii.GetBytes(Req);
 				 
 				RequestLen = (Request != null ? Request.Length : 0);
 				 
@@ -139,9 +139,9 @@ namespace SBSocket
 				StatusCode = 0;
 				try
 				{
-					Major = short.Parse(A.GetString(Buf, 5, 1));
-					Minor = short.Parse(A.GetString(Buf, 7, 1));
-					StatusCode = short.Parse(A.GetString(Buf, 9, 3));
+					Major = short.Parse(Ascii.GetString(Buf, 5, 1));
+					Minor = short.Parse(Ascii.GetString(Buf, 7, 1));
+					StatusCode = short.Parse(Ascii.GetString(Buf, 9, 3));
 				}
 				catch
 				{
@@ -221,7 +221,7 @@ namespace SBSocket
 			ushort OldPort = 0;
 			int F = 0;
 			IPAddress Addr = null;
-			ASCIIEncoding A = null;
+			ASCIIEncoding Ascii = null;
 			int I = 0;
 			int Start = 0;
 
@@ -238,7 +238,7 @@ namespace SBSocket
 				BufSize = 1024;
 				SBUtils.__Global.SetLength(ref Buf, BufSize);
 			
-				A = new ASCIIEncoding();
+				Ascii = new ASCIIEncoding();
 				
 				try
 				{
@@ -272,14 +272,14 @@ namespace SBSocket
 							Buf[0] = 1;
 							Buf[1] = (byte) I;
 							if (I > 0) {
-								SBUtils.__Global.Move(A.GetBytes(FSocksUserCode), 0, Buf, 2, I);
+								SBUtils.__Global.Move(Ascii.GetBytes(FSocksUserCode), 0, Buf, 2, I);
 							}
 
 							BufLen = (FSocksPassword != null ? FSocksPassword.Length : 0);
 							 
 							Buf[0 + I + 2] = (byte) BufLen;
 							if (BufLen > 0) {
-								 SBUtils.__Global.Move(A.GetBytes(FSocksPassword), 0, Buf, (0 + I + 3), BufLen);
+								 SBUtils.__Global.Move(Ascii.GetBytes(FSocksPassword), 0, Buf, (0 + I + 3), BufLen);
 							}
 							 
 							BufLen = BufLen + I + 3;
@@ -385,7 +385,7 @@ namespace SBSocket
 						F = (FSocksUserCode != null ? FSocksUserCode.Length : 0);
 						if (F > 0)
 						{
-							SBUtils.__Global.Move(A.GetBytes(FSocksUserCode), 0, Buf, 8, F);
+							SBUtils.__Global.Move(Ascii.GetBytes(FSocksUserCode), 0, Buf, 8, F);
 						}
 						
 						
