@@ -278,7 +278,7 @@ namespace SBBlowfish
 			uint S1;
 			ushort i;
 			ushort i_2;
-			for (i = (ushort)0, i_2 = (ushort)(N - 1); i <= i_2; i++)
+			for (i = 0, i_2 = N - 1; i <= i_2; i++)
 			{
 				L = L ^ Context.P[i];
 				R = F(ref Context, L) ^ R;
@@ -303,7 +303,7 @@ namespace SBBlowfish
 			uint S1;
 			ushort i;
 			ushort i_2;
-			for (i = (ushort)(N + 1), i_2 = (ushort)2; i >= i_2; i--)
+			for (i = N + 1, i_2 = 2; i >= i_2; i--)
 			{
 				L = L ^ Context.P[i];
 				R = F(ref Context, L) ^ R;
@@ -330,18 +330,18 @@ namespace SBBlowfish
 
 			// initialize S-boxes
 
-			for (i = (ushort)0; i <= 3; i++)
+			for (i = 0; i <= 3; i++)
 			{
-				for (j = (ushort)0; j <= 255; j++)
+				for (j = 0; j <= 255; j++)
 				{
 					Context.S[i, j] = ORIG_S[i, j];
 				}
 			}
-			j = (ushort)0;
+			j = 0;
 
 			// init P
 			ushort i_2;
-			for (i = (ushort)0, i_2 = (ushort)17; i <= i_2; i++)
+			for (i = 0, i_2 = 17; i <= i_2; i++)
 			{
 				data = 0;
 				for (k = 0; k <= 3; k++)
@@ -349,7 +349,7 @@ namespace SBBlowfish
 					data = (data << 8) | Key[j];
 					j++;
 					if (j >= (Key == null ? 0 : Key.Length))
-						j = (ushort)0;
+						j = 0;
 				}
 				Context.P[i] = ORIG_P[i] ^ data;
 			}
@@ -365,9 +365,9 @@ namespace SBBlowfish
 				i += 2;
 			}
 			ushort i_3;
-			for (i = (ushort)0, i_2 = (ushort)3; i <= i_2; i++)
+			for (i = 0, i_2 = 3; i <= i_2; i++)
 			{
-				i_3 = (ushort)0;
+				i_3 = 0;
 				while (i_3 < 256)
 				{
 					EncryptBlock(ref Context, ref L, ref R);
