@@ -399,7 +399,7 @@ namespace SBSocket
 							Addr = IPAddress.Parse(OldAddress);
 
 						}
-						catch (System.FormatException d)
+						catch (System.FormatException e)
 						{
 						}
 						
