@@ -20,11 +20,9 @@ namespace SBSerpent
 
         public static void ExpandKeyForEncryption(byte[] Key, ref uint[,] ExpandedKey)
         {
-            byte[] key = Key;
-            if (((key != null) ? key.Length : 0) <= 0x20)
+            if (((Key != null) ? Key.Length : 0) <= 0x20)
             {
-                uint[,] expandedKey = ExpandedKey;
-                if (((expandedKey != null) ? expandedKey.Length : 0) != 0x84)
+                if (((ExpandedKey != null) ? ExpandedKey.Length : 0) != 0x84)
                 {
                     ExpandedKey = new uint[0x21, 4];
                 }
@@ -56,10 +54,10 @@ namespace SBSerpent
             ((byte) (((Bit0 | (Bit1 << 1)) | (Bit2 << 2)) | (Bit3 << 3)));
 
         internal static byte GetBit(uint X, int P) => 
-            ((byte) ((X & (((int) 1) << P)) >> P));
+            ((byte) ((X & (1 << P)) >> P));
 
         internal static byte GetBit(byte X, int P) => 
-            ((byte) ((X & (((int) 1) << P)) >> P));
+            ((byte) ((X & (1 << P)) >> P));
 
         internal static byte GetBit(uint[] X, int P) => 
             ((byte) ((X[P / 0x20] & (((uint) 1) << (P % 0x20))) >> (P % 0x20)));
@@ -68,11 +66,11 @@ namespace SBSerpent
         {
             if (Bit != 0)
             {
-                X[(int) (P / 0x20)] |= ((uint) 1) << (P % 0x20);
+                X[P / 0x20] |= ((uint) 1) << (P % 0x20);
             }
             else
             {
-                X[(int) (P / 0x20)] &= ~(((uint) 1) << (P % 0x20));
+                X[P / 0x20] &= ~(((uint) 1) << (P % 0x20));
             }
         }
 
@@ -89,8 +87,7 @@ namespace SBSerpent
 
         internal static void CanonizeKey(ref byte[] Key)
         {
-            byte[] key = Key;
-            int length = (key != null) ? key.Length : 0;
+            int length = (Key != null) ? Key.Length : 0;
             if (length < 0x20)
             {
                 if (Key != null)
@@ -141,7 +138,7 @@ namespace SBSerpent
             for (int i = 0; i <= 0x7f; i++)
             {
                 byte Bit = 0;
-                for (int j = 0; Table[i, j] != 0xff; j++)
+                for (int j = 0; Table[i, j] != MARKER; j++)
                 {
                     Bit = (byte) (Bit ^ GetBit(Input, Table[i, j]));
                 }
@@ -179,8 +176,7 @@ namespace SBSerpent
 
         internal static void FP(uint[] Input, byte[] Output)
         {
-            byte[] output = Output;
-            uint[] words = new uint[((output != null) ? output.Length : 0) / 4];
+            uint[] words = new uint[((Output != null) ? Output.Length : 0) / 4];
             ApplyPermutation(FPTable, Input, words);
             int index = ((words != null) ? words.Length : 0) - 1;
             for (int i = 0; i <= index; i++)
@@ -191,8 +187,7 @@ namespace SBSerpent
 
         internal static void IPInverse(uint[] Output, byte[] Input)
         {
-            byte[] input = Input;
-            uint[] words = new uint[((input != null) ? input.Length : 0) / 4];
+            uint[] words = new uint[((Input != null) ? Input.Length : 0) / 4];
             ApplyPermutation(FPTable, Output, words);
             int index = ((words != null) ? words.Length : 0) - 1;
             for (int i = 0; i <= index; i++)
@@ -203,8 +198,7 @@ namespace SBSerpent
 
         internal static void FPInverse(byte[] Output, uint[] Input)
         {
-            byte[] output = Output;
-            uint[] words = new uint[((output != null) ? output.Length : 0) / 4];
+            uint[] words = new uint[((Output != null) ? Output.Length : 0) / 4];
             int index = ((words != null) ? words.Length : 0) - 1;
             for (int i = 0; i <= index; i++)
             {

@@ -54,7 +54,7 @@ namespace SBSocket
 
 		protected void FinishAsyncConnect()
 		{
-			FState = (int)SST_CONNECTED;
+			FState = SST_CONNECTED;
 			FBoundAddress = ((IPEndPoint)FSocket.LocalEndPoint).Address.ToString();
 			FBoundPort = ((IPEndPoint)FSocket.LocalEndPoint).Port;
 		}
@@ -67,18 +67,18 @@ namespace SBSocket
 			string OldAddress = null;
 			ushort OldPort = 0;
 			string UserPass = null;
-			byte[] B = null;
+			byte[] EncodedUserPass = null;
 			string Req = null;
 			byte[] Request = null;
 			int RequestLen = 0;
 			int Start = 0;
-			ASCIIEncoding A = null;
+			ASCIIEncoding Ascii = null;
 			int WasSent = 0;
 			int WasRead = 0;
 			byte[] Response = null;
-			int V1 = 0;
-			int V2 = 0;
-			int V3 = 0;
+			int Major = 0;
+			int Minor = 0;
+			int StatusCode = 0;
 
 			BufSize = 1024;
 			SBUtils.__Global.SetLength(ref Buf, BufSize);
@@ -97,21 +97,21 @@ namespace SBSocket
 					
 					return result;
 				}
-				A = ((ASCIIEncoding)System.Text.Encoding.ASCII);  
+				Ascii = ((ASCIIEncoding)System.Text.Encoding.ASCII);  
 			
-				if ((1 == FWebTunnelAuthentication) && ((FWebTunnelUserId != null) && ((FWebTunnelUserId.Length > 0) && ((FWebTunnelPassword != null) && (FWebTunnelPassword.Length > 0)))))
+				if ((__Global.wtaRequiresAuthentication == FWebTunnelAuthentication) && ((FWebTunnelUserId != null) && ((FWebTunnelUserId.Length > 0) && ((FWebTunnelPassword != null) && (FWebTunnelPassword.Length > 0)))))
 				{
 					UserPass = string.Format("{0}:{1}", FWebTunnelUserId, FWebTunnelPassword);
 					BufSize = 0;
-					SBUtils.__Global.Base64Encode(A.GetBytes(UserPass), ref B, ref BufSize, false);
-					Req = string.Format("CONNECT {0}:{1} HTTP/1.1\r\nUser-agent: ZalreNo\r\nProxy-Authorization: Basic {2}\r\n\r\n",OldAddress, OldPort.ToString(), A.GetString(B, 0, B.Length));
+					SBUtils.__Global.Base64Encode(Ascii.GetBytes(UserPass), ref EncodedUserPass, ref BufSize, false);
+					Req = string.Format("CONNECT {0}:{1} HTTP/1.1\r\nUser-agent: ZalreNo\r\nProxy-Authorization: Basic {2}\r\n\r\n",OldAddress, OldPort.ToString(), Ascii.GetString(EncodedUserPass, 0, EncodedUserPass.Length));
 				}
 				else
 				{
 					Req = string.Format("CONNECT {0}:{1} HTTP/1.1\r\nUser-agent: ZalreNo\r\n\r\n",OldAddress, OldPort.ToString());
 				}
 			
-				Request = A.GetBytes(Req);
+				Request = Ascii.GetBytes(Req);
 				 
 				RequestLen = (Request != null ? Request.Length : 0);
 				 
@@ -134,20 +134,20 @@ namespace SBSocket
 					return result;
 				}
 			
-				V1 = 0;
-				V2 = 0;
-				V3 = 0;
+				Major = 0;
+				Minor = 0;
+				StatusCode = 0;
 				try
 				{
-					V1 = short.Parse(A.GetString(Buf, 5, 1));
-					V2 = short.Parse(A.GetString(Buf, 7, 1));
-					V3 = short.Parse(A.GetString(Buf, 9, 3));
+					Major = short.Parse(Ascii.GetString(Buf, 5, 1));
+					Minor = short.Parse(Ascii.GetString(Buf, 7, 1));
+					StatusCode = short.Parse(Ascii.GetString(Buf, 9, 3));
 				}
 				catch
 				{
 				}
 				
-				if ((V1 == 1) && (((int)(V2) != 0)?(V2 == 1):true) && (V3 == 200))
+				if ((Major == 1) && ((Minor != 0)?(Minor == 1):true) && (StatusCode == 200))
 				{
 					result = 0;
 				}
@@ -221,7 +221,7 @@ namespace SBSocket
 			ushort OldPort = 0;
 			int F = 0;
 			IPAddress Addr = null;
-			ASCIIEncoding A = null;
+			ASCIIEncoding Ascii = null;
 			int I = 0;
 			int Start = 0;
 
@@ -238,19 +238,19 @@ namespace SBSocket
 				BufSize = 1024;
 				SBUtils.__Global.SetLength(ref Buf, BufSize);
 			
-				A = new ASCIIEncoding();
+				Ascii = new ASCIIEncoding();
 				
 				try
 				{
-					if (FSocksVersion == 1)
+					if (FSocksVersion == __Global.elSocks5)
 					{
 						BufLen = 4;
 						
-						if (FSocksAuthentication == 1)
+						if (FSocksAuthentication == __Global.saUsercode)
 						{
 							SBUtils.__Global.PlaceIntToByteArray(ref Buf, 0, 33554949 /*  $02010105 */ );
 						}
-						else if (FSocksAuthentication == 0)
+						else if (FSocksAuthentication == __Global.saNoAuthentication)
 						{
 							SBUtils.__Global.PlaceIntToByteArray(ref Buf, 0, 261 /*  $105 */ );
 							BufLen = 3;
@@ -272,14 +272,14 @@ namespace SBSocket
 							Buf[0] = 1;
 							Buf[1] = (byte) I;
 							if (I > 0) {
-								SBUtils.__Global.Move(A.GetBytes(FSocksUserCode), 0, Buf, 2, I);
+								SBUtils.__Global.Move(Ascii.GetBytes(FSocksUserCode), 0, Buf, 2, I);
 							}
 
 							BufLen = (FSocksPassword != null ? FSocksPassword.Length : 0);
 							 
 							Buf[0 + I + 2] = (byte) BufLen;
 							if (BufLen > 0) {
-								 SBUtils.__Global.Move(A.GetBytes(FSocksPassword), 0, Buf, (0 + I + 3), BufLen);
+								 SBUtils.__Global.Move(Ascii.GetBytes(FSocksPassword), 0, Buf, (0 + I + 3), BufLen);
 							}
 							 
 							BufLen = BufLen + I + 3;
@@ -385,7 +385,7 @@ namespace SBSocket
 						F = (FSocksUserCode != null ? FSocksUserCode.Length : 0);
 						if (F > 0)
 						{
-							SBUtils.__Global.Move(A.GetBytes(FSocksUserCode), 0, Buf, 8, F);
+							SBUtils.__Global.Move(Ascii.GetBytes(FSocksUserCode), 0, Buf, 8, F);
 						}
 						
 						
@@ -399,7 +399,7 @@ namespace SBSocket
 							Addr = IPAddress.Parse(OldAddress);
 
 						}
-						catch (System.FormatException d)
+						catch (System.FormatException e)
 						{
 						}
 						
@@ -484,21 +484,20 @@ namespace SBSocket
 		protected bool SocksSendReceive(int Timeout, ref byte[] sendBuf, int sendBufSize, out int wasSent, ref byte[] readBuf, int readBufSize, out int wasRead)
 		{
 			bool result = false;
-			int T = 0;
-			int SD = 0;
-			System.Net.Sockets.SocketException SocketExeption = null;
+			int Elapsed = 0;
+			int StartTick = 0;
 			int WaitTime = 0;
 			int OK = 0;
 
 			wasSent = 0;
 			wasRead = 0;
 			
-			SD = (int)SBUtils.__Global.GetTickCount();
+			StartTick = (int)SBUtils.__Global.GetTickCount();
 			while (true)
 			{
-				T = (int)SBUtils.__Global.TickDiff(SD, SBUtils.__Global.GetTickCount());
+				Elapsed = (int)SBUtils.__Global.TickDiff(StartTick, SBUtils.__Global.GetTickCount());
 				
-				if ((Timeout > 0) && (T >= Timeout))
+				if ((Timeout > 0) && (Elapsed >= Timeout))
 				{
 					result = false;
 					
@@ -511,7 +510,7 @@ namespace SBSocket
 				}
 				else
 				{
-					WaitTime = (Timeout - T) * 1000;
+					WaitTime = (Timeout - Elapsed) * 1000;
 				}
 				
 				OK = -1;
@@ -529,8 +528,7 @@ namespace SBSocket
 				}
 				catch (System.Net.Sockets.SocketException exc)
 				{
-					SocketExeption = exc;
-					__Global.LastNetError = SocketExeption.ErrorCode;
+					__Global.LastNetError = exc.ErrorCode;
 					OK = -1;
 				}
 				catch(Exception e)
@@ -558,9 +556,9 @@ namespace SBSocket
 
 			while (true)
 			{
-				T = (int)(SBUtils.__Global.GetTickCount() - SD);
+				Elapsed = (int)(SBUtils.__Global.GetTickCount() - StartTick);
 				
-				if ((Timeout > 0) && (T >= Timeout))
+				if ((Timeout > 0) && (Elapsed >= Timeout))
 				{
 					result = false;
 					
@@ -573,7 +571,7 @@ namespace SBSocket
 				}
 				else
 				{
-					WaitTime = (Timeout - T) * 1000;
+					WaitTime = (Timeout - Elapsed) * 1000;
 				}
 				
 				OK = -1;
@@ -591,8 +589,7 @@ namespace SBSocket
 				}
 				catch (System.Net.Sockets.SocketException exc)
 				{
-					SocketExeption = exc;
-					__Global.LastNetError = SocketExeption.ErrorCode;
+					__Global.LastNetError = exc.ErrorCode;
 					OK = -1;
 				}
 				
@@ -651,7 +648,7 @@ namespace SBSocket
 				FSocket.BeginConnect(EndPoint, new AsyncCallback(this.OnSocketConnectCallback), this);
 
 				result = -1;
-				__Global.LastNetError = (int) (WSAEWOULDBLOCK);
+				__Global.LastNetError = WSAEWOULDBLOCK;
 				
 			} catch (SocketException e) { 
 				__Global.LastNetError = e.ErrorCode;
@@ -662,17 +659,16 @@ namespace SBSocket
 			}
 			if (result != 0)
 			{
-				int temp = __Global.LastNetError;
-				switch (temp)
+				switch (__Global.LastNetError)
 				{
-					case (int) WSAEWOULDBLOCK:
-					case (int) WSAEINPROGRESS:
-					case (int) WSAEALREADY:
+					case WSAEWOULDBLOCK:
+					case WSAEINPROGRESS:
+					case WSAEALREADY:
 
 						FState = SST_CONNECTING;
 						result = __Global.LastNetError;
 						break;
-					case (int) WSAEISCONN:
+					case WSAEISCONN:
 						FState = SST_CONNECTED;
 						break;
 					default:
@@ -706,12 +702,12 @@ namespace SBSocket
 				TElSocket socket = (TElSocket)ar.AsyncState;
 				socket.FSocket.EndConnect(ar);
 				
-				socket.FState = (int) (SST_CONNECTED);
+				socket.FState = SST_CONNECTED;
 			}
 			catch (SocketException e)
 			{
 				__Global.LastNetError = e.ErrorCode;
-				FState = (int) (SST_ERROR);
+				FState = SST_ERROR;
 			}
 			catch { }
         }
@@ -719,9 +715,9 @@ namespace SBSocket
 		public TElSocket()
 		{
 			FSocket = null;
-			FState = (int) SST_NONE;
-			SBUtils.__Global.SetLength(ref FBuffer, 16384);
-			FSocksVersion = 1;
+			FState = SST_NONE;
+			SBUtils.__Global.SetLength(ref FBuffer, __Global.DEF_BUFFER_SIZE);
+			FSocksVersion = __Global.elSocks5;
 		}
 
 		public virtual void Dispose()
@@ -735,7 +731,7 @@ namespace SBSocket
 				if (FSocket != null) {
 					FSocket.Close();
 					FSocket = null;
-					FState = (int)SST_NONE;
+					FState = SST_NONE;
 				}
 				else if (FState == SST_CONNECTING)
 				{
@@ -1264,19 +1260,19 @@ namespace SBSocket
 				
 					// first we check for our socket status
 					// if error - exit immediately
-					if (dw(FSocket, eFD)) 
+					if (IsInSet(FSocket, eFD)) 
 					{
 						__Global.LastNetError = (int)FSocket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Error);
 						Close(true);
 						return __Global.LastNetError;
 					}
 					
-					if ((SecondarySocket != null) && (dw(SecondarySocket.FSocket, rFD) || dw(SecondarySocket.FSocket, wFD)))
+					if ((SecondarySocket != null) && (IsInSet(SecondarySocket.FSocket, rFD) || IsInSet(SecondarySocket.FSocket, wFD)))
 					{
 						SecSection = 0;
-						if (dw(SecondarySocket.FSocket, rFD))
+						if (IsInSet(SecondarySocket.FSocket, rFD))
 							SecSection = 0;
-						if (dw(SecondarySocket.FSocket, wFD))
+						if (IsInSet(SecondarySocket.FSocket, wFD))
 						{	
 							if (SecSection == 0)
 								SecSection = 2;
@@ -1298,7 +1294,7 @@ namespace SBSocket
 					}
 					
 					// okay, now lets check our connection status
-					if (dw(FSocket, wFD))
+					if (IsInSet(FSocket, wFD))
 					{
 						if (SpinWait.SpinUntil(() => FSocket.Connected, Math.Max(1000, Timeout - TimedOut))) // the socket itself: StartAsyncConnect may overwrite the state that OnSocketConnectCallback set
 							FState = SST_CONNECTED;
@@ -1317,7 +1313,7 @@ namespace SBSocket
 				FState = SST_BOUND;
 				// such an error should fire if connect() call
 				// timed out before we connected to remote side
-				ConnectResult = 10060; //WSAETIMEDOUT;
+				ConnectResult = __Global.WSAETIMEDOUT;
 			}
 			else
 			{
@@ -1347,7 +1343,7 @@ namespace SBSocket
 
 		public string ListenAddress {
 			get { string result = FBoundAddress; return result; }
-			set { FBoundAddress = (string)value; }
+			set { FBoundAddress = value; }
 		} 
 
 		public int BoundPort {
@@ -1431,7 +1427,7 @@ namespace SBSocket
 		//
 		// socket private functions
 		//
-		private bool dw(Socket ASocket, ArrayList ASet)
+		private bool IsInSet(Socket ASocket, ArrayList ASet)
 		{
 			bool result = ASet.Contains(ASocket);
 			return result;
