@@ -1,4 +1,4 @@
-// __Global.cs
+// SBMD.Padding.cs
 
 namespace SBMD
 {

@@ -1,4 +1,4 @@
-// __Global_IA.cs
+// SBMD.cs
 
 namespace SBMD
 {
