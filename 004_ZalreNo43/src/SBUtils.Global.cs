@@ -1,6 +1,6 @@
 // SBUtils.Global.cs
 // The SBUtils unit's global routines (buffers, big numbers in byte form, random numbers, algorithm ids)
-// and the small shared declarations the library's files name.
+// and small declarations shared across the library.
 
 using System;
 using System.Collections;
